@@ -1,0 +1,7 @@
+/// <summary>
+/// Factory for brain instances.
+/// </summary>
+[Factory]
+public class BrainFactory : BaseFactory<BrainFactory, BaseAIBrain>
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no data.
+/// </summary>
+public class ItemAbility
+{
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class MainMenuScreen : MonoBehaviour {
+    private bool m_makeMainScreenActive;
+
+    void Start() {
+        // The loading screen is added only if missing, so it stays loaded across menu changes.
+        if (!SceneManager.GetSceneByName("LoadingScreen").IsValid()) SceneManager.LoadScene("LoadingScreen", LoadSceneMode.Additive);
+
+        // Start and prepare Screens
+        SceneManager.LoadScene("CharacterChoice", LoadSceneMode.Additive);
+
+        // The character scene is made active later in Update, because a scene loaded this frame is
+        // not yet loaded.
+        m_makeMainScreenActive = true;
+    }
+
+    void Update() {
+        updateMainScreen();
+        // On the way back to the main menu the loading screen stays up until Bolt has stopped
+        // running.
+        if (LoadingScreen.WaitForLoading && LoadingScreen.Instance.Target == "MainMenu") LoadingScreen.WaitForLoading = BoltNetwork.isRunning;
+    }
+
+    private void updateMainScreen() {
+        if (!m_makeMainScreenActive) return;
+        Scene characterScene = SceneManager.GetSceneByName("CharacterChoice");
+        if (characterScene.isLoaded && characterScene.IsValid()) {
+            m_makeMainScreenActive = false;
+            SceneManager.SetActiveScene(characterScene);
+        }
+    }
+}

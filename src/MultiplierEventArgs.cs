@@ -1,0 +1,17 @@
+using System;
+
+/// <summary>
+/// Carries a single multiplier value.
+/// </summary>
+public class MultiplierEventArgs : EventArgs
+{
+	public MultiplierEventArgs(float multiplier)
+	{
+		Multiplier = multiplier;
+	}
+
+	public float Multiplier
+	{
+		get; private set;
+	}
+}

@@ -1,0 +1,135 @@
+using UnityEngine;
+
+/// <summary>
+/// Sets up a spawned player prefab: input bindings, stats, movement values and commands.
+/// </summary>
+public static class PlayerSpawner
+{
+    public static void Init(DBCharacter character, GameObject go)
+    {
+        // create stat collection
+        PlayerStatCollection statcoll = new PlayerStatCollection();
+
+        // init components
+        Player player = go.GetComponent<Player>();
+        InputAdapter input = go.GetComponent<InputAdapter>();
+
+        #region Mapping-Recreation
+        #region Axis
+
+        // Horizontal movement is bound to action "AMV" and vertical to "AMH"; the gamepad axes
+        // below repeat this same pairing.
+        input.addAction(new InputAdapter.Axis2Action()
+        {
+            Axis = "MoveH",
+            Action = "AMV"
+        });
+        input.addAction(new InputAdapter.Axis2Action()
+        {
+            Axis = "MoveV",
+            Action = "AMH"
+        });
+
+        //Gamepad Mapping
+        if(PlayerPrefs.GetInt("GamePadEnabled", 0) == 1)
+        {
+            // Gamepad bindings exist only when the GamePadEnabled preference is 1 at spawn time;
+            // changing it later needs a respawn.
+            input.addAction(new InputAdapter.Axis2Action()
+            {
+                Axis = "GamePadHorizontal0",
+                Action = "AMV"
+            });
+            input.addAction(new InputAdapter.Axis2Action()
+            {
+                Axis = "GamePadVertical0",
+                Action = "AMH"
+            });
+        }
+        #endregion
+
+        #region Attacks
+
+        // Mouse button 0 maps to "AA" and button 1 to "ASA".
+        input.addAction(new InputAdapter.MouseButtons2Action()
+        {
+            MouseButtons = new int[] { 0 },
+            Action = "AA"
+        });
+        input.addAction(new InputAdapter.MouseButtons2Action()
+        {
+            MouseButtons = new int[] { 1 },
+            Action = "ASA"
+        });
+
+        #endregion
+
+        #region Buttons
+
+        input.addAction(new InputAdapter.KeyCodes2Action()
+        {
+            KeyCodes = new KeyCode[] { KeyCode.F },
+            Action = "AI"
+        });
+
+        input.addAction(new InputAdapter.KeyCodes2Action()
+        {
+            KeyCodes = new KeyCode[] { KeyCode.LeftShift },
+            Action = "AE"
+        });
+
+        input.addAction(new InputAdapter.KeyCodes2Action()
+        {
+            KeyCodes = new KeyCode[] { KeyCode.Space },
+            Action = "AJ"
+        });
+        //Gamepad mapping
+        if (PlayerPrefs.GetInt("GamePadEnabled", 0) == 1)
+        {
+            // Gamepad face buttons are read as axes and reuse the same action names as the
+            // keyboard keys.
+            input.addAction(new InputAdapter.Axis2Action()
+            {
+                Axis = "Button0",
+                Action = "AJ"
+            });
+            input.addAction(new InputAdapter.Axis2Action()
+            {
+                Axis = "Button1",
+                Action = "AE"
+            });
+            input.addAction(new InputAdapter.Axis2Action()
+            {
+                Axis = "Button2",
+                Action = "AA"
+            });
+            input.addAction(new InputAdapter.Axis2Action()
+            {
+                Axis = "Button3",
+                Action = "AI"
+            });
+        }
+        #endregion
+        #endregion
+
+        // Init runs before the movement settings and commands are added, unlike mobs, which get
+        // theirs first.
+        player.Init(statcoll, character);
+        player.setMaxVelocity(10.0f);
+        player.setJumpHeight(1.0f);
+        // Slightly faster than the base mob speed of 4.
+        player.setMoveSpeed(4.35f);
+        player.setBaseColor(Color.white);
+
+        player.addCommand(CommandFactory.Instance.createObject("Move"));
+        player.addCommand(CommandFactory.Instance.createObject("BaseAttack"));
+        player.addCommand(CommandFactory.Instance.createObject("SecondaryAttack"));
+        player.addCommand(CommandFactory.Instance.createObject("Interact"));
+        player.addCommand(CommandFactory.Instance.createObject("Jump"));
+        player.addCommand(CommandFactory.Instance.createObject("Evade"));
+        player.addCommand(CommandFactory.Instance.createObject("Respawn"));
+        
+        // Called after the commands are registered.
+        player.initSkills();
+    }
+}

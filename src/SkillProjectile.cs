@@ -1,0 +1,35 @@
+using UnityEngine;
+
+/// <summary>
+/// Explosion projectile whose hits run a skill's nested functions instead of plain weapon damage;
+/// InitFromSkill must be called before any hit.
+/// </summary>
+public class SkillProjectile : ExplosionProjectile
+{
+    protected LivingSkill mySkill;
+    protected LaunchProjectileFunction myProjectileFunction;
+
+    public void InitFromSkill(LivingSkill skill, LaunchProjectileFunction projectileFunction)
+    {
+        mySkill = skill;
+        myProjectileFunction = projectileFunction;
+    }
+
+    /// <summary>
+    /// Called once per target the explosion harms, yet the targeting area is centered on the
+    /// projectile, not on the given entity.
+    /// </summary>
+    protected override void harmEntity(WorldEntity we)
+    {
+        myProjectileFunction.ApplyNestedFunctionsTo(
+                    new TargetingHelper(
+                        myLiving,
+                        Position,
+                        transform.forward,
+                        new Vector3(0, 0, 0),
+                        0,
+                        Radius,
+                        0,
+                        0));
+    }
+}
