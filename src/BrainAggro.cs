@@ -249,7 +249,7 @@ public class BrainAggro
 
 	private void OnEnemyGotHealed(WorldEntity sender, BaseEvent be)
 	{
-		if (sender is Living liv && be is RecoverEvent { VitalType: VitalType.Health } recoverEvent)
+		if (sender is Living liv && be is RecoverEvent { VitalType: EVitalType.Health } recoverEvent)
 		{
 			// Healing an enemy counts as threat, scaled by the damage factor; a factor of zero
 			// gives an infinite value.

@@ -80,7 +80,7 @@ public class CharacterChoiceScreen : MonoBehaviour
                     // Local mode hosts directly on port 27272 instead of through Steam.
                     Play();
                 }
-            });
+            }, null);
         }
     }
 

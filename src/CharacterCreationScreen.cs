@@ -268,7 +268,7 @@ public class CharacterCreationScreen : MonoBehaviour
         // Names must be 3 to 20 characters long.
         if (m_customization.Name.Length < 3 || m_customization.Name.Length > 20)
             return false;
-        if (m_customization.MyClass == EPlayerClass.NONE)
+        if (m_customization.MyClass == EPlayerClass.None)
             return false;
 
         return true;

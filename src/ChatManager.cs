@@ -179,7 +179,7 @@ public class ChatManager : GlobalEventListener
         }
     }
 
-    public void SendServerAnnouncement(string text, bool textIsKey, string[] data)
+    public void SendServerAnnouncement(string text, bool textIsKey, params string[] data)
     {
         if (data != null)
         {
@@ -304,7 +304,7 @@ public class ChatManager : GlobalEventListener
 
     public static bool appendRank(StringBuilder sb, EServerRank rank)
     {
-        if (rank == EServerRank.UR)
+        if (rank == EServerRank.User)
         {
             return false;
         }

@@ -210,7 +210,7 @@ public class DBMob : ISerializable {
 			return 1f;
 		}
 		switch (stage) {
-			case EMobStage.Common:
+			case EMobStage.Normal:
 				return 1f * SizeModifier;
 			case EMobStage.Veteran:
 				return 1.25f * SizeModifier;
@@ -222,7 +222,7 @@ public class DBMob : ISerializable {
 
 	public float GetMoneyFactor(EMobStage stage) {
 		switch (stage) {
-			case EMobStage.Common:
+			case EMobStage.Normal:
 				return MoneyFactorModifier;
 			case EMobStage.Veteran:
 				return 1.25f * MoneyFactorModifier;

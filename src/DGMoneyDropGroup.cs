@@ -10,7 +10,7 @@ public class DGMoneyDropGroup : DGDropGroup
     private float m_factor;
     private float m_chance;
 
-    public DGMoneyDropGroup(float factor, float chance) : base() 
+    public DGMoneyDropGroup(float factor, float chance = 1f) : base() 
     {
         m_factor = Mathf.Max(0, factor);
         m_chance = Mathf.Clamp01(chance);

@@ -105,8 +105,8 @@ public abstract class DungeonGeneratorBasic : DungeonGeneratorBase {
 			// RoomInfo is looked up lazily and cached on the room definition.
 			if(room.RoomInfo == null) room.RoomInfo = TalDoriaWorldGen.getDungeonRoomInfo(MyBiome.BiomeType, room.ID);
 			DungeonRoomInfo roomInfo = room.RoomInfo;
-			int x = room.CenterX + mySection.PosX;
-			int y = room.CenterY + mySection.PosY;
+			int x = (int)room.CenterX + mySection.PosX;
+			int y = (int)room.CenterY + mySection.PosY;
 			GameObject roomPrefab = GameObject.Instantiate(roomInfo.RoomPrefab) as GameObject;
 			registerRoomObject(roomPrefab, room, mySection);
 			roomPrefab.name += x + "_" + y;

@@ -357,7 +357,7 @@ public class EquipmentGenerator {
         minAmount = 0;
         maxAmount = 0;
 
-        if(rarity == EItemRarity.None) {
+        if(rarity == EItemRarity.Junk) {
             return;
         }
 
@@ -383,7 +383,7 @@ public class EquipmentGenerator {
         EEquipmentSlot slot = template.ItemSlot.Value;
         EItemRarity rarity = template.ItemRarity.Value;
 
-        if(rarity == EItemRarity.None)
+        if(rarity == EItemRarity.Junk)
             return 0;
 
         if(template.Level < 5)

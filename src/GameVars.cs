@@ -151,7 +151,7 @@ public static class GameVars
         {
             foreach (DBCharacter c in CharacterList.Values)
             {
-                if (c.getID() == searchID)
+                if (c.getID(false) == searchID)
                     return true;
             }
             return false;
@@ -375,7 +375,7 @@ public static class GameVars
                 //Remote Player
                 RequestLoginToken token = (RequestLoginToken)connection.ConnectToken;
                 DBCharacter character = CharacterDatabase.Instance.LoadWorldCharacter(token.MyCharacter);
-                Debug.Log("IDTicket from client " + token.MyCharacter.Customization.Name + ": " + token.MyCharacter.MyIDTicket.getSpecialIdentifier());
+                Debug.Log("IDTicket from client " + token.MyCharacter.Customization.Name + ": " + token.MyCharacter.MyIDTicket.getSpecialIdentifier(false));
                 addCharacter(connection, character);
                 character.SpawnPlayer();
                 character.MyBoltEntity.AssignControl(connection, TalDoriaWorldGen.getBiomeFromPosition(character.LastPosition).GetProtocolToken());

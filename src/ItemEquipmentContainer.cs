@@ -168,7 +168,7 @@ public class ItemEquipmentContainer : ItemContainer
 		if (player == null)
 			return true;
 
-		return equipmentClass == EEquipmentClass.All || equipmentClass == player.EquipmentClass;
+		return equipmentClass == EEquipmentClass.None || equipmentClass == player.EquipmentClass;
 	}
 
 	public bool canEquipWeaponType(EWeaponType weaponType)

@@ -1910,7 +1910,7 @@ public class Living : WorldEntity
         skill.SetParent(this);
 
         if (sendUpdate && this.OnSkillListChanged != null)
-            this.OnSkillListChanged(this, new SkillChangedEventArgs(true));
+            this.OnSkillListChanged(this, new SkillChangedEventArgs(true, skill.ID));
     }
 
     public bool remSkill(string id)

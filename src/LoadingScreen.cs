@@ -76,7 +76,7 @@ public class LoadingScreen : MonoBehaviour {
         foreach (GameObject obj in Hints) obj.SetActive(false);
     }
 
-    public void ChangeScene(string target, bool showHint) {
+    public void ChangeScene(string target, bool showHint = false) {
         ChangeScene(target, showHint, null);
     }
 

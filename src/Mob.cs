@@ -101,7 +101,7 @@ public class Mob : Living, IHasXPReward, IDropDropper
 	{
 		base.EntityStart();
 
-		this.myBrain = this.myAdapter.AIBrain;
+		this.myBrain = ((AIAdapter)this.myAdapter).AIBrain;
 
 		if (this.myAnimController != null && GameVars.Session.IsServerOrSingleplayer)
 		{

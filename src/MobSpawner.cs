@@ -94,7 +94,7 @@ public static class MobSpawner
         mob.setArea(regionID, dungeonID);
         // Name example: ID "wolf" at stage Regular and level 5 becomes "wolf-LVL: 5"; other stages
         // add "-" and the stage name after the ID.
-        mob.setGOName(mobdb.ID + (stage == EMobStage.Regular ? string.Empty : "-" + stage) + "-LVL: " + level);
+        mob.setGOName(mobdb.ID + (stage == EMobStage.Normal ? string.Empty : "-" + stage) + "-LVL: " + level);
         updateStatCollection(mobdb, statcoll, stage, level, difficulty);
         mob.setMaxVelocity(10.0f);
         mob.setJumpHeight(1.0f);

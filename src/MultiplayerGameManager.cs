@@ -469,7 +469,7 @@ public class MultiplayerGameManager : Bolt.GlobalEventListener
     }
     public override void OnEvent(EventCreateDrop evnt)
     {
-        BaseManager<DropManager>.Instance.addPersonalDrop(evnt.PrefabName, evnt.ID, (EItemRarity)evnt.Rarity, evnt.Position, 0f, target: evnt.Target, autocollect: evnt.AutoCollect, isItem: evnt.IsItem);
+        BaseManager<DropManager>.Instance.addPersonalDrop(evnt.PrefabName, evnt.ID, (EItemRarity)evnt.Rarity, evnt.Position, 0, null, target: evnt.Target, autoCollect: evnt.AutoCollect, IsItem: evnt.IsItem);
     }
     public override void OnEvent(EventCollectDrop evnt)
     {
@@ -892,7 +892,7 @@ public class MultiplayerGameManager : Bolt.GlobalEventListener
     {
         if (e.Difference != 0)
         {
-            if (e.Reason == ECauseReason.Kill)
+            if (e.Reason == ECauseReason.Collected)
             {
                 ReceiveAnnouncement.Instance.AddAnnouncement(new LngTextToken("RAMessage.CollectedGold").addValue(e.Difference));
             }
@@ -982,7 +982,7 @@ public class MultiplayerGameManager : Bolt.GlobalEventListener
         String nameID = e.Item.Item.getNameID();
         String hex = RarityHelper.getHexFromRarity(e.Item.Item.Rarity);
 
-        if (e.Reason == ECauseReason.Kill)
+        if (e.Reason == ECauseReason.Collected)
         {
             ReceiveAnnouncement.Instance.AddAnnouncement(new LngTextToken("RAMessage.CollectedItem" + (e.Item.Count > 1 ? "NB" : String.Empty)).addValue(hex).addValue(nameID, LngTextToken.EKeyType.Item).addValue(e.Item.Count));
         }

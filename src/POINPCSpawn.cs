@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class POINPCSpawn : MonoBehaviour {
 
-	public ENPCBehaviour Type = ENPCBehaviour.Idle; //NPC Behaviour
+	public ENPCBehaviour Type = ENPCBehaviour.Stationary; //NPC Behaviour
 	
 	/// <summary>
 	/// Numbers are grouped by tens: 0–1 classless, 1x traders, 2x merchant NPCs, 3x masters with a

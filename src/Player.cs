@@ -315,9 +315,9 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
         this.removeAllSkills(false);
         this.myCharacter.Values.loadSkillsIntoPlayer(this);
         if (this.OnGoldChanged != null)
-            this.OnGoldChanged(this, new GoldChangeEventArgs());
+            this.OnGoldChanged(this, new GoldChangeEventArgs(null));
         if (this.OnXPChanged != null)
-            this.OnXPChanged(this, new XPChangeEventArgs(0));
+            this.OnXPChanged(this, new XPChangeEventArgs(0, null));
         if (this.OnLevelChanged != null)
             this.OnLevelChanged(this, new LevelChangeEventArgs(0));
         if (this.OnActionBarChanged != null)

@@ -515,7 +515,7 @@ public class PlayerCommand : BaseChatCommand
             .setSlot(EEquipmentSlot.OffHand)
             .setPreferredClass(p.Skilltree)) as ItemEquipment);
 
-        if (rarity >= EItemRarity.Uncommon)
+        if (rarity >= EItemRarity.Junk)
         {
             setEquipment(p, EquipmentGenerator.create(new EquipmentGenerator.ItemTemplate()
                 .setLevel(p.Level)

@@ -14,7 +14,7 @@ public static class RarityHelper
 
         switch (rarity)
         {
-            case EItemRarity.Uncommon:  return new UnityEngine.Color(160f * scalar, 160f * scalar, 160f * scalar, alpha);
+            case EItemRarity.Junk:  return new UnityEngine.Color(160f * scalar, 160f * scalar, 160f * scalar, alpha);
             case EItemRarity.Common:    return new UnityEngine.Color(240f * scalar, 240f * scalar, 240f * scalar, alpha);
             case EItemRarity.Magic:     return new UnityEngine.Color( 34f * scalar, 125f * scalar, 237f * scalar, alpha);
             case EItemRarity.Rare:      return new UnityEngine.Color(255f * scalar, 255f * scalar,   0f * scalar, alpha);
@@ -37,7 +37,7 @@ public static class RarityHelper
     {
         switch (rarity)
         {
-            case EItemRarity.Uncommon:  return "#a0a0a0";
+            case EItemRarity.Junk:  return "#a0a0a0";
             case EItemRarity.Common:    return "#f0f0f0";
             case EItemRarity.Magic:     return "#227ded";
             case EItemRarity.Rare:      return "#ffff00";

@@ -92,7 +92,7 @@ public sealed class SGTimeManager : BaseManager<SGTimeManager>
 	/// Returns the slot index to use with setTimedCall and remTimedCall, or -1 when the target is
 	/// null, the call ran at once for a negative time, or all 256 slots are in use.
 	/// </summary>
-	public int addTimedCall(System.Action target, float time, bool unaffected)
+	public int addTimedCall(System.Action target, float time, bool unaffected = false)
 	{
 		if (target == null)
 			return -1;

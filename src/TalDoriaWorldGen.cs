@@ -641,7 +641,7 @@ public static class TalDoriaWorldGen
 
         // The distance is compared squared, against the unload distance from the quality settings.
         int dist = Index2D.DistanceSqr(biomeCoord, playerCurrentBiome);
-        int biomeDistance = BaseManager<QualityManager>.Instance.getBiomeUnloadDistance(true);
+        float biomeDistance = BaseManager<QualityManager>.Instance.getBiomeUnloadDistance(true);
         if (dist <= biomeDistance)
         {
           currentBiomeNeeded = true; break;

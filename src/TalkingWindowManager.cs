@@ -34,7 +34,7 @@ public class TalkingWindowManager : BaseWindowManager<TalkingWindowManager, Talk
         /// A single text line with no answers. Answers and icons are null, so Serialize writes
         /// hasAnswers as false.
         /// </summary>
-        public TalkingConfig(string windowName, string text, Vector3 position, Action<Player, int> callback) : this(windowName, new string[] { text }, null, null, position, callback) { }
+        public TalkingConfig(string windowName, string text, Vector3 position, Action<Player, int> callback = null) : this(windowName, new string[] { text }, null, null, position, callback) { }
 
         public TalkingConfig(string windowName, string text, string[] answers, ushort[] icons, Vector3 position, Action<Player, int> callback) : this(windowName, new string[] { text }, answers, icons, position, callback) { }
 

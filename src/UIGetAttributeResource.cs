@@ -8,11 +8,11 @@ public class UIGetAttributeResource : UIGetAttribute {
     public override void OnInit() {
 
         if (myPlayer.PlayerClass == EPlayerClass.Knight) {
-            Stat = IsRegeneration ? EStatType.AdrenalineRegeneration : EStatType.MaximumAdrenaline;
+            Stat = IsRegeneration ? EStatType.AdrenalineReg : EStatType.Adrenaline;
         } else if (myPlayer.PlayerClass == EPlayerClass.Archer) {
-            Stat = IsRegeneration ? EStatType.FocusRegeneration : EStatType.MaximumFocus;
+            Stat = IsRegeneration ? EStatType.FocusReg : EStatType.Focus;
         } else if (myPlayer.PlayerClass == EPlayerClass.Mage) {
-            Stat = IsRegeneration ? EStatType.ManaRegeneration : EStatType.MaximumMana;
+            Stat = IsRegeneration ? EStatType.ManaReg : EStatType.Mana;
         }
 
         base.OnInit();

@@ -156,7 +156,7 @@ public class UISlotInventory : UISlotBase
             } else
             {
 				// The range is 1 to the stack size, with the full stack preselected.
-				WindowNumberRequest.Instance.OpenWindow(OnNumberChoosen, destroyOver, 1, itemamount, itemamount);
+				WindowNumberRequest.Instance.OpenWindow(OnNumberChoosen, destroyOver, 1, itemamount, itemamount, 0);
             }
         }
 	}

@@ -20,7 +20,7 @@ public class UITooltipCreaterConsumable : UITooltipCreaterBase
 
         Color mycolor = new Color(0.665f, 0.665f, 0.665f, 1f);
 
-		AddTitle(item.getName(), RarityHelper.getColorFromRarity(item.Rarity));
+		AddTitle(item.getName(), RarityHelper.getColorFromRarity(item.Rarity, 1.00f));
 
         List<string> skilllines = item.Skill.getTooltipLines();
 

@@ -13,7 +13,7 @@ public class UITooltipCreaterItem : UITooltipCreaterBase
 
         AddTitle(citem.Item.getName(), titleColor);
         // The "Material" label is shown for every rarity except Common.
-        AddTwoColumns("<color=" + RarityHelper.getHexFromRarity(citem.Item.Rarity) + ">" + UIManager.GetLngInterface(citem.Item.Rarity.ToString()) + "</color>", citem.Item.Rarity != ERarity.Common ? "<color=#868380FF>" + UIManager.GetLngInterface("Material") + "</color>" : string.Empty);
+        AddTwoColumns("<color=" + RarityHelper.getHexFromRarity(citem.Item.Rarity) + ">" + UIManager.GetLngInterface(citem.Item.Rarity.ToString()) + "</color>", citem.Item.Rarity != EItemRarity.Common ? "<color=#868380FF>" + UIManager.GetLngInterface("Material") + "</color>" : string.Empty);
 
         AddLine("<color=#C6C3C0FF>" + UIManager.GetLngInterface("Amount") + ":</color> " + citem.Count, Color.white);
 

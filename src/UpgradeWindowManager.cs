@@ -262,9 +262,9 @@ public class UpgradeWindowManager : BaseWindowManager<UpgradeWindowManager, Upgr
                 ItemBase leather = ItemDatabase.Instance.CreateItem(getTailorLeatherType(targetid));
                 ItemBase thread = ItemDatabase.Instance.CreateItem(getTailorThreadType(targetid));
                 return new CountedItem[3]{
-                    new CountedItem(fabric, (int)getTailorFabricAmount(targetid)),
-                    new CountedItem(leather, (int)getTailorLeatherAmount(targetid)),
-                    new CountedItem(thread, (int)getTailorThreadAmount(targetid))
+                    new CountedItem(fabric, (ushort)getTailorFabricAmount(targetid)),
+                    new CountedItem(leather, (ushort)getTailorLeatherAmount(targetid)),
+                    new CountedItem(thread, (ushort)getTailorThreadAmount(targetid))
                 };
             case WindowUpgrade.UpgradeType.TravelingMerchant:
                 NPCTravelingMerchantType tm = (config.NPCType as NPCTravelingMerchantType);
@@ -273,8 +273,8 @@ public class UpgradeWindowManager : BaseWindowManager<UpgradeWindowManager, Upgr
                 ItemBase wood = ItemDatabase.Instance.CreateItem(getTravelingMerchantWoodType(level));
                 ItemBase metal = ItemDatabase.Instance.CreateItem(getTravelingMerchantOreType(level));
                 return new CountedItem[2]{
-                    new CountedItem(wood, (int)getTravelingMerchantWoodAmount(level)),
-                    new CountedItem(metal, (int)getTravelingMerchantOreAmount(level))
+                    new CountedItem(wood, (ushort)getTravelingMerchantWoodAmount(level)),
+                    new CountedItem(metal, (ushort)getTravelingMerchantOreAmount(level))
                 };
         }
         return new CountedItem[0];

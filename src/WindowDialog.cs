@@ -106,7 +106,7 @@ public class WindowDialog : MonoBehaviour
 			button, string.Empty, false);
 	}
 
-    public void OpenErrorWindow(string text, Action<object> result, object data)
+    public void OpenErrorWindow(string text, Action<object> result, object data = null)
     {
         SetCallback(result, data);
         OpenWindow(
@@ -115,7 +115,7 @@ public class WindowDialog : MonoBehaviour
             UIManager.GetLngInterface("OK"), string.Empty, false);
     }
 
-    public void OpenMessageWindow(string header, string text, Action<object> result, object data)
+    public void OpenMessageWindow(string header, string text, Action<object> result, object data = null)
     {
         SetCallback(result, data);
         OpenWindow(

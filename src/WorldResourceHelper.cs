@@ -12,7 +12,7 @@ public static class WorldResourceHelper
     public static PrefabId getBoltPrefabFor(EWorldResourceType type)
     {
         // Only the shroom range uses the regrowing prefab.
-        if (type > EWorldResourceType.OnyxBush && type <= EWorldResourceType.EmeraldShroom)
+        if (type > EWorldResourceType.MangoTree && type <= EWorldResourceType.CactusFruitBush)
         {
             return BoltPrefabs.WorldRegrowResource;
         }
@@ -22,21 +22,21 @@ public static class WorldResourceHelper
 
     public static byte getMaxHitsFor(EWorldResourceType type)
     {
-        if (type <= EWorldResourceType.EmeraldRootPlant)
+        if (type <= EWorldResourceType.OnyxVein)
         {
             // Random.Range with ints excludes the max, so this gives 3 or 4. Veins add 1 for 4-5,
             // trees stay at 3-4, and roots get 1-2, clamped up to 2.
             int ret = UnityEngine.Random.Range(3, 4 + 1);
 
-            if (type > EWorldResourceType.Empty && type <= EWorldResourceType.TekkaVein)
+            if (type > EWorldResourceType._None && type <= EWorldResourceType.ObsidianVein)
             {
                 ret += 1;
             }
-            else if (type > EWorldResourceType.TekkaVein && type <= EWorldResourceType.TowerFigTree)
+            else if (type > EWorldResourceType.ObsidianVein && type <= EWorldResourceType.Wood5Tree)
             {
                 ret += 0;
             }
-            else if (type > EWorldResourceType.TowerFigTree && type <= EWorldResourceType.EmeraldRootPlant)
+            else if (type > EWorldResourceType.Wood5Tree && type <= EWorldResourceType.OnyxVein)
             {
                 ret -= 2;
             }
@@ -45,7 +45,7 @@ public static class WorldResourceHelper
 
             return (byte)ret;
         }
-        else if (type > EWorldResourceType.OnyxBush && type <= EWorldResourceType.EmeraldShroom)
+        else if (type > EWorldResourceType.MangoTree && type <= EWorldResourceType.CactusFruitBush)
         {
             if (type == EWorldResourceType.CherryTree)
             {
@@ -54,7 +54,7 @@ public static class WorldResourceHelper
 
             return (byte)UnityEngine.Random.Range(2, 3 + 1);
         }
-        else if (type > EWorldResourceType.EmeraldShroom && type < EWorldResourceType.EliteGatheringResource)
+        else if (type > EWorldResourceType.CactusFruitBush && type < EWorldResourceType.MushroomShroom)
         {
             if (type == EWorldResourceType.StrawberryPlant)
             {
@@ -158,17 +158,17 @@ public static class WorldResourceHelper
         string name = type.ToString();
 
         // Vein
-        if (type > EWorldResourceType.Empty && type <= EWorldResourceType.TekkaVein)
+        if (type > EWorldResourceType._None && type <= EWorldResourceType.ObsidianVein)
         {
             ret.addDropGroup(new DGChancedDropGroup(getOreVeinDrop(name.Replace("Vein", "Ore"), isRich)));
         }
         // Tree
-        else if (type > EWorldResourceType.TekkaVein && type <= EWorldResourceType.TowerFigTree)
+        else if (type > EWorldResourceType.ObsidianVein && type <= EWorldResourceType.Wood5Tree)
         {
             ret.addDropGroup(new DGChancedDropGroup(getItemDrop(name.Replace("Tree", "Log"), isRich)));
         }
         // Root
-        else if (type > EWorldResourceType.TowerFigTree && type <= EWorldResourceType.EmeraldRootPlant)
+        else if (type > EWorldResourceType.Wood5Tree && type <= EWorldResourceType.OnyxVein)
         {
             // Roots draw one weighted item at 1000:100:10:1, so tier 3 has about 0.09% odds.
             ret.addDropGroup(new DGWeightedDropGroup(
@@ -178,22 +178,22 @@ public static class WorldResourceHelper
                 new DGItemDrop(name.Replace("Vein", "3"), 1f)));
         }
         // Bush
-        else if (type > EWorldResourceType.EmeraldRootPlant && type <= EWorldResourceType.OnyxBush)
+        else if (type > EWorldResourceType.OnyxVein && type <= EWorldResourceType.MangoTree)
         {
             ret.addDropGroup(new DGChancedDropGroup(getItemDrop(name.Replace("Tree", string.Empty), false)));
         }
         // Shroom
-        else if (type > EWorldResourceType.OnyxBush && type <= EWorldResourceType.EmeraldShroom)
+        else if (type > EWorldResourceType.MangoTree && type <= EWorldResourceType.CactusFruitBush)
         {
             ret.addDropGroup(new DGChancedDropGroup(getItemDrop(name.Replace("Bush", string.Empty), false)));
         }
         // Plant
-        else if (type > EWorldResourceType.EmeraldShroom && type <= EWorldResourceType.FlaxSeedPlant)
+        else if (type > EWorldResourceType.CactusFruitBush && type <= EWorldResourceType.OnyxRootPlant)
         {
             ret.addDropGroup(new DGChancedDropGroup(getItemDrop(name.Replace("Plant", string.Empty), false)));
         }
         // Mushroom
-        else if (type > EWorldResourceType.FlaxSeedPlant && type <= EWorldResourceType.FireMushroom)
+        else if (type > EWorldResourceType.OnyxRootPlant && type <= EWorldResourceType.GlowlingShroom)
         {
             ret.addDropGroup(new DGChancedDropGroup(getItemDrop(name.Replace("Shroom", string.Empty), false)));
         }
@@ -240,16 +240,16 @@ public static class WorldResourceHelper
 
     public static EMinimapIcon getMinimapIcon(EWorldResourceType type, bool isRich)
     {
-        if (type > EWorldResourceType.Empty && type <= EWorldResourceType.TekkaVein
-            || type > EWorldResourceType.TowerFigTree && type <= EWorldResourceType.EmeraldRootPlant)
+        if (type > EWorldResourceType._None && type <= EWorldResourceType.ObsidianVein
+            || type > EWorldResourceType.Wood5Tree && type <= EWorldResourceType.OnyxVein)
         {
             return EMinimapIcon.OreVein;
         }
-        else if (type > EWorldResourceType.TekkaVein && type <= EWorldResourceType.TowerFigTree)
+        else if (type > EWorldResourceType.ObsidianVein && type <= EWorldResourceType.Wood5Tree)
         {
             return EMinimapIcon.Tree;
         }
-        else if (type > EWorldResourceType.EmeraldRootPlant && type <= EWorldResourceType.FireMushroom)
+        else if (type > EWorldResourceType.OnyxVein && type <= EWorldResourceType.GlowlingShroom)
         {
             return EMinimapIcon.Plant;
         }

@@ -1,0 +1,106 @@
+// The engine player: the first scene, the scene tables and the typed input device.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Player
+    {
+        /// <summary>Builds the first scene: the object with ManagerUpdater and StartupScript.</summary>
+        public static GameObject Boot()
+        {
+            SceneManager.SceneBuilder = Scenes.Build;
+            SceneManager.LoadScene("Startup");
+            GameObject startup = new GameObject("Startup");
+            startup.SetActive(false);
+            startup.AddComponent<ManagerUpdater>();
+            StartupScript script = startup.AddComponent<StartupScript>();
+            script.GoToScene = "MainMenu";
+            script.UseSteamLib = true;
+            startup.SetActive(true);
+            return startup;
+        }
+
+        public static void RunFrames(int count)
+        {
+            for (int i = 0; i < count && !PlayerLoopRunner.QuitRequested; i++) Frame();
+        }
+
+        public static void Shutdown()
+        {
+            Application.Quit();
+        }
+
+        /// <summary>Carries out one typed line; returns the number of frames to wait after it.</summary>
+        public static int Execute(string line)
+        {
+            string[] parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return 0;
+            string arg = parts.Length > 1 ? parts[1] : "";
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "wait": return int.TryParse(arg, out int n) ? n : 1;
+                case "click": Click(arg); return 1;
+                case "type":
+                    string[] field = arg.Split(' ', 2);
+                    Type(field[0], field.Length > 1 ? field[1] : ""); return 1;
+                case "key":
+                case "hold":
+                    string[] hold = arg.Split(' ');
+                    int frames = hold.Length > 1 ? int.Parse(hold[1]) : 1;
+                    Input.SetKey(Key(hold[0]), true);
+                    held.Add((Key(hold[0]), frames));
+                    return frames;
+                case "quit": Application.Quit(); return 0;
+                default: Debug.LogWarning("Unknown input: " + line); return 0;
+            }
+        }
+
+        static readonly List<(KeyCode key, int frames)> held = new List<(KeyCode, int)>();
+
+        /// <summary>One frame of the device: keys held long enough are let go, then the frame runs.</summary>
+        public static void Frame()
+        {
+            PlayerLoopRunner.RunFrame();
+            for (int i = held.Count - 1; i >= 0; i--)
+            {
+                var (key, frames) = held[i];
+                held[i] = (key, frames - 1);
+                if (frames > 1) continue;
+                Input.SetKey(key, false);
+                held.RemoveAt(i);
+            }
+        }
+
+        static KeyCode Key(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+
+        public static GameObject FindActive(string name) =>
+            UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+                .FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+
+        public static void Click(string name)
+        {
+            GameObject target = FindActive(name);
+            if (target == null) { Debug.LogWarning("No button named " + name); return; }
+            Button button = target.GetComponent<Button>();
+            if (button != null) { button.onClick.Invoke(); return; }
+            Toggle toggle = target.GetComponent<Toggle>();
+            if (toggle != null) toggle.isOn = !toggle.isOn;
+        }
+
+        public static void Type(string name, string text)
+        {
+            GameObject target = FindActive(name);
+            if (target == null) { Debug.LogWarning("No field named " + name); return; }
+            TMPro.TMP_InputField tmp = target.GetComponent<TMPro.TMP_InputField>();
+            if (tmp == null) { Debug.LogWarning("No input field on " + name); return; }
+            tmp.text = "";
+            tmp.TypeText(text);
+            tmp.Submit();
+        }
+    }
+}

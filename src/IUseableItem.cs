@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks items that are used from the backpack (consumables, money).
+/// </summary>
+public interface IUseableItem
+{
+}

@@ -1,0 +1,28 @@
+// Stand-in for the DuloGames UI kit asset (UIWindow; global namespace, as the game's files use it without importing UnityEngine.UI): a window that keeps its shown/hidden state; no fading.
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class UIWindow : UIBehaviour
+{
+    public enum VisualState { Shown, Hidden }
+
+    public UIWindowID ID = UIWindowID.None;
+    // Raised on each change of state (window, new state, instant); the scene wires handlers such as IngameMenuScreen.CharacterWindow.
+    public event Action<UIWindow, VisualState, bool> onTransitionComplete;
+
+    VisualState m_CurrentVisualState = VisualState.Hidden;
+
+    public bool IsOpen { get { return m_CurrentVisualState == VisualState.Shown; } }
+
+    public void Show() { SetState(VisualState.Shown); }
+    public void Hide() { SetState(VisualState.Hidden); }
+
+    void SetState(VisualState state)
+    {
+        if (m_CurrentVisualState == state) return;
+        m_CurrentVisualState = state;
+        if (onTransitionComplete != null) onTransitionComplete(this, state, true);
+    }
+}
