@@ -14,6 +14,7 @@ namespace Host
         public static GameObject Boot()
         {
             SceneManager.SceneBuilder = Scenes.Build;
+            Prefabs.Install();
             SceneManager.LoadScene("Startup");
             GameObject startup = new GameObject("Startup");
             startup.SetActive(false);
