@@ -56,6 +56,7 @@ namespace Host
                     Input.SetKey(Key(hold[0]), true);
                     held.Add((Key(hold[0]), frames));
                     return frames;
+                case "scene": TestScenes.Open(arg); return 1;
                 case "quit": Application.Quit(); return 0;
                 default: Debug.LogWarning("Unknown input: " + line); return 0;
             }

@@ -14,6 +14,7 @@ public class DebugTest_MPDungeon : MonoBehaviour
         // Fixed seed 1106 makes the generated dungeon repeatable between runs.
         DungeonGeneratorBase dungeon = biome.generateDungeon(CUtils.getSystemRandom(1106), "406");
 
+        dungeon.DoGeneration();
         MemoryStream stream = new MemoryStream();
         dungeon.SerializeMP(stream);
 

@@ -152,7 +152,7 @@ public abstract class DungeonGeneratorDataBase : ISerializable
 
       // Same seed inputs as in prepareDungeon, so a loaded dungeon regenerates from the same seed
       // values as when it was first prepared.
-      MyRandom = CUtils.getSystemRandom(TalDoriaWorldGen.WorldSeed, new int[] { (int)MyBiome.BiomeType, MyBiome.BiomeCoord.X, MyBiome.BiomeCoord.Y, DungeonID.GetHashCode() });
+      MyRandom = CUtils.getSystemRandom(TalDoriaWorldGen.WorldSeed, new int[] { (int)MyBiome.BiomeType, MyBiome.BiomeCoord.X, MyBiome.BiomeCoord.Y, BitConverter.ToInt32(CUtils.CreateMD5(DungeonID), 0) });
   
     }
     else
@@ -185,7 +185,7 @@ public abstract class DungeonGeneratorDataBase : ISerializable
     DungeonID = dungeonId;
     HeightID = heightID;
 
-    MyRandom = CUtils.getSystemRandom(TalDoriaWorldGen.WorldSeed, new int[] { (int)MyBiome.BiomeType, MyBiome.BiomeCoord.X, MyBiome.BiomeCoord.Y, DungeonID.GetHashCode() });
+    MyRandom = CUtils.getSystemRandom(TalDoriaWorldGen.WorldSeed, new int[] { (int)MyBiome.BiomeType, MyBiome.BiomeCoord.X, MyBiome.BiomeCoord.Y, BitConverter.ToInt32(CUtils.CreateMD5(DungeonID), 0) });
     mySize = new Index2D(0, 0);
 
     List<string> entranceList = new List<string>();

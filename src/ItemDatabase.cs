@@ -61,7 +61,7 @@ public class ItemDatabase : BaseManager<ItemDatabase>
             {
                 string[] stages = (string[])ResourceStages[r, 1];
                 for (int s = 0; s < stages.Length; s++)
-                    add(ResourceStages[r, 0] + "" + n + stages[s], EKind.Material, (uint)(4 * (n + 1) * (s + 1)), 50, EItemRarity.Common);
+                    add(ResourceStages[r, 0] + "" + n + stages[s], EKind.Material, (uint)(5 * (n + 1) * (s + 1)), 50, EItemRarity.Common);
             }
         }
         foreach (string o in new[] { "Coal", "Vulcanite", "Obsidian" })

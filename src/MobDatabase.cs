@@ -44,7 +44,7 @@ public class MobDatabase : BaseManager<MobDatabase>
             Match m = MobPattern.Match(id);
             string family = m.Groups[1].Value, stage = m.Groups[2].Value;
             bool gnome = family == "TreasureGnome", slime = family.StartsWith("Slime");
-            // Slimes and gnomes fight without a weapon ("SlimeMA1" is a slime, not an archer).
+            // "SlimeMA1" is a slime, not an archer.
             string fighter = slime || gnome ? string.Empty : m.Groups[3].Value;
             DBMob mob = new DBMob(id, slime ? "Slime" : family, gnome ? "TreasureGnome" : slime ? "Slime" : fighter == "K" ? "Default" : "DefaultRange", BoltPrefabs.Mob);
             float f = stage == "Weak" ? 0.6f : stage == "Vet" ? 1.5f : 1f;
@@ -58,15 +58,16 @@ public class MobDatabase : BaseManager<MobDatabase>
                 mob.MoneyFactorModifier = 5f;
                 mob.MoneyChanceModifier = 1f;
             }
-            if (fighter != string.Empty)
+            ItemEquipmentContainer eq = new ItemEquipmentContainer();
+            if (fighter != string.Empty || slime)
             {
-                EWeaponType type = fighter == "K" ? EWeaponType.Sword : fighter == "A" ? EWeaponType.Bow : EWeaponType.Scepter;
-                ItemEquipmentContainer eq = new ItemEquipmentContainer();
+                // Slimes hit through their brain's AEDD event, which deals the damage of a melee weapon.
+                EWeaponType type = fighter == "A" ? EWeaponType.Bow : fighter == "M" ? EWeaponType.Scepter : EWeaponType.Sword;
                 eq.addEquipment(new ItemWeapon(EquipmentDataHelper.getWeaponName(type, EItemRarity.Common)[0], 0, 0, 1, 0, EItemRarity.Common, type,
                     type == EWeaponType.Scepter ? EDamageType.Magical : EDamageType.Physical, type == EWeaponType.Bow ? null : "Hit/Weapon/Generic",
                     (ItemWeapon.EItemAttackStat)(type - EWeaponType.Sword), 1f));
-                mob.SetEquipment(eq);
             }
+            mob.SetEquipment(eq);
             ItemDropContainer drops = new ItemDropContainer();
             drops.addDropGroup(new DGChancedDropGroup(new DGEquipmentDrop(stage == "Vet" || gnome ? 0.5f : 0.05f)));
             mob.SetDropContainer(drops);
@@ -77,6 +78,7 @@ public class MobDatabase : BaseManager<MobDatabase>
             DBMob npc = new DBMob(t, t, "DefaultNPC", BoltPrefabs.NPC);
             npc.AggroChance = 0f;
             npc.ChangeSizeByStage = false;
+            npc.SetEquipment(new ItemEquipmentContainer());
             m_mobs.Add(t, npc);
         }
     }

@@ -50,10 +50,11 @@ public class RecipeDatabase : BaseManager<RecipeDatabase>
                     new BaseRecipe.NameAndNumber(res + n + "Refined", 1)).setDifficulty(1.5f + 0.2f * n).addIngredient(new BaseRecipe.NameAndNumber(res + n + stages[1], 3)));
             }
         }
-        food(ItemDatabase.Foods[0], ECraftingTable.Oven, 1, "Potato", 2, "PacketOfSalt", 1);
-        food(ItemDatabase.Foods[1], ECraftingTable.Fireplace, 10, "Fish", 1, "PacketOfPepper", 1);
-        food(ItemDatabase.Foods[2], ECraftingTable.None, 5, "Apple", 2, "Orange", 2);
-        food(ItemDatabase.Foods[3], ECraftingTable.Fireplace, 15, "Carrot", 2, "JugOfWater", 1);
+        // the categories the crafting window's food list shows
+        food(ItemDatabase.Foods[0], ECraftingTable.Oven, ECraftingCategory.GrilledFood, 1, "Potato", 2, "PacketOfSalt", 1);
+        food(ItemDatabase.Foods[1], ECraftingTable.Fireplace, ECraftingCategory.GrilledFood, 10, "Fish", 1, "PacketOfPepper", 1);
+        food(ItemDatabase.Foods[2], ECraftingTable.None, ECraftingCategory.SaladFood, 5, "Apple", 2, "Orange", 2);
+        food(ItemDatabase.Foods[3], ECraftingTable.Fireplace, ECraftingCategory.PanFood, 15, "Carrot", 2, "JugOfWater", 1);
         for (int n = 0; n <= 5; n++)
         {
             ushort level = (ushort)(n == 0 ? 1 : 10 * n);
@@ -81,9 +82,9 @@ public class RecipeDatabase : BaseManager<RecipeDatabase>
         m_recipes[r.ID] = r;
     }
 
-    void food(string id, ECraftingTable table, ushort level, string a, ushort na, string b, ushort nb)
+    void food(string id, ECraftingTable table, ECraftingCategory category, ushort level, string a, ushort na, string b, ushort nb)
     {
-        add(new BaseRecipe(id, EProfession.Chef, table, ECraftingCategory.Cooking, level, true, new BaseRecipe.NameAndNumber(id, 1))
+        add(new BaseRecipe(id, EProfession.Chef, table, category, level, true, new BaseRecipe.NameAndNumber(id, 1))
             .addIngredient(new BaseRecipe.NameAndNumber(a, na)).addIngredient(new BaseRecipe.NameAndNumber(b, nb)));
     }
 

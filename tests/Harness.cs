@@ -25,6 +25,24 @@ namespace Tests
             return startup;
         }
 
+        /// <summary>Boots, stores a new character as the creation screen does, clicks Play and runs until the
+        /// loading is over: a hosted single-player game with its spawned, controlled local player.</summary>
+        public static global::Player HostGame(string name = "Hero", EPlayerClass cls = EPlayerClass.Knight)
+        {
+            Boot();
+            var character = new DBCharacter(new CharacterCustomizationToken(name, ESpeciesGender.Male, Color.white, Color.white,
+                Color.white, Color.white, 0, EPlayerSpecies.Human, cls, ESkilltree.Paladin), false);
+            CharacterDatabase.Instance.Add(character);
+            CharacterDatabase.Instance.Save();
+            PlayerPrefs.SetInt("CharacterListLastID", CharacterDatabase.Instance.CharacterCount - 1);
+            Host.Player.RunFrames(2);
+            Host.Player.Execute("click BtnPlay");
+            for (int i = 0; i < 2000 && (LoadingScreen.WaitForLoading || GameVars.Session.MyCharacter?.MyPlayer == null); i++)
+                Host.Player.Frame();
+            Host.Player.RunFrames(2);
+            return GameVars.Session.MyCharacter?.MyPlayer;
+        }
+
         /// <summary>A static field of the type or of the nearest base class that declares it.</summary>
         public static object StaticField(Type type, string name)
         {

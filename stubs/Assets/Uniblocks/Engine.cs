@@ -57,7 +57,7 @@ namespace Uniblocks
                 WorldSeed = CGlobals.VOXELENGINE_FORCED_SEED;
                 return;
             }
-            string file = Path.Combine(Application.persistentDataPath, WorldPath, "seed");
+            string file = Path.Combine(Application.persistentDataPath, WorldPath + "seed");
             if (File.Exists(file))
             {
                 WorldSeed = int.Parse(File.ReadAllText(file));

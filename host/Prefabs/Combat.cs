@@ -1,0 +1,78 @@
+// Combat prefabs: mobs and NPCs, world objects (chests, breakables, resources) and drops, as the game's prefabs hold them.
+using System;
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Prefabs
+    {
+        static partial void Combat()
+        {
+            GameObject holder = new GameObject("CombatPrefabs");
+            holder.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(holder);
+            BoltNetwork.RegisterPrefab(BoltPrefabs.Mob, Creature<Mob>("Mob", holder.transform));
+            BoltNetwork.RegisterPrefab(BoltPrefabs.NPC, Creature<NPC>("NPC", holder.transform));
+            BoltNetwork.RegisterPrefab(BoltPrefabs.WorldResource, WorldThing<WorldResource, BoxCollider>("WorldResource", holder.transform, (o, p) => o.ResourceParent = p));
+            BoltNetwork.RegisterPrefab(BoltPrefabs.WorldRegrowResource, WorldThing<WorldRegrowResource, BoxCollider>("WorldRegrowResource", holder.transform, (o, p) => o.ResourceParent = p));
+            BoltNetwork.RegisterPrefab(BoltPrefabs.WorldBreakable, WorldThing<WorldBreakable, SphereCollider>("WorldBreakable", holder.transform, (o, p) => o.ObjectParent = p));
+            BoltNetwork.RegisterPrefab(BoltPrefabs.TreasureChest, WorldThing<WorldChest, BoxCollider>("TreasureChest", holder.transform, (o, p) => o.ChestParent = p));
+            BoltNetwork.RegisterPrefab(BoltPrefabs.SharedWorldDrop, Drop(new GameObject("SharedWorldDrop"), holder.transform, true));
+            Add("Prefab/Objects/ItemDrop", prefab => Drop(prefab, null, false));
+            Add("Prefab/Objects/MoneyDrop", prefab => Drop(prefab, null, false));
+            // A regrowing plant's model shows its fruits on a child named Fruits.
+            foreach (EWorldResourceType type in Enum.GetValues(typeof(EWorldResourceType)))
+                if (WorldResourceHelper.getBoltPrefabFor(type).Value == BoltPrefabs.WorldRegrowResource.Value)
+                    Add("Prefab/Items/Generic/Resources/" + type, prefab => new GameObject("Fruits").transform.SetParent(prefab.transform, false));
+        }
+
+        // A creature: its collider on the Entities layer, its entity, AI adapter and a render child with the animator.
+        static GameObject Creature<T>(string name, Transform holder) where T : Mob
+        {
+            GameObject go = Entity(name, holder);
+            go.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+            GameObject label = new GameObject("Name");
+            label.transform.SetParent(go.transform, false);
+            go.AddComponent<LivingCustomization>().TextName = label.AddComponent<TMPro.TextMeshPro>();
+            go.AddComponent<AIAdapter>();
+            go.AddComponent<MultiplayerMobEntity>();
+            go.AddComponent<T>();
+            return go;
+        }
+
+        // A world object hit by attacks: collider on the Entities layer, object entity, and the parent its model is put under.
+        static GameObject WorldThing<T, C>(string name, Transform holder, Action<T, Transform> parent) where T : WorldObject where C : Collider
+        {
+            GameObject go = Entity(name, holder);
+            go.AddComponent<C>();
+            go.AddComponent<MultiplayerObjectEntity>();
+            parent(go.AddComponent<T>(), go.transform.GetChild(0));
+            return go;
+        }
+
+        static GameObject Entity(string name, Transform holder)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(holder, false);
+            go.layer = LayerMask.NameToLayer("Entities");
+            GameObject render = new GameObject("Render");
+            render.transform.SetParent(go.transform, false);
+            render.AddComponent<Animator>();
+            return go;
+        }
+
+        // A drop: a trigger the player walks into, and the parent its item model turns under.
+        static GameObject Drop(GameObject go, Transform holder, bool shared)
+        {
+            if (holder != null) go.transform.SetParent(holder, false);
+            SphereCollider reach = go.AddComponent<SphereCollider>();
+            reach.isTrigger = true;
+            reach.radius = 2f;
+            GameObject model = new GameObject("Model");
+            model.transform.SetParent(go.transform, false);
+            if (shared) go.AddComponent<MultiplayerSharedDropEntity>();
+            go.AddComponent<WorldDrop>().ParentTransform = model.transform;
+            return go;
+        }
+    }
+}

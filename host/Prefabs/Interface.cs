@@ -1,0 +1,20 @@
+// Interface prefabs: the menus' player preview (and the UI prefabs the screens load).
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Prefabs
+    {
+        static partial void Interface()
+        {
+            // The player model the character creation shows (DBCharacter.SpawnPlayer offline).
+            Add("Prefab/Players/Human", prefab => {
+                new GameObject("Render").transform.SetParent(prefab.transform, false);
+                prefab.AddComponent<BoltEntity>();
+                prefab.AddComponent<global::Player>();
+                prefab.AddComponent<PlayerCustomization>();
+                prefab.AddComponent<MultiplayerPlayerEntity>();
+            });
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Test scenes: "Name [Other ...]" is a scene holding one object named Name with the game's component Name (and the others it needs), as Unity opens a test scene.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class TestScenes
+    {
+        static string[] s_components;
+
+        /// <summary>Loads the scene alone; returns its object (Awake has run, Start comes with the next frame).</summary>
+        public static GameObject Open(string line)
+        {
+            s_components = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            Scenes.TestScene = Build;
+            SceneManager.LoadScene(s_components[0]);
+            return GameObject.Find(s_components[0]);
+        }
+
+        static void Build(string name)
+        {
+            if (s_components == null || s_components[0] != name) return;
+            GameObject obj = new GameObject(name);
+            foreach (string component in s_components)
+            {
+                Type type = typeof(StartupScript).Assembly.GetTypes().FirstOrDefault(t => t.Name == component && typeof(Component).IsAssignableFrom(t));
+                if (type == null) Debug.LogWarning("No component named " + component);
+                else if (obj.GetComponent(type) == null) obj.AddComponent(type);
+            }
+        }
+    }
+}

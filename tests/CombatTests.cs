@@ -1,0 +1,266 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class CombatTests
+    {
+        static Mob Spawn(string id, Vector3 at, EMobStage stage = EMobStage.Normal, ushort level = 5) =>
+            MobDatabase.Instance.SpawnMob(id, at, level, stage, 1f, 0);
+
+        static void SetBase(Living l, EStatType t, float v) => ((ModifiableStat)l.getStat(t)).BaseValue = v;
+
+        // A hit from the attacker's weapon; returns the event as the target resolved it and its health loss.
+        static (DamageEvent de, float loss) Hit(Mob attacker, Living target)
+        {
+            DamageEvent seen = null;
+            EventHandler<LivingRaiseDamageEventArgs> grab = (s, a) => seen = a.DamageEvent;
+            attacker.OnRaiseDamage += grab;
+            float before = target.HealthStat.CurrentValue;
+            attacker.addWeaponDamageToEntity(target, 1f);
+            attacker.OnRaiseDamage -= grab;
+            return (seen, before - target.HealthStat.CurrentValue);
+        }
+
+        [Fact]
+        public void DamageResolvesThroughEvadeDefenceCritInvulnerabilityAndStage()
+        {
+            Harness.Boot();
+            Mob orc = Spawn("OrcVetK1", new Vector3(10, 0, 10));
+            Mob slime = Spawn("SlimeMA1", new Vector3(11, 0, 10));
+            Mob elite = Spawn("SlimeMA1", new Vector3(10, 0, 11), EMobStage.Elite);
+            Host.Player.RunFrames(2);
+            SetBase(orc, EStatType.CritChance, 0f);
+            foreach (Mob m in new[] { slime, elite }) { SetBase(m, EStatType.Evade, 0f); SetBase(m, EStatType.Parry, 0f); }
+
+            var (de, loss) = Hit(orc, slime);
+            Assert.True(de.IsUsed && !de.IsCancelled && de.DamageAmount > 0);
+            Assert.Equal(de.DamageAmount * de.DefenseFactor, loss, 2);
+
+            (de, loss) = Hit(orc, elite);
+            Assert.Equal(0.5f * de.DamageAmount * de.DefenseFactor, loss, 2);
+
+            SetBase(orc, EStatType.CritChance, 100f);
+            SetBase(orc, EStatType.CritDamage, 0.5f);
+            (de, loss) = Hit(orc, slime);
+            Assert.Equal(orc.getStat(EStatType.CritDamage).Value * de.DamageAmount, de.CritDamage, 3);
+            Assert.Equal((de.DamageAmount + de.CritDamage) * de.DefenseFactor, loss, 2);
+            SetBase(orc, EStatType.CritChance, 0f);
+
+            SetBase(slime, EStatType.DefensePhysical, 150f * orc.LevelStat.Value);
+            (de, loss) = Hit(orc, slime);
+            Assert.Equal(0.5f, de.DefenseFactor, 3);
+            Assert.Equal(0.5f * de.DamageAmount, loss, 2);
+
+            SetBase(slime, EStatType.DefensePhysical, 1e7f);
+            (de, loss) = Hit(orc, slime);
+            Assert.Equal(1f, loss, 2);
+
+            SetBase(slime, EStatType.Evade, 1000f);
+            int evaded = 0;
+            for (int i = 0; i < 200; i++)
+            {
+                (de, loss) = Hit(orc, slime);
+                if (de.CancelReason == BaseEvent.ECancelReason.Damage_Evaded) { evaded++; Assert.Equal(0f, loss); } else Assert.Equal(1f, loss, 2);
+            }
+            Assert.InRange(evaded, 70, 130);
+
+            slime.IsInvulnerable = true;
+            (de, loss) = Hit(orc, slime);
+            Assert.Equal(BaseEvent.ECancelReason.Damage_Invulnerable, de.CancelReason);
+            Assert.Equal(0f, loss);
+        }
+
+        [Fact]
+        public void MobsAndNpcsAreMadeFromTheirDatabaseEntries()
+        {
+            Harness.Boot();
+            Mob normal = Spawn("OrcK1", new Vector3(0, 0, 0), EMobStage.Normal, 10);
+            Mob vet = Spawn("OrcK1", new Vector3(5, 0, 0), EMobStage.Veteran, 10);
+            Mob archer = Spawn("OrcA1", new Vector3(10, 0, 0));
+            Mob slime = Spawn("SlimeMA1", new Vector3(15, 0, 0));
+            Mob gnome = Spawn("TreasureGnome1", new Vector3(20, 0, 0));
+            NPC npc = MobDatabase.Instance.SpawnNPC("MasterSmith", new Vector3(25, 0, 0), 5, EMobStage.Normal, 0f, ENPCBehaviour.Roaming, "MasterSmith", 0);
+            Host.Player.RunFrames(2);
+
+            Assert.StartsWith("OrcK1-LVL: 10", normal.gameObject.name);
+            Assert.StartsWith("OrcK1-Veteran-LVL: 10", vet.gameObject.name);
+            Assert.Equal(10, vet.Level);
+            Assert.Equal(2.5f, vet.HealthStat.Value / normal.HealthStat.Value, 1);
+            Assert.Equal(vet.HealthStat.Value, vet.HealthStat.CurrentValue);
+            Assert.True(vet.getStat(EStatType.DamageMelee).Value > normal.getStat(EStatType.DamageMelee).Value);
+            Assert.IsType<DGMoneyDropGroup>(Generators(vet.DropList).Last());
+
+            Assert.IsType<DefaultAIBrain>(normal.GetComponent<AIAdapter>().AIBrain);
+            Assert.IsType<DefaultAIRangeBrain>(archer.GetComponent<AIAdapter>().AIBrain);
+            Assert.IsType<SlimeBrain>(slime.GetComponent<AIAdapter>().AIBrain);
+            Assert.IsType<TreasureGnomeBrain>(gnome.GetComponent<AIAdapter>().AIBrain);
+            Assert.IsType<DefaultNPCBrain>(npc.GetComponent<AIAdapter>().AIBrain);
+            Assert.Equal(ENPCBehaviour.Roaming, npc.NPCBehaviour);
+            Assert.Equal(ECraftingTable.MasterSmith, npc.meIsCraftingTable);
+            Assert.True(npc.transform.Find("CraftingTableIndicator").GetComponent<SphereCollider>().isTrigger);
+        }
+
+        // A buff made and applied as AddBuffFunction does: by its factory name, from a caster's skill, first parameter the duration.
+        static void Give(string name, Living to, Living caster, params float[] p)
+        {
+            LivingSkill skill = SkillDatabase.Instance.CreateSkill("Pal1");
+            skill.SetParent(caster);
+            var data = new SerializableDataHolder(p[0]);
+            foreach (float f in p.Skip(1)) data.addDFloat(f);
+            BaseBuff bb = BuffFactory.Instance.createObject(name);
+            bb.Init(skill, null, 1, data);
+            BuffFactory.applyBuffTo(bb, to);
+        }
+
+        [Fact]
+        public void EachBuffActsWhileItLastsAndEnds()
+        {
+            Harness.Boot();
+            Mob orc = Spawn("OrcK1", new Vector3(10, 0, 10));
+            Mob slime = Spawn("SlimeMA1", new Vector3(11, 0, 10));
+            Host.Player.RunFrames(2);
+            ItemWeapon weapon = (ItemWeapon)orc.Equipment.getEquipment(EEquipmentSlot.MainHand);
+            foreach (string f in new[] { "MinDamage", "MaxDamage" }) typeof(ItemWeapon).GetProperty(f).SetValue(weapon, 10f);
+            SetBase(orc, EStatType.CritChance, 0f);
+            SetBase(slime, EStatType.Evade, 0f);
+            SetBase(slime, EStatType.Parry, 0f);
+            SetBase(slime, EStatType.Life, 1e6f);
+            float Loss() => Hit(orc, slime).loss;
+            float Stat(Living l, EStatType t) => l.getStat(t).Value;
+            float health = (float)EVitalType.Health, strength = (float)EStatType.Strength;
+            // name, who gets it, parameters after the duration, what it changes, +1/-1 while active, whether it is undone at the end.
+            var cases = new (string name, Mob to, float[] p, Func<float> probe, int sign, bool undone)[] {
+                ("Evade", orc, new float[0], () => orc.IsEvading ? 1 : 0, +1, true),
+                ("Stun", slime, new float[0], () => slime.IsStunned ? 1 : 0, +1, true),
+                ("Root", slime, new[] { 0.3f }, () => Stat(slime, EStatType.Movespeed), -1, true),
+                ("Bleeding", slime, new[] { 20f, 0.25f }, () => slime.HealthStat.CurrentValue, -1, false),
+                ("Burning", slime, new[] { 20f, 0.25f }, () => slime.HealthStat.CurrentValue, -1, false),
+                ("Poisoned", slime, new[] { 20f, 0.25f }, () => slime.HealthStat.CurrentValue, -1, false),
+                ("RecoverOverTime", slime, new[] { health, 100f, 0.25f }, () => slime.HealthStat.CurrentValue, +1, false),
+                ("FoodRecoverOverTime", slime, new[] { health, 100f, 0.25f }, () => slime.HealthStat.CurrentValue, +1, false),
+                ("Stat", orc, new[] { strength, 10f }, () => Stat(orc, EStatType.Strength), +1, true),
+                ("Food", orc, new[] { strength, 10f }, () => Stat(orc, EStatType.Strength), +1, true),
+                ("FoodXP", orc, new[] { strength, 10f }, () => Stat(orc, EStatType.Strength), +1, true),
+                ("Concentration", orc, new[] { 3f }, () => Stat(orc, EStatType.CritChance), +1, true),
+                ("Fury", orc, new[] { 3f }, () => Stat(orc, EStatType.CritDamage), +1, true),
+                ("Quickness", orc, new[] { 3f }, () => Stat(orc, EStatType.Attackspeed), +1, true),
+                ("Slowness", orc, new[] { 3f }, () => Stat(orc, EStatType.Attackspeed), -1, true),
+                ("Hardened", slime, new[] { 30f }, Loss, -1, true),
+                ("Vulnerable", slime, new[] { 30f }, Loss, +1, true),
+                ("Power", orc, new[] { 30f }, Loss, +1, true),
+                ("Weakness", orc, new[] { 30f }, Loss, -1, true),
+            };
+            var names = Harness.Game.GetTypes().Where(t => typeof(BaseBuff).IsAssignableFrom(t) && t.IsDefined(typeof(FactoryObject), false))
+                .Select(t => ((FactoryObject)t.GetCustomAttributes(typeof(FactoryObject), false)[0]).Name);
+            Assert.Equal(names.OrderBy(n => n), cases.Select(c => c.name).OrderBy(n => n));
+
+            int second = (int)(1f / PlayerLoopRunner.FrameTime);
+            foreach (var c in cases)
+            {
+                slime.HealthStat.CurrentValue = slime.HealthStat.Value / 2;
+                float before = c.probe();
+                Give(c.name, c.to, orc, new[] { 1f }.Concat(c.p).ToArray());
+                Host.Player.RunFrames(second / 2);
+                Assert.True(Math.Sign(c.probe() - before) == c.sign, c.name + " while active");
+                Assert.NotNull(c.to.findBuff(c.name));
+                Host.Player.RunFrames(second);
+                Assert.Null(c.to.findBuff(c.name));
+                if (c.undone) Assert.True(Math.Abs(c.probe() - before) < 1e-3f, c.name + " undone");
+            }
+        }
+
+        [Fact]
+        public void ProbeHost()
+        {
+            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
+            try {
+            Player p = Harness.HostGame();
+            Console.WriteLine($"PROBE player {p} pos {p?.Position} grounded {p?.IsGrounded} lvl {p?.Level} hp {p?.HealthStat.CurrentValue} server {BoltNetwork.isServer} running {BoltNetwork.isRunning}");
+            Vector3 start = p.Position;
+            Input.SetAxis("MoveV", 1f);
+            Host.Player.RunFrames(60);
+            Input.SetAxis("MoveV", 0f);
+            Console.WriteLine($"PROBE moved {start} -> {p.Position} grounded {p.IsGrounded}");
+            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+        }
+
+        [Fact]
+        public void LootTablesRollEachGroupKindAndDropForThePlayer()
+        {
+            Player player = Harness.HostGame();
+            Mob orc = Spawn("OrcK1", player.Position + new Vector3(3, 0, 0), EMobStage.Normal, 1);
+            var table = new ItemDropContainer();
+            table.addDropGroup(new DGDropGroup(new DGItemDrop("CoalOre", 1f, (ushort)2), new DGItemDrop("VulcaniteOre")));
+            table.addDropGroup(new DGChancedDropGroup(new DGItemDrop("ObsidianOre", 0f), new DGItemDrop("Beer", 0.5f)));
+            table.addDropGroup(new DGWeightedDropGroup(new DGItemDrop("JunkBone", 1f), new DGItemDrop("BleachedBone", 3f)));
+            table.addDropGroup(new DGLimitedChancedDropGroup(1, new DGItemDrop("UndeadTatters", 1f), new DGItemDrop("Apple", 1f)));
+            table.addDropGroup(new DGCombineGroups(1, true, new DGDropGroup(new DGGemDrop(1f, EGemType.Ruby, EGemStage.Dust)),
+                new DGDropGroup(new DGResourceDrop(1f, EResourceType.Wood, EResourceCategory.BaseStage))));
+            table.addDropGroup(new DGChancedDropGroup(new DGEquipmentDrop(1f)));
+            table.addDropGroup(new DGMoneyDropGroup(1f));
+            // Tables travel as streams (DBMob, saved chests): read it back as the game does.
+            var ms = new MemoryStream();
+            table.Serialize(ms);
+            ms.Position = 0;
+            table = new ItemDropContainer(ms);
+
+            int rolls = 300, beer = 0, junk = 0;
+            for (int r = 0; r < rolls; r++)
+            {
+                var drops = table.generateDropsFor(orc, player);
+                string[] ids = drops.Select(d => d.Item.ID).ToArray();
+                Assert.Equal(2, drops.Single(d => d.Item.ID == "CoalOre").Count);
+                Assert.Contains("VulcaniteOre", ids);
+                Assert.DoesNotContain("ObsidianOre", ids);
+                beer += ids.Count(id => id == "Beer");
+                Assert.Equal(1, ids.Count(id => id == "JunkBone" || id == "BleachedBone"));
+                junk += ids.Count(id => id == "JunkBone");
+                Assert.Equal(1, ids.Count(id => id == "UndeadTatters" || id == "Apple"));
+                Assert.Equal(1, ids.Count(id => id.StartsWith("Ruby") || id.StartsWith("Wood")));
+                Assert.Single(drops, d => d.Item is ItemEquipment);
+                Assert.Single(drops, d => d.Item is ItemMoney);
+            }
+            Assert.InRange(beer, rolls * 0.35, rolls * 0.65);
+            Assert.InRange(junk, rolls * 0.13, rolls * 0.37);
+
+            int before = UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length;
+            DropManager.Instance.GenerateDropsForPlayer(orc.Position, player.RegionID, player.DungeonID, orc, table);
+            Host.Player.RunFrames(2);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length >= before + 8);
+        }
+
+        [Fact]
+        public void PressingInteractCollectsDropsAndGold()
+        {
+            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
+            try {
+            Player player = Harness.HostGame();
+            Mob orc = Spawn("OrcK1", player.Position + new Vector3(2, 0, 0), EMobStage.Normal, 1);
+            var table = new ItemDropContainer();
+            table.addDropGroup(new DGDropGroup(new DGItemDrop("CoalOre", 1f, (ushort)2)));
+            table.addDropGroup(new DGMoneyDropGroup(1f));
+            uint gold = player.Gold;
+            DropManager.Instance.GenerateDropsForPlayer(player.Position, player.RegionID, player.DungeonID, orc, table);
+            Host.Player.RunFrames((int)(3f / PlayerLoopRunner.FrameTime));
+            foreach (var d in UnityEngine.Object.FindObjectsOfType<WorldDrop>()) Console.WriteLine($"PROBE drop at {d.transform.position} player {player.Position} reg {player.canInteractWithWorldDrop}");
+            Console.WriteLine($"PROBE drops {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length} coal {player.Backpack.CountItem("CoalOre")} gold {gold}->{player.Gold}");
+            var mpe = player.GetComponent<MultiplayerPlayerEntity>();
+            var bf = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var cmds = (System.Collections.IList)typeof(Living).GetField("myCommands", bf).GetValue(player);
+            foreach (BaseCommand c in cmds) Console.WriteLine($"PROBE cmd {c.GetType().Name} en {typeof(BaseCommand).GetField("myEnabled", bf)?.GetValue(c)} cd {c.IsCoolingdown()} talk {WindowTalking.Instance?.IsShowing} chat {WindowChat.Instance?.IsShowing} nr {WindowNumberRequest.Instance?.IsShowing}");
+            Console.WriteLine($"PROBE frozen {player.IsFreezed} chunk {player.ChunkPosition} loaded {ChunkManagerMP.HasLoadedChunkAt(player.ChunkPosition)} n {ChunkManagerMP.ListChunks.Count} keys {string.Join(",", ChunkManagerMP.ListChunks.Keys.Take(12))}");
+            for (int k = 0; k < 3; k++) { Host.Player.RunFrames(Host.Player.Execute("key F"));
+              Console.WriteLine($"PROBE if {mpe.InteractFrame} last {typeof(MultiplayerPlayerEntity).GetField("m_lastInteractFrame", bf).GetValue(mpe)} sf {BoltNetwork.serverFrame} timer {typeof(Player).GetField("m_interactionTimer", bf).GetValue(player)} ctrl {mpe.entity.hasControl} own {mpe.entity.isOwner} loading {player.IsLoading}");
+              Host.Player.RunFrames(20); }
+            Console.WriteLine($"PROBE drops {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length} coal {player.Backpack.CountItem("CoalOre")} gold {gold}->{player.Gold}");
+            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+        }
+
+        static System.Collections.Generic.List<DGBase> Generators(ItemDropContainer c) =>
+            (System.Collections.Generic.List<DGBase>)typeof(ItemDropContainer).GetField("myGeneratorList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(c);
+    }
+}

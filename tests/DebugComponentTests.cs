@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // Jobs 108-119: the debug components, each the only object of a test scene opened through host/.
+    public class DebugComponentTests
+    {
+        // Boots, opens the test scene (typed as "scene Name"), lets the caller set the inspector fields, runs the frames; returns the log.
+        static string RunScene(string scene, int frames, Action<GameObject> setup = null)
+        {
+            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
+            try
+            {
+                Harness.Boot();
+                Host.Player.Execute("scene " + scene);
+                setup?.Invoke(GameObject.Find(scene.Split(' ')[0]));
+                Host.Player.RunFrames(frames);
+            }
+            finally { Console.SetOut(old); }
+            return log.ToString();
+        }
+
+        static string DataFile(string name) => Path.Combine(Application.persistentDataPath, name);
+
+        [Fact]
+        public void StatCollectionTestLogsLifeFollowingConstitutionThroughTheChestSwap()
+        {
+            string log = RunScene("DebugTest_StatCollection", 2);
+            string[] lines = log.Split('\n').Select(l => l.Trim()).ToArray();
+            string After(string step) => lines[Array.IndexOf(lines, "Warning: < " + step + " >") + 1];
+            Assert.Equal("Life: 10/10(10;0;10)", After("set to max"));
+            Assert.Equal("Life: 10/30(30;20;30)", After("added Equipment"));
+            Assert.Equal("Life: 30/40(40;30;40)", After("swapping finished"));
+            Assert.Contains("Constitution: 15(0;15)", log);
+        }
+
+        [Fact]
+        public void DataManagerTestSavesTheCharacterAndReadsItsNameBack()
+        {
+            string log = RunScene("DebugTest_DataManager", 2);
+            Assert.True(File.Exists(DataFile("test.dat")));
+            Assert.Contains("\nabca", log);
+        }
+
+        [Fact]
+        public void BiomeTestWritesTheSerializedRegion()
+        {
+            string log = RunScene("DebugTest_Biome", 5);
+            long before = long.Parse(log.Split('\n').First(l => l.StartsWith("BEFORE: ")).Substring(8));
+            // The save goes through the data manager's IO thread.
+            for (int i = 0; i < 100 && !File.Exists(DataFile("test.biome")); i++) System.Threading.Thread.Sleep(20);
+            System.Threading.Thread.Sleep(100);
+            MemoryStream saved = BaseManager<SGDataManager>.Instance.LoadSavegameData("test.biome", null);
+            Assert.Equal(before, saved.Length);
+            saved.Position = 0;
+            Assert.True(new WorldBiomeJungleMaya(saved).hasEntranceAt(EDirection.West));
+        }
+
+        [Fact]
+        public void MPDungeonTestRoundTripsTheDungeonStream()
+        {
+            string log = RunScene("DebugTest_MPDungeon", 2);
+            string before = log.Split('\n').First(l => l.StartsWith("BEFORE: ")).Substring(8);
+            Assert.Contains("AFTER: " + before, log);
+            Assert.NotEqual("0", before.Trim());
+        }
+
+        [Fact]
+        public void BiomeCreationTestDrawsEachRegionWithItsEntrancesStepByStep()
+        {
+            DebugTest_BiomeCreation test = null;
+            string log = RunScene("DebugTest_BiomeCreation", 2, obj => {
+                test = obj.GetComponent<DebugTest_BiomeCreation>();
+                test.WorldSeed = 4242;
+                test.nextStep = true;
+            });
+            Host.Player.RunFrames((int)(2.2f / PlayerLoopRunner.FrameTime));
+            Assert.Contains("Seed: 4242", log);
+            Assert.False(test.nextStep);
+            WorldBiomeBase centre = TalDoriaWorldGen.getBiomeAt(new Index2D(0, 0));
+            GameObject ground = UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Select(r => r.gameObject).Single(g => g.transform.parent == null);
+            Assert.Equal(Vector3.zero, ground.transform.position);
+            Assert.Equal(centre.BiomeType == EBiomes.Middleages ? Color.yellow : Color.green, ground.GetComponent<MeshRenderer>().material.color);
+            int entrances = new[] { EDirection.North, EDirection.East, EDirection.South, EDirection.West }.Count(centre.hasEntranceAt);
+            Assert.Equal(entrances, ground.transform.childCount);
+            Assert.Equal(8, test.m_steps.Count);
+        }
+
+        [Fact]
+        public void SceneHelpersSetTimeScaleAndPlaceTheSuns()
+        {
+            Transform[] suns = null;
+            RunScene("SunSystem", 2, obj => {
+                SunSystem system = obj.GetComponent<SunSystem>();
+                suns = new[] { new GameObject("Sun0").transform, new GameObject("Sun1").transform, new GameObject("Sun2").transform };
+                (system.Sun0, system.Sun1, system.Sun2, system.Rotation) = (suns[0], suns[1], suns[2], 10f);
+            });
+            Assert.Null(GameObject.Find("SunSystem").GetComponent<SunSystem>());
+            Assert.Equal(250f, suns[2].localRotation.eulerAngles.y, 3);
+            Assert.Equal(30f, suns[1].localRotation.eulerAngles.x, 3);
+
+            Host.Player.Execute("scene TimeChanger");
+            Animator animator = new GameObject("Model").AddComponent<Animator>();
+            animator.transform.SetParent(GameObject.Find("TimeChanger").transform);
+            GameObject.Find("TimeChanger").GetComponent<TimeChanger>().TimeScale = 0.5f;
+            Host.Player.RunFrames(1);
+            Assert.Equal(0.5f, Time.timeScale);
+            Assert.Equal(0.5f, BaseManager<SGTimeManager>.Instance.TimeScale);
+            Assert.Equal(0.5f, animator.speed);
+        }
+    }
+}

@@ -1,0 +1,267 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests
+{
+    public class ItemTests
+    {
+        [Fact]
+        public void GeneratorsMakeEquipmentGemsAndResourcesFromTheDatabase()
+        {
+            Harness.Boot();
+            UnityEngine.Random.InitState(7);
+            for (int i = 0; i < 30; i++)
+            {
+                var sword = (ItemWeapon)EquipmentGenerator.create(new EquipmentGenerator.ItemTemplate().setLevel(12).setRarity(EItemRarity.Rare).setSlot(EEquipmentSlot.MainHand).setPreferredClass(ESkilltree.Paladin));
+                Assert.Equal(EItemRarity.Rare, sword.Rarity);
+                Assert.Equal(12, sword.LevelRequirement);
+                Assert.NotEqual(EWeaponType.None, sword.WeaponType);
+                Assert.True(sword.MaxDamage >= sword.MinDamage && sword.MinDamage > 0);
+                Assert.True(sword.BuyPrice > sword.SellPrice && sword.Durability == sword.MaxDurability);
+                var helm = (ItemEquipment)EquipmentGenerator.create(new EquipmentGenerator.ItemTemplate().setLevel(30).setRarity(EItemRarity.Junk).setMinRarity(EItemRarity.Magic).setSlot(EEquipmentSlot.Head));
+                Assert.Equal(EItemRarity.Magic, helm.Rarity);
+                Assert.True(helm.GetStat(EStatType.Armorfactor).Value >= 1f);
+            }
+
+            Assert.Equal("Ruby0", GemGenerator.create(EGemType.Ruby, EGemStage.Dust, 1, 0f).ID);
+            Assert.Equal("Onyx2", GemGenerator.create(EGemType.Onyx, EGemStage.Stone | EGemStage.Crystal, 1, 0f).ID);
+            Assert.Equal("Metal1Ore", ResourceGenerator.create(EResourceType.Metal, EResourceCategory.BaseStage, 15, 0f).ID);
+            Assert.Equal("Wood0Plank", ResourceGenerator.create(EResourceType.Wood, EResourceCategory.CraftingStage, 3, 0f).ID);
+            // Only fabric has an additional stage: other types fall back to the base stage.
+            Assert.Equal("Fabric4Thread", ResourceGenerator.create(EResourceType.Fabric, EResourceCategory.AdditionalStage, 45, 0f).ID);
+            Assert.Equal("Leather4Scrap", ResourceGenerator.create(EResourceType.Leather, EResourceCategory.AdditionalStage | EResourceCategory.BaseStage, 45, 0f).ID);
+        }
+
+        // A hosted game whose player has landed (crafting is cancelled by any move).
+        // TEMP: the Ingame scene has no CameraController yet (the menu sounds play at its position).
+        static global::Player Game()
+        {
+            global::Player p = Harness.HostGame();
+            if (CameraController.Instance == null) new GameObject("TempCamera").AddComponent<CameraController>();
+            Host.Player.RunFrames(60);
+            return p;
+        }
+
+        static ItemBase Item(string id) => ItemDatabase.Instance.CreateItem(id);
+
+        // A piece the player's class can wear.
+        static ItemEquipment Gear(EEquipmentSlot slot, EItemRarity rarity = EItemRarity.Common) =>
+            (ItemEquipment)EquipmentGenerator.create(new EquipmentGenerator.ItemTemplate().setLevel(1).setRarity(rarity).setSlot(slot)
+                .setEquipmentClass(EntityManager.getCurrentPlayer().EquipmentClass).setPreferredClass(ESkilltree.Paladin));
+
+        [Fact]
+        public void ReceivedItemsStackEquipIntoFreeSlotsAndStopWhenTheBackpackIsFull()
+        {
+            global::Player p = Harness.HostGame();
+            var added = new System.Collections.Generic.List<string>();
+            p.OnItemChanged += (s, e) => added.Add(e.Item.Item.ID);
+            ItemEquipment helm = Gear(EEquipmentSlot.Head), helm2 = Gear(EEquipmentSlot.Head);
+            Assert.True(p.receiveItem(new CountedItem(helm, 1), ECauseReason.Collected));
+            Assert.Same(helm, p.Equipment.getEquipment(EEquipmentSlot.Head));
+            Assert.True(p.receiveItem(new CountedItem(helm2, 1), ECauseReason.Collected));
+            Assert.Same(helm, p.Equipment.getEquipment(EEquipmentSlot.Head));
+            Assert.True(p.Backpack.ContainsItem(helm2));
+
+            int potions = p.Backpack.CountItem("HealPotion0"), used = p.Backpack.UseableSlots - p.Backpack.EmptySlots;
+            Assert.True(p.receiveItem(new CountedItem(Item("HealPotion0"), 30), ECauseReason.Buy));
+            Assert.Equal(potions + 30, p.Backpack.CountItem("HealPotion0"));
+            Assert.Equal(used + 1, p.Backpack.UseableSlots - p.Backpack.EmptySlots);
+            Assert.Equal(new[] { helm.ID, helm2.ID, "HealPotion0" }, added);
+
+            while (p.Backpack.EmptySlots > 0) Assert.True(p.receiveItem(new CountedItem(Item("Wood0Log"), 50), ECauseReason.Collected));
+            Assert.False(p.receiveItem(new CountedItem(Item("Apple"), 1), ECauseReason.Collected));
+            Assert.False(p.Backpack.ContainsItem("Apple"));
+            uint gold = p.Gold;
+            Assert.True(p.receiveItem(new CountedItem(new ItemMoney("Gold", 25), 1), ECauseReason.Collected));
+            Assert.Equal(gold + 25, p.Gold);
+        }
+
+        static UISlotInventory BackpackSlot(int id) => Host.Player.FindActive("Cell" + id).GetComponentInChildren<UISlotInventory>();
+
+        static void ClickSlot(UISlotBase slot, PointerEventData.InputButton button) =>
+            slot.OnPointerClick(new PointerEventData(null) { button = button });
+
+        [Fact]
+        public void BackpackStacksOverflowSplitsHalfAndTakesGearOnlyInItsSlot()
+        {
+            global::Player p = Harness.HostGame();
+            for (int i = 0; i < 40; i++) p.Backpack.RemoveItemStackAt(i);
+            p.Backpack.setItem(new SlotItem(0, Item("HealPotion0"), 15));
+            p.Backpack.setItem(new SlotItem(1, Item("HealPotion0"), 8));
+            Assert.True(p.swapItems(EInventoryType.Backpack, 1, EInventoryType.Backpack, 0, false));
+            Assert.Equal(20, p.Backpack.getItemFromSlot(0).Count);
+            Assert.Equal(3, p.Backpack.getItemFromSlot(1).Count);
+            Assert.True(p.swapItems(EInventoryType.Backpack, 0, EInventoryType.Backpack, 5, true));
+            Assert.Equal(10, p.Backpack.getItemFromSlot(0).Count);
+            Assert.Equal(10, p.Backpack.getItemFromSlot(5).Count);
+            Assert.True(p.swapItems(EInventoryType.Backpack, 5, EInventoryType.Backpack, 7, false));
+            Assert.Null(p.Backpack.getItemFromSlot(5));
+            Assert.Equal(10, p.Backpack.getItemFromSlot(7).Count);
+            Host.Player.RunFrames(1);
+            Assert.Equal(10, BackpackSlot(7).Amount);
+
+            ItemEquipment boots = Gear(EEquipmentSlot.Feet);
+            p.Backpack.setItem(new SlotItem(2, boots, 1));
+            Assert.False(p.swapItems(EInventoryType.Backpack, 2, EInventoryType.Equipment, (int)EEquipmentSlot.Head, false));
+            Assert.False(p.swapItems(EInventoryType.Backpack, 0, EInventoryType.Equipment, (int)EEquipmentSlot.Feet, false));
+            Assert.True(p.swapItems(EInventoryType.Backpack, 2, EInventoryType.Equipment, (int)EEquipmentSlot.Feet, false));
+            Assert.Same(boots, p.Equipment.getEquipment(EEquipmentSlot.Feet));
+            Assert.Null(p.Backpack.getItemFromSlot(2));
+        }
+
+        [Fact]
+        public void MiddleClickDestroysOrDropsTheChosenAmountAfterConfirmation()
+        {
+            global::Player p = Harness.HostGame();
+            int slot = p.Backpack.getItemSlot("HealPotion0");
+            Assert.Equal(5, p.Backpack.CountItem("HealPotion0"));
+            Input.SetKey(KeyCode.LeftControl, true);
+            ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Middle);
+            Input.SetKey(KeyCode.LeftControl, false);
+            Assert.True(WindowNumberRequest.Instance.IsShowing);
+            Host.Player.Execute("click BtnLess");
+            Host.Player.Execute("click BtnLess");
+            Host.Player.Execute("click BtnNumberOK");
+            Host.Player.Execute("click BtnYes");
+            Host.Player.RunFrames(2);
+            Assert.Equal(2, p.Backpack.CountItem("HealPotion0"));
+
+            ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Middle);
+            Host.Player.Execute("click BtnNumberOK");
+            Host.Player.Execute("click BtnNo");
+            Assert.Equal(2, p.Backpack.CountItem("HealPotion0"));
+        }
+
+        [Fact]
+        public void RightClickEquipsSwappingTheOldPieceBackAndRepairKitsMendOnlyTheirRarity()
+        {
+            global::Player p = Harness.HostGame();
+            ItemEquipment helm = Gear(EEquipmentSlot.Head), helm2 = Gear(EEquipmentSlot.Head);
+            p.receiveItem(new CountedItem(helm, 1), ECauseReason.Collected);
+            p.receiveItem(new CountedItem(helm2, 1), ECauseReason.Collected);
+            Host.Player.RunFrames(1);
+            int slot = p.Backpack.getUniqueItemSlot(helm2);
+            ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Right);
+            Assert.Same(helm2, p.Equipment.getEquipment(EEquipmentSlot.Head));
+            Assert.Equal(slot, p.Backpack.getUniqueItemSlot(helm));
+            Assert.True(p.unequipItem(EEquipmentSlot.Head));
+            Assert.False(p.Equipment.hasEquipped(EEquipmentSlot.Head));
+            Assert.True(p.Backpack.ContainsItem(helm2));
+            Assert.True(p.equipItem(helm, false));
+
+            ItemEquipment magic = Gear(EEquipmentSlot.Feet, EItemRarity.Magic);
+            p.receiveItem(new CountedItem(magic, 1), ECauseReason.Collected);
+            p.Equipment.reduceDurability(0.1f);
+            int lost = helm.MaxDurability - helm.Durability;
+            Assert.Equal(Mathf.CeilToInt(helm.MaxDurability * 0.1f), lost);
+            Assert.True(magic.Durability < magic.MaxDurability);
+            ushort magicDurability = magic.Durability;
+            p.receiveItem(new CountedItem(Item("RepairKit0"), 1), ECauseReason.Buy);
+            Host.Player.RunFrames(1);
+            ClickSlot(BackpackSlot(p.Backpack.getItemSlot("RepairKit0")), PointerEventData.InputButton.Right);
+            Host.Player.RunFrames(5);
+            Assert.False(p.Backpack.ContainsItem("RepairKit0"));
+            Assert.Equal(helm.MaxDurability - Math.Max(0, lost - 25), helm.Durability);
+            Assert.Equal(magicDurability, magic.Durability);
+        }
+
+        [Fact]
+        public void PotionHealsOnceAndTheSharedCooldownKeepsTheNextOne()
+        {
+            global::Player p = Harness.HostGame();
+            Host.Player.RunFrames(1);
+            p.HealthStat.CurrentValue = 1f;
+            int slot = p.Backpack.getItemSlot("HealPotion0");
+            ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Right);
+            Assert.Equal(4, p.Backpack.CountItem("HealPotion0"));
+            ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Right);
+            Assert.Equal(4, p.Backpack.CountItem("HealPotion0"));
+            Host.Player.RunFrames(10);
+            Assert.True(p.HealthStat.CurrentValue > 1f);
+            Host.Player.RunFrames((int)(1.1f / PlayerLoopRunner.FrameTime));
+            ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Right);
+            Assert.Equal(3, p.Backpack.CountItem("HealPotion0"));
+        }
+
+        [Fact]
+        public void ActionBarKeepsWhatIsDroppedOnItAndItsHotkeysUseIt()
+        {
+            global::Player p = Harness.HostGame();
+            UISlotObject potion = UISlotObject.createSlotObject();
+            potion.setItem(new CountedItem(Item("HealPotion0"), 5));
+            Host.Player.FindActive("ActionSlot3").GetComponent<UISlotActionBar>().Assign(potion);
+            Assert.Equal("iHealPotion0", p.getActionBarData(3));
+            p.HealthStat.CurrentValue = 1f;
+            Host.Player.RunFrames(Host.Player.Execute("key Alpha4"));
+            Host.Player.RunFrames(1);
+            Assert.Equal(4, p.Backpack.CountItem("HealPotion0"));
+
+            Host.Player.FindActive("ActionSlot0").GetComponent<UISlotActionBar>().Unassign(true);
+            Assert.Null(p.getActionBarData(0));
+            p.setActionBarData(10, "iHealPotion0");
+            Host.Player.RunFrames((int)(1.1f / PlayerLoopRunner.FrameTime));
+            Host.Player.RunFrames(Host.Player.Execute("key Alpha1"));
+            Assert.Equal(4, p.Backpack.CountItem("HealPotion0"));
+            Input.SetKey(KeyCode.LeftControl, true);
+            Host.Player.RunFrames(Host.Player.Execute("key Alpha1"));
+            Input.SetKey(KeyCode.LeftControl, false);
+            Host.Player.RunFrames(1);
+            Assert.Equal(3, p.Backpack.CountItem("HealPotion0"));
+        }
+
+        [Fact]
+        public void StyleToggleHidesAndShowsAWornPieceAndIsSavedWithTheEquipment()
+        {
+            global::Player p = Harness.HostGame();
+            ItemEquipment helm = Gear(EEquipmentSlot.Head);
+            p.receiveItem(new CountedItem(helm, 1), ECauseReason.Collected);
+            Host.Player.RunFrames(1);
+            Host.Player.Execute("click StyleHead");
+            Assert.Equal("NONE", p.Equipment.getStyleID(EEquipmentSlot.Head));
+            Assert.Null(p.Equipment.getVisualGroup().getEquipmentData(EEquipmentSlot.Head));
+            var ms = new System.IO.MemoryStream();
+            p.Equipment.Serialize(ms);
+            ms.Position = 0;
+            Assert.Equal("NONE", new ItemEquipmentContainer(ms).getStyleID(EEquipmentSlot.Head));
+            Host.Player.Execute("click StyleHead");
+            Assert.Equal("", p.Equipment.getStyleID(EEquipmentSlot.Head));
+            Assert.NotNull(p.Equipment.getVisualGroup().getEquipmentData(EEquipmentSlot.Head));
+        }
+
+        [Fact]
+        public void CraftingTakesIngredientsAndGivesResultAndXPUnlessThePlayerMoves()
+        {
+            global::Player p = Game();
+            p.learnRecipe(RecipeDatabase.Instance.getRecipe("FruitSalad"));
+            p.receiveItem(new CountedItem(Item("Apple"), 4), ECauseReason.Collected);
+            p.receiveItem(new CountedItem(Item("Orange"), 3), ECauseReason.Collected);
+            Host.Player.RunFrames(Host.Player.Execute("click BtnCrafting"));
+            Assert.True(WindowCrafting.Instance.IsShowing);
+            UIInterfaceEntry entry = UnityEngine.Object.FindObjectsOfType<UIInterfaceEntry>().Single(e => e.transform.parent.parent == WindowCrafting.Instance.CategoriesParent.GetChild(0));
+            ClickSlot(entry.UpgradeSlot, PointerEventData.InputButton.Left);
+            Assert.Equal("FruitSalad", WindowCrafting.Instance.ActiveRecipe.ID);
+            uint xp = p.CurrentXP;
+            float d = WindowCrafting.Instance.ActiveRecipe.Difficulty;
+            Host.Player.Execute("click BtnCraft");
+            Assert.True(WindowCrafting.Instance.ProgressBar.activeSelf);
+            Host.Player.RunFrames((int)(3.1f / PlayerLoopRunner.FrameTime));
+            Assert.Equal(1, p.Backpack.CountItem("FruitSalad"));
+            Assert.Equal(2, p.Backpack.CountItem("Apple"));
+            Assert.Equal(1, p.Backpack.CountItem("Orange"));
+            Assert.InRange(p.CurrentXP - xp, (uint)(32 * d), (uint)(48 * d));
+            Assert.False(WindowCrafting.Instance.ProgressBar.activeSelf);
+
+            p.receiveItem(new CountedItem(Item("Orange"), 1), ECauseReason.Collected);
+            Host.Player.Execute("click BtnCraft");
+            Host.Player.RunFrames(5);
+            p.transform.position += new Vector3(1f, 0f, 0f);
+            Host.Player.RunFrames((int)(3.1f / PlayerLoopRunner.FrameTime));
+            Assert.Equal(1, p.Backpack.CountItem("FruitSalad"));
+            Assert.Equal(2, p.Backpack.CountItem("Apple"));
+            Assert.False(WindowCrafting.Instance.ProgressBar.activeSelf);
+        }
+    }
+}
