@@ -88,10 +88,9 @@ namespace Host
         {
             GameObject target = FindActive(name);
             if (target == null) { Debug.LogWarning("No button named " + name); return; }
-            Button button = target.GetComponent<Button>();
-            if (button != null) { button.onClick.Invoke(); return; }
-            Toggle toggle = target.GetComponent<Toggle>();
-            if (toggle != null) toggle.isOn = !toggle.isOn;
+            // A left click, as the pointer gives it: a disabled button or toggle ignores it.
+            foreach (UnityEngine.EventSystems.IPointerClickHandler handler in target.GetComponents<Selectable>().OfType<UnityEngine.EventSystems.IPointerClickHandler>())
+                handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         }
 
         public static void Type(string name, string text)

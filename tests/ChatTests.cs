@@ -7,22 +7,29 @@ namespace Tests
     public class ChatTests
     {
         /// <summary>Opens the chat window with Enter, types the line into ChatInput and sends it with Enter.</summary>
-        static void Say(string line)
+        static string Say(string line)
         {
+            WindowChat.Instance.TextMessages.text = "";
             Host.Player.Execute("key Return");
             Host.Player.Frame();
             Host.Player.Execute("type ChatInput " + line);
             Host.Player.Execute("key Return");
             Host.Player.RunFrames(3);
+            return WindowChat.Instance.TextMessages.text;
         }
 
-        static string Chat => WindowChat.Instance.TextMessages.text;
-
         /// <summary>A remote client named DevPlayer joins the hosted game and raises EventGetDevAccess.</summary>
-        static BoltConnection JoinDev()
+        internal static BoltConnection JoinDev()
         {
+            // The client's machine: its own Steam user and auth ticket.
+            ulong host = Steamworks.SteamSettings.UserId;
+            Steamworks.SteamSettings.UserId = host + 1;
+            var ticket = new IDTicket();
+            ticket.setSteamID(Steamworks.SteamUser.GetSteamID());
+            ticket.loadSteamAuthSessionTicket(null);
+            Steamworks.SteamSettings.UserId = host;
             var token = new RequestLoginToken { rndAuthToken = 7, ServerPassword = CUtils.ConvertMD5ToString(CUtils.CreateMD5(GameVars.Session.Password + "7")),
-                MyCharacter = new DBCharacter(new CharacterCustomizationToken("DevPlayer", ESpeciesGender.Male, Color.white, Color.white,
+                MyCharacter = new DBCharacter(3, ticket, new CharacterCustomizationToken("DevPlayer", ESpeciesGender.Male, Color.white, Color.white,
                     Color.white, Color.white, 0, EPlayerSpecies.Human, EPlayerClass.Knight, ESkilltree.Paladin), false) };
             BoltConnection dev = BoltNetwork.ConnectRemoteClient(token);
             Host.Player.RunFrames(2);
@@ -31,7 +38,9 @@ namespace Tests
             return dev;
         }
 
-        /// <summary>The dev client types a chat line; returns the command responses the server streamed back to it.</summary>
+        static global::Player PlayerOf(BoltConnection c) => GameVars.Session.getCharacter(c).MyPlayer;
+
+        /// <summary>The dev client sends a chat line; returns the command responses the server streamed back to it.</summary>
         static string Dev(BoltConnection dev, string line)
         {
             dev.Outbox.Clear();
@@ -44,25 +53,159 @@ namespace Tests
         [Fact]
         public void HostSendsChatAndEveryoneReceivesItWithTheOwnerRank()
         {
-            global::Player me = Harness.HostGame();
-            Say("hello there");
-            Assert.Contains("[Hero]: hello there", Chat);
-            Assert.Contains("<color=#ff0000>", Chat);
+            Harness.HostGame();
+            BoltConnection dev = JoinDev();
+            string chat = Say("hello there");
+            Assert.Contains("[<color=#ff0000>", chat);
+            Assert.Contains("[Hero]: hello there", chat);
             Assert.True(WindowChat.Instance.MessageContainer.activeSelf);
+            Assert.Contains(dev.Outbox.OfType<EventChatServerMessage>(), m => (m.Name, m.Rank, m.Text) == ("Hero", (int)EServerRank.Owner, "hello there"));
+            dev.ReceiveEvent(new EventChatMessage { Message = "hi back" });
+            Host.Player.RunFrames(3);
+            Assert.Contains("[<color=#ff0080>", WindowChat.Instance.TextMessages.text);
+            Assert.Contains("[DevPlayer]: hi back", WindowChat.Instance.TextMessages.text);
         }
 
         [Fact]
-        public void GodMakesInvulnerableForDeveloperOnly()
+        public void HostRankCommandsAnswerInTheChatWindow()
         {
             global::Player me = Harness.HostGame();
-            Say("/god");
-            Assert.Contains("Command [<b>/god</b>] not found!", Chat);
+            Assert.Contains("Command [<b>god</b>] not found!", Say("/god"));
+            Assert.Contains("Time: ", Say("/time"));
+            Assert.Contains("Time: ", Say("/time set 10:00"));
+            string list = Say("/list");
+            Assert.Contains("Players online:", list);
+            Assert.Contains("Hero", list);
+            Assert.Contains("Started world saving process!", Say("/save"));
+            Assert.Contains("Saved world!", Say("/save forced"));
+            Assert.Contains("Mute/Unmute command is not implemented yet.", Say("/mute Hero"));
+            Assert.Contains("Mute/Unmute command is not implemented yet.", Say("/unmute Hero"));
+            Assert.Contains("/kick [name]", Say("/kick"));
+            Assert.Contains("You cannot kick yourself from the server!", Say("/kick Hero"));
+            Assert.Contains("Could not find player [<b>Nobody</b>]!", Say("/kick Nobody"));
+            BoltConnection dev = JoinDev();
+            Say("/kick DevPlayer");
+            Assert.False(dev.IsConnected);
+        }
+
+        [Fact]
+        public void ShowHideRespawnRefreshAndUnstuckWorkOnTheHostsOwnPlayer()
+        {
+            global::Player me = Harness.HostGame();
+            Say("/hidenames");
+            Assert.True(EntityManager.Instance.HideNames);
+            Say("/shownames");
+            Assert.False(EntityManager.Instance.HideNames);
+            MeshRenderer r = me.GetComponentInChildren<MeshRenderer>() ?? Scenes_Renderer(me);
+            Say("/hide");
+            Assert.False(r.enabled);
+            Say("/showall");
+            Assert.True(r.enabled);
+
+            Vector3 before = me.Position;
+            Say("/unstuck");
+            Host.Player.RunFrames(3);
+            Assert.InRange(me.Position.x, before.x - 10.01f, before.x + 10.01f);
+            Assert.InRange(me.Position.z, before.z - 10.01f, before.z + 10.01f);
+
+            Say("/respawn");
+            Assert.True(me.IsDead);
+        }
+
+        static MeshRenderer Scenes_Renderer(global::Player me) => Host.Scenes.Make<MeshRenderer>("Body", me.transform);
+
+        [Fact]
+        public void DevPlayerGetsDeveloperRankForGodBanPvpAndTime()
+        {
+            global::Player me = Harness.HostGame();
             BoltConnection dev = JoinDev();
             Assert.Equal(EServerRank.Developer, GameVars.Account.getRank(dev));
-            string r = Dev(dev, "/god Hero");
-            Assert.True(me.IsInvulnerable, r);
+            global::Player devP = PlayerOf(dev);
+
+            Assert.Contains("[<b>Hero</b>] is now in god mode!", Dev(dev, "/god Hero"));
+            Assert.True(me.IsInvulnerable);
             Dev(dev, "/ungod Hero");
             Assert.False(me.IsInvulnerable);
+            Assert.Contains("You are now in god mode!", Dev(dev, "/god"));
+            Assert.True(devP.IsInvulnerable);
+
+            Assert.Contains("Ban/Unban command is not implemented yet.", Dev(dev, "/ban Hero"));
+            Assert.Contains("Ban/Unban command is not implemented yet.", Dev(dev, "/unban Hero"));
+
+            Dev(dev, "/pvpon");
+            Assert.Equal(new[] { 1, 2 }, new[] { me.FactionID, devP.FactionID }.OrderBy(f => f));
+            Dev(dev, "/pvpoff");
+            Assert.Equal((1, 1), (me.FactionID, devP.FactionID));
+
+            Assert.Contains("Set time to", Dev(dev, "/time set 1330"));
+            Assert.Contains("13:30", Dev(dev, "/time"));
+            Assert.Contains("The hour parameter cannot be greater than 23", Dev(dev, "/time set 25:00"));
+            Assert.Contains("Invalid time parameter!", Dev(dev, "/time set x"));
+            Assert.Contains("Use the format /time set [time]!", Dev(dev, "/time set"));
+            Assert.Contains("Added [<b>60</b>] seconds", Dev(dev, "/time add 60"));
+            Assert.Contains("Factor needs to be positive!", Dev(dev, "/time add -5"));
+            Assert.Contains("Set day and night cycle speed factor to [<b>5</b>]!", Dev(dev, "/time setspeed 5"));
+            Assert.Contains("Factor needs to be between 0 and 99!", Dev(dev, "/time setspeed 100"));
+            Assert.Contains("Unknown subcommand [<b>fly</b>]!", Dev(dev, "/time fly"));
+        }
+
+        [Fact]
+        public void DevPlayerTeleportsToPlayersAndBiomes()
+        {
+            global::Player me = Harness.HostGame();
+            BoltConnection dev = JoinDev();
+            global::Player devP = PlayerOf(dev);
+
+            Assert.Contains("/tp to [player]", Dev(dev, "/tp"));
+            Assert.Contains("Wrong use of /tp-command!", Dev(dev, "/tp Hero DevPlayer"));
+            Assert.Contains("Could not find player [<b>Nobody</b>]!", Dev(dev, "/tp to Nobody"));
+            Assert.Contains("Successfully teleported to [<b>Hero</b>]!", Dev(dev, "/tp to Hero"));
+            Host.Player.RunFrames(3);
+            Assert.Equal(me.Position.x, devP.Position.x, 1);
+            Assert.Contains("Successfully teleported all players to [<b>DevPlayer</b>]!", Dev(dev, "/tp all to DevPlayer"));
+
+            Assert.Contains("/tpb [x] [y]", Dev(dev, "/tpb"));
+            Assert.Contains("Biome coords need to be inbetween -99 and 99!", Dev(dev, "/tpb 100 0"));
+            Assert.Contains("X-Coord is invalid!", Dev(dev, "/tpb a 0"));
+            Assert.Contains("Wrong use of /tpb-command!", Dev(dev, "/tpb 1"));
+            Assert.Contains("Successfully teleported to biome at [<b>1</b>]/[<b>0</b>]!", Dev(dev, "/tpb 1 0"));
+            Host.Player.RunFrames(3);
+            Assert.Equal(1, TalDoriaWorldGen.TransformWorldCoordToBiomeID(devP.Position.x));
+            Assert.Contains("Successfully teleported [<b>Hero</b>] to biome at", Dev(dev, "/tpb Hero to 0 1 r"));
+
+            Assert.Contains("Biome-Type: ", Dev(dev, "/biome info"));
+            Assert.Contains("Unknown subcommand [<b>x</b>].", Dev(dev, "/biome x"));
+            Assert.Contains("You need to be in a dungeon to use this commmand!", Dev(dev, "/biome tpood"));
+            Assert.Contains("ID need to be in range of 0 - 56!", Dev(dev, "/biome tppoi 57"));
+        }
+
+        [Fact]
+        public void DevPlayerChangesPlayersMobsItemsAndTheCamera()
+        {
+            global::Player me = Harness.HostGame();
+            BoltConnection dev = JoinDev();
+
+            Assert.Contains("/pl levelup [?name]", Dev(dev, "/pl"));
+            Assert.Contains("You successfully set the level of player [<b>Hero</b>] to level [<b>5</b>]!", Dev(dev, "/pl level Hero 5"));
+            Assert.Equal(5, (int)me.Level);
+            Assert.Contains("Level value need to be between 1 and 50!", Dev(dev, "/pl level Hero 51"));
+            Dev(dev, "/player gold Hero 250");
+            Assert.Equal(250, (int)me.Gold);
+            Assert.Contains("Gold parameter is incorrect!", Dev(dev, "/pl gold Hero lots"));
+            Assert.Contains("Unknown subcommand [<b>fly</b>].", Dev(dev, "/pl fly"));
+
+            Assert.Contains("Succesfully spawned a mob!", Dev(dev, "/mob spawn SkeletonK1"));
+            Assert.Contains("Need to specify a mob-dbid!", Dev(dev, "/mob spawn"));
+            Assert.Contains("Destroyed all mobs!", Dev(dev, "/mob removeall"));
+            Assert.Contains("Unknown subcommand [<b>x</b>].", Dev(dev, "/mob x"));
+
+            Assert.Contains("Successfully added", Dev(dev, "/item create Potato 3"));
+            Assert.Contains("Unknown subcommand [<b>x</b>]!", Dev(dev, "/item x"));
+
+            Assert.Contains("/cinematic rotate [number]", Dev(dev, "/cinematic"));
+            Dev(dev, "/cinematic rotate 2");
+            Assert.Equal(2f, Camera.main.GetComponent<CameraRotator>().Speed);
+            Assert.Contains("Removed all active cinemtatic effects.", Dev(dev, "/cinematic stopeffects"));
         }
     }
 }

@@ -230,7 +230,7 @@ namespace Tests
             int before = UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length;
             DropManager.Instance.GenerateDropsForPlayer(orc.Position, player.RegionID, player.DungeonID, orc, table);
             Host.Player.RunFrames(2);
-            Assert.True(UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length >= before + 8);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length >= before + 8, $"{before} -> {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length}");
         }
 
         [Fact]
@@ -252,11 +252,31 @@ namespace Tests
             var bf = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
             var cmds = (System.Collections.IList)typeof(Living).GetField("myCommands", bf).GetValue(player);
             foreach (BaseCommand c in cmds) Console.WriteLine($"PROBE cmd {c.GetType().Name} en {typeof(BaseCommand).GetField("myEnabled", bf)?.GetValue(c)} cd {c.IsCoolingdown()} talk {WindowTalking.Instance?.IsShowing} chat {WindowChat.Instance?.IsShowing} nr {WindowNumberRequest.Instance?.IsShowing}");
+            Console.WriteLine($"PROBE stuck {typeof(Living).GetField("m_stuckInChunk", bf).GetValue(player)} load {typeof(Player).GetField("m_loadingMode", bf).GetValue(player)} tut {typeof(Player).GetField("m_tutorialMode", bf).GetValue(player)} fr {typeof(Living).GetField("m_isFreezed", bf).GetValue(player)} dead {player.IsDead} ingame {GameVars.Session.IsIngame} interior {player.IsInterior}");
             Console.WriteLine($"PROBE frozen {player.IsFreezed} chunk {player.ChunkPosition} loaded {ChunkManagerMP.HasLoadedChunkAt(player.ChunkPosition)} n {ChunkManagerMP.ListChunks.Count} keys {string.Join(",", ChunkManagerMP.ListChunks.Keys.Take(12))}");
             for (int k = 0; k < 3; k++) { Host.Player.RunFrames(Host.Player.Execute("key F"));
               Console.WriteLine($"PROBE if {mpe.InteractFrame} last {typeof(MultiplayerPlayerEntity).GetField("m_lastInteractFrame", bf).GetValue(mpe)} sf {BoltNetwork.serverFrame} timer {typeof(Player).GetField("m_interactionTimer", bf).GetValue(player)} ctrl {mpe.entity.hasControl} own {mpe.entity.isOwner} loading {player.IsLoading}");
               Host.Player.RunFrames(20); }
             Console.WriteLine($"PROBE drops {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length} coal {player.Backpack.CountItem("CoalOre")} gold {gold}->{player.Gold}");
+            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+        }
+
+        [Fact]
+        public void BrainsAggroChaseAndAttack()
+        {
+            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
+            try {
+            Player player = Harness.HostGame();
+            var bf = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            Console.WriteLine($"PROBE frozen {player.IsFreezed} tut {typeof(Player).GetField("m_tutorialMode", bf).GetValue(player)} load {player.IsLoading} dmg {player.CanReceiveDamage}");
+            Vector3 at = player.Position + new Vector3(8, 0, 0);
+            NPC npc = MobDatabase.Instance.SpawnNPC("Guard", at, 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", player.RegionID);
+            Mob orc = Spawn("OrcK1", at + new Vector3(6, 0, 0));
+            Host.Player.RunFrames(2);
+            for (int i = 0; i < 16; i++) {
+                Host.Player.RunFrames(30);
+                Console.WriteLine($"PROBE t {i} target {orc.BrainAggro.Target} orc {orc.Position} npc {npc.Position} hp {npc.HealthStat.CurrentValue} fr {orc.IsFreezed} att {orc.IsAttacking}");
+            }
             } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
         }
 

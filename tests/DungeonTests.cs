@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -54,6 +55,120 @@ namespace Tests
             DungeonGeneratorBase otherDungeon = other.tryGetDungeon(other.getDungeonIDList()[0]);
             otherDungeon.DoGeneration();
             Assert.NotEqual(layout, Layout(otherDungeon));
+        }
+    
+        /// <summary>The first dungeon of the nearest biome (beside the start) that has one.</summary>
+        internal static DungeonGeneratorBase SomeDungeon()
+        {
+            for (short x = 0; x < 4; x++)
+                for (short y = 0; y < 4; y++)
+                {
+                    WorldBiomeBase biome = TalDoriaWorldGen.getBiomeAt(x, y);
+                    if (biome != null && biome.getDungeonIDList().Length > 0) return biome.tryGetDungeon(biome.getDungeonIDList()[0]);
+                }
+            return null;
+        }
+
+        [Fact]
+        public void PlayerEntersADungeonThatLoadsWithMobsAndLeavesIt()
+        {
+            global::Player me = Harness.HostGame();
+            DungeonGeneratorBase dungeon = SomeDungeon();
+            EntityManager.TeleportEntityIntoDungeon(me, dungeon);
+            Host.Player.RunFrames(5);
+            Assert.Equal(dungeon.DungeonID, me.DungeonID);
+            Assert.Equal(dungeon.HeightValue, me.Position.y, 0);
+            Assert.True(dungeon.Active);
+            GameObject parent = Host.Player.FindActive("DungeonParent");
+            Assert.Contains(parent.GetComponentsInChildren<WorldTeleporterData>(), t => t.DungeonID == dungeon.DungeonID);
+            Assert.NotEmpty(EntityManager.Instance.getAllEntitiesWithTag("Mob"));
+
+            EntityManager.TeleportEntityOutOfDungeon(me, dungeon);
+            Host.Player.RunFrames(5);
+            Assert.False(me.IsInterior);
+            Assert.Equal(dungeon.BiomeExitPosition.x, me.Position.x, 4);
+        }
+
+        [Fact]
+        public void KillingTheBossSpawnsTheChestAndExitPortalAndIsSaved()
+        {
+            global::Player me = Harness.HostGame();
+            DungeonGeneratorBase dungeon = SomeDungeon();
+            EntityManager.TeleportEntityIntoDungeon(me, dungeon);
+            Host.Player.RunFrames(5);
+            RoomConditionMob boss = Host.Player.FindActive("DungeonParent").GetComponentsInChildren<RoomConditionMob>().Single();
+            foreach (Mob mob in boss.SourceMobs.SpawnedMobs) mob.DestroyMe();
+            Host.Player.RunFrames(3);
+            Assert.Equal((byte)EMyState.Cleared, boss.MyState);
+            Assert.NotNull(boss.transform.parent.Find("ExitPortal").GetComponentInChildren<WorldTeleporter>());
+            Assert.NotEmpty(Object.FindObjectsOfType<WorldChest>());
+        }
+    }
+
+    public class TutorialTests
+    {
+        static bool Done(string id) => PlayerPrefs.GetInt("Tutorial" + id, 0) == 1;
+
+        static void CloseDialogs()
+        {
+            for (int i = 0; i < 4; i++) { Host.Player.Execute("click BtnOK"); Host.Player.Frame(); }
+        }
+
+        [Fact]
+        public void TutorialQuestsFinishOnTheirTriggersAndShowTheirMessages()
+        {
+            global::Player me = Harness.HostGame();
+            Host.Player.RunFrames((int)(1.5f / PlayerLoopRunner.FrameTime));
+            Assert.True(Done("TutorialStartup"));
+            Assert.True(me.TutorialMode);
+            Assert.Equal(UIManager.GetLngInterface("Tutorial.Startup0"), WindowDialog.Instance.TxtText.text);
+            CloseDialogs();
+            Assert.False(me.TutorialMode);
+
+            Assert.False(Done("TutorialLevelUp"));
+            me.setLevel(2);
+            Assert.True(Done("TutorialLevelUp"));
+            Assert.False(Done("TutorialStrongEnough"));
+            Assert.Equal(UIManager.GetLngInterface("Tutorial.LevelUp"), WindowDialog.Instance.TxtText.text);
+            CloseDialogs();
+            me.setLevel(3);
+            Assert.True(Done("TutorialStrongEnough"));
+            CloseDialogs();
+
+            EntityManager.TeleportEntityIntoDungeon(me, DungeonTests.SomeDungeon());
+            Host.Player.RunFrames((int)(1.5f / PlayerLoopRunner.FrameTime));
+            Assert.True(Done("TutorialFirstDungeonVisit"));
+            CloseDialogs();
+
+            Assert.False(Done("TutorialMultiplayer"));
+            ChatTests.JoinDev();
+            Host.Player.RunFrames((int)(1.5f / PlayerLoopRunner.FrameTime));
+            Assert.True(Done("TutorialMultiplayer"));
+        }
+
+        [Fact]
+        public void ResetTutorialClearsTheFinishedQuestsAfterConfirmation()
+        {
+            global::Player me = Harness.HostGame();
+            Host.Player.RunFrames((int)(1.5f / PlayerLoopRunner.FrameTime));
+            CloseDialogs();
+            me.setLevel(2);
+            CloseDialogs();
+            PlayerPrefs.SetInt("HelpQMBackpack", 1);
+            Assert.True(Done("TutorialLevelUp"));
+
+            var reset = Host.Scenes.Make<UIButtonExtended>("TutorialResetButton");
+            reset.gameObject.AddComponent<TutorialResetButton>();
+            Host.Player.Frame();
+            Host.Player.Execute("click TutorialResetButton");
+            Assert.Equal(UIManager.GetLngInterface("Confirmation.ResetTutorial"), WindowDialog.Instance.TxtText.text);
+            Host.Player.Execute("click BtnYes");
+            Host.Player.Frame();
+            Assert.False(Done("TutorialLevelUp"));
+            Assert.False(PlayerPrefs.HasKey("HelpQMBackpack"));
+
+            me.setLevel(3);
+            Assert.True(Done("TutorialLevelUp"));
         }
     }
 }

@@ -30,13 +30,22 @@ namespace Tests
         public static global::Player HostGame(string name = "Hero", EPlayerClass cls = EPlayerClass.Knight)
         {
             Boot();
-            var character = new DBCharacter(new CharacterCustomizationToken(name, ESpeciesGender.Male, Color.white, Color.white,
-                Color.white, Color.white, 0, EPlayerSpecies.Human, cls, ESkilltree.Paladin), false);
-            CharacterDatabase.Instance.Add(character);
-            CharacterDatabase.Instance.Save();
-            PlayerPrefs.SetInt("CharacterListLastID", CharacterDatabase.Instance.CharacterCount - 1);
-            Host.Player.RunFrames(2);
+            AddCharacter(name, cls);
             Host.Player.Execute("click BtnPlay");
+            return RunUntilIngame();
+        }
+
+        /// <summary>A character made on the creation screen by typed input (name, class), back on the choice screen.</summary>
+        public static DBCharacter AddCharacter(string name, EPlayerClass cls = EPlayerClass.Knight)
+        {
+            foreach (string line in new[] { "click BtnCreate", "wait 45", "type InputName " + name, "click Toggle" + cls, "click ButtonNext", "click ButtonCreate", "wait 45" })
+                Host.Player.RunFrames(Host.Player.Execute(line));
+            return CharacterDatabase.Instance.getCharacter(CharacterDatabase.Instance.CharacterCount - 1);
+        }
+
+        /// <summary>Frames until the local player exists and the loading screen is gone (at most 2000).</summary>
+        public static global::Player RunUntilIngame()
+        {
             for (int i = 0; i < 2000 && (LoadingScreen.WaitForLoading || GameVars.Session.MyCharacter?.MyPlayer == null); i++)
                 Host.Player.Frame();
             Host.Player.RunFrames(2);

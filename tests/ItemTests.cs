@@ -263,5 +263,243 @@ namespace Tests
             Assert.Equal(2, p.Backpack.CountItem("Apple"));
             Assert.False(WindowCrafting.Instance.ProgressBar.activeSelf);
         }
+
+        [Fact]
+        public void LevelUpsTeachOpenRecipesAndScrollsTeachTheirProfessionUntilNoneIsLeft()
+        {
+            global::Player p = Game();
+            Assert.True(p.RecipeCollection.Contains("Metal0Ingot"));
+            Assert.False(p.RecipeCollection.Contains("Metal1Ingot"));
+            while (p.Level < 10) p.ReceiveEvent(new ReceiveXPEvent(p.RemainingXP, ECauseReason.Bonus));
+            Assert.True(p.RecipeCollection.Contains("Metal1Ingot"));
+            Assert.False(p.RecipeCollection.Contains("FruitSalad"));
+
+            p.receiveItem(new CountedItem(Item("RecipeChef"), 5), ECauseReason.Buy);
+            Host.Player.RunFrames(1);
+            for (int i = 1; i <= 5; i++)
+            {
+                ClickSlot(BackpackSlot(p.Backpack.getItemSlot("RecipeChef")), PointerEventData.InputButton.Right);
+                Host.Player.RunFrames((int)(1.1f / PlayerLoopRunner.FrameTime));
+                Assert.Equal(Math.Min(i, 3), ItemDatabase.Foods.Count(f => p.RecipeCollection.Contains(f)));
+            }
+            Assert.False(p.RecipeCollection.Contains(ItemDatabase.Foods[3]));
+            Assert.Equal(2, p.Backpack.CountItem("RecipeChef"));
+        }
+
+        // An NPC beside the player, made as a biome's POI spawner makes one.
+        static NPC Npc(global::Player p, string type, string lines, ushort level = 1)
+        {
+            NPC npc = MobDatabase.Instance.SpawnNPC(type, p.Position + new Vector3(1f, 0f, 0f), level, EMobStage.Normal, 1f, ENPCBehaviour.Stationary, type, p.RegionID);
+            npc.setTextLines(lines);
+            npc.setName(type);
+            npc.GenerateData();
+            Host.Player.RunFrames(1);
+            return npc;
+        }
+
+        // An interaction as the interact key makes it, then the frames its cooldown takes.
+        static void Talk(WorldEntity npc, global::Player p)
+        {
+            npc.Interact(p);
+            Host.Player.RunFrames(6);
+        }
+
+        static string TalkingKey(global::Player p) => TalkingWindowManager.Instance.ListWindows[p].WindowText[0];
+
+        static void Answer(int i) => WindowTalking.Instance.AnswerParent.GetChild(i).GetComponent<UITalkingAnswer>().Button.onClick.Invoke();
+
+        [Fact]
+        public void TalkingShowsEachLineInTurnKeepsTheLastAndClosesWhenThePlayerWalksOff()
+        {
+            global::Player p = Game();
+            NPC joker = Npc(p, "Joker", "Hello|Joke");
+            Talk(joker, p);
+            Assert.True(WindowTalking.Instance.IsShowing);
+            Assert.Equal(UIManager.GetLngNPCNameOneLine("Joker"), WindowTalking.Instance.TxtHeader.text);
+            Host.Player.Execute("click BtnTalking");
+            Host.Player.RunFrames(1);
+            Assert.Equal(UIManager.GetLngNPC("Joker.Hello"), WindowTalking.Instance.TxtText.text);
+            Talk(joker, p);
+            Host.Player.RunFrames(Host.Player.Execute("click BtnTalking"));
+            Assert.Equal(UIManager.GetLngNPC("Joker.Joke"), WindowTalking.Instance.TxtText.text);
+            Talk(joker, p);
+            Host.Player.RunFrames(Host.Player.Execute("click BtnTalking"));
+            Assert.Equal(UIManager.GetLngNPC("Joker.Joke"), WindowTalking.Instance.TxtText.text);
+            p.transform.position += new Vector3(3f, 0f, 0f);
+            Host.Player.RunFrames((int)(1.1f / PlayerLoopRunner.FrameTime));
+            Assert.False(WindowTalking.Instance.IsShowing);
+        }
+
+        static UIShopEntry ShopEntry(string id) => WindowShop.Instance.ItemListParent.GetComponentsInChildren<UIShopEntry>()
+            .Single(e => e.ShopSlot.GetComponentInChildren<UISlotObject>().getID() == id);
+
+        [Fact]
+        public void BuyingTakesTheFactoredPriceAndRefusesWhatTheGoldCannotPay()
+        {
+            global::Player p = Game();
+            NPC merchant = Npc(p, "Merchant", "Hello");
+            Talk(merchant, p);
+            Host.Player.RunFrames(Host.Player.Execute("click BtnTalking"));
+            Answer(0);
+            Host.Player.RunFrames(1);
+            Assert.True(WindowShop.Instance.IsShowing);
+            p.changeGold(120 - (int)p.Gold);
+            int potions = p.Backpack.CountItem("HealPotion0");
+            ClickSlot(ShopEntry("HealPotion0").ShopSlot, PointerEventData.InputButton.Right);
+            Assert.True(WindowNumberRequest.Instance.IsShowing);
+            Host.Player.Execute("type Input 3");
+            Host.Player.Execute("click BtnNumberOK");
+            Host.Player.Execute("click BtnYes");
+            Assert.Equal(potions + 3, p.Backpack.CountItem("HealPotion0"));
+            Assert.Equal(120u - 3 * Item("HealPotion0").BuyPrice, p.Gold);
+            uint gold = p.Gold;
+            ClickSlot(ShopEntry("RepairKit0").ShopSlot, PointerEventData.InputButton.Right);
+            Assert.False(WindowNumberRequest.Instance.IsShowing);
+            Assert.Equal(gold, p.Gold);
+            Assert.False(p.Backpack.ContainsItem("RepairKit0"));
+        }
+
+        [Fact]
+        public void SellingWhileTheShopIsOpenPaysTheSellPriceForTheChosenAmount()
+        {
+            global::Player p = Game();
+            NPC merchant = Npc(p, "Merchant", "");
+            Talk(merchant, p);
+            Host.Player.RunFrames(1);
+            Assert.True(WindowShop.Instance.IsShowing);
+            p.receiveItem(new CountedItem(Item("Wood0Log"), 10), ECauseReason.Collected);
+            p.receiveItem(new CountedItem(Item("JunkBone"), 2), ECauseReason.Collected);
+            Host.Player.RunFrames(1);
+            uint gold = p.Gold;
+            ClickSlot(BackpackSlot(p.Backpack.getItemSlot("Wood0Log")), PointerEventData.InputButton.Right);
+            Host.Player.Execute("type Input 4");
+            Host.Player.Execute("click BtnNumberOK");
+            Host.Player.Execute("click BtnYes");
+            Assert.Equal(6, p.Backpack.CountItem("Wood0Log"));
+            Assert.Equal(gold + 4 * Item("Wood0Log").SellPrice, p.Gold);
+            ClickSlot(BackpackSlot(p.Backpack.getItemSlot("JunkBone")), PointerEventData.InputButton.Right);
+            Host.Player.Execute("click BtnNumberOK");
+            Assert.False(p.Backpack.ContainsItem("JunkBone"));
+            Assert.Equal(gold + 4 * Item("Wood0Log").SellPrice + 2 * Item("JunkBone").SellPrice, p.Gold);
+        }
+
+        [Fact]
+        public void MerchantStockFollowsItsLevelAndIsKeptUntilItIsStale()
+        {
+            global::Player p = Game();
+            NPCMerchantType Stock(NPC n) => (NPCMerchantType)typeof(NPC).GetField("myNPCType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(n);
+            string[] Ids(NPC n) => Stock(n).itemList.Select(i => i.ID).ToArray();
+            Assert.Equal(new[] { "HealPotion0", "RepairKit0" }, Ids(Npc(p, "Merchant", "", 1)));
+            NPC rich = Npc(p, "Merchant", "", 20);
+            Assert.Equal(new[] { "HealPotion0", "HealPotion1", "HealPotion2", "RepairKit0", "RepairKit1", "RepairKit2", "RepairKit3" }, Ids(rich));
+            NPC chef = Npc(p, "Chef", "");
+            Assert.NotEmpty(Ids(chef));
+
+            var ms = new System.IO.MemoryStream();
+            rich.SerializeNPC(ms);
+            NPC copy = Npc(p, "Merchant", "", 1);
+            ms.Position = 0;
+            copy.DeserializeNPC(ms);
+            Assert.Equal(Ids(rich), Ids(copy));
+            TalDoriaWorldGen.addWorldSeconds(901f);
+            ms.Position = 0;
+            copy.DeserializeNPC(ms);
+            Assert.Equal(new[] { "HealPotion0", "RepairKit0" }, Ids(copy));
+        }
+
+        [Fact]
+        public void MasterTeachesItsNextUpgradeRecipeOnlyFromItsLevel()
+        {
+            global::Player p = Game();
+            NPC smith = Npc(p, "MasterSmith", "Hello");
+            Talk(smith, p);
+            Answer(0);
+            Assert.Equal("MasterSmith.NeedHigherLevel", TalkingKey(p));
+            while (p.Level < 5) p.ReceiveEvent(new ReceiveXPEvent(p.RemainingXP, ECauseReason.Bonus));
+            Talk(smith, p);
+            Answer(0);
+            Assert.Equal("MasterSmith.NewRecipe", TalkingKey(p));
+            Assert.True(p.RecipeCollection.Contains("MeltingRefining"));
+            Talk(smith, p);
+            Answer(0);
+            Assert.Equal("MasterSmith.RecipeKnown", TalkingKey(p));
+            Assert.True(p.isCloseToCraftingTable(ECraftingTable.MasterSmith));
+            p.addUpgrade((ItemUpgrade)Item("MeltingRefining"));
+            Talk(smith, p);
+            Answer(0);
+            Assert.Equal("MasterSmith.NeedHigherLevel", TalkingKey(p));
+            Assert.False(p.RecipeCollection.Contains("MeltingScience1"));
+        }
+
+        [Fact]
+        public void TailorSellsBackpackSlotsForGoldAndCloth()
+        {
+            global::Player p = Game();
+            NPC tailor = Npc(p, "Tailor", "");
+            Talk(tailor, p);
+            Assert.True(WindowUpgrade.Instance.IsShowing);
+            var cfg = UpgradeWindowManager.Instance.ListWindows[p];
+            int slots = p.Backpack.UseableSlots;
+            Host.Player.Execute("click BtnUpgrade");
+            Assert.Equal(slots, p.Backpack.UseableSlots);
+            p.changeGold((int)cfg.Price);
+            foreach (CountedItem need in cfg.Requirements) p.receiveItem(new CountedItem(need.Item, need.Count), ECauseReason.Collected);
+            uint gold = p.Gold;
+            Host.Player.Execute("click BtnUpgrade");
+            Assert.Equal(slots + 1, p.Backpack.UseableSlots);
+            Assert.Equal(gold - cfg.Price, p.Gold);
+            Assert.All(cfg.Requirements, need => Assert.False(p.Backpack.ContainsItem(need.Item.ID)));
+        }
+
+        [Fact]
+        public void TravelingMerchantRisesAStageForItsPriceAndSharesItWithItsNamesakes()
+        {
+            global::Player p = Game();
+            NPC merchant = Npc(p, "TravelingMerchant", "Hello");
+            NPCTravelingMerchantType Type(NPC n) => (NPCTravelingMerchantType)typeof(NPC).GetField("myNPCType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(n);
+            float factor = Type(merchant).PriceFactor;
+            Talk(merchant, p);
+            Answer(1);
+            Assert.True(WindowUpgrade.Instance.IsShowing);
+            var cfg = UpgradeWindowManager.Instance.ListWindows[p];
+            Assert.Equal(1000u, cfg.Price);
+            p.changeGold(1000);
+            foreach (CountedItem need in cfg.Requirements) p.receiveItem(new CountedItem(need.Item, need.Count), ECauseReason.Collected);
+            Host.Player.Execute("click BtnUpgrade");
+            Assert.Equal(1, (int)Type(merchant).MyStage);
+            Assert.Equal(1, (int)Type(Npc(p, "TravelingMerchant", "")).MyStage);
+            Assert.True(Type(merchant).PriceFactor < factor);
+        }
+
+        [Fact]
+        public void TeleporterStonesAreFoundThenTakeThePlayerToAnotherForGold()
+        {
+            global::Player p = Game();
+            WorldTeleporterStone Stone(Vector3 at)
+            {
+                var stone = new GameObject("TeleporterStone").AddComponent<WorldTeleporterStone>();
+                stone.transform.position = at;
+                return stone;
+            }
+            Vector3 home = p.Position, far = p.Position + new Vector3(200f, 0f, 0f);
+            WorldTeleporterStone a = Stone(home), b = Stone(far);
+            Talk(b, p);
+            Talk(a, p);
+            Assert.Equal(2, p.TeleporterCollection.Cast<object>().Count());
+            Assert.False(WindowTeleporterStone.Instance.IsShowing);
+            Talk(a, p);
+            Assert.True(WindowTeleporterStone.Instance.IsShowing);
+            UITeleportTargetEntry entry = WindowTeleporterStone.Instance.ItemListParent.GetComponentInChildren<UITeleportTargetEntry>();
+            uint price = TeleporterStoneWindowManager.Instance.ListWindows[p].TeleporterDefinitions.Single().Price;
+            Assert.Equal((uint)(0.1f * 200f), price);
+            p.changeGold((int)price);
+            uint gold = p.Gold;
+            entry.OnClick();
+            Host.Player.Execute("click BtnYes");
+            Assert.Equal(gold - price, p.Gold);
+            Assert.True(p.IsFreezed);
+            Host.Player.RunFrames((int)(2.2f / PlayerLoopRunner.FrameTime));
+            Assert.InRange(Vector2.Distance(new Vector2(p.Position.x, p.Position.z), new Vector2(far.x, far.z)), 0f, 5f);
+        }
     }
 }

@@ -112,7 +112,7 @@ namespace Tests
         public void HairStylesWrapByGenderAndAnInvalidNameIsRefused()
         {
             Harness.Boot();
-            Input("click BtnCreate", "wait 45", "click ButtonNext");
+            Input("click BtnCreate", "wait 45", "type InputName Aria", "click ButtonNext");
             TMPro.TextMeshProUGUI hair = Find<TMPro.TextMeshProUGUI>("TextHairStyle");
             Input("click ButtonNextHair", "click ButtonNextHair", "click ButtonNextHair", "click ButtonNextHair");
             Assert.Equal("Hairstyle 1", hair.text);

@@ -55,5 +55,29 @@ namespace Tests
             Assert.False(LoadingScreen.WaitForLoading);
             Assert.Equal(6, GameVars.Session.InviteCode.Length);
         }
+
+        [Fact]
+        public void LobbyFailureOffersLocalGameThatHostsWithoutSteam()
+        {
+            Harness.Boot();
+            Harness.AddCharacter("Hero");
+            Steamworks.SteamSettings.Offline = true;
+            try
+            {
+                Host.Player.Execute("click BtnPlay");
+                Host.Player.RunFrames(200);
+                Assert.False(BoltNetwork.isRunning);
+                Assert.True(SceneManager.GetSceneByName("CharacterChoice").isLoaded);
+                Host.Player.Execute("click BtnOK");      // the error box: Error.LobbyCreationFailed
+                Host.Player.RunFrames(2);
+                Host.Player.Execute("click BtnYes");     // Confirmation.CreateALocalGame
+                global::Player player = Harness.RunUntilIngame();
+                Assert.NotNull(player);
+                Assert.True(BoltNetwork.isServer);
+                Assert.False(SteamPeer.hasInstance);    // plain UDP, no Steam peer
+                Assert.Null(SteamHub.LobbyActive);
+            }
+            finally { Steamworks.SteamSettings.Offline = false; }
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Uniblocks;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -27,6 +28,9 @@ namespace Tests
         static Transform ActiveCycle() =>
             Enumerable.Range(0, DayNightCycle.Instance.transform.childCount).Select(i => DayNightCycle.Instance.transform.GetChild(i)).Single(t => t.gameObject.activeSelf);
 
+        // Biomes in a fixed order: a biome's entrances follow the neighbours that exist before it.
+        static string[] Row() => new[] { Describe(TalDoriaWorldGen.getBiomeAt(0, 0)), Describe(TalDoriaWorldGen.getBiomeAt(1, 0)), Describe(TalDoriaWorldGen.getBiomeAt(2, 0)) };
+
         [Fact]
         public void SameSeedGivesSameBiomesEntrancesAndDungeons()
         {
@@ -35,15 +39,17 @@ namespace Tests
             WorldBiomeBase home = TalDoriaWorldGen.getBiomeAt(0, 0);
             Assert.IsType<WorldBiomeMiddleagesFarm>(home);
             Assert.True(Enumerable.Range(0, 4).All(d => home.hasEntranceAt((EDirection)d)));
-            string[] first = { Describe(home), Describe(TalDoriaWorldGen.getBiomeAt(1, 0)), Describe(TalDoriaWorldGen.getBiomeAt(0, -2)) };
-            Assert.NotEmpty(TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList());
+            string hosted = Describe(home);
             Assert.True(File.Exists(Path.Combine(WorldDir, "1_0.biome")));
 
-            RestartWorld("Same", seed);
-            Assert.Equal(first, new[] { Describe(TalDoriaWorldGen.getBiomeAt(0, 0)), Describe(TalDoriaWorldGen.getBiomeAt(1, 0)), Describe(TalDoriaWorldGen.getBiomeAt(0, -2)) });
-
+            RestartWorld("Same1", seed);
+            string[] first = Row();
+            Assert.Equal(hosted, first[0]);
+            Assert.NotEmpty(TalDoriaWorldGen.getBiomeAt(2, 0).getDungeonIDList());
+            RestartWorld("Same2", seed);
+            Assert.Equal(first, Row());
             RestartWorld("Other", seed + 1);
-            Assert.NotEqual(first, new[] { Describe(TalDoriaWorldGen.getBiomeAt(0, 0)), Describe(TalDoriaWorldGen.getBiomeAt(1, 0)), Describe(TalDoriaWorldGen.getBiomeAt(0, -2)) });
+            Assert.NotEqual(first, Row());
         }
 
         [Fact]
@@ -65,8 +71,11 @@ namespace Tests
         [Fact]
         public void PoiSpawnersPopulateTheirChunk()
         {
-            Harness.HostGame();
+            global::Player p = Harness.HostGame();
             WorldBiomeBase home = TalDoriaWorldGen.getBiomeAt(0, 0);
+            Vector2 camp = home.BiomePosition + home.HugeObjectsDefinitions.Single(h => h.ObjectID == (byte)Middleages.Prefabs.POI_CampLeather).Position;
+            EntityManager.TeleportEntityToWorld(p, camp + new Vector2(5f, 5f), 0f, home.RegionID);
+            Host.Player.RunFrames(100);
             Assert.Contains(home.POIEntityDefinitions.Keys, k => k.EndsWith("_Mob0"));
             Assert.Contains(home.POIEntityDefinitions.Keys, k => k.EndsWith("_Chest0"));
             Assert.Single(Object.FindObjectsOfType<WorldChest>());
@@ -76,10 +85,15 @@ namespace Tests
         [Fact]
         public void EnteringAnAreaSetsItsSkyAndAnnouncesIt()
         {
-            Harness.HostGame();
+            global::Player p = Harness.HostGame();
+            WorldBiomeBase east = TalDoriaWorldGen.getBiomeAt(1, 0);
+            p.setPosition(new Vector3(east.BiomePosition.x + 40f, p.Position.y, east.BiomePosition.y + 192f));
             Host.Player.RunFrames(50);
-            Assert.Equal("MiddleAgesFarm", ActiveCycle().name);
-            Assert.Contains("1", ScreenAnnouncement.Instance.ScreenText.text);
+            Assert.Equal(east.DayNightCycle.ToString(), ActiveCycle().name);
+            string text = ScreenAnnouncement.Instance.ScreenText.text;
+            Assert.Contains("#" + CUtils.ColorToHex((Color32)east.AreaColor), text);
+            Assert.Contains(east.MinAreaDifficulty + " - " + east.MaxAreaDifficulty, text);
+            Assert.DoesNotContain(east.AreaNameKey, text);
         }
 
         [Fact]
@@ -93,6 +107,92 @@ namespace Tests
             DayNightCycle.Instance.setTime(18, 30);
             Assert.Equal(18.5f, TalDoriaWorldGen.WorldTime, 2);
             Assert.Equal(18.5f, ActiveCycle().GetComponent<AzureSkyController>().Azure_Timeline, 2);
+        }
+
+        [Fact]
+        public void PassageTeleporterTakesThePlayerIntoTheNextBiome()
+        {
+            global::Player p = Harness.HostGame();
+            WorldBiomeBase home = TalDoriaWorldGen.getBiomeAt(0, 0), east = TalDoriaWorldGen.getBiomeAt(1, 0);
+            Vector2 passage = home.getEntranceCoord(EDirection.East);
+            EntityManager.TeleportEntityToWorld(p, passage - new Vector2(6f, 0f), 0f, home.RegionID);
+            Host.Player.RunFrames(100);
+            WorldTeleporter tp = Object.FindObjectsOfType<WorldTeleporter>().OrderBy(t => Vector3.Distance(t.transform.position, p.Position)).First();
+            Assert.InRange(Vector2.Distance(new Vector2(tp.transform.position.x, tp.transform.position.z), passage), 0f, 1f);
+
+            tp.Interact(p);
+            Host.Player.RunFrames(20);
+            Assert.Same(east, TalDoriaWorldGen.getBiomeFromPosition(p.Position));
+            Assert.InRange(Vector2.Distance(new Vector2(p.Position.x, p.Position.z), east.getEntranceCoord(EDirection.West)), 3f, 4.5f);
+            Assert.Equal(p.Position.x, p.SpawnPosition.x, 1);
+        }
+
+        [Fact]
+        public void SaveWritesWorldBiomesChunksAndCharacter()
+        {
+            global::Player p = Harness.HostGame();
+            p.changeGold(123);
+            Host.Player.Execute("key Return");
+            Host.Player.Frame();
+            Host.Player.Execute("type ChatInput /save forced");
+            Host.Player.Execute("key Return");
+            Host.Player.RunFrames(10);
+            Assert.Contains("Saved world!", WindowChat.Instance.TextMessages.text);
+            Assert.True(File.Exists(Path.Combine(WorldDir, "world.data")));
+            Assert.NotEmpty(Directory.GetFiles(WorldDir, "*.chunks"));
+            Assert.NotEmpty(Directory.GetFiles(WorldDir, "*.biome"));
+            Assert.Equal(p.Gold, CharacterDatabase.Instance.LoadWorldCharacter(GameVars.Session.MyCharacter).Values.Gold);
+        }
+
+        [Fact]
+        public void LeavingAndPlayingAgainRestoresWorldAndCharacter()
+        {
+            global::Player p = Harness.HostGame();
+            Index at = p.ChunkPosition;
+            Chunk chunk = ChunkManagerMP.GetChunk(at.x, 0, at.z);
+            chunk.SetVoxelSimple(0, 0, 0, 7);
+            TalDoriaWorldGen.setWorldVar("visited", 3);
+            DayNightCycle.Instance.setTime(20, 0);
+            p.changeGold(55);
+            uint gold = p.Gold;
+            string dungeons = string.Join(",", TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList());
+
+            GameVars.Session.BackToMainMenu(EErrorType.NoError);
+            Host.Player.RunFrames(100);
+            Assert.Fail(string.Join(",", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)) + " play " + Host.Player.FindActive("BtnPlay")?.GetComponent<UnityEngine.UI.Selectable>().interactable + " ingame " + GameVars.Session.IsIngame);
+            Host.Player.Execute("click BtnPlay");
+            p = Harness.RunUntilIngame();
+
+            Assert.Equal(gold, p.Gold);
+            Assert.Equal((ushort)7, ChunkManagerMP.GetChunk(at.x, 0, at.z).GetVoxelSimple(0));
+            Assert.True(TalDoriaWorldGen.getWorldVarInt("visited", out int visited) && visited == 3);
+            Assert.InRange(TalDoriaWorldGen.WorldTime, 20f, 20.5f);
+            Assert.Equal(dungeons, string.Join(",", TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList()));
+        }
+
+        [Fact]
+        public void ServerGeneratesAndStreamsTheChunksAClientAsksFor()
+        {
+            global::Player p = Harness.HostGame();
+            var token = new RequestLoginToken { rndAuthToken = 7, ServerPassword = CUtils.ConvertMD5ToString(CUtils.CreateMD5(GameVars.Session.Password + "7")),
+                MyCharacter = new DBCharacter(new CharacterCustomizationToken("Friend", ESpeciesGender.Male, Color.white, Color.white,
+                    Color.white, Color.white, 0, EPlayerSpecies.Human, EPlayerClass.Knight, ESkilltree.Paladin), false) };
+            BoltConnection friend = BoltNetwork.ConnectRemoteClient(token);
+            Host.Player.RunFrames(2);
+            friend.Outbox.Clear();
+            Index far = new Index(p.ChunkPosition.x + 40, 0, p.ChunkPosition.z);
+            friend.ReceiveEvent(new EventReceiveChunk { ChunkPositions = new ChunkListToken { ChunkList = new[] { far } } });
+            Host.Player.RunFrames(30);
+
+            Chunk chunk = ChunkManagerMP.GetChunk(far);
+            Assert.True(chunk.VoxelsDone && chunk.DisableMesh && chunk.EnableTimeout);
+            byte[] data = friend.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.ChunkDataChannel)).SelectMany(d => d.Data).ToArray();
+            Assert.NotEmpty(data);
+            MemoryStream ms = ChunkDataFiles.CompressData(chunk);
+            Assert.True(data.Length > ms.Length);
+
+            Host.Player.RunFrames((int)(CGlobals.VOXELENGINE_CHUNK_TIMEOUT / PlayerLoopRunner.FrameTime) + 10);
+            Assert.Null(ChunkManagerMP.GetChunk(far));
         }
     }
 }

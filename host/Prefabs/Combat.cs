@@ -20,6 +20,16 @@ namespace Host
             BoltNetwork.RegisterPrefab(BoltPrefabs.SharedWorldDrop, Drop(new GameObject("SharedWorldDrop"), holder.transform, true));
             Add("Prefab/Objects/ItemDrop", prefab => Drop(prefab, null, false));
             Add("Prefab/Objects/MoneyDrop", prefab => Drop(prefab, null, false));
+            // The clips the art would play: a swing raises its hit or shot as it ends; a slime's jump lands its hit.
+            Animator.Clips = (anim, parameter) => {
+                Living living = anim.GetComponentInParent<Living>();
+                if (living == null) return null;
+                if (parameter == "AttackBase")
+                    return new Animator.Clip { Layer = 2, Tag = "Attack", Event = living.WeaponType == EWeaponType.Bow || living.WeaponType == EWeaponType.Scepter ? "WeaponProjectile" : "CloseRangeAttack", Parameter = { floatParameter = 1f } };
+                if (parameter == "IsJumping" && living.GetComponent<AIAdapter>()?.AIBrain is SlimeBrain)
+                    return new Animator.Clip { Layer = 2, Tag = "Attack", Event = "BrainEvent", Parameter = { stringParameter = "AEDD" } };
+                return null;
+            };
             // A regrowing plant's model shows its fruits on a child named Fruits.
             foreach (EWorldResourceType type in Enum.GetValues(typeof(EWorldResourceType)))
                 if (WorldResourceHelper.getBoltPrefabFor(type).Value == BoltPrefabs.WorldRegrowResource.Value)

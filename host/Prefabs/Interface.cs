@@ -15,6 +15,12 @@ namespace Host
                 prefab.AddComponent<PlayerCustomization>();
                 prefab.AddComponent<MultiplayerPlayerEntity>();
             });
+            // The minimap's markers: an icon, and a cone for the direction.
+            foreach (string type in new[] { "Player", "Friend", "NPC", "Enemy", "Dungeon", "Teleporter", "Passage", "OreVein", "Tree", "Plant" })
+                Add("Prefab/UI/Map/Marker" + type, prefab => {
+                    prefab.AddComponent<RectTransform>();
+                    new GameObject("Cone").AddComponent<RectTransform>().SetParent(prefab.transform, false);
+                });
         }
     }
 }

@@ -1,4 +1,4 @@
-// The IngameMenu scene's HUD part: the settings window.
+// The IngameMenu scene's HUD part: the settings window and the debug overlays.
 using System;
 using TMPro;
 using UnityEngine;
@@ -11,7 +11,16 @@ namespace Host
     {
         static partial void IngameMenuHud()
         {
-            SettingsWindow(Make("SettingsWindow").transform);
+            // The main canvas F3 hides (MultiplayerGameManager finds it by its tag).
+            Canvas main = Make<Canvas>("UIMain");
+            main.gameObject.tag = "UIMain";
+            Transform ui = main.transform;
+            SettingsWindow(Make("SettingsWindow", ui).transform);
+            Minimap(Layout(Make("Interface", ui).transform));
+            // The debug overlays: a text each, written by its component.
+            Make<TextMeshProUGUI>("FPS", ui).gameObject.AddComponent<GetFPS>();
+            Make<TextMeshProUGUI>("IngameDebugInfo", ui).gameObject.AddComponent<GetIngameDebugInfo>();
+            Make<TextMeshProUGUI>("ConnectionInfo", ui).gameObject.AddComponent<GetConnectionInfo>();
         }
 
         static readonly string[] Volumes = { "MasterVolume", CGlobals.PREF_MUSIC, CGlobals.PREF_SOUND };
@@ -52,6 +61,33 @@ namespace Host
                 e.ValueType = value;
                 (e.TargetSlider, e.TargetValueText) = SettingsSlider("Engine" + value, t, 1, 200);
             }
+        }
+
+        /// <summary>A movable HUD panel (its drag marker hidden until shown) and the layout buttons.</summary>
+        static Transform Layout(Transform t)
+        {
+            GameObject panel = Make("MinimapPanel", t);
+            RectTransform rect = panel.AddComponent<RectTransform>();
+            (rect.anchoredPosition, rect.sizeDelta) = (new Vector2(200, 200), new Vector2(100, 100));
+            UIPositionSaver saver = panel.AddComponent<UIPositionSaver>();
+            (saver.UISaveKey, saver.HideableMarker) = (UIPositionSaver.EUISaveKey.Minimap, true);
+            Make<UIDragObject>("DragHandle", Make("DragMarker", panel.transform).transform);
+            Make<UIButtonExtended>("BtnShowMarkers", t).gameObject.AddComponent<InterfaceMoveToggleButton>().Show = true;
+            Make<UIButtonExtended>("BtnHideMarkers", t).gameObject.AddComponent<InterfaceMoveToggleButton>();
+            Make<UIButtonExtended>("BtnResetInterface", t).gameObject.AddComponent<InterfaceResetButton>();
+            return panel.transform;
+        }
+
+        /// <summary>The minimap: a top-down orthographic camera over the player, its markers under the panel, the zoom buttons.</summary>
+        static void Minimap(Transform panel)
+        {
+            Camera camera = Make<Camera>("MinimapCamera");
+            (camera.orthographic, camera.transform.rotation) = (true, Quaternion.Euler(90, 0, 0));
+            MinimapHelper minimap = camera.gameObject.AddComponent<MinimapHelper>();
+            minimap.HeightDiff = 50;
+            minimap.MarkerParent = Make("Markers", panel).AddComponent<RectTransform>();
+            Make<Button>("BtnMinimapPlus", panel).onClick.AddListener(minimap.DistancePlus);
+            Make<Button>("BtnMinimapMinus", panel).onClick.AddListener(minimap.DistanceMinus);
         }
 
         static void Select<T>(string name, Transform parent, string[] options) where T : Component

@@ -63,6 +63,9 @@ namespace Host
             upgrade.UpgradeName = MenuText("UpgradeName", u);
             upgrade.UpgradeHint = MenuText("UpgradeHint", u);
             upgrade.IconParent = Rect("Icon", u);
+            Make("Tailor", upgrade.IconParent);
+            Make("TravelingMerchant", upgrade.IconParent);
+            upgrade.UpgradeEntry = Object.Instantiate(Resources.Load<GameObject>("Prefab/UI/InterfaceEntry"), u).GetComponent<UIInterfaceEntry>();
             upgrade.RequirementsParent = Rect("Requirements", u);
             upgrade.CostText = Make<TextMeshProUGUI>("Cost", u).gameObject.AddComponent<UIGetGoldWithNeed>();
             upgrade.ButtonUpgrade = MenuButton<UIButtonExtended>("BtnUpgrade", u, upgrade.BtnUpgrade);

@@ -119,6 +119,7 @@ namespace Bolt
         {
             if (EqualityComparer<T>.Default.Equals(field, value)) return;
             field = value;
+            if (Animator != null && value is bool on) Animator.SetBool(name, on); // mecanim-bound parameter
             if (callbacks.TryGetValue(name, out var list))
                 foreach (PropertyCallbackSimple cb in list.ToArray()) BoltNetwork.Guard(() => cb());
         }

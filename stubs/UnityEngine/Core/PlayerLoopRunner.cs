@@ -31,6 +31,7 @@ namespace UnityEngine
                 Coroutine.Resume(false);
                 Each(h => h.LateUpdate);
                 Coroutine.Resume(true);
+                Animator.Tick();
                 Lifecycle.RunDestroyQueue();
                 SceneManager.RunPending();
             }

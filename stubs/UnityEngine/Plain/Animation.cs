@@ -23,10 +23,40 @@ namespace UnityEngine
         readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
         readonly HashSet<int> m_triggers = new HashSet<int>();
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_tagHash = StringToHash(currentStateTag) };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_tagHash = StringToHash(m_playing.TryGetValue(layerIndex, out Clip c) ? c.Tag : currentStateTag) };
         public void SetFloat(string name, float value) => m_floats[StringToHash(name)] = value;
         public float GetFloat(string name) => m_floats.TryGetValue(StringToHash(name), out var v) ? v : 0f;
-        public void SetTrigger(string name) => m_triggers.Add(StringToHash(name));
+        public void SetTrigger(string name) { m_triggers.Add(StringToHash(name)); Play(name); }
+        public void SetBool(string name, bool value) { if (value) Play(name); }
+
+        // Host: the clip a parameter the code drives starts (null: none), its layer's tag and the animation event it raises.
+        public class Clip { public int Layer; public string Tag, Event; public AnimationEvent Parameter = new AnimationEvent(); }
+        public static System.Func<Animator, string, Clip> Clips;
+        readonly Dictionary<int, Clip> m_playing = new Dictionary<int, Clip>();
+        static readonly List<Animator> s_playing = new List<Animator>();
+
+        void Play(string parameter)
+        {
+            Clip clip = Clips?.Invoke(this, parameter);
+            if (clip == null || m_playing.ContainsKey(clip.Layer)) return;
+            m_playing[clip.Layer] = clip;
+            if (!s_playing.Contains(this)) s_playing.Add(this);
+        }
+
+        // End of a frame: each playing clip raises its event on the animator's object, and its layer returns to the entry state.
+        internal static void Tick()
+        {
+            foreach (Animator a in s_playing.ToArray())
+            {
+                s_playing.Remove(a);
+                var clips = new List<Clip>(a.m_playing.Values);
+                a.m_playing.Clear();
+                if (a.m_destroyed || a.m_gameObject == null) continue;
+                foreach (Clip c in clips)
+                    foreach (Component mb in a.m_gameObject.m_components.ToArray())
+                        if (mb is MonoBehaviour b && !b.m_destroyed && Lifecycle.FindMethod(b.GetType(), c.Event, 1) is System.Reflection.MethodInfo m) Lifecycle.Call(b, m, c.Parameter);
+            }
+        }
         public void Rebind() { m_floats.Clear(); m_triggers.Clear(); }
 
         // CRC-32 of the UTF-8 name.

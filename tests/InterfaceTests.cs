@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    // Jobs 96-107: the settings window, the HUD and the overlays of a hosted game.
+    public class InterfaceTests
+    {
+        static T Find<T>(string name) where T : Component => Host.Player.FindActive(name).GetComponent<T>();
+
+        [Fact]
+        public void LanguageSelectSwitchesAndKeepsTheLanguage()
+        {
+            Harness.HostGame();
+            UISelectField select = Find<UISelectField>("LanguageSelect");
+            Assert.Equal("EN", select.value);
+            select.SelectOptionByIndex((int)SGLocalizationManager.ELanguages.DE);
+            Assert.Equal(SGLocalizationManager.ELanguages.DE, SGLocalizationManager.Instance.CurrentLanguage);
+            Assert.Equal((int)SGLocalizationManager.ELanguages.DE, PlayerPrefs.GetInt("Language"));
+        }
+
+        [Fact]
+        public void QualityAndVSyncAreAppliedAndKept()
+        {
+            Harness.HostGame();
+            Find<UISelectField>("QualitySelect").SelectOptionByIndex(0);
+            Assert.Equal(0, QualitySettings.GetQualityLevel());
+            Assert.Equal(4, QualityManager.Instance.getChunkSpawnDistance());
+            Assert.Equal(0.4f * QualityManager.FOG_DISTANCE, QualityManager.Instance.getDistanceFactor(QualityManager.FOG_DISTANCE), 3);
+            bool vsync = QualityManager.Instance.isVSync;
+            Host.Player.Execute("click VSyncToggle");
+            Assert.Equal(!vsync, QualityManager.Instance.isVSync);
+            Assert.Equal(vsync ? 0 : 1, PlayerPrefs.GetInt("VSync"));
+        }
+
+        [Fact]
+        public void VolumesAreSavedAppliedAtTheNextStartAndMutingIsKept()
+        {
+            Harness.HostGame();
+            Slider music = Find<Slider>("MusicVolumeSlider");
+            Assert.Equal("100", Find<TextMeshProUGUI>("MusicVolumeValue").text);
+            music.value = -25;
+            Assert.Equal(-25f, PlayerPrefs.GetFloat(CGlobals.PREF_MUSIC));
+            Assert.Equal("50", Find<TextMeshProUGUI>("MusicVolumeValue").text);
+            Find<Slider>("SoundVolumeSlider").value = -50;
+            Assert.True(VolumeInitializer.MainAudioMixer.GetFloat(CGlobals.PREF_SOUND, out float sound));
+            Assert.Equal(-80f, sound);
+            bool muting = SGAudioManager.Instance.IsMutingWhenInactive;
+            Host.Player.Execute("click AudioMutingToggle");
+            Assert.Equal(!muting, SGAudioManager.Instance.IsMutingWhenInactive);
+
+            PlayerPrefs.Save();
+            string data = Application.persistentDataPath;
+            BoltNetwork.Reset(); PlayerLoopRunner.Reset(); Host.Player.Boot(); Host.Player.RunFrames(2);
+            Assert.Equal(data, Application.persistentDataPath);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("IngameMenu", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            Host.Player.RunFrames(2);
+            Assert.True(VolumeInitializer.MainAudioMixer.GetFloat(CGlobals.PREF_MUSIC, out float saved));
+            Assert.Equal(-25f, saved);
+            Assert.Equal(-25f, Find<Slider>("MusicVolumeSlider").value);
+        }
+
+        [Fact]
+        public void EngineLimitsAndVitalBarNamesAreAppliedAndKept()
+        {
+            Harness.HostGame();
+            Find<Slider>("EngineTargetFPSSlider").value = 60.6f;
+            Assert.Equal(60, ChunkManagerMP.TargetFPS);
+            Assert.Equal(60, PlayerPrefs.GetInt("TargetFPS"));
+            Assert.Equal("61", Find<TextMeshProUGUI>("EngineTargetFPSValue").text);
+            Find<Slider>("EngineChunkSavesSlider").value = 7;
+            Assert.Equal(7, Uniblocks.Engine.MaxChunkSaves);
+            Assert.True(VitalBar.isVitalBarNameShowing());
+            Host.Player.Execute("click VitalBarNamesToggle");
+            Assert.False(VitalBar.isVitalBarNameShowing());
+            Assert.Equal(0, PlayerPrefs.GetInt("ShowVitalBarNames"));
+        }
+
+        [Fact]
+        public void CameraSettingsGoToTheControllerAndAreKept()
+        {
+            Harness.HostGame();
+            Assert.Equal("1.5", Find<TextMeshProUGUI>("CameraSensitivityXValue").text);
+            Find<Slider>("CameraSensitivityXSlider").value = 2.26f;
+            Assert.Equal(2.26f, CameraController.Instance.SensitivityX);
+            Assert.Equal(2.26f, PlayerPrefs.GetFloat("CameraSensitivityX"));
+            Assert.Equal("2.3", Find<TextMeshProUGUI>("CameraSensitivityXValue").text);
+            Host.Player.Execute("click CameraInvertYToggle");
+            Assert.True(CameraController.Instance.InvertY);
+            Assert.False(CameraController.Instance.InvertX);
+            Assert.Equal(1, PlayerPrefs.GetInt("CameraInvertY"));
+        }
+
+        [Fact]
+        public void DebugOverlaysShowFrameRateConnectionTotalsAndThePlayer()
+        {
+            global::Player player = Harness.HostGame();
+            Host.Player.RunFrames(60);
+            Assert.InRange(float.Parse(Find<TextMeshProUGUI>("FPS").text, System.Globalization.CultureInfo.InvariantCulture), 25f, 31f);
+            Assert.StartsWith("CONNS: 0 - BW/IN: 0.0 kb/s", Find<TextMeshProUGUI>("ConnectionInfo").text);
+            string info = Find<TextMeshProUGUI>("IngameDebugInfo").text;
+            Assert.StartsWith("Seed: " + TalDoriaWorldGen.WorldSeed + " - Position: (", info);
+            Assert.EndsWith("- Player [LVL: 1; XP: 0/" + player.XPForLevelUp + " (0%) ]", info);
+        }
+
+        [Fact]
+        public void InterfacePanelIsDraggedKeptOnScreenSavedAndReset()
+        {
+            Harness.HostGame();
+            Assert.Null(Host.Player.FindActive("DragMarker"));
+            Host.Player.Execute("click BtnShowMarkers");
+            UIDragObject handle = Find<UIDragObject>("DragHandle");
+            RectTransform panel = Find<RectTransform>("MinimapPanel");
+            var drag = new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(-500, 30) };
+            handle.OnDrag(drag);
+            handle.OnEndDrag(drag);
+            Assert.Equal(new Vector2(50, 230), panel.anchoredPosition);
+            Assert.Equal(50f, PlayerPrefs.GetFloat("UIPosMinimapx"));
+            Host.Player.Execute("click BtnHideMarkers");
+            Assert.Null(Host.Player.FindActive("DragMarker"));
+
+            Host.Player.Execute("click BtnResetInterface");
+            Host.Player.Execute("click BtnYes");
+            Assert.Equal(new Vector2(200, 200), panel.anchoredPosition);
+            Assert.False(PlayerPrefs.HasKey("UIPosMinimapx"));
+        }
+
+        [Fact]
+        public void MinimapMarksThePlayerAndMobsAroundAndKeepsItsZoom()
+        {
+            global::Player player = Harness.HostGame();
+            Mob orc = MobDatabase.Instance.SpawnMob("OrcVetK1", player.Position + new Vector3(10, 0, 0), 5, EMobStage.Normal, 1f, 0);
+            Host.Player.RunFrames(5);
+            Camera camera = Find<Camera>("MinimapCamera");
+            Assert.Equal(30f, camera.orthographicSize);
+            RectTransform[] Markers(string type) => Find<RectTransform>("Markers").GetComponentsInChildren<RectTransform>().Where(r => r.name.StartsWith("Marker" + type)).ToArray();
+            Assert.Equal(new Vector2(256, 256), Markers("Player").Single().anchoredPosition);
+            // 10 u east of the player on a 60 u wide map of 512 points.
+            Vector2 orcAt = new Vector2(256 + 512 * 10 / 60f, 256);
+            Assert.Single(Markers("Enemy"), m => Vector2.Distance(m.anchoredPosition, orcAt) < 0.5f);
+
+            Host.Player.Execute("click BtnMinimapMinus");
+            Assert.Equal(40f, camera.orthographicSize);
+            Assert.Equal(2, PlayerPrefs.GetInt("MinimapZoom"));
+            orc.transform.position = player.Position + new Vector3(100, 0, 0);
+            Host.Player.RunFrames(5);
+            Assert.DoesNotContain(Markers("Enemy"), m => m.anchoredPosition.x > 256 + 512 * 40 / 80f);
+        }
+    }
+}
