@@ -13,12 +13,12 @@ public static class ArgsConverter
 		s = removeDoubleSpaces(s);
 
 		List<string> args = new List<string>();
-		// next always lags one step behind. The previous token is added before the end check, so
-		// the last token is still collected.
-		for (int current = 0, next = 0; ; current = next + 1)
+		// last is where the token that ends at next began; it is added on the pass after it is found,
+		// so the last token is still collected before the end check.
+		for (int current = 0, next = 0, last = 0; ; last = current, current = next + 1)
 		{
-			if (next > current)
-			{ args.Add(s.Substring(current, next - current)); }
+			if (next > last)
+			{ args.Add(s.Substring(last, next - last)); }
 
 			if (current >= s.Length)
 			{ break; }

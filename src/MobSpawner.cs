@@ -50,6 +50,7 @@ public static class MobSpawner
             return null;
 
         npc.SetNPCBehaviour(behaviour);
+        npc.setName(mobdb.LngID);
 
         BaseAIBrain brain = BrainFactory.Instance.createObject(mobdb.Brain);
 

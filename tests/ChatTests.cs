@@ -47,7 +47,13 @@ namespace Tests
             dev.ReceiveEvent(new EventChatMessage { Message = line });
             Host.Player.RunFrames(2);
             return string.Join("\n", dev.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.WorldChatChannel))
-                .Select(d => { var ms = new System.IO.MemoryStream(d.Data); CUtils.ReadFromStreamByte(ms); return CUtils.ReadFromStreamString(ms); }));
+                .Select(d => {
+                    // One chunk: id, chunk number, last chunk, length, then the data (version byte and text).
+                    var ms = new System.IO.MemoryStream(d.Data) { Position = 12 };
+                    var data = new System.IO.MemoryStream(CUtils.ReadFromStreamByteArray(ms));
+                    CUtils.ReadFromStreamByte(data);
+                    return CUtils.ReadFromStreamString(data);
+                }));
         }
 
         [Fact]
@@ -138,7 +144,7 @@ namespace Tests
             Assert.Equal((1, 1), (me.FactionID, devP.FactionID));
 
             Assert.Contains("Set time to", Dev(dev, "/time set 1330"));
-            Assert.Contains("13:30", Dev(dev, "/time"));
+            Assert.Contains("Time: 1:30 PM", Dev(dev, "/time"));
             Assert.Contains("The hour parameter cannot be greater than 23", Dev(dev, "/time set 25:00"));
             Assert.Contains("Invalid time parameter!", Dev(dev, "/time set x"));
             Assert.Contains("Use the format /time set [time]!", Dev(dev, "/time set"));

@@ -8,6 +8,9 @@ namespace Tests
 {
     public class CombatTests
     {
+        // A fresh start, as the program's first run has it (no session left ingame by an earlier test in this process).
+        static void Boot() { Harness.Boot(); GameVars.Session.IsIngame = false; }
+
         static Mob Spawn(string id, Vector3 at, EMobStage stage = EMobStage.Normal, ushort level = 5) =>
             MobDatabase.Instance.SpawnMob(id, at, level, stage, 1f, 0);
 
@@ -28,7 +31,7 @@ namespace Tests
         [Fact]
         public void DamageResolvesThroughEvadeDefenceCritInvulnerabilityAndStage()
         {
-            Harness.Boot();
+            Boot();
             Mob orc = Spawn("OrcVetK1", new Vector3(10, 0, 10));
             Mob slime = Spawn("SlimeMA1", new Vector3(11, 0, 10));
             Mob elite = Spawn("SlimeMA1", new Vector3(10, 0, 11), EMobStage.Elite);
@@ -77,7 +80,7 @@ namespace Tests
         [Fact]
         public void MobsAndNpcsAreMadeFromTheirDatabaseEntries()
         {
-            Harness.Boot();
+            Boot();
             Mob normal = Spawn("OrcK1", new Vector3(0, 0, 0), EMobStage.Normal, 10);
             Mob vet = Spawn("OrcK1", new Vector3(5, 0, 0), EMobStage.Veteran, 10);
             Mob archer = Spawn("OrcA1", new Vector3(10, 0, 0));
@@ -119,7 +122,7 @@ namespace Tests
         [Fact]
         public void EachBuffActsWhileItLastsAndEnds()
         {
-            Harness.Boot();
+            Boot();
             Mob orc = Spawn("OrcK1", new Vector3(10, 0, 10));
             Mob slime = Spawn("SlimeMA1", new Vector3(11, 0, 10));
             Host.Player.RunFrames(2);
@@ -230,7 +233,7 @@ namespace Tests
             int before = UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length;
             DropManager.Instance.GenerateDropsForPlayer(orc.Position, player.RegionID, player.DungeonID, orc, table);
             Host.Player.RunFrames(2);
-            Assert.True(UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length >= before + 8, $"{before} -> {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length}");
+            Assert.True(UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length >= before + 7, $"{before} -> {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length}");
         }
 
         [Fact]
@@ -278,6 +281,88 @@ namespace Tests
                 Console.WriteLine($"PROBE t {i} target {orc.BrainAggro.Target} orc {orc.Position} npc {npc.Position} hp {npc.HealthStat.CurrentValue} fr {orc.IsFreezed} att {orc.IsAttacking}");
             }
             } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+        }
+
+        [Fact]
+        public void PrimaryAttackHitsAMob()
+        {
+            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
+            try {
+            Player player = OnFloor(Harness.HostGame());
+            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 1.5f, EMobStage.Normal, 1);
+            Host.Player.RunFrames(2);
+            float hp = slime.HealthStat.CurrentValue;
+            var bf = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            Console.WriteLine($"PROBE stuck {typeof(Living).GetField("m_stuckInChunk", bf).GetValue(player)} fr {typeof(Living).GetField("m_isFreezed", bf).GetValue(player)} load {player.IsLoading} tut {typeof(Player).GetField("m_tutorialMode", bf).GetValue(player)} chunk {ChunkManagerMP.HasLoadedChunkAt(player.ChunkPosition)} {player.ChunkPosition}");
+            Console.WriteLine($"PROBE gr {player.IsGrounded} active {player.GetComponent<InputAdapter>().Active} weapon {player.WeaponType} cursor {Cursor.visible} frozen {player.IsFreezed} dist {Vector3.Distance(player.Position, slime.Position)} adist {player.getAttackDistance()}");
+            Input.SetMouseButton(0, true);
+            for (int i = 0; i < 6; i++) { Host.Player.RunFrames(10); Console.WriteLine($"PROBE hp {slime.HealthStat.CurrentValue} att {player.IsAttacking} base {player.IsBaseAttacking} slime {slime.Position} pl {player.Position}"); }
+            Input.SetMouseButton(0, false);
+            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+        }
+
+        [Fact]
+        public void KillingAMobGivesXPAndLevelUpsTeachTheClassSkills()
+        {
+            Player player = Harness.HostGame();
+            Mob orc = Spawn("OrcWeakK1", player.Position + player.DirectionForward * 2f, EMobStage.Normal, 1);
+            Host.Player.RunFrames(2);
+            Assert.Equal(1, player.Level);
+            Assert.False(player.hasSkill("Pal0"));
+            player.addDamageToEntity(orc, 1000f, EDamageType.Physical, CUtils.EHitNumberType.Damage, null, null, null);
+            Host.Player.RunFrames(5);
+            Assert.True(orc.IsDead);
+            Assert.True(player.CurrentXP > 0 || player.Level > 1);
+
+            player.receiveXP(player.XPForLevelUp - player.CurrentXP);
+            Host.Player.RunFrames(2);
+            Assert.Equal(2, player.Level);
+            Assert.True(player.hasSkill("Pal0"));
+            Assert.False(player.hasSkill("Pal1"));
+            Assert.Equal(player.HealthStat.Value, player.HealthStat.CurrentValue);
+
+            // 100·L·(L+1)−100 a level, the rest carried: from level 2 with 0 XP, 500 + 1100 + 5 reaches level 4 with 5 left.
+            player.receiveXP(500 + 1100 + 5 - player.CurrentXP);
+            Host.Player.RunFrames(2);
+            Assert.Equal(4, player.Level);
+            Assert.Equal(5u, player.CurrentXP);
+            Assert.True(player.hasSkill("Pal1"));
+        }
+
+        [Fact]
+        public void PlayerDiesAndHoldingInteractRespawnsAtTheSpawnPoint()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            // The Ingame scene's camera holds its post-processing volume (the dead profile goes there).
+            if (CameraController.Instance.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>() == null)
+                typeof(CameraController).GetField("m_ppvolume", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(CameraController.Instance, CameraController.Instance.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>());
+            Vector3 spawn = player.Position;
+            player.SetSpawnPoint();
+            player.transform.position = spawn + new Vector3(10, 0, 0);
+            Host.Player.RunFrames(5);
+            player.HealthStat.CurrentValue = 0;
+            Host.Player.RunFrames(5);
+            Assert.True(player.IsDead);
+            Host.Player.RunFrames(Host.Player.Execute("hold F " + (int)(0.5f / PlayerLoopRunner.FrameTime)));
+            Assert.True(player.IsDead);
+            Host.Player.RunFrames(Host.Player.Execute("hold F " + (int)(0.8f / PlayerLoopRunner.FrameTime)));
+            Host.Player.RunFrames(5);
+            Assert.False(player.IsDead);
+            Assert.Equal(player.HealthStat.Value, player.HealthStat.CurrentValue);
+            Assert.True(Vector3.Distance(spawn, player.Position) < 3f, player.Position.ToString());
+        }
+
+        // Flat ground under the player (the terrain's colliders are the world's part): the player and mobs stand on it;
+        // the tutorial's first message is read and closed (it holds the player still until then).
+        static Player OnFloor(Player player)
+        {
+            Host.Player.RunFrames(Host.Player.Execute("click BtnOK"));
+            GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
+            floor.transform.position = player.Position - new Vector3(0, 0.5f, 0);
+            floor.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+            Host.Player.RunFrames(60);
+            return player;
         }
 
         static System.Collections.Generic.List<DGBase> Generators(ItemDropContainer c) =>

@@ -141,8 +141,9 @@ namespace Tests
             Assert.Equal(30f, camera.orthographicSize);
             RectTransform[] Markers(string type) => Find<RectTransform>("Markers").GetComponentsInChildren<RectTransform>().Where(r => r.name.StartsWith("Marker" + type)).ToArray();
             Assert.Equal(new Vector2(256, 256), Markers("Player").Single().anchoredPosition);
-            // 10 u east of the player on a 60 u wide map of 512 points.
-            Vector2 orcAt = new Vector2(256 + 512 * 10 / 60f, 256);
+            // Where the orc stands from the map's centre over the player, on a 60 u wide map of 512 points.
+            Vector3 d = orc.Position - camera.transform.position;
+            Vector2 orcAt = new Vector2(256 + 512 * d.x / 60f, 256 + 512 * d.z / 60f);
             Assert.Single(Markers("Enemy"), m => Vector2.Distance(m.anchoredPosition, orcAt) < 0.5f);
 
             Host.Player.Execute("click BtnMinimapMinus");
@@ -151,6 +152,80 @@ namespace Tests
             orc.transform.position = player.Position + new Vector3(100, 0, 0);
             Host.Player.RunFrames(5);
             Assert.DoesNotContain(Markers("Enemy"), m => m.anchoredPosition.x > 256 + 512 * 40 / 80f);
+        }
+
+        [Fact]
+        public void LeftAltShowsTheCursorWhileHeldAndF3HidesTheMainCanvas()
+        {
+            Harness.HostGame();
+            Assert.False(Cursor.visible);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Host.Player.RunFrames(Host.Player.Execute("hold LeftAlt 3") - 1);
+            Assert.True(Cursor.visible);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Host.Player.RunFrames(2);
+            Assert.False(Cursor.visible);
+
+            Canvas main = Find<Canvas>("UIMain");
+            Host.Player.RunFrames(Host.Player.Execute("key F3"));
+            Assert.False(main.enabled);
+            Host.Player.RunFrames(Host.Player.Execute("key F3"));
+            Assert.True(main.enabled);
+        }
+
+        [Fact]
+        public void CollectedGoldAndScreenAnnouncementsAreShownAndFadeOut()
+        {
+            global::Player player = Harness.HostGame();
+            player.ReceiveEvent(new ChangeGoldEvent(25, ECauseReason.Collected));
+            TextMeshProUGUI line = ReceiveAnnouncement.Instance.GetComponentsInChildren<TextMeshProUGUI>().Single();
+            Assert.Equal("Collected 25 gold.", line.text);
+            player.ReceiveEvent(new ChangeGoldEvent(0, ECauseReason.Collected));
+            Assert.Single(ReceiveAnnouncement.Instance.GetComponentsInChildren<TextMeshProUGUI>());
+            Host.Player.RunFrames((int)(11.5f / PlayerLoopRunner.FrameTime));
+            Assert.Empty(ReceiveAnnouncement.Instance.GetComponentsInChildren<TextMeshProUGUI>());
+
+            ScreenAnnouncement screen = ScreenAnnouncement.Instance;
+            screen.beginAnnouncementCreationFor(player);
+            screen.setAnnouncementText(new LngTextToken("RAMessage.CollectedGold").addValue(7));
+            screen.endAnnouncementCreation();
+            Host.Player.RunFrames(2);
+            Assert.Equal("Collected 7 gold.", screen.ScreenText.text);
+        }
+
+        [Fact]
+        public void HudWidgetsFollowTheLocalPlayerAndShowOnlyTheClassResource()
+        {
+            global::Player player = Harness.HostGame("Aria", EPlayerClass.Knight);
+            Assert.Equal("Aria", Find<TextMeshProUGUI>("PlayerName").text);
+            player.changeGold(1234);
+            Assert.Equal("1234", new string(Find<TextMeshProUGUI>("Gold").text.Where(char.IsDigit).ToArray()));
+            Assert.NotNull(Host.Player.FindActive("BarAdrenaline"));
+            Assert.Null(Host.Player.FindActive("BarMana"));
+            Assert.Null(Host.Player.FindActive("BarFocus"));
+            VitalStat life = (VitalStat)player.getStat(EStatType.Life);
+            Host.Player.RunFrames(1);
+            Assert.Equal($"{UIManager.GetLngInterface("Life")}: {Mathf.Floor(life.CurrentValue)}/{Mathf.Floor(life.Value)}", Host.Player.FindActive("BarLife").transform.Find("Numbers").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(player.XPProgress, Find<Image>("EXPBar").fillAmount);
+        }
+
+        [Fact]
+        public void CharacterWindowRendersThePortraitWhenShownAndOnEquipmentChanges()
+        {
+            global::Player player = Harness.HostGame();
+            Material hair = Find<MeshRenderer>("Hair").material;
+            hair.color = Color.black;
+            Color c = GameVars.Session.MyCharacter.Customization.HairColor, shown = new Color(c.r * 0.5f, c.g * 0.5f, c.b * 0.5f, c.a);
+            UIWindow window = Find<UIWindow>("WindowCharacter");
+            window.Show();
+            Assert.Equal(shown, hair.color);
+            hair.color = Color.black;
+            player.Equipment.addEquipment(new ItemEquipment(string.Empty, 0, 0, 1, EItemRarity.Common, EEquipmentSlot.Chest));
+            Assert.Equal(shown, hair.color);
+            window.Hide();
+            hair.color = Color.black;
+            player.Equipment.addEquipment(new ItemEquipment(string.Empty, 0, 0, 1, EItemRarity.Common, EEquipmentSlot.Feet));
+            Assert.Equal(Color.black, hair.color);
         }
     }
 }

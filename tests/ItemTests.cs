@@ -35,12 +35,10 @@ namespace Tests
             Assert.Equal("Leather4Scrap", ResourceGenerator.create(EResourceType.Leather, EResourceCategory.AdditionalStage | EResourceCategory.BaseStage, 45, 0f).ID);
         }
 
-        // A hosted game whose player has landed (crafting is cancelled by any move).
-        // TEMP: the Ingame scene has no CameraController yet (the menu sounds play at its position).
+        // A hosted game whose player has landed (crafting is cancelled and windows close on any move).
         static global::Player Game()
         {
             global::Player p = Harness.HostGame();
-            if (CameraController.Instance == null) new GameObject("TempCamera").AddComponent<CameraController>();
             Host.Player.RunFrames(60);
             return p;
         }
@@ -133,6 +131,12 @@ namespace Tests
             Host.Player.Execute("click BtnNumberOK");
             Host.Player.Execute("click BtnNo");
             Assert.Equal(2, p.Backpack.CountItem("HealPotion0"));
+            ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Middle);
+            Host.Player.Execute("click BtnNumberOK");
+            Host.Player.Execute("click BtnYes");
+            Host.Player.RunFrames(2);
+            Assert.False(p.Backpack.ContainsItem("HealPotion0"));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<WorldDrop>());
         }
 
         [Fact]
@@ -331,7 +335,7 @@ namespace Tests
         }
 
         static UIShopEntry ShopEntry(string id) => WindowShop.Instance.ItemListParent.GetComponentsInChildren<UIShopEntry>()
-            .Single(e => e.ShopSlot.GetComponentInChildren<UISlotObject>().getID() == id);
+            .Single(e => e.Name.text == Item(id).getName());
 
         [Fact]
         public void BuyingTakesTheFactoredPriceAndRefusesWhatTheGoldCannotPay()
@@ -460,6 +464,7 @@ namespace Tests
             float factor = Type(merchant).PriceFactor;
             Talk(merchant, p);
             Answer(1);
+            Host.Player.RunFrames(1);
             Assert.True(WindowUpgrade.Instance.IsShowing);
             var cfg = UpgradeWindowManager.Instance.ListWindows[p];
             Assert.Equal(1000u, cfg.Price);

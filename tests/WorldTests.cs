@@ -1,9 +1,7 @@
-using System.Collections;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Uniblocks;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -23,6 +21,13 @@ namespace Tests
             Engine.SetWorldName(name);
             Engine.WorldSeed = seed;
             TalDoriaWorldGen.Init();
+        }
+
+        // The save thread writes world.data after the biomes it was handed before.
+        static bool WaitForWorldData()
+        {
+            for (int i = 0; i < 60 && !File.Exists(Path.Combine(WorldDir, "world.data")); i++) System.Threading.Thread.Sleep(50);
+            return File.Exists(Path.Combine(WorldDir, "world.data"));
         }
 
         static Transform ActiveCycle() =>
@@ -138,7 +143,7 @@ namespace Tests
             Host.Player.Execute("key Return");
             Host.Player.RunFrames(10);
             Assert.Contains("Saved world!", WindowChat.Instance.TextMessages.text);
-            Assert.True(File.Exists(Path.Combine(WorldDir, "world.data")));
+            Assert.True(WaitForWorldData());
             Assert.NotEmpty(Directory.GetFiles(WorldDir, "*.chunks"));
             Assert.NotEmpty(Directory.GetFiles(WorldDir, "*.biome"));
             Assert.Equal(p.Gold, CharacterDatabase.Instance.LoadWorldCharacter(GameVars.Session.MyCharacter).Values.Gold);
@@ -157,9 +162,9 @@ namespace Tests
             uint gold = p.Gold;
             string dungeons = string.Join(",", TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList());
 
-            GameVars.Session.BackToMainMenu(EErrorType.NoError);
+            Host.Player.Execute("click BtnExit");
             Host.Player.RunFrames(100);
-            Assert.Fail(string.Join(",", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)) + " play " + Host.Player.FindActive("BtnPlay")?.GetComponent<UnityEngine.UI.Selectable>().interactable + " ingame " + GameVars.Session.IsIngame);
+            WaitForWorldData();
             Host.Player.Execute("click BtnPlay");
             p = Harness.RunUntilIngame();
 
@@ -182,14 +187,27 @@ namespace Tests
             friend.Outbox.Clear();
             Index far = new Index(p.ChunkPosition.x + 40, 0, p.ChunkPosition.z);
             friend.ReceiveEvent(new EventReceiveChunk { ChunkPositions = new ChunkListToken { ChunkList = new[] { far } } });
-            Host.Player.RunFrames(30);
+            // The chunk's region file is looked up on the save thread before the chunk is generated.
+            for (int i = 0; i < 200 && !friend.Outbox.OfType<UdpKit.UdpStreamData>().Any(); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(5); }
 
             Chunk chunk = ChunkManagerMP.GetChunk(far);
             Assert.True(chunk.VoxelsDone && chunk.DisableMesh && chunk.EnableTimeout);
-            byte[] data = friend.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.ChunkDataChannel)).SelectMany(d => d.Data).ToArray();
-            Assert.NotEmpty(data);
-            MemoryStream ms = ChunkDataFiles.CompressData(chunk);
-            Assert.True(data.Length > ms.Length);
+            // The client's side: parts joined as ReceivedStreamChunk joins them, then the chunk rebuilt from its data.
+            MemoryStream payload = new MemoryStream();
+            foreach (UdpKit.UdpStreamData part in friend.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.ChunkDataChannel)))
+            {
+                MemoryStream ms = new MemoryStream(part.Data);
+                ms.ReadFromStreamUInt();
+                if (ms.ReadFromStreamUShort() == 0 | ms.ReadFromStreamUShort() < 0) ms.ReadFromStreamInt();
+                payload.Write(ms.ReadFromStreamByteArray());
+            }
+            payload.Position = 0;
+            Assert.Equal(new[] { far.x, far.y, far.z }, new[] { payload.ReadFromStreamInt(), payload.ReadFromStreamInt(), payload.ReadFromStreamInt() });
+            Assert.Equal(payload.Length - 16, payload.ReadFromStreamInt());
+            Chunk rebuilt = Object.Instantiate(ChunkManagerMP.Instance.PrefabChunk, new Vector3(far.x, 40, far.z), Quaternion.identity).GetComponent<Chunk>();
+            ChunkDataFiles.DecompressData(rebuilt, new MemoryStream(payload.ToArray(), 16, (int)payload.Length - 16));
+            Assert.True(rebuilt.VoxelsDone);
+            Assert.Equal(chunk.VoxelData, rebuilt.VoxelData);
 
             Host.Player.RunFrames((int)(CGlobals.VOXELENGINE_CHUNK_TIMEOUT / PlayerLoopRunner.FrameTime) + 10);
             Assert.Null(ChunkManagerMP.GetChunk(far));

@@ -17,6 +17,8 @@ namespace Host
             Transform ui = main.transform;
             SettingsWindow(Make("SettingsWindow", ui).transform);
             Minimap(Layout(Make("Interface", ui).transform));
+            PlayerView(Make("PlayerView", ui).transform);
+            Facecam();
             // The debug overlays: a text each, written by its component.
             Make<TextMeshProUGUI>("FPS", ui).gameObject.AddComponent<GetFPS>();
             Make<TextMeshProUGUI>("IngameDebugInfo", ui).gameObject.AddComponent<GetIngameDebugInfo>();
@@ -64,6 +66,34 @@ namespace Host
         }
 
         /// <summary>A movable HUD panel (its drag marker hidden until shown) and the layout buttons.</summary>
+        /// <summary>The widgets bound to the local player: name, gold, experience and the vital bars.</summary>
+        static void PlayerView(Transform t)
+        {
+            Make<TextMeshProUGUI>("PlayerName", t).gameObject.AddComponent<UIGetName>();
+            Make<TextMeshProUGUI>("Gold", t).gameObject.AddComponent<UIGetGold>();
+            Make<Image>("EXPBar", t).gameObject.AddComponent<UIGetEXP>();
+            foreach (EStatType stat in new[] { EStatType.Life, EStatType.Mana, EStatType.Adrenaline, EStatType.Focus, EStatType.Stamina })
+            {
+                VitalBar bar = Make<VitalBar>("Bar" + stat, t);
+                Transform b = bar.transform;
+                (bar.FillBar, bar.OverlayA, bar.OverlayB) = (Make<Image>("Fill", b), Make<Image>("OverlayA", b), Make<Image>("OverlayB", b));
+                bar.TextNumbers = Make<TextMeshProUGUI>("Numbers", b);
+                bar.gameObject.AddComponent<UIConnectVitalBar>().VitalStat = stat;
+            }
+        }
+
+        /// <summary>The character window's portrait: a camera on a preview model, rendered while the window is shown.</summary>
+        static void Facecam()
+        {
+            HumanFacecamHelper facecam = Make<Camera>("FacecamCamera").gameObject.AddComponent<HumanFacecamHelper>();
+            facecam.Customization = Make<PlayerCustomization>("FacecamModel", facecam.transform);
+            GameObject hair = Make("Hair", facecam.Customization.transform);
+            hair.AddComponent<MeshRenderer>();
+            hair.AddComponent<CustomHairColor>().ColorMultiply = new Color(0.5f, 0.5f, 0.5f, 1f);
+            IngameMenuScreen screen = GameObject.Find("IngameMenuScreen").GetComponent<IngameMenuScreen>();
+            GameObject.Find("WindowCharacter").GetComponent<UIWindow>().onTransitionComplete += screen.CharacterWindow;
+        }
+
         static Transform Layout(Transform t)
         {
             GameObject panel = Make("MinimapPanel", t);
@@ -83,6 +113,7 @@ namespace Host
         {
             Camera camera = Make<Camera>("MinimapCamera");
             (camera.orthographic, camera.transform.rotation) = (true, Quaternion.Euler(90, 0, 0));
+            camera.targetTexture = new RenderTexture(512, 512, 16);
             MinimapHelper minimap = camera.gameObject.AddComponent<MinimapHelper>();
             minimap.HeightDiff = 50;
             minimap.MarkerParent = Make("Markers", panel).AddComponent<RectTransform>();

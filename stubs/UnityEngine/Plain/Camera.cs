@@ -16,8 +16,9 @@ namespace UnityEngine
 
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
 
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
+        public RenderTexture targetTexture;
+        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 
         public void Render() { }

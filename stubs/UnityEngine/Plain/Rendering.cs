@@ -59,7 +59,11 @@ namespace UnityEngine
 
     public class Texture : Object { }
     public class Texture2D : Texture { }
-    public class RenderTexture : Texture { }
+    public class RenderTexture : Texture
+    {
+        public int width, height;
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+    }
     public class Sprite : Object { }
 
     public class Light : Behaviour
