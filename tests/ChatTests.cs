@@ -144,7 +144,7 @@ namespace Tests
             Assert.Equal((1, 1), (me.FactionID, devP.FactionID));
 
             Assert.Contains("Set time to", Dev(dev, "/time set 1330"));
-            Assert.Contains("Time: 1:30 PM", Dev(dev, "/time"));
+            Assert.Matches(@"Time: 1:30\sPM", Dev(dev, "/time"));
             Assert.Contains("The hour parameter cannot be greater than 23", Dev(dev, "/time set 25:00"));
             Assert.Contains("Invalid time parameter!", Dev(dev, "/time set x"));
             Assert.Contains("Use the format /time set [time]!", Dev(dev, "/time set"));
@@ -183,6 +183,7 @@ namespace Tests
             Assert.Contains("Unknown subcommand [<b>x</b>].", Dev(dev, "/biome x"));
             Assert.Contains("You need to be in a dungeon to use this commmand!", Dev(dev, "/biome tpood"));
             Assert.Contains("ID need to be in range of 0 - 56!", Dev(dev, "/biome tppoi 57"));
+            Assert.Contains("Invalid id parameter!", Dev(dev, "/biome tpdungeon"));
         }
 
         [Fact]
@@ -199,6 +200,11 @@ namespace Tests
             Assert.Equal(250, (int)me.Gold);
             Assert.Contains("Gold parameter is incorrect!", Dev(dev, "/pl gold Hero lots"));
             Assert.Contains("Unknown subcommand [<b>fly</b>].", Dev(dev, "/pl fly"));
+            Assert.Contains("just leveled up to level [<b>6</b>]!", Dev(dev, "/pl levelup Hero"));
+            Assert.Contains("The player [<b>Hero</b>] is level [<b>6</b>]", Dev(dev, "/pl info Hero"));
+            Assert.Contains("You successfully killed the player [<b>Hero</b>]!", Dev(dev, "/pl die Hero"));
+            Assert.True(me.IsDead);
+            Assert.Contains("The player [<b>DevPlayer</b>] is now known as [<b>Dev2</b>]!", Dev(dev, "/pl rename DevPlayer Dev2"));
 
             Assert.Contains("Succesfully spawned a mob!", Dev(dev, "/mob spawn SkeletonK1"));
             Assert.Contains("Need to specify a mob-dbid!", Dev(dev, "/mob spawn"));
@@ -206,6 +212,15 @@ namespace Tests
             Assert.Contains("Unknown subcommand [<b>x</b>].", Dev(dev, "/mob x"));
 
             Assert.Contains("Successfully added", Dev(dev, "/item create Potato 3"));
+            Assert.Contains("Need to specify a valid itemid!", Dev(dev, "/item create"));
+            Assert.Contains("Successfully spawned a drop!", Dev(dev, "/item spawndrop gold"));
+            Assert.Contains("Generator [<b>x</b>] is invalid!", Dev(dev, "/item spawndrop x"));
+
+            // /refresh (User) resends the player's own inventory on the game data channel.
+            dev.Outbox.Clear();
+            dev.ReceiveEvent(new EventChatMessage { Message = "/refresh" });
+            Host.Player.RunFrames(2);
+            Assert.Contains(dev.Outbox.OfType<UdpKit.UdpStreamData>(), d => d.Channel.Equals(MultiplayerGameManager.GameDataChannel));
             Assert.Contains("Unknown subcommand [<b>x</b>]!", Dev(dev, "/item x"));
 
             Assert.Contains("/cinematic rotate [number]", Dev(dev, "/cinematic"));

@@ -107,6 +107,53 @@ namespace Tests
             Assert.True(npc.transform.Find("CraftingTableIndicator").GetComponent<SphereCollider>().isTrigger);
         }
 
+        [Fact]
+        public void MoveAndJumpFollowTheInputDevice()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            Vector3 start = player.Position;
+            Input.SetAxis("MoveV", 1f);
+            Host.Player.RunFrames((int)(1f / PlayerLoopRunner.FrameTime));
+            Input.SetAxis("MoveV", 0f);
+            Host.Player.RunFrames(10);
+            float moved = Vector3.Distance(new Vector3(start.x, 0, start.z), new Vector3(player.Position.x, 0, player.Position.z));
+            Assert.InRange(moved, 2f, 6f);
+            Assert.True(player.IsGrounded);
+
+            float ground = player.Position.y, top = ground;
+            Host.Player.Execute("key Space");
+            for (int i = 0; i < 40; i++) { Host.Player.Frame(); top = Mathf.Max(top, player.Position.y); }
+            Assert.True(top > ground + 0.3f);
+            Host.Player.RunFrames(120);
+            Assert.True(player.IsGrounded);
+            Assert.InRange(player.Position.y, ground - 0.3f, ground + 0.3f);
+        }
+
+        [Fact]
+        public void EvadeCastsItsSkillOnShiftThenCoolsDown()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            float stamina = player.StaminaStat.CurrentValue;
+            Host.Player.RunFrames(Host.Player.Execute("key LeftShift") + 30);
+            float after = player.StaminaStat.CurrentValue;
+            Assert.InRange(stamina - after, 20f, 25f);
+            Host.Player.RunFrames(Host.Player.Execute("key LeftShift") + 2);
+            Assert.True(player.StaminaStat.CurrentValue >= after);
+            Assert.True(player.isCoolingDown("Evade") || player.getSkill("Evade").IsCasting);
+        }
+
+        [Fact]
+        public void HealthRegeneratesOutOfFight()
+        {
+            Boot();
+            Mob orc = Spawn("OrcK1", new Vector3(10, 0, 10));
+            Host.Player.RunFrames(2);
+            orc.HealthStat.CurrentValue = orc.HealthStat.Value / 2;
+            float half = orc.HealthStat.CurrentValue;
+            Host.Player.RunFrames((int)(2f / PlayerLoopRunner.FrameTime));
+            Assert.True(orc.HealthStat.CurrentValue > half);
+        }
+
         // A buff made and applied as AddBuffFunction does: by its factory name, from a caster's skill, first parameter the duration.
         static void Give(string name, Living to, Living caster, params float[] p)
         {
@@ -177,21 +224,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ProbeHost()
-        {
-            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
-            try {
-            Player p = Harness.HostGame();
-            Console.WriteLine($"PROBE player {p} pos {p?.Position} grounded {p?.IsGrounded} lvl {p?.Level} hp {p?.HealthStat.CurrentValue} server {BoltNetwork.isServer} running {BoltNetwork.isRunning}");
-            Vector3 start = p.Position;
-            Input.SetAxis("MoveV", 1f);
-            Host.Player.RunFrames(60);
-            Input.SetAxis("MoveV", 0f);
-            Console.WriteLine($"PROBE moved {start} -> {p.Position} grounded {p.IsGrounded}");
-            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
-        }
-
-        [Fact]
         public void LootTablesRollEachGroupKindAndDropForThePlayer()
         {
             Player player = Harness.HostGame();
@@ -237,68 +269,77 @@ namespace Tests
         }
 
         [Fact]
-        public void PressingInteractCollectsDropsAndGold()
+        public void DropsAreCollectedByInteractOrByWalkingIntoGold()
         {
-            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
-            try {
-            Player player = Harness.HostGame();
-            Mob orc = Spawn("OrcK1", player.Position + new Vector3(2, 0, 0), EMobStage.Normal, 1);
+            Player player = OnFloor(Harness.HostGame());
             var table = new ItemDropContainer();
             table.addDropGroup(new DGDropGroup(new DGItemDrop("CoalOre", 1f, (ushort)2)));
             table.addDropGroup(new DGMoneyDropGroup(1f));
+            Mob gnome = Spawn("TreasureGnome1", player.Position + new Vector3(15, 0, 0), EMobStage.Normal, 1);
             uint gold = player.Gold;
-            DropManager.Instance.GenerateDropsForPlayer(player.Position, player.RegionID, player.DungeonID, orc, table);
-            Host.Player.RunFrames((int)(3f / PlayerLoopRunner.FrameTime));
-            foreach (var d in UnityEngine.Object.FindObjectsOfType<WorldDrop>()) Console.WriteLine($"PROBE drop at {d.transform.position} player {player.Position} reg {player.canInteractWithWorldDrop}");
-            Console.WriteLine($"PROBE drops {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length} coal {player.Backpack.CountItem("CoalOre")} gold {gold}->{player.Gold}");
-            var mpe = player.GetComponent<MultiplayerPlayerEntity>();
-            var bf = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            var cmds = (System.Collections.IList)typeof(Living).GetField("myCommands", bf).GetValue(player);
-            foreach (BaseCommand c in cmds) Console.WriteLine($"PROBE cmd {c.GetType().Name} en {typeof(BaseCommand).GetField("myEnabled", bf)?.GetValue(c)} cd {c.IsCoolingdown()} talk {WindowTalking.Instance?.IsShowing} chat {WindowChat.Instance?.IsShowing} nr {WindowNumberRequest.Instance?.IsShowing}");
-            Console.WriteLine($"PROBE stuck {typeof(Living).GetField("m_stuckInChunk", bf).GetValue(player)} load {typeof(Player).GetField("m_loadingMode", bf).GetValue(player)} tut {typeof(Player).GetField("m_tutorialMode", bf).GetValue(player)} fr {typeof(Living).GetField("m_isFreezed", bf).GetValue(player)} dead {player.IsDead} ingame {GameVars.Session.IsIngame} interior {player.IsInterior}");
-            Console.WriteLine($"PROBE frozen {player.IsFreezed} chunk {player.ChunkPosition} loaded {ChunkManagerMP.HasLoadedChunkAt(player.ChunkPosition)} n {ChunkManagerMP.ListChunks.Count} keys {string.Join(",", ChunkManagerMP.ListChunks.Keys.Take(12))}");
-            for (int k = 0; k < 3; k++) { Host.Player.RunFrames(Host.Player.Execute("key F"));
-              Console.WriteLine($"PROBE if {mpe.InteractFrame} last {typeof(MultiplayerPlayerEntity).GetField("m_lastInteractFrame", bf).GetValue(mpe)} sf {BoltNetwork.serverFrame} timer {typeof(Player).GetField("m_interactionTimer", bf).GetValue(player)} ctrl {mpe.entity.hasControl} own {mpe.entity.isOwner} loading {player.IsLoading}");
-              Host.Player.RunFrames(20); }
-            Console.WriteLine($"PROBE drops {UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length} coal {player.Backpack.CountItem("CoalOre")} gold {gold}->{player.Gold}");
-            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+            DropManager.Instance.GenerateDropsForPlayer(player.Position, player.RegionID, player.DungeonID, gnome, table);
+            Host.Player.RunFrames((int)(2f / PlayerLoopRunner.FrameTime));
+            Assert.True(player.Gold > gold);
+            Assert.Equal(0, player.Backpack.CountItem("CoalOre"));
+            Host.Player.RunFrames(Host.Player.Execute("key F") + 10);
+            Assert.Equal(2, player.Backpack.CountItem("CoalOre"));
         }
 
         [Fact]
-        public void BrainsAggroChaseAndAttack()
+        public void MobAggroesChasesAndHitsAnotherFaction()
         {
-            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
-            try {
-            Player player = Harness.HostGame();
-            var bf = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            Console.WriteLine($"PROBE frozen {player.IsFreezed} tut {typeof(Player).GetField("m_tutorialMode", bf).GetValue(player)} load {player.IsLoading} dmg {player.CanReceiveDamage}");
+            Player player = OnFloor(Harness.HostGame());
             Vector3 at = player.Position + new Vector3(8, 0, 0);
             NPC npc = MobDatabase.Instance.SpawnNPC("Guard", at, 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", player.RegionID);
             Mob orc = Spawn("OrcK1", at + new Vector3(6, 0, 0));
+            float hp = npc.HealthStat.CurrentValue;
+            Host.Player.RunFrames((int)(3f / PlayerLoopRunner.FrameTime));
+            Assert.Same(npc, orc.BrainAggro.Target);
+            Assert.True(Vector3.Distance(orc.Position, npc.Position) < 3f);
+            Assert.True(npc.HealthStat.CurrentValue < hp);
+            Assert.Same(orc, npc.BrainAggro.Target);
+        }
+
+        [Fact]
+        public void ResourceNodesChestsAndCratesPayOutPerHitAndBreak()
+        {
+            Player player = Harness.HostGame();
+            Vector3 at = player.Position + player.DirectionForward * 2f;
+            WorldResource node = EntityManager.Instance.SpawnWorldResource(1, EWorldResourceType.Wood0Tree, 3, false, at, player.RegionID, null, 0f);
+            WorldChest chest = EntityManager.Instance.SpawnChest(EChestType.DefaultBronze, at + new Vector3(1, 0, 0), player.RegionID, null, 0f, 1,
+                new ItemDropContainer());
             Host.Player.RunFrames(2);
-            for (int i = 0; i < 16; i++) {
-                Host.Player.RunFrames(30);
-                Console.WriteLine($"PROBE t {i} target {orc.BrainAggro.Target} orc {orc.Position} npc {npc.Position} hp {npc.HealthStat.CurrentValue} fr {orc.IsFreezed} att {orc.IsAttacking}");
-            }
-            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+            uint xp = player.CurrentXP;
+            int drops = UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length;
+            player.addWeaponDamageToEntity(node, 1f);
+            Host.Player.RunFrames(2);
+            Assert.Equal(2, node.HitsLeft);
+            Assert.True(player.CurrentXP > xp);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<WorldDrop>().Length > drops);
+            player.addWeaponDamageToEntity(node, 1f);
+            player.addWeaponDamageToEntity(node, 1f);
+            Assert.Equal(0, node.HitsLeft);
+            Host.Player.RunFrames((int)(1.2f / PlayerLoopRunner.FrameTime));
+            Assert.True(node == null);
+
+            bool opened = false;
+            chest.OnOpened += (s, e) => opened = true;
+            for (int i = 0; i < ChestHelper.getLifeFor(EChestType.DefaultBronze); i++) { Assert.False(opened); player.addWeaponDamageToEntity(chest, 1f); }
+            Assert.True(opened);
         }
 
         [Fact]
         public void PrimaryAttackHitsAMob()
         {
-            var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
-            try {
             Player player = OnFloor(Harness.HostGame());
             Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 1.5f, EMobStage.Normal, 1);
             Host.Player.RunFrames(2);
             float hp = slime.HealthStat.CurrentValue;
-            var bf = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            Console.WriteLine($"PROBE stuck {typeof(Living).GetField("m_stuckInChunk", bf).GetValue(player)} fr {typeof(Living).GetField("m_isFreezed", bf).GetValue(player)} load {player.IsLoading} tut {typeof(Player).GetField("m_tutorialMode", bf).GetValue(player)} chunk {ChunkManagerMP.HasLoadedChunkAt(player.ChunkPosition)} {player.ChunkPosition}");
-            Console.WriteLine($"PROBE gr {player.IsGrounded} active {player.GetComponent<InputAdapter>().Active} weapon {player.WeaponType} cursor {Cursor.visible} frozen {player.IsFreezed} dist {Vector3.Distance(player.Position, slime.Position)} adist {player.getAttackDistance()}");
             Input.SetMouseButton(0, true);
-            for (int i = 0; i < 6; i++) { Host.Player.RunFrames(10); Console.WriteLine($"PROBE hp {slime.HealthStat.CurrentValue} att {player.IsAttacking} base {player.IsBaseAttacking} slime {slime.Position} pl {player.Position}"); }
+            Host.Player.RunFrames(10);
             Input.SetMouseButton(0, false);
-            } finally { Console.SetOut(old); File.WriteAllText("/tmp/combat.log", log.ToString()); }
+            Assert.True(slime.HealthStat.CurrentValue < hp);
+            Assert.True(slime.BrainAggro.Target == player);
         }
 
         [Fact]
@@ -357,11 +398,10 @@ namespace Tests
         // the tutorial's first message is read and closed (it holds the player still until then).
         static Player OnFloor(Player player)
         {
-            Host.Player.RunFrames(Host.Player.Execute("click BtnOK"));
             GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
             floor.transform.position = player.Position - new Vector3(0, 0.5f, 0);
             floor.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
-            Host.Player.RunFrames(60);
+            for (int i = 0; i < 6; i++) { Host.Player.RunFrames(70); if (player.TutorialMode) Host.Player.Execute("click BtnOK"); }
             return player;
         }
 

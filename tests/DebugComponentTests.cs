@@ -112,5 +112,32 @@ namespace Tests
             Assert.Equal(0.5f, BaseManager<SGTimeManager>.Instance.TimeScale);
             Assert.Equal(0.5f, animator.speed);
         }
+
+        [Fact]
+        public void PoiEditorTileRandomizesItsValueAndSnapsToItsHeightWhileTheEditorToolsLeavePlayMode()
+        {
+            POIEditorTile tile = null;
+            int changes = 0;
+            RunScene("POIEditorTile", 1, obj => {
+                tile = obj.GetComponent<POIEditorTile>();
+                tile.Init(3, 4, 1);
+                tile.OnValueChanged += (s, e) => changes++;
+                (tile.MinValue, tile.MaxValue, tile.RandomizeNow, tile.TileHeight) = (7, 7, true, 2);
+            });
+            Assert.Equal(7, tile.TileValue);
+            Assert.Equal(1, changes);
+            Assert.False(tile.RandomizeNow);
+            Assert.Equal(2 * POICreator.TILE_SIZE, tile.transform.localPosition.y, 4);
+
+            // The authoring tools are edit-mode only: in play mode they remove themselves and leave their data components.
+            Host.Player.Execute("scene POICreator");
+            Host.Player.RunFrames(2);
+            Assert.Null(GameObject.Find("POICreator").GetComponent<POICreator>());
+            Assert.NotNull(GameObject.Find("POICreator").GetComponent<POIInfoMB>());
+            Host.Player.Execute("scene RoomCreator");
+            Host.Player.RunFrames(2);
+            Assert.Null(GameObject.Find("RoomCreator").GetComponent<RoomCreator>());
+            Assert.NotNull(GameObject.Find("RoomCreator").GetComponent<DungeonRoomInfoMB>());
+        }
     }
 }

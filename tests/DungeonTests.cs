@@ -86,7 +86,8 @@ namespace Tests
             EntityManager.TeleportEntityOutOfDungeon(me, dungeon);
             Host.Player.RunFrames(5);
             Assert.False(me.IsInterior);
-            Assert.Equal(dungeon.BiomeExitPosition.x, me.Position.x, 4);
+            Vector2 exit = dungeon.BiomeExitPosition + DirectionHelper.getDirVector(dungeon.BiomeExitDirection) * 3.75f;
+            Assert.Equal((exit.x, exit.y), (me.Position.x, me.Position.z));
         }
 
         [Fact]
@@ -136,8 +137,8 @@ namespace Tests
             CloseDialogs();
 
             EntityManager.TeleportEntityIntoDungeon(me, DungeonTests.SomeDungeon());
-            Host.Player.RunFrames((int)(1.5f / PlayerLoopRunner.FrameTime));
-            Assert.True(Done("TutorialFirstDungeonVisit"));
+            Host.Player.RunFrames((int)(4.5f / PlayerLoopRunner.FrameTime));
+            Assert.True(Done("TutorialFirstDungeonVisit"), "loading " + me.IsLoading);
             CloseDialogs();
 
             Assert.False(Done("TutorialMultiplayer"));

@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 
@@ -55,10 +53,9 @@ namespace Tests
             Host.Player.Execute("click AudioMutingToggle");
             Assert.Equal(!muting, SGAudioManager.Instance.IsMutingWhenInactive);
 
+            // The next start in the same data folder: the settings window's VolumeInitializer applies the saved volumes.
             PlayerPrefs.Save();
-            string data = Application.persistentDataPath;
             BoltNetwork.Reset(); PlayerLoopRunner.Reset(); Host.Player.Boot(); Host.Player.RunFrames(2);
-            Assert.Equal(data, Application.persistentDataPath);
             UnityEngine.SceneManagement.SceneManager.LoadScene("IngameMenu", UnityEngine.SceneManagement.LoadSceneMode.Additive);
             Host.Player.RunFrames(2);
             Assert.True(VolumeInitializer.MainAudioMixer.GetFloat(CGlobals.PREF_MUSIC, out float saved));

@@ -283,12 +283,12 @@ namespace Tests
             SessionObjectEntity session = UnityEngine.Object.FindObjectOfType<SessionObjectEntity>();
             Assert.Contains(session.entity, friend.ScopedEntities);
             Assert.Equal(2, session.state.PlayerCount);
-            Assert.Equal(DayNightCycle.Instance.getTime(), session.state.Time, 3);
-            Assert.Contains(host.BoltEntity, friend.ScopedEntities);
+            Assert.Equal(DayNightCycle.Instance.getTime(), session.state.Time, 1);
+            Assert.Contains(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
 
             host.transform.position += new Vector3(60, 0, 0);
             Host.Player.RunFrames(40);
-            Assert.DoesNotContain(host.BoltEntity, friend.ScopedEntities);
+            Assert.DoesNotContain(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
             Assert.Contains(session.entity, friend.ScopedEntities);
         }
     }

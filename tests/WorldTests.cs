@@ -198,7 +198,9 @@ namespace Tests
             {
                 MemoryStream ms = new MemoryStream(part.Data);
                 ms.ReadFromStreamUInt();
-                if (ms.ReadFromStreamUShort() == 0 | ms.ReadFromStreamUShort() < 0) ms.ReadFromStreamInt();
+                ushort id = ms.ReadFromStreamUShort();
+                ms.ReadFromStreamUShort();
+                if (id == 0) ms.ReadFromStreamInt();
                 payload.Write(ms.ReadFromStreamByteArray());
             }
             payload.Position = 0;

@@ -49,7 +49,8 @@ namespace Host
             if (!boss) return;
             RoomConditionMob condition = Scenes.Make<RoomConditionMob>("BossCondition", scripts);
             condition.SourceMobs = spawn;
-            condition.OnDieTargets = new[] { Scenes.Make("BossChest", scripts) , Scenes.Make("ExitPortal", scripts) };
+            condition.OnDieTargets = new[] { Scenes.Make("BossChest", scripts), Scenes.Make("ExitPortal", scripts) };
+            condition.OnAggroTargets = new GameObject[0];
             RoomEventSpawnChest chest = condition.OnDieTargets[0].AddComponent<RoomEventSpawnChest>();
             chest.Condition = ERoomConditions.Mob_Die;
             chest.ChestType = EChestType.DefaultSilver;
