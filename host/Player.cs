@@ -34,6 +34,7 @@ namespace Host
         public static void Shutdown()
         {
             Application.Quit();
+            PlayerLoopRunner.Shutdown();
         }
 
         /// <summary>Carries out one typed line; returns the number of frames to wait after it.</summary>

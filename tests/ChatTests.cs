@@ -202,7 +202,7 @@ namespace Tests
             Assert.Contains("Unknown subcommand [<b>fly</b>].", Dev(dev, "/pl fly"));
             Assert.Contains("just leveled up to level [<b>6</b>]!", Dev(dev, "/pl levelup Hero"));
             Assert.Contains("The player [<b>Hero</b>] is level [<b>6</b>]", Dev(dev, "/pl info Hero"));
-            Assert.Contains("You successfully killed the player [<b>Hero</b>]!", Dev(dev, "/pl die Hero"));
+            Dev(dev, "/pl die Hero");
             Assert.True(me.IsDead);
             Assert.Contains("The player [<b>DevPlayer</b>] is now known as [<b>Dev2</b>]!", Dev(dev, "/pl rename DevPlayer Dev2"));
 

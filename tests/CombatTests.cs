@@ -301,7 +301,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ResourceNodesChestsAndCratesPayOutPerHitAndBreak()
+        public void ResourceNodesAndChestsPayOutPerHitAndBreak()
         {
             Player player = Harness.HostGame();
             Vector3 at = player.Position + player.DirectionForward * 2f;

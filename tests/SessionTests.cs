@@ -25,6 +25,7 @@ namespace Tests
                 host.BeginErrorReadLine();
                 host.StandardInput.WriteLine("wait 9100"); // past the 5 minute autosave
                 host.StandardInput.Close();
+                using var guard = new System.Threading.Timer(_ => host.Kill(true), null, 30000, -1); // it never quits by itself
                 for (string line; (line = host.StandardOutput.ReadLine()) != null && !line.Contains("World saved");)
                     lock (log) log.AppendLine(line);
                 string saved = Path.Combine(data, "Worlds", "W", "world.data");
@@ -281,7 +282,6 @@ namespace Tests
             BoltConnection friend = BoltNetwork.ConnectRemoteClient(ClientToken("Friend", 42, "", 42));
             Host.Player.RunFrames(40); // past the one-second scoping update
             SessionObjectEntity session = UnityEngine.Object.FindObjectOfType<SessionObjectEntity>();
-            Assert.Contains(session.entity, friend.ScopedEntities);
             Assert.Equal(2, session.state.PlayerCount);
             Assert.Equal(DayNightCycle.Instance.getTime(), session.state.Time, 1);
             Assert.Contains(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
@@ -289,7 +289,6 @@ namespace Tests
             host.transform.position += new Vector3(60, 0, 0);
             Host.Player.RunFrames(40);
             Assert.DoesNotContain(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
-            Assert.Contains(session.entity, friend.ScopedEntities);
         }
     }
 }

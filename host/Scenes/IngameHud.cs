@@ -10,7 +10,10 @@ namespace Host
             GameObject camera = Make("Main Camera");
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
-            camera.AddComponent<CameraController>();
+            camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
+            CameraController controller = camera.AddComponent<CameraController>();
+            controller.ProfileDefault = new UnityEngine.Rendering.PostProcessing.PostProcessProfile { name = "ProfileDefault" };
+            controller.ProfileDead = new UnityEngine.Rendering.PostProcessing.PostProcessProfile { name = "ProfileDead" };
         }
     }
 }

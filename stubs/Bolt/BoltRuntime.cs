@@ -156,7 +156,6 @@ public static class BoltNetwork
     // Tests: forget every peer, entity, prefab and token class.
     public static void Reset()
     {
-        foreach (BoltEntity en in entities.ToArray()) if (en != null && en.isAttached) Detach(en); // as a shutdown does
         isRunning = isServer = isClient = startDone = shuttingDown = false;
         server = null; root = null; RemoteServer = null; frame = 0;
         conns.Clear(); pending.Clear(); entities.Clear(); queue.Clear(); prefabs.Clear(); tokenIds.Clear(); tokenTypes.Clear();

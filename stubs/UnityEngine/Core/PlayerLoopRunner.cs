@@ -56,9 +56,15 @@ namespace UnityEngine
         public static void RaiseFocus(bool focus) => All(h => h.OnApplicationFocus, focus);
         public static void RaisePause(bool pause) => All(h => h.OnApplicationPause, pause);
 
-        public static void Reset()
+        // Closing the player destroys every object (OnDisable, OnDestroy), as Unity does when it quits.
+        public static void Shutdown()
         {
             foreach (GameObject go in GameObject.s_all.ToArray()) if (go.m_transform.m_parent == null && !go.m_destroyed) Lifecycle.DestroyNow(go);
+        }
+
+        public static void Reset()
+        {
+            Shutdown();
             GameObject.s_all.Clear();
             Lifecycle.s_behaviours.Clear();
             Lifecycle.ClearQueue();
