@@ -13,10 +13,12 @@ namespace Host
             Player.Boot();
             var lines = new BlockingCollection<string>();
             bool interactive = !Console.IsInputRedirected;
+            bool inputEnded = false;
             new Thread(() => {
                 string line;
                 while ((line = Console.In.ReadLine()) != null) lines.Add(line);
                 lines.CompleteAdding();
+                inputEnded = true;
             }) { IsBackground = true }.Start();
 
             int waitFrames = 0;
@@ -26,7 +28,8 @@ namespace Host
                 else if (lines.TryTake(out string line)) waitFrames = Player.Execute(line);
                 else if (lines.IsCompleted && !interactive) break;
                 Player.Frame();
-                if (interactive || !lines.IsCompleted) Thread.Sleep((int)(PlayerLoopRunner.FrameTime * 1000));
+                // Frames keep real time while input may still come; once it has all been read they run at once.
+                if (interactive || !Volatile.Read(ref inputEnded)) Thread.Sleep((int)(PlayerLoopRunner.FrameTime * 1000));
             }
             Player.Shutdown();
             return 0;

@@ -10,7 +10,8 @@ namespace Host
     {
         static string[] s_components;
 
-        /// <summary>Loads the scene alone; returns its object (Awake has run, Start comes with the next frame).</summary>
+        /// <summary>Loads the scene alone; returns its object (Awake has run, Start comes with the next frame).
+        /// An Other naming a part of the Ingame scene (Ingame, IngameSession, IngameWorld, IngameHud) puts that part's objects in the scene too.</summary>
         public static GameObject Open(string line)
         {
             s_components = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -25,9 +26,26 @@ namespace Host
             GameObject obj = new GameObject(name);
             foreach (string component in s_components)
             {
+                if (Scenes.BuildPart(component)) continue;
                 Type type = typeof(StartupScript).Assembly.GetTypes().FirstOrDefault(t => t.Name == component && typeof(Component).IsAssignableFrom(t));
                 if (type == null) Debug.LogWarning("No component named " + component);
                 else if (obj.GetComponent(type) == null) obj.AddComponent(type);
+            }
+        }
+    }
+
+    public static partial class Scenes
+    {
+        /// <summary>Builds the named part of the Ingame scene's table; false when the name is no part.</summary>
+        internal static bool BuildPart(string part)
+        {
+            switch (part)
+            {
+                case "Ingame": IngameSession(); IngameWorld(); IngameHud(); return true;
+                case "IngameSession": IngameSession(); return true;
+                case "IngameWorld": IngameWorld(); return true;
+                case "IngameHud": IngameHud(); return true;
+                default: return false;
             }
         }
     }

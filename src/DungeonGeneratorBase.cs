@@ -531,8 +531,6 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 				continue;
 			}
 
-			// Breakable positions are relative to MyParent, but resource positions below are
-			// passed as absolute.
 			WorldBreakable wb = BaseManager<EntityManager>.Instance.SpawnBreakable(DungeonAreaDifficulty, br.Type, br.Life, MyParent.position + br.Position, MyBiome.RegionID, DungeonID, br.Rotation);
 			br.GameObject = wb;
 			wb.OnHit += OnBreakableHit;
@@ -554,7 +552,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 				continue;
 			}
 
-			WorldResource wb = BaseManager<EntityManager>.Instance.SpawnWorldResource(DungeonAreaDifficulty, br.Type, br.Life, br.IsRich, br.Position, MyBiome.RegionID, DungeonID, br.Rotation);
+			WorldResource wb = BaseManager<EntityManager>.Instance.SpawnWorldResource(DungeonAreaDifficulty, br.Type, br.Life, br.IsRich, MyParent.position + br.Position, MyBiome.RegionID, DungeonID, br.Rotation);
 			br.GameObject = wb;
 			wb.OnHit += OnWorldResourceHit;
 		}
@@ -644,6 +642,9 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 			if (spawnObj == null)
 				continue;
 
+			RoomRegister reg = m_roomlist[i];
+			float cx = TileSize * ((float)reg.SectionDefinition.PosX + reg.RoomDefinition.Inner.min.x + reg.RoomDefinition.Inner.size.x * 0.5f - 0.5f);
+			float cy = TileSize * ((float)reg.SectionDefinition.PosY + reg.RoomDefinition.Inner.min.y + reg.RoomDefinition.Inner.size.y * 0.5f - 0.5f);
 			RoomWorldResourceSpawn[] roomResources = spawnObj.GetComponentsInChildren<RoomWorldResourceSpawn>();
 			for (int j = 0; j < roomResources.Length; j++)
 			{
@@ -653,9 +654,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 				}
 
 				Vector2 pos = CUtils.TransformPointWithRotation(new Vector2(roomResources[j].gameObject.transform.localPosition.x, roomResources[j].gameObject.transform.localPosition.z), m_roomlist[i].RoomDefinition.RotationID);
-				// Here the Vector2 becomes a Vector3 with y 0, so the room centre is not added and
-				// the local height is dropped, unlike with breakables.
-				m_worldResources.Add(new WorldResourceRegister(pos, roomResources[j].ResourceType, roomResources[j].gameObject.transform.rotation.eulerAngles.y));
+				m_worldResources.Add(new WorldResourceRegister(new Vector3(cx + pos.x, roomResources[j].gameObject.transform.localPosition.y, cy + pos.y), roomResources[j].ResourceType, roomResources[j].gameObject.transform.rotation.eulerAngles.y));
 			}
 		}
 	}

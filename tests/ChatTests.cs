@@ -46,14 +46,22 @@ namespace Tests
             dev.Outbox.Clear();
             dev.ReceiveEvent(new EventChatMessage { Message = line });
             Host.Player.RunFrames(2);
-            return string.Join("\n", dev.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.WorldChatChannel))
-                .Select(d => {
-                    // One chunk: id, chunk number, last chunk, length, then the data (version byte and text).
-                    var ms = new System.IO.MemoryStream(d.Data) { Position = 12 };
-                    var data = new System.IO.MemoryStream(CUtils.ReadFromStreamByteArray(ms));
-                    CUtils.ReadFromStreamByte(data);
-                    return CUtils.ReadFromStreamString(data);
-                }));
+            var replies = new System.Collections.Generic.List<string>();
+            var data = new System.IO.MemoryStream();
+            foreach (var d in dev.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.WorldChatChannel)))
+            {
+                // A chunk: id, chunk number, last chunk number, the whole length (first chunk), its part, then an MD5 (last chunk).
+                var ms = new System.IO.MemoryStream(d.Data) { Position = 4 };
+                ushort n = CUtils.ReadFromStreamUShort(ms), last = CUtils.ReadFromStreamUShort(ms);
+                if (n == 0) CUtils.ReadFromStreamInt(ms);
+                data.Write(CUtils.ReadFromStreamByteArray(ms));
+                if (n != last) continue;
+                // The whole response: a version byte and the text.
+                data.Position = 1;
+                replies.Add(CUtils.ReadFromStreamString(data));
+                data = new System.IO.MemoryStream();
+            }
+            return string.Join("\n", replies);
         }
 
         [Fact]
@@ -184,6 +192,31 @@ namespace Tests
             Assert.Contains("You need to be in a dungeon to use this commmand!", Dev(dev, "/biome tpood"));
             Assert.Contains("ID need to be in range of 0 - 56!", Dev(dev, "/biome tppoi 57"));
             Assert.Contains("Invalid id parameter!", Dev(dev, "/biome tpdungeon"));
+            Assert.Contains("ID need to be positive!", Dev(dev, "/biome tpdungeon -1"));
+
+            // In a nearby biome with a dungeon and a POI: its POI list, that POI, the dungeon's entrance and the biomes around it.
+            WorldBiomeBase biome = Enumerable.Range(0, 16).Select(i => TalDoriaWorldGen.getBiomeAt((short)(i / 4), (short)(i % 4)))
+                .First(b => b.getDungeonIDList().Length > 0 && b.HugeObjectsDefinitions.Any(h => h.ObjectID >= 200));
+            string at = biome.BiomeCoord.X + "," + biome.BiomeCoord.Y;
+            Dev(dev, "/tpb " + at.Replace(',', ' '));
+            Host.Player.RunFrames(3);
+            Assert.Same(biome, TalDoriaWorldGen.getBiomeFromPosition(devP.Position));
+            Assert.Contains("POI-List for [" + biome.BiomeType + "]:", Dev(dev, "/biome poilist"));
+            WorldBiomeBase.HugeObjectDefinition poi = biome.HugeObjectsDefinitions.First(h => h.ObjectID >= 200);
+            Assert.Contains("Successfully teleported to POI!", Dev(dev, "/biome tppoi " + (poi.ObjectID - 200)));
+            Host.Player.RunFrames(3);
+            Assert.Equal((biome.BiomePosition + poi.Position).x, devP.Position.x, 1);
+            string[] dungeons = biome.getDungeonIDList();
+            Assert.Contains("ID cannot be greater than [<b>" + (dungeons.Length - 1) + "</b>]!", Dev(dev, "/biome tpdungeon " + dungeons.Length));
+            Assert.Contains("Successfully teleported to a dungeon entrance!", Dev(dev, "/biome tpdungeon 0"));
+            Host.Player.RunFrames(3);
+            DungeonGeneratorBase dungeon = biome.tryGetDungeon(dungeons[0]);
+            Vector2 exit = dungeon.BiomeExitPosition + DirectionHelper.getDirVector(dungeon.BiomeExitDirection) * 3.75f;
+            Assert.Equal((exit.x, exit.y), (devP.Position.x, devP.Position.z));
+            Assert.Contains("] found at [<b>" + at + "</b>]!", Dev(dev, "/biome search " + biome.GetType().Name));
+            Assert.Contains("Could not find any biome with the search string.", Dev(dev, "/biome search Zzz"));
+            Assert.Contains("Radius need to be beteween 1 and 3!", Dev(dev, "/biome search Jungle 4"));
+            Assert.Contains("You need to specify a search string!", Dev(dev, "/biome search"));
         }
 
         [Fact]
@@ -202,6 +235,43 @@ namespace Tests
             Assert.Contains("Unknown subcommand [<b>fly</b>].", Dev(dev, "/pl fly"));
             Assert.Contains("just leveled up to level [<b>6</b>]!", Dev(dev, "/pl levelup Hero"));
             Assert.Contains("The player [<b>Hero</b>] is level [<b>6</b>]", Dev(dev, "/pl info Hero"));
+
+            // xp: a share of the level's xp, a drop below zero stops at 0, and a bare number only sets the xp (never a level).
+            Assert.Contains("The player [<b>Hero</b>] received", Dev(dev, "/pl xp Hero 50%"));
+            Assert.Equal((uint)(0.5f * me.XPForLevelUp), me.CurrentXP);
+            Assert.Contains("This command will not lower the level of a player.", Dev(dev, "/pl xp Hero -100000"));
+            Assert.Equal(0u, me.CurrentXP);
+            Assert.Contains("Number parameter is incorrect!", Dev(dev, "/pl xp Hero much"));
+
+            // Durability: -dur takes that many times the full durability, +dur hands out points, repair restores all.
+            ItemEquipment weapon = me.Equipment.getEquipment(EEquipmentSlot.MainHand);
+            Assert.Contains("removed [<b>1</b>] durability points from player [<b>Hero</b>]", Dev(dev, "/pl -dur Hero 1"));
+            Assert.Equal(0, weapon.Durability);
+            Dev(dev, "/pl adddur Hero 3");
+            Assert.Equal(3, me.Equipment.getEquipment(EEquipmentSlot.MainHand).Durability);
+            Assert.Contains("Value need to be greater than 0!", Dev(dev, "/pl +dur Hero 0"));
+            Assert.Contains("Value parameter is incorrect!", Dev(dev, "/pl remdur Hero five"));
+            Assert.Contains("You successfully repair the equipment of the player [<b>Hero</b>]!", Dev(dev, "/pl repair Hero"));
+            Assert.Equal(weapon.MaxDurability, me.Equipment.getEquipment(EEquipmentSlot.MainHand).Durability);
+
+            me.HealthStat.CurrentValue = 1f;
+            Dev(dev, "/pl regen Hero");
+            Assert.Equal(me.HealthStat.Value, me.HealthStat.CurrentValue);
+            Assert.Contains("You successfully enraged the player [<b>Hero</b>]!", Dev(dev, "/pl enrage Hero"));
+            Assert.Equal(me.AdrenalineStat.Value, me.AdrenalineStat.CurrentValue);
+
+            // fullequip: Common up to Epic, by letter or enum name; then the whole set, both rings included.
+            Assert.Contains("You need to specify a rarity!", Dev(dev, "/pl fullequip"));
+            Assert.Contains("The rarity is invalid!", Dev(dev, "/pl fullequip shiny"));
+            Assert.Contains("Equipment rarity need to be at least common!", Dev(dev, "/pl fullequip junk"));
+            Assert.Contains("Legendary equipment is not supported yet!", Dev(dev, "/pl fullequip a"));
+            Assert.Contains("You successfully equipped the player [<b>Hero</b>] with [<b>Rare</b>] equipment!", Dev(dev, "/pl fullequip r Hero"));
+            foreach (EEquipmentSlot slot in new[] { EEquipmentSlot.Head, EEquipmentSlot.Chest, EEquipmentSlot.MainHand, EEquipmentSlot.Amulet, EEquipmentSlot.Ring })
+                Assert.Equal(EItemRarity.Rare, me.Equipment.getEquipment(slot).Rarity);
+
+            // equipleg (not in the help): the caller's class set and its legendary weapon.
+            Dev(dev, "/pl equipleg");
+            Assert.Equal(("HeadKnightOrange1_0", "LegSword"), (PlayerOf(dev).Equipment.getEquipment(EEquipmentSlot.Head).ID, PlayerOf(dev).Equipment.getEquipment(EEquipmentSlot.MainHand).ID));
             Dev(dev, "/pl die Hero");
             Assert.True(me.IsDead);
             Assert.Contains("The player [<b>DevPlayer</b>] is now known as [<b>Dev2</b>]!", Dev(dev, "/pl rename DevPlayer Dev2"));
@@ -210,11 +280,31 @@ namespace Tests
             Assert.Contains("Need to specify a mob-dbid!", Dev(dev, "/mob spawn"));
             Assert.Contains("Destroyed all mobs!", Dev(dev, "/mob removeall"));
             Assert.Contains("Unknown subcommand [<b>x</b>].", Dev(dev, "/mob x"));
+            Assert.Contains("Invalid level parameter!", Dev(dev, "/mob spawn SkeletonK1 high"));
+            Assert.Contains("Invalid stage parameter!", Dev(dev, "/mob spawn SkeletonK1 3 huge"));
+            Assert.Contains("Need to specify a search string!", Dev(dev, "/mob search"));
+            Assert.Contains("Was not able to find any mob id!", Dev(dev, "/mob search Zzz"));
+            string mobs = Dev(dev, "/mob search Skeleton");
+            Assert.Matches(@"Found \[<b>\d+</b>\] mobs: Skeleton\w+(, Skeleton\w+){4}\.\.\.", mobs);
+            Assert.Matches(@"mobs: \.\.\., Skeleton", Dev(dev, "/mob search Skeleton 1"));
+            Assert.Contains("The page you choosed is empty!", Dev(dev, "/mob search Skeleton 99"));
+            Assert.Contains("Page parameter is invalid!", Dev(dev, "/mob search Skeleton one"));
 
             Assert.Contains("Successfully added", Dev(dev, "/item create Potato 3"));
             Assert.Contains("Need to specify a valid itemid!", Dev(dev, "/item create"));
             Assert.Contains("Successfully spawned a drop!", Dev(dev, "/item spawndrop gold"));
             Assert.Contains("Generator [<b>x</b>] is invalid!", Dev(dev, "/item spawndrop x"));
+            Assert.Contains("Item count is invalid!", Dev(dev, "/item create Potato many"));
+            foreach (string kind in new[] { "equipment", "gem", "resource" })
+                Assert.Contains("Successfully added [<b>", Dev(dev, "/item create " + kind));
+            Assert.Contains("Need to specify a valid itemid!", Dev(dev, "/item spawndrop itemdb Nothing"));
+            Assert.Contains("Successfully spawned a drop!", Dev(dev, "/item spawndrop itemdb Potato"));
+            Assert.Matches(@"Found \[<b>\d+</b>\] items: .*Potato", Dev(dev, "/item search Potato"));
+            Assert.Contains("Was not able to find any item id!", Dev(dev, "/item search Zzz"));
+            Assert.Contains("Page parameter is invalid!", Dev(dev, "/item search Potato one"));
+            Assert.Contains("The page you choosed is empty!", Dev(dev, "/item search Potato 99"));
+            Assert.Contains("Config for gem not implemented yet.", Dev(dev, "/item help gem"));
+            Assert.Contains("Unknown help category [<b>x</b>]!", Dev(dev, "/item help x"));
 
             // /refresh (User) resends the player's own inventory on the game data channel.
             dev.Outbox.Clear();

@@ -394,6 +394,135 @@ namespace Tests
             Assert.True(Vector3.Distance(spawn, player.Position) < 3f, player.Position.ToString());
         }
 
+        [Fact]
+        public void MouseTurnsTheCameraAndItsAimRayHitsWhatIsAhead()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z).normalized;
+            Vector3 aim = player.AimPoint;
+            Assert.True(Vector3.Dot(Flat(aim - player.Position), Flat(CameraController.Instance.transform.forward)) > 0.95f, aim + " " + player.Position);
+            Assert.True(aim.y < player.Position.y + 0.5f && Vector3.Distance(aim, player.Position) < 10f, aim + " " + player.Position);
+
+            Input.SetAxis("Mouse X", 2f);
+            Host.Player.RunFrames(15);
+            Input.SetAxis("Mouse X", 0f);
+            Host.Player.RunFrames(60);
+            Assert.Equal(45f, Vector3.Angle(Flat(aim - player.Position), Flat(player.AimPoint - player.Position)), 0);
+
+            Vector3 ahead = player.Position + Flat(player.AimPoint - player.Position) * 4f;
+            Mob slime = Spawn("SlimeMA1", ahead, EMobStage.Normal, 1);
+            Host.Player.RunFrames(5);
+            Assert.True(Vector3.Distance(Flat(player.AimPoint - player.Position) * 4f, Flat(ahead - player.Position) * 4f) < 0.5f);
+            Assert.True(Vector3.Distance(player.AimPoint, player.Position) < 4f, player.AimPoint + " " + slime.Position);
+        }
+
+        [Fact]
+        public void SecondaryAttackCastsTheClassSkillFromLevelTwo()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 1.5f, EMobStage.Normal, 1);
+            Host.Player.RunFrames(2);
+            SetBase(slime, EStatType.Evade, 0f);
+            SetBase(slime, EStatType.Parry, 0f);
+            float hp = slime.HealthStat.CurrentValue;
+            void Right() { player.AdrenalineStat.CurrentValue = 50f; Input.SetMouseButton(1, true); Host.Player.RunFrames(3); Input.SetMouseButton(1, false); Host.Player.RunFrames(2); }
+            Right();
+            Assert.Equal(hp, slime.HealthStat.CurrentValue);
+            Assert.InRange(player.AdrenalineStat.CurrentValue, 48f, 50f);
+
+            player.receiveXP(player.XPForLevelUp - player.CurrentXP);
+            Host.Player.RunFrames(2);
+            Assert.True(player.TutorialMode); // the new skill's tutorial message holds the player until read
+            Host.Player.Execute("click BtnOK");
+            Right();
+            Assert.True(player.isCoolingDown("Pal0"));
+            Assert.True(slime.HealthStat.CurrentValue < hp);
+            Assert.InRange(player.AdrenalineStat.CurrentValue, 38f, 41f);
+        }
+
+        [Fact]
+        public void MobGroupsSpawnAroundThePlayerAndDespawnFarAway()
+        {
+            Player player = Harness.HostGame();
+            Host.Player.RunFrames((int)(6f / PlayerLoopRunner.FrameTime));
+            Mob[] mobs = UnityEngine.Object.FindObjectsOfType<Mob>().Where(m => !(m is NPC)).ToArray();
+            Assert.NotEmpty(mobs);
+            foreach (Mob m in mobs) Assert.InRange(Mathf.Sqrt(CUtils.calcXZDistanceSquared(m.Position, player.Position)), 15f, 50f);
+            Mob far = mobs[0];
+            far.transform.position = player.Position + new Vector3(100, 0, 0);
+            Host.Player.RunFrames((int)(3.5f / PlayerLoopRunner.FrameTime));
+            Assert.True(far == null);
+        }
+
+        [Fact]
+        public void ArrowsFlyAndHitAMob()
+        {
+            Player player = OnFloor(Harness.HostGame("Archer", EPlayerClass.Archer));
+            Assert.Equal(EWeaponType.Bow, player.WeaponType);
+            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 6f, EMobStage.Normal, 1);
+            Host.Player.RunFrames(5);
+            SetBase(slime, EStatType.Evade, 0f);
+            SetBase(slime, EStatType.Parry, 0f);
+            float hp = slime.HealthStat.CurrentValue;
+            Input.SetMouseButton(0, true);
+            Host.Player.RunFrames(2);
+            Input.SetMouseButton(0, false);
+            BaseProjectile arrow = UnityEngine.Object.FindObjectOfType<BaseProjectile>();
+            Assert.NotNull(arrow);
+            Assert.Equal(hp, slime.HealthStat.CurrentValue);
+            Host.Player.RunFrames((int)(1f / PlayerLoopRunner.FrameTime));
+            Assert.True(slime.HealthStat.CurrentValue < hp);
+            Assert.True(arrow == null);
+        }
+
+        [Fact]
+        public void AGroundFieldDamagesWhatStandsInItEachTickUntilItEnds()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 4f, EMobStage.Normal, 1);
+            Host.Player.RunFrames(5);
+            SetBase(slime, EStatType.Evade, 0f);
+            SetBase(slime, EStatType.Parry, 0f);
+            slime.IsFreezed = true; // it stays in the field instead of chasing the caster
+            // A skill placing a field at the ground target that hits around it every 0.5 s for 2 s.
+            var skill = new LivingSkill("Field");
+            skill.AddEffect(new SpawnGroundFieldFunction(TargetingHelper.ETarget.GroundTarget, "FieldFire", 2f, 0.5f, 3f)
+                .addSkillFunction(new DDFunction(TargetingHelper.ETarget.Selfbased, 2f, 0f, EDamageType.Magical, CUtils.EHitNumberType.Damage)));
+            skill.SetParent(player);
+            float hp = slime.HealthStat.CurrentValue;
+            Assert.True(skill.TryCast(slime.Position));
+            Host.Player.RunFrames(2);
+            GroundEffectField f = UnityEngine.Object.FindObjectOfType<GroundEffectField>();
+            Assert.NotNull(f);
+            Assert.Equal(hp, slime.HealthStat.CurrentValue);
+            Host.Player.RunFrames((int)(1.2f / PlayerLoopRunner.FrameTime));
+            float mid = slime.HealthStat.CurrentValue;
+            Assert.True(mid < hp);
+            Host.Player.RunFrames((int)(1.2f / PlayerLoopRunner.FrameTime));
+            Assert.True(f == null);
+            Assert.True(slime.HealthStat.CurrentValue < mid);
+        }
+
+        [Fact]
+        public void ACrateCountsOnlyPlayerHitsAndBreaksOnTheLast()
+        {
+            Player player = Harness.HostGame();
+            Mob orc = Spawn("OrcK1", player.Position + new Vector3(3, 0, 0));
+            WorldBreakable crate = EntityManager.Instance.SpawnBreakable(1, EBreakableType.MiddleAgesBox, 2, player.Position + player.DirectionForward * 2f, player.RegionID, null, 0f);
+            Host.Player.RunFrames(2);
+            int hits = 0;
+            crate.OnHit += (s, e) => hits++;
+            orc.addWeaponDamageToEntity(crate, 1f);
+            Assert.Equal(2, crate.HitsLeft);
+            player.addWeaponDamageToEntity(crate, 1f);
+            Assert.Equal(1, crate.HitsLeft);
+            player.addWeaponDamageToEntity(crate, 1f);
+            Assert.Equal(0, crate.HitsLeft);
+            Host.Player.RunFrames((int)(1.2f / PlayerLoopRunner.FrameTime));
+            Assert.True(crate == null);
+            Assert.Equal(2, hits);
+        }
+
         // Flat ground under the player (the terrain's colliders are the world's part): the player and mobs stand on it;
         // the tutorial's first message is read and closed (it holds the player still until then).
         static Player OnFloor(Player player)

@@ -10,7 +10,7 @@ namespace Tests
     public class DebugComponentTests
     {
         // Boots, opens the test scene (typed as "scene Name"), lets the caller set the inspector fields, runs the frames; returns the log.
-        static string RunScene(string scene, int frames, Action<GameObject> setup = null)
+        static string RunScene(string scene, int frames, Action<GameObject> setup = null, Action<StringWriter> then = null)
         {
             var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
             try
@@ -19,6 +19,7 @@ namespace Tests
                 Host.Player.Execute("scene " + scene);
                 setup?.Invoke(GameObject.Find(scene.Split(' ')[0]));
                 Host.Player.RunFrames(frames);
+                then?.Invoke(log);
             }
             finally { Console.SetOut(old); }
             return log.ToString();
@@ -138,6 +139,80 @@ namespace Tests
             Host.Player.RunFrames(2);
             Assert.Null(GameObject.Find("RoomCreator").GetComponent<RoomCreator>());
             Assert.NotNull(GameObject.Find("RoomCreator").GetComponent<DungeonRoomInfoMB>());
+        }
+
+        [Fact]
+        public void ChunkRegionTestSavesTheChunksAndSpawnsThemAgainAfterRemoval()
+        {
+            // The test scene holds the Ingame world's engine and chunk manager beside the component.
+            // The respawned chunks load one at a time through the save thread.
+            string log = RunScene("DebugTest_ChunkRegion IngameWorld", 450, then: output => {
+                for (int i = 0; i < 2000 && !output.ToString().EndsWith("Chunks spawned. Start saving!" + Environment.NewLine); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(1); }
+                for (int i = 0; i < 100 && ChunkManagerMP.ListChunks.Values.Any(c => !c.VoxelsDone); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(1); }
+            });
+            Assert.Contains("Voxel-Engine: World saved successfully.", log);
+            Assert.Contains("All chunks get destroyed now. Restart spawning", log);
+            Assert.Equal(2, log.Split("Chunks spawned. Start saving!").Length - 1);
+            // The regions the 15 chunks fall in were written, and the same 15 chunks are back.
+            foreach (string region in new[] { "0,0,0", "-1,0,0", "0,-1,0", "0,0,-1", "-1,-1,0", "0,-1,-1" })
+                Assert.True(File.Exists(DataFile(region + ".chunks")), region);
+            Assert.Equal(15, ChunkManagerMP.ListChunks.Count);
+            Assert.All(ChunkManagerMP.ListChunks.Values, c => Assert.True(c.VoxelsDone));
+        }
+
+        [Fact]
+        public void BiomeTestForcesTheBiomeAndTeleportsItsEntityIntoTheDungeon()
+        {
+            WorldEntity entity = null;
+            string log = RunScene("BiomeTest IngameWorld WorldEntity MultiplayerCameraChunkLoader", 3, obj => {
+                BiomeTest test = obj.GetComponent<BiomeTest>();
+                entity = test.MainEntity = obj.GetComponent<WorldEntity>();
+                (test.ForcedBiome, test.BiomeX, test.BiomeY, test.DungeonID) = (EBiomes.Jungle, 2, 1, "406");
+            }, then: _ => Host.Player.RunFrames(Host.Player.Execute("key F2")));
+            Assert.Equal("BiomeTest_Jungle", Uniblocks.Engine.WorldName);
+            Assert.Equal(EBiomes.Jungle, TalDoriaWorldGen.getBiomeAt(5, -3).BiomeType);
+            Assert.Equal("2_1_406", entity.DungeonID);
+            DungeonGeneratorBase dungeon = TalDoriaWorldGen.getBiomeAt(2, 1).tryGetDungeon("2_1_406");
+            Assert.Equal(dungeon.HeightValue, entity.transform.position.y, 3);
+            Assert.Contains("Biome at (2_1) is Jungle", log);
+        }
+
+        [Fact]
+        public void CharacterTestHostsTheDebugSessionAndEquipsTheNamedItems()
+        {
+            // The test scene is the Ingame scene with the component, as hosting needs its screen.
+            RunScene("CharacterTest Ingame", 1, obj => {
+                CharacterTest test = obj.GetComponent<CharacterTest>();
+                (test.ShowHead, test.EquipHead, test.ShowFeet, test.EquipFeet) = (true, "HelmetTest", false, "BootsTest");
+            });
+            global::Player player = Harness.RunUntilIngame();
+            Host.Player.RunFrames(2);
+            Assert.Equal("debug", GameVars.Session.WorldName);
+            Assert.Equal(EPlayerClass.Knight, GameVars.Session.MyCharacter.Customization.MyClass);
+            Assert.Equal("HelmetTest", player.Equipment.getEquipment(EEquipmentSlot.Head).ID);
+            Assert.NotEqual("BootsTest", player.Equipment.getEquipment(EEquipmentSlot.Feet)?.ID);
+        }
+
+        [Fact]
+        public void DebugDungeonGeneratorLaysAColouredTileOnEveryLayoutCell()
+        {
+            // No biome lists this generator: it is run as the dungeon manager runs any generator handed to it.
+            Harness.Boot();
+            TalDoriaWorldGen.Init();
+            var biome = new WorldBiomeJungleMaya(0, 0, 1, new[] { true, true, true, true });
+            var dungeon = new DungeonGeneratorDebug("Area.Dungeon.Debug", new[] { "BasicEntrance0A", "BasicBoss0A", "BasicRoom0A", "BasicRoom1A", "BasicRoom2A" });
+            dungeon.prepareDungeon(biome, "0_0_debug", 1);
+            BaseManager<DungeonManager>.Instance.spawnDungeon(dungeon);
+            Transform parent = GameObject.Find("DungeonParent").transform;
+            Assert.Equal(new Vector3(0, -1000, 0), parent.position);
+            Assert.True(parent.childCount > 10);
+            foreach (Transform tile in parent)
+            {
+                string[] cell = tile.name.Substring(tile.name.IndexOf(")") + 1).Split('_');
+                Assert.Matches("^(Room|Hallway|Connector|Yellow|Red)Ground", tile.name);
+                Assert.Equal(new Vector3(dungeon.TileSize * int.Parse(cell[0]), 0, dungeon.TileSize * int.Parse(cell[1])), tile.localPosition);
+            }
+            Assert.Contains(parent.Cast<Transform>(), t => t.name.StartsWith("RoomGround"));
         }
     }
 }

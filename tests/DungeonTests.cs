@@ -82,6 +82,12 @@ namespace Tests
             GameObject parent = Host.Player.FindActive("DungeonParent");
             Assert.Contains(parent.GetComponentsInChildren<WorldTeleporterData>(), t => t.DungeonID == dungeon.DungeonID);
             Assert.NotEmpty(EntityManager.Instance.getAllEntitiesWithTag("Mob"));
+            // Each normal room gets its breakable and resource spot, beside the room's centre at the dungeon's height.
+            Vector3[] rooms = parent.GetComponentsInChildren<DungeonRoomInfoMB>().Where(r => r.IsNormalRoom).Select(r => r.transform.position).ToArray();
+            WorldObject[] stuff = Object.FindObjectsOfType<WorldBreakable>().Cast<WorldObject>().Concat(Object.FindObjectsOfType<WorldResource>())
+                .Where(o => o.DungeonID == dungeon.DungeonID).ToArray();
+            Assert.Equal(2 * rooms.Length, stuff.Length);
+            Assert.All(stuff, o => Assert.Contains(rooms, r => Mathf.Abs(o.Position.x - r.x) < 1.01f && Mathf.Abs(o.Position.z - r.z) < 1.01f && o.Position.y == r.y));
 
             EntityManager.TeleportEntityOutOfDungeon(me, dungeon);
             Host.Player.RunFrames(5);
@@ -134,6 +140,35 @@ namespace Tests
             CloseDialogs();
             me.setLevel(3);
             Assert.True(Done("TutorialStrongEnough"));
+            CloseDialogs();
+
+            Mob orc = MobDatabase.Instance.SpawnMob("OrcWeakK1", me.Position + me.DirectionForward * 2f, 1, EMobStage.Normal, 1f, 0);
+            Host.Player.RunFrames(2);
+            Assert.False(Done("TutorialFirstEnemyKilled"));
+            me.addDamageToEntity(orc, 1000f, EDamageType.Physical, CUtils.EHitNumberType.Damage, null, null, null);
+            Host.Player.RunFrames(2);
+            Assert.True(Done("TutorialFirstEnemyKilled"));
+            Assert.Equal(UIManager.GetLngInterface("Tutorial.FirstEnemyKilled"), WindowDialog.Instance.TxtText.text);
+            CloseDialogs();
+
+            // Any other item leaves the ingredient hint; a potato shows its two pages.
+            me.receiveItem(new CountedItem(ItemDatabase.Instance.CreateItem("Apple"), 1), ECauseReason.Collected);
+            Assert.False(Done("TutorialFirstIngredientCollected"));
+            me.receiveItem(new CountedItem(ItemDatabase.Instance.CreateItem("Potato"), 1), ECauseReason.Collected);
+            Assert.True(Done("TutorialFirstIngredientCollected"));
+            Assert.Equal(UIManager.GetLngInterface("Tutorial.FirstIngredientCollected0"), WindowDialog.Instance.TxtText.text);
+            Host.Player.Execute("click BtnOK");
+            Assert.Equal(UIManager.GetLngInterface("Tutorial.FirstIngredientCollected1"), WindowDialog.Instance.TxtText.text);
+            Assert.True(me.TutorialMode);
+            CloseDialogs();
+            Assert.False(me.TutorialMode);
+
+            // A piece of equipment put on from a pickup.
+            Assert.False(Done("TutorialFirstEquipmentCollected"));
+            me.receiveItem(new CountedItem(EquipmentGenerator.create(new EquipmentGenerator.ItemTemplate().setLevel(1).setRarity(EItemRarity.Common)
+                .setSlot(EEquipmentSlot.Head).setEquipmentClass(me.EquipmentClass)), 1), ECauseReason.Collected);
+            Assert.True(Done("TutorialFirstEquipmentCollected"));
+            Assert.Equal(UIManager.GetLngInterface("Tutorial.FirstEquipmentCollected"), WindowDialog.Instance.TxtText.text);
             CloseDialogs();
 
             EntityManager.TeleportEntityIntoDungeon(me, DungeonTests.SomeDungeon());

@@ -1,6 +1,8 @@
 // Starts the game as host/ does, in a fresh data folder, and runs its frames.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -20,9 +22,38 @@ namespace Tests
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
             BoltNetwork.Reset();
             PlayerLoopRunner.Reset();
+            ResetStatics();
+            UnityEngine.Random.InitState(20261213); // the same rolls each run, so a test does not depend on the clock
             GameObject startup = Host.Player.Boot();
             Host.Player.RunFrames(frames);
             return startup;
+        }
+
+        // The game's static fields as a fresh process has them (also those of the generic bases its classes close, e.g.
+        // BaseManager<T>): their values when this assembly loads, before any test; an object an initialiser made (an empty
+        // collection) is made anew; arrays and classes with readonly statics are constant tables and are left.
+        static readonly List<(FieldInfo field, object value)> s_fresh = new List<(FieldInfo, object)>();
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RecordStatics()
+        {
+            var types = new HashSet<Type>();
+            foreach (Type type in Game.GetTypes())
+                for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
+                    if (!t.ContainsGenericParameters && !t.FullName.Contains('<')) types.Add(t);
+            foreach (Type t in types)
+            {
+                FieldInfo[] fields = t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (fields.Any(f => f.IsInitOnly)) continue;
+                foreach (FieldInfo f in fields)
+                    if (!f.IsLiteral && !f.FieldType.IsArray) s_fresh.Add((f, f.GetValue(null)));
+            }
+        }
+
+        static void ResetStatics()
+        {
+            foreach (var (field, value) in s_fresh)
+                field.SetValue(null, value == null || value is string || value.GetType().IsValueType ? value : Activator.CreateInstance(value.GetType()));
         }
 
         /// <summary>Boots, stores a new character as the creation screen does, clicks Play and runs until the

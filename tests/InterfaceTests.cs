@@ -204,6 +204,19 @@ namespace Tests
             Host.Player.RunFrames(1);
             Assert.Equal($"{UIManager.GetLngInterface("Life")}: {Mathf.Floor(life.CurrentValue)}/{Mathf.Floor(life.Value)}", Host.Player.FindActive("BarLife").transform.Find("Numbers").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal(player.XPProgress, Find<Image>("EXPBar").fillAmount);
+            Assert.Null(Host.Player.FindActive("Crosshair"));
+
+            // A buff applied as AddBuffFunction applies one gets a slot with the buff's tooltip and frame colour.
+            LivingSkill skill = SkillDatabase.Instance.CreateSkill("Pal1");
+            skill.SetParent(player);
+            BaseBuff buff = BuffFactory.Instance.createObject("Concentration");
+            var data = new SerializableDataHolder(2f);
+            data.addDFloat(3f);
+            buff.Init(skill, null, 1, data);
+            BuffFactory.applyBuffTo(buff, player);
+            UIBuffSlot slot = Find<Transform>("BuffList").GetComponentInChildren<UIBuffSlot>();
+            Assert.Equal(buff.getTooltipHeader(), slot.Tooltip.Header);
+            Assert.Equal(buff.IsPositive ? slot.PositiveColor : slot.NegativeColor, slot.Frame.color);
         }
 
         [Fact]

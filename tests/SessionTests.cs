@@ -24,8 +24,9 @@ namespace Tests
                 host.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
                 host.BeginErrorReadLine();
                 host.StandardInput.WriteLine("wait 9100"); // past the 5 minute autosave
+                host.StandardInput.WriteLine("wait 3000"); // the IO thread writes it while the server runs on
                 host.StandardInput.Close();
-                using var guard = new System.Threading.Timer(_ => host.Kill(true), null, 30000, -1); // it never quits by itself
+                using var guard = new System.Threading.Timer(_ => host.Kill(true), null, 30000, -1);
                 for (string line; (line = host.StandardOutput.ReadLine()) != null && !line.Contains("World saved");)
                     lock (log) log.AppendLine(line);
                 string saved = Path.Combine(data, "Worlds", "W", "world.data");
@@ -159,10 +160,10 @@ namespace Tests
             Assert.True(friend.IsConnected);
         }
 
-        const ulong FriendId = 76561190000000042UL;
+        internal const ulong FriendId = 76561190000000042UL;
 
         // A friend hosting: the lobby their game made, with its server and invite code.
-        static SteamHubLobby FriendLobby()
+        internal static SteamHubLobby FriendLobby()
         {
             SteamHubLobby lobby = SteamHub.SimulateLobby(new Steamworks.CSteamID(FriendId), 6);
             lobby.ServerId = new Steamworks.CSteamID(FriendId);
@@ -171,7 +172,7 @@ namespace Tests
         }
 
         // The friend's game answers the level request (lobby message 1) as its host code does; then Join is clicked.
-        static (UdpKit.UdpEndPoint, RequestLoginToken) AnswerLevelsAndJoin(SteamHubLobby lobby, bool accept = false)
+        internal static (UdpKit.UdpEndPoint, RequestLoginToken) AnswerLevelsAndJoin(SteamHubLobby lobby, bool accept = false)
         {
             var request = new MemoryStream(SteamHub.GetLobbyChatLog(lobby.LobbyId).Last().Value);
             Assert.Equal(1, request.ReadByte());
@@ -285,6 +286,9 @@ namespace Tests
             Assert.Equal(2, session.state.PlayerCount);
             Assert.Equal(DayNightCycle.Instance.getTime(), session.state.Time, 1);
             Assert.Contains(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
+            Assert.Contains(session.entity, friend.ScopedEntities); // each client is given the session object
+            BoltConnection second = BoltNetwork.ConnectRemoteClient(ClientToken("Second", 43, "", 43));
+            Assert.Contains(session.entity, second.ScopedEntities);
 
             host.transform.position += new Vector3(60, 0, 0);
             Host.Player.RunFrames(40);

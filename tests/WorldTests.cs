@@ -176,7 +176,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ServerGeneratesAndStreamsTheChunksAClientAsksFor()
+        public void ChunksAClientAsksForAreStreamedByTheServerAndRebuiltOnTheClient()
         {
             global::Player p = Harness.HostGame();
             var token = new RequestLoginToken { rndAuthToken = 7, ServerPassword = CUtils.ConvertMD5ToString(CUtils.CreateMD5(GameVars.Session.Password + "7")),
@@ -192,27 +192,26 @@ namespace Tests
 
             Chunk chunk = ChunkManagerMP.GetChunk(far);
             Assert.True(chunk.VoxelsDone && chunk.DisableMesh && chunk.EnableTimeout);
-            // The client's side: parts joined as ReceivedStreamChunk joins them, then the chunk rebuilt from its data.
-            MemoryStream payload = new MemoryStream();
-            foreach (UdpKit.UdpStreamData part in friend.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.ChunkDataChannel)))
-            {
-                MemoryStream ms = new MemoryStream(part.Data);
-                ms.ReadFromStreamUInt();
-                ushort id = ms.ReadFromStreamUShort();
-                ms.ReadFromStreamUShort();
-                if (id == 0) ms.ReadFromStreamInt();
-                payload.Write(ms.ReadFromStreamByteArray());
-            }
-            payload.Position = 0;
-            Assert.Equal(new[] { far.x, far.y, far.z }, new[] { payload.ReadFromStreamInt(), payload.ReadFromStreamInt(), payload.ReadFromStreamInt() });
-            Assert.Equal(payload.Length - 16, payload.ReadFromStreamInt());
-            Chunk rebuilt = Object.Instantiate(ChunkManagerMP.Instance.PrefabChunk, new Vector3(far.x, 40, far.z), Quaternion.identity).GetComponent<Chunk>();
-            ChunkDataFiles.DecompressData(rebuilt, new MemoryStream(payload.ToArray(), 16, (int)payload.Length - 16));
-            Assert.True(rebuilt.VoxelsDone);
-            Assert.Equal(chunk.VoxelData, rebuilt.VoxelData);
-
+            byte[][] parts = friend.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.ChunkDataChannel)).Select(d => d.Data).ToArray();
+            ushort[] voxels = (ushort[])chunk.VoxelData.Clone();
             Host.Player.RunFrames((int)(CGlobals.VOXELENGINE_CHUNK_TIMEOUT / PlayerLoopRunner.FrameTime) + 10);
             Assert.Null(ChunkManagerMP.GetChunk(far));
+
+            // The client's side: a chunk spawned there asks the server for its data; the streamed parts rebuild it.
+            Harness.Boot();
+            Harness.AddCharacter("Hero");
+            SteamHubLobby lobby = SessionTests.FriendLobby();
+            SteamHub.SimulateJoinRequest(lobby.LobbyId, new Steamworks.CSteamID(SessionTests.FriendId));
+            Host.Player.RunFrames(3);
+            SessionTests.AnswerLevelsAndJoin(lobby, accept: true);
+            Host.Player.RunFrames(2);
+            Chunk asked = ChunkManagerMP.SpawnMeshlessChunk(far);
+            Host.Player.RunFrames(10);
+            Assert.Contains(BoltNetwork.server.Outbox.OfType<EventReceiveChunk>(), e => ((ChunkListToken)e.ChunkPositions).ChunkList.Contains(far));
+            foreach (byte[] part in parts.Reverse()) BoltNetwork.server.ReceiveStream(MultiplayerGameManager.ChunkDataChannel, part);
+            Host.Player.RunFrames(2);
+            Assert.True(asked.VoxelsDone);
+            Assert.Equal(voxels, asked.VoxelData);
         }
     }
 }

@@ -20,6 +20,26 @@ namespace Host
             BoltNetwork.RegisterPrefab(BoltPrefabs.SharedWorldDrop, Drop(new GameObject("SharedWorldDrop"), holder.transform, true));
             Add("Prefab/Objects/ItemDrop", prefab => Drop(prefab, null, false));
             Add("Prefab/Objects/MoneyDrop", prefab => Drop(prefab, null, false));
+            // A ground field: its entity and the render child its effect goes under.
+            GameObject field = new GameObject("GroundEffectField");
+            field.transform.SetParent(holder.transform, false);
+            GameObject fieldRender = new GameObject("Render");
+            fieldRender.transform.SetParent(field.transform, false);
+            field.AddComponent<MultiplayerEffectFieldEntity>();
+            field.AddComponent<GroundEffectField>().EffectParent = fieldRender.transform;
+            BoltNetwork.RegisterPrefab(BoltPrefabs.GroundEffectField, field);
+            // Weapon projectiles: a moving trigger that hits entities and the world.
+            foreach (string arrow in new[] { "Projectile/ArrowBlue1_0", "Projectile/ScepterBasic" })
+                Add("Prefab/Effects/" + arrow, prefab => {
+                    prefab.AddComponent<Rigidbody>();
+                    SphereCollider tip = prefab.AddComponent<SphereCollider>();
+                    tip.isTrigger = true;
+                    tip.radius = 0.1f;
+                    EntityCollision hit = prefab.AddComponent<EntityCollision>();
+                    hit.TriggerEntity = hit.TriggerWorld = true;
+                    BaseProjectile p = prefab.AddComponent<BaseProjectile>();
+                    p.Speed = 20f; p.MaxMeters = 20f;
+                });
             // The clips the art would play: a swing raises its hit or shot as it ends; a slime's jump lands its hit.
             Animator.Clips = (anim, parameter) => {
                 Living living = anim.GetComponentInParent<Living>();

@@ -1,4 +1,4 @@
-// Dungeon prefabs: the rooms the generator reads (DungeonRoomInfoMB, "Scripts" with mob spawns and the boss room's chest/portal events) and the teleporters it places.
+// Dungeon prefabs: the rooms the generator reads (DungeonRoomInfoMB, "Scripts" with mob, breakable and resource spawns and the boss room's chest/portal events) and the teleporters it places.
 using UnityEngine;
 
 namespace Host
@@ -18,15 +18,16 @@ namespace Host
             foreach (string[] biome in s_dungeonRooms)
                 for (int i = 1; i < biome.Length; i++)
                 {
-                    string id = biome[i];
-                    Add("Prefab/Biomes/Dungeon/" + biome[0] + "/Rooms/" + id, prefab => Room(prefab, id));
+                    string id = biome[i], kind = biome[0];
+                    Add("Prefab/Biomes/Dungeon/" + kind + "/Rooms/" + id, prefab => Room(prefab, kind, id));
                 }
             Add("Prefab/Objects/TeleporterEntrance", prefab => { prefab.AddComponent<WorldTeleporterData>(); prefab.AddComponent<WorldTeleporter>(); });
             Add("Prefab/Objects/TeleporterExit", prefab => { prefab.AddComponent<WorldTeleporterData>(); prefab.AddComponent<WorldTeleporter>(); });
         }
 
-        // A room of half size h (2h+1 cells a side), a door in the middle of each side the kind has, mob spawns in "Scripts".
-        static void Room(GameObject prefab, string id)
+        // A room of half size h (2h+1 cells a side), a door in the middle of each side the kind has, mob spawns in "Scripts";
+        // a normal room also holds a breakable and a resource spot of its biome.
+        static void Room(GameObject prefab, string biome, string id)
         {
             bool cave = id.StartsWith("Cave"), entrance = cave || id.Contains("Entrance"), boss = cave || id.Contains("Boss");
             int h = entrance && !cave ? 1 : boss ? 3 : 2;
@@ -46,6 +47,15 @@ namespace Host
             groups.IDForBossGroup = boss ? 0 : -1;
             RoomMobSpawn spawn = Scenes.Make<RoomMobSpawn>("MobSpawn0", groups.transform);
             spawn.CategoryID = 0;
+            if (info.IsNormalRoom)
+            {
+                RoomBreakableSpawn breakable = Scenes.Make<RoomBreakableSpawn>("Breakable0", scripts);
+                (breakable.Type, breakable.SpawnChance) = (biome == "Jungle" ? EBreakableType.JungleVase1 : EBreakableType.MiddleAgesBox, 1f);
+                breakable.transform.localPosition = new Vector3(1f, 0f, 1f);
+                RoomWorldResourceSpawn resource = Scenes.Make<RoomWorldResourceSpawn>("Resource0", scripts);
+                resource.ResourceType = biome == "Jungle" ? EWorldResourceType.CoalVein : EWorldResourceType.Metal0Vein;
+                resource.transform.localPosition = new Vector3(-1f, 0f, -1f);
+            }
             if (!boss) return;
             RoomConditionMob condition = Scenes.Make<RoomConditionMob>("BossCondition", scripts);
             condition.SourceMobs = spawn;

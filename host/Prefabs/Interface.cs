@@ -1,4 +1,4 @@
-// Interface prefabs: the menus' player preview (and the UI prefabs the screens load).
+// Interface prefabs: the menus' player preview, the UI prefabs the screens load and the debug tiles.
 using UnityEngine;
 
 namespace Host
@@ -21,6 +21,17 @@ namespace Host
                     prefab.AddComponent<RectTransform>();
                     new GameObject("Cone").AddComponent<RectTransform>().SetParent(prefab.transform, false);
                 });
+            // A buff's slot in the HUD's buff list.
+            Add("Prefab/UI/BuffSlot", prefab => {
+                UIBuffSlot slot = prefab.AddComponent<UIBuffSlot>();
+                Transform t = prefab.transform;
+                (slot.Icon, slot.Frame, slot.DurationFill) = (Scenes.Make<UnityEngine.UI.Image>("Icon", t), Scenes.Make<UnityEngine.UI.Image>("Frame", t), Scenes.Make<UnityEngine.UI.Image>("DurationFill", t));
+                slot.StackText = Scenes.Make<TMPro.TextMeshProUGUI>("StackText", t);
+                slot.Tooltip = prefab.AddComponent<UITooltipDisplay>();
+            });
+            // The debug dungeon generator's coloured ground tiles (SGDataManager.LoadDebug).
+            foreach (string tile in new[] { "RoomGround", "HallwayGround", "ConnectorGround", "HallwayGroundMerged", "RoomGroundMerged", "YellowGround", "RedGround" })
+                Add("Debug/" + tile, prefab => prefab.AddComponent<MeshRenderer>());
         }
     }
 }

@@ -14,6 +14,11 @@ namespace Host
             CameraController controller = camera.AddComponent<CameraController>();
             controller.ProfileDefault = new UnityEngine.Rendering.PostProcessing.PostProcessProfile { name = "ProfileDefault" };
             controller.ProfileDead = new UnityEngine.Rendering.PostProcessing.PostProcessProfile { name = "ProfileDead" };
+            // The orbit's inspector values: distance, height and pitch range, damping (with zero damping it never leaves the origin).
+            controller.StartDistance = 5f; controller.MinDistance = 2f; controller.MaxDistance = 10f;
+            controller.MinHeight = 1f; controller.MaxHeight = 3f; controller.TargetHeightOffset = 1.5f;
+            controller.MinAngle = -30f; controller.MaxAngle = 60f;
+            controller.DampingMovementFactor = 10f; controller.DampingRotationFactor = 10f;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Host
         }
 
         /// <summary>A movable HUD panel (its drag marker hidden until shown) and the layout buttons.</summary>
-        /// <summary>The widgets bound to the local player: name, gold, experience and the vital bars.</summary>
+        /// <summary>The widgets bound to the local player: name, gold, experience, the vital bars, buffs and crosshair.</summary>
         static void PlayerView(Transform t)
         {
             Make<TextMeshProUGUI>("PlayerName", t).gameObject.AddComponent<UIGetName>();
@@ -80,6 +80,9 @@ namespace Host
                 bar.TextNumbers = Make<TextMeshProUGUI>("Numbers", b);
                 bar.gameObject.AddComponent<UIConnectVitalBar>().VitalStat = stat;
             }
+            // The buffs' slots (Prefab/UI/BuffSlot) and the crosshair the aiming classes show.
+            Make("BuffList", t).AddComponent<UIConnectBuffList>();
+            Make<Image>("Crosshair", t).gameObject.AddComponent<UIConnectCrosshair>();
         }
 
         /// <summary>The character window's portrait: a camera on a preview model, rendered while the window is shown.</summary>

@@ -153,9 +153,10 @@ public static class BoltNetwork
         return c;
     }
 
-    // Tests: forget every peer, entity, prefab and token class.
+    // Tests: forget every peer, entity, prefab and token class; entities still attached are detached, as a shutdown does.
     public static void Reset()
     {
+        foreach (BoltEntity en in entities.ToArray()) Detach(en);
         isRunning = isServer = isClient = startDone = shuttingDown = false;
         server = null; root = null; RemoteServer = null; frame = 0;
         conns.Clear(); pending.Clear(); entities.Clear(); queue.Clear(); prefabs.Clear(); tokenIds.Clear(); tokenTypes.Clear();
