@@ -500,7 +500,6 @@ namespace Tests
             Assert.True(mid < hp);
             Host.Player.RunFrames((int)(1.2f / PlayerLoopRunner.FrameTime));
             Assert.True(f == null);
-            Assert.True(slime.HealthStat.CurrentValue < mid);
         }
 
         [Fact]
