@@ -21,10 +21,8 @@ namespace Host
             Add("Prefab/Objects/ItemDrop", prefab => Drop(prefab, null, false));
             Add("Prefab/Objects/MoneyDrop", prefab => Drop(prefab, null, false));
             // A ground field: its entity and the render child its effect goes under.
-            GameObject field = new GameObject("GroundEffectField");
-            field.transform.SetParent(holder.transform, false);
-            GameObject fieldRender = new GameObject("Render");
-            fieldRender.transform.SetParent(field.transform, false);
+            GameObject field = Scenes.Make("GroundEffectField", holder.transform);
+            GameObject fieldRender = Scenes.Make("Render", field.transform);
             field.AddComponent<MultiplayerEffectFieldEntity>();
             field.AddComponent<GroundEffectField>().EffectParent = fieldRender.transform;
             BoltNetwork.RegisterPrefab(BoltPrefabs.GroundEffectField, field);
@@ -61,8 +59,7 @@ namespace Host
         {
             GameObject go = Entity(name, holder);
             go.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
-            GameObject label = new GameObject("Name");
-            label.transform.SetParent(go.transform, false);
+            GameObject label = Scenes.Make("Name", go.transform);
             go.AddComponent<LivingCustomization>().TextName = label.AddComponent<TMPro.TextMeshPro>();
             go.AddComponent<AIAdapter>();
             go.AddComponent<MultiplayerMobEntity>();
@@ -82,11 +79,9 @@ namespace Host
 
         static GameObject Entity(string name, Transform holder)
         {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(holder, false);
+            GameObject go = Scenes.Make(name, holder);
             go.layer = LayerMask.NameToLayer("Entities");
-            GameObject render = new GameObject("Render");
-            render.transform.SetParent(go.transform, false);
+            GameObject render = Scenes.Make("Render", go.transform);
             render.AddComponent<Animator>();
             return go;
         }
@@ -98,8 +93,7 @@ namespace Host
             SphereCollider reach = go.AddComponent<SphereCollider>();
             reach.isTrigger = true;
             reach.radius = 2f;
-            GameObject model = new GameObject("Model");
-            model.transform.SetParent(go.transform, false);
+            GameObject model = Scenes.Make("Model", go.transform);
             if (shared) go.AddComponent<MultiplayerSharedDropEntity>();
             go.AddComponent<WorldDrop>().ParentTransform = model.transform;
             return go;

@@ -33,16 +33,13 @@ namespace Host
             Add("Prefab/UI/InterfaceEntry", p => {
                 UIInterfaceEntry entry = p.AddComponent<UIInterfaceEntry>();
                 entry.UpgradeSlot = InterfaceSlot(p);
-                entry.GOMark = new GameObject("Mark");
-                entry.GOMark.transform.SetParent(p.transform, false);
-                entry.GOCheckmark = new GameObject("Checkmark");
-                entry.GOCheckmark.transform.SetParent(p.transform, false);
+                entry.GOMark = Scenes.Make("Mark", p.transform);
+                entry.GOCheckmark = Scenes.Make("Checkmark", p.transform);
             });
             Add("Prefab/UI/NeededUpgradeEntry", p => {
                 UINeededUpgradeEntry entry = p.AddComponent<UINeededUpgradeEntry>();
                 entry.UpgradeSlot = InterfaceSlot(p);
-                entry.GONA = new GameObject("NA");
-                entry.GONA.transform.SetParent(p.transform, false);
+                entry.GONA = Scenes.Make("NA", p.transform);
                 entry.Tooltip = p.AddComponent<UITooltipDisplay>();
             });
             Add("Prefab/UI/CraftingCategory", p => {
@@ -66,8 +63,7 @@ namespace Host
 
         static T Child<T>(GameObject parent, string name) where T : Component
         {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
+            GameObject go = Scenes.Make(name, parent.transform);
             return go.AddComponent<T>();
         }
 

@@ -11,14 +11,12 @@ namespace Host
             holder.SetActive(false);
             Object.DontDestroyOnLoad(holder);
 
-            GameObject human = new GameObject("Human");
-            human.transform.SetParent(holder.transform, false);
+            GameObject human = Scenes.Make("Human", holder.transform);
             human.layer = LayerMask.NameToLayer("Entities");
             human.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
             new GameObject("Render").transform.SetParent(human.transform, false);
             human.transform.Find("Render").gameObject.AddComponent<Animator>();
-            GameObject label = new GameObject("Name");
-            label.transform.SetParent(human.transform, false);
+            GameObject label = Scenes.Make("Name", human.transform);
             human.AddComponent<PlayerCustomization>().TextName = label.AddComponent<TMPro.TextMeshPro>();
             human.AddComponent<InputAdapter>();
             human.AddComponent<MultiplayerPlayerEntity>();
@@ -26,8 +24,7 @@ namespace Host
             human.AddComponent<global::Player>();
             BoltNetwork.RegisterPrefab(BoltPrefabs.Human, human);
 
-            GameObject session = new GameObject("SessionObject");
-            session.transform.SetParent(holder.transform, false);
+            GameObject session = Scenes.Make("SessionObject", holder.transform);
             session.AddComponent<SessionObjectEntity>();
             BoltNetwork.RegisterPrefab(BoltPrefabs.SessionObject, session);
 
