@@ -14,6 +14,10 @@ namespace Host
         public static GameObject Boot()
         {
             SceneManager.SceneBuilder = Scenes.Build;
+            // The project's layer collision matrix: the crafting-range and interaction-range triggers meet only entities,
+            // so projectiles (on the default layer) fly through them.
+            foreach (string range in new[] { "CraftingTable", "Ignore Raycast" })
+                Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Default"), LayerMask.NameToLayer(range));
             Prefabs.Install();
             SceneManager.LoadScene("Startup");
             GameObject startup = new GameObject("Startup");

@@ -286,6 +286,20 @@ namespace Tests
         }
 
         [Fact]
+        public void InteractKeyTalksToTheNpcInReach()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            NPC joker = MobDatabase.Instance.SpawnNPC("Joker", player.Position + new Vector3(1.5f, 0, 0), 1, EMobStage.Normal, 1f, ENPCBehaviour.Stationary, "Joker", player.RegionID);
+            joker.setTextLines("Hello|Joke");
+            joker.GenerateData();
+            Host.Player.RunFrames(2);
+            Assert.False(WindowTalking.Instance.IsShowing);
+            Host.Player.RunFrames(Host.Player.Execute("key F") + 5);
+            Assert.True(WindowTalking.Instance.IsShowing);
+            Assert.Equal(UIManager.GetLngNPCNameOneLine("Joker"), WindowTalking.Instance.TxtHeader.text);
+        }
+
+        [Fact]
         public void MobAggroesChasesAndHitsAnotherFaction()
         {
             Player player = OnFloor(Harness.HostGame());
@@ -298,6 +312,39 @@ namespace Tests
             Assert.True(Vector3.Distance(orc.Position, npc.Position) < 3f);
             Assert.True(npc.HealthStat.CurrentValue < hp);
             Assert.Same(orc, npc.BrainAggro.Target);
+        }
+
+        [Fact]
+        public void EachBrainShootsFleesOrRoamsAsItsKindDoes()
+        {
+            // An archer: no shield blocks the slime's hits.
+            Player player = OnFloor(Harness.HostGame("Hero", EPlayerClass.Archer));
+            Vector3 at = player.Position + new Vector3(0, 0, 20);
+            NPC guard = MobDatabase.Instance.SpawnNPC("Guard", at, 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", player.RegionID);
+            Mob archer = Spawn("OrcA1", at + new Vector3(6, 0, 0));
+            NPC walker = MobDatabase.Instance.SpawnNPC("Joker", at + new Vector3(-12, 0, 0), 1, EMobStage.Normal, 0f, ENPCBehaviour.Roaming, "Joker", player.RegionID);
+            Mob gnome = Spawn("TreasureGnome1", player.Position + new Vector3(2, 0, 0), EMobStage.Normal, 1);
+            Mob slime = Spawn("SlimeMA1", player.Position + new Vector3(-4, 0, 0), EMobStage.Normal, 1);
+            Vector3 home = walker.Position;
+            float hp = guard.HealthStat.CurrentValue, playerHp = player.HealthStat.CurrentValue;
+            Assert.IsType<DefaultAIRangeBrain>(archer.GetComponent<AIAdapter>().AIBrain);
+
+            player.addWeaponDamageToEntity(gnome, 0.01f);
+            float moved = 0f, shotFrom = 0f;
+            for (int i = 0; i < (int)(8f / PlayerLoopRunner.FrameTime); i++)
+            {
+                Host.Player.RunFrames(1);
+                moved = Math.Max(moved, Vector3.Distance(walker.Position, home));
+                if (shotFrom == 0f && guard.HealthStat.CurrentValue < hp) shotFrom = Vector3.Distance(archer.Position, guard.Position);
+            }
+            Assert.Same(guard, archer.BrainAggro.Target);
+            Assert.True(shotFrom > 3f);
+            Assert.Same(player, slime.BrainAggro.Target);
+            Assert.True(player.HealthStat.CurrentValue < playerHp);
+            Assert.InRange(moved, 0.5f, 3.5f);
+            Assert.True(Vector3.Distance(gnome.Position, player.Position) > 4f);
+            Host.Player.RunFrames((int)(30f / PlayerLoopRunner.FrameTime));
+            Assert.True(gnome == null);
         }
 
         [Fact]
@@ -438,6 +485,23 @@ namespace Tests
             Assert.True(player.isCoolingDown("Pal0"));
             Assert.True(slime.HealthStat.CurrentValue < hp);
             Assert.InRange(player.AdrenalineStat.CurrentValue, 38f, 41f);
+        }
+
+        [Fact]
+        public void ALearnedSkillGoesOnTheActionBarWhoseHotkeyCastsItOncePerCooldown()
+        {
+            Player player = OnFloor(Harness.HostGame());
+            player.receiveXP(player.XPForLevelUp - player.CurrentXP);
+            Host.Player.RunFrames(2);
+            Host.Player.Execute("click BtnOK");
+            int slot = Enumerable.Range(0, 10).First(i => player.getActionBarData(i) == "sPal0");
+            player.AdrenalineStat.CurrentValue = 50f;
+            Host.Player.RunFrames(Host.Player.Execute("key Alpha" + (slot + 1)) + 5);
+            Assert.True(player.isCoolingDown("Pal0"));
+            float adrenaline = player.AdrenalineStat.CurrentValue;
+            Assert.True(adrenaline < 50f);
+            Host.Player.RunFrames(Host.Player.Execute("key Alpha" + (slot + 1)) + 5);
+            Assert.InRange(player.AdrenalineStat.CurrentValue, adrenaline - 1f, adrenaline);
         }
 
         [Fact]

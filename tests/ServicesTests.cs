@@ -105,7 +105,9 @@ namespace Tests
             Assert.True(data.LoadSavegameDataAsync("Worlds/w/async.dat", 99, (file, ms, extra, first) => done.Add(file + " " + extra + " " + first), "b"));
             Assert.False(data.LoadSavegameDataAsync("Worlds/w/missing.dat", 99, (file, ms, extra, first) => done.Add("missing"), null));
             while (done.Count < 2 && clock.ElapsedMilliseconds < 3000) { System.Threading.Thread.Sleep(5); Host.Player.RunFrames(1); }
-            Assert.Equal(new[] { "Worlds/w/async.dat a True", "Worlds/w/async.dat b False" }, done);
+            // The second caller joins the first read if the IO thread has not taken it yet (then it is not the first listener).
+            Assert.Equal("Worlds/w/async.dat a True", done[0]);
+            Assert.StartsWith("Worlds/w/async.dat b ", done[1]);
             Assert.Equal(payload, loaded.ToArray());
 
             data.MoveSavegameData("Worlds/w/async.dat", "Worlds/w/plain.dat", false);

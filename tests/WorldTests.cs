@@ -120,13 +120,15 @@ namespace Tests
             global::Player p = Harness.HostGame();
             WorldBiomeBase home = TalDoriaWorldGen.getBiomeAt(0, 0), east = TalDoriaWorldGen.getBiomeAt(1, 0);
             Vector2 passage = home.getEntranceCoord(EDirection.East);
-            EntityManager.TeleportEntityToWorld(p, passage - new Vector2(6f, 0f), 0f, home.RegionID);
+            EntityManager.TeleportEntityToWorld(p, passage - new Vector2(1.5f, 0f), 0f, home.RegionID);
             Host.Player.RunFrames(100);
+            for (int i = 0; i < 600 && p.IsLoading; i++) Host.Player.RunFrames(1);
             WorldTeleporter tp = Object.FindObjectsOfType<WorldTeleporter>().OrderBy(t => Vector3.Distance(t.transform.position, p.Position)).First();
             Assert.InRange(Vector2.Distance(new Vector2(tp.transform.position.x, tp.transform.position.z), passage), 0f, 1f);
 
-            tp.Interact(p);
-            Host.Player.RunFrames(20);
+            // The startup tutorial's two messages are closed first: while they show the player is held.
+            for (int i = 0; i < 2; i++) Host.Player.RunFrames(Host.Player.Execute("click BtnOK"));
+            Host.Player.RunFrames(Host.Player.Execute("key F") + 20);
             Assert.Same(east, TalDoriaWorldGen.getBiomeFromPosition(p.Position));
             Assert.InRange(Vector2.Distance(new Vector2(p.Position.x, p.Position.z), east.getEntranceCoord(EDirection.West)), 3f, 4.5f);
             Assert.Equal(p.Position.x, p.SpawnPosition.x, 1);

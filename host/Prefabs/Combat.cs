@@ -64,7 +64,21 @@ namespace Host
             go.AddComponent<AIAdapter>();
             go.AddComponent<MultiplayerMobEntity>();
             go.AddComponent<T>();
+            if (typeof(T) == typeof(NPC)) Reach(go);
             return go;
+        }
+
+        // The trigger around an object the player talks to or uses: walking into it registers the object for the interact key.
+        // It sits on a child outside the Entities layer, attached to the object's rigidbody, so attacks and aggro don't see it.
+        internal static void Reach(GameObject go)
+        {
+            go.AddComponent<Rigidbody>();
+            GameObject child = Scenes.Make("Reach", go.transform);
+            child.layer = LayerMask.NameToLayer("Ignore Raycast");
+            SphereCollider reach = child.AddComponent<SphereCollider>();
+            reach.isTrigger = true;
+            reach.center = new Vector3(0f, 1f, 0f);
+            reach.radius = 2.5f;
         }
 
         // A world object hit by attacks: collider on the Entities layer, object entity, and the parent its model is put under.

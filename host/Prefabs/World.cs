@@ -11,6 +11,7 @@ namespace Host
                 Add("Prefab/Biomes/Overworld/" + biome + "/BiomePassage0", prefab => {
                     prefab.AddComponent<WorldTeleporterData>();
                     prefab.AddComponent<WorldTeleporter>();
+                    Reach(prefab);
                 });
 
             // The farm's camp (farm_spawn_1): a mob, a chest and a resource spot under its "Spawner".

@@ -136,6 +136,15 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         internal static readonly List<Collider> s_colliders = new List<Collider>();
         static HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();
+        static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
+
+        // The layer collision matrix of the project's physics settings (only trigger pairs read it here).
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var key = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
+            if (ignore) s_ignoredLayers.Add(key); else s_ignoredLayers.Remove(key);
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
 
         static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q)
         {
@@ -191,7 +200,7 @@ namespace UnityEngine
                 if (!Moves(a)) continue;
                 Bounds ba = a.Box();
                 foreach (Collider b in live)
-                    if (b.m_gameObject != a.m_gameObject && (a.isTrigger || b.isTrigger) && Overlap(ba, b.Box()))
+                    if (b.m_gameObject != a.m_gameObject && (a.isTrigger || b.isTrigger) && !GetIgnoreLayerCollision(a.m_gameObject.layer, b.m_gameObject.layer) && Overlap(ba, b.Box()))
                         now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
             }
             foreach (var p in now) if (!s_touching.Contains(p)) Send(p, h => h.OnTriggerEnter);
@@ -200,9 +209,12 @@ namespace UnityEngine
         }
         static void Send((Collider a, Collider b) p, Func<Lifecycle.Hooks, System.Reflection.MethodInfo> hook)
         {
+            // Each collider's own object hears it, and the object of the rigidbody it is attached to.
             foreach (var (self, other) in new[] { (p.a, p.b), (p.b, p.a) })
-                foreach (Component c in self.m_gameObject.m_components.ToArray())
-                    if (c is MonoBehaviour mb && mb.m_awoken && !mb.m_destroyed && other.Live) Lifecycle.Call(mb, hook(mb.Hooks), other);
+                foreach (GameObject go in new[] { self.m_gameObject, self.m_gameObject.GetComponentInParent<Rigidbody>()?.gameObject }.Distinct())
+                    if (go != null)
+                        foreach (Component c in go.m_components.ToArray())
+                            if (c is MonoBehaviour mb && mb.m_awoken && !mb.m_destroyed && other.Live) Lifecycle.Call(mb, hook(mb.Hooks), other);
         }
         internal static void Clear() { s_colliders.Clear(); s_touching.Clear(); }
     }
