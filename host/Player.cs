@@ -62,6 +62,7 @@ namespace Host
                     held.Add((Key(hold[0]), frames));
                     return frames;
                 case "scene": TestScenes.Open(arg); return 1;
+                case "edit": PlayerLoopRunner.EditMode = true; TestScenes.Open(arg); return 1;
                 case "quit": Application.Quit(); return 0;
                 default: Debug.LogWarning("Unknown input: " + line); return 0;
             }

@@ -112,6 +112,20 @@ namespace Tests
             Assert.Equal(0.5f, Time.timeScale);
             Assert.Equal(0.5f, BaseManager<SGTimeManager>.Instance.TimeScale);
             Assert.Equal(0.5f, animator.speed);
+
+            // The trigger starter fires its trigger once, and again only after Reset.
+            Host.Player.Execute("scene TriggerStarter");
+            TriggerStarter starter = GameObject.Find("TriggerStarter").GetComponent<TriggerStarter>();
+            Animator door = new GameObject("Door").AddComponent<Animator>();
+            (starter.Target, starter.Trigger, starter.DoIt) = (door.gameObject, "Open", true);
+            Host.Player.RunFrames(2);
+            Assert.True(door.GetBool("Open"));
+            door.Rebind();
+            Host.Player.RunFrames(1);
+            Assert.False(door.GetBool("Open"));
+            starter.Reset = true;
+            Host.Player.RunFrames(2);
+            Assert.True(door.GetBool("Open"));
         }
 
         [Fact]
@@ -135,10 +149,54 @@ namespace Tests
             Host.Player.RunFrames(2);
             Assert.Null(GameObject.Find("POICreator").GetComponent<POICreator>());
             Assert.NotNull(GameObject.Find("POICreator").GetComponent<POIInfoMB>());
-            Host.Player.Execute("scene RoomCreator");
+        }
+
+        [Fact]
+        public void PoiCreatorInTheEditorSizesTheGridAndLaysAPreviewTileOnEachCell()
+        {
+            Harness.Boot();
+            Host.Player.Execute("edit POICreator");
+            GameObject obj = GameObject.Find("POICreator");
+            POICreator creator = obj.GetComponent<POICreator>();
+            (creator.GroundMaterial, creator.BlockPrefabs, creator.SizeX, creator.SizeZ, creator.ShowGroundPreview) = (new Material(), new GameObject[0], 2, 1, true);
+            creator.PathMode = POIInfo.EPathMode.AttachToPath;
+            creator.PathPoint = new Vector2(1, 2);
             Host.Player.RunFrames(2);
-            Assert.Null(GameObject.Find("RoomCreator").GetComponent<RoomCreator>());
-            Assert.NotNull(GameObject.Find("RoomCreator").GetComponent<DungeonRoomInfoMB>());
+            POIInfoMB info = obj.GetComponent<POIInfoMB>();
+            Assert.Equal(POIInfo.EPathMode.AttachToPath, info.PathMode);
+            Assert.Equal(new Vector2(1, 2), info.PathPoint);
+            POIEditorTile[] tiles = obj.GetComponentsInChildren<POIEditorTile>();
+            Assert.Equal(5 * 3, tiles.Length);
+            POIEditorTile corner = tiles.Single(t => t.X == 4 && t.Y == 2);
+            Assert.Equal(new Vector3(2 * POICreator.TILE_SIZE, 0f, POICreator.TILE_SIZE), corner.transform.localPosition);
+
+            // A tile's new value and height are written to the POI's grid.
+            (corner.MinValue, corner.MaxValue, corner.RandomizeNow, corner.TileHeight) = (5, 5, true, 3);
+            Host.Player.RunFrames(1);
+            Assert.Equal(5, info.getGridAt(4, 2));
+            Assert.Equal(3, info.getHeightAt(4, 2));
+
+            creator.ShowGroundPreview = false;
+            Host.Player.RunFrames(1);
+            Assert.Empty(obj.GetComponentsInChildren<POIEditorTile>());
+        }
+
+        [Fact]
+        public void RoomCreatorInTheEditorSizesTheRoomAndLaysItsGroundTiles()
+        {
+            Harness.Boot();
+            Host.Player.Execute("edit RoomCreator");
+            GameObject obj = GameObject.Find("RoomCreator");
+            RoomCreator creator = obj.GetComponent<RoomCreator>();
+            creator.PrefabGround = new GameObject("Ground");
+            creator.ParentGround = new GameObject("Tiles").transform;
+            (creator.SizeX, creator.SizeY, creator.GenerateGround) = (2, 1, true);
+            Host.Player.RunFrames(2);
+            DungeonRoomInfoMB info = obj.GetComponent<DungeonRoomInfoMB>();
+            Assert.Equal((2, 1), (info.SizeX, info.SizeY));
+            Assert.Equal(5 * 3, creator.ParentGround.childCount);
+            Assert.False(creator.GenerateGround);
+            Assert.Equal(new Vector3(2 * 6.4f, 0f, -6.4f), creator.ParentGround.GetChild(4).position);
         }
 
         [Fact]

@@ -171,6 +171,16 @@ namespace Tests
             Assert.Equal(UIManager.GetLngInterface("Tutorial.FirstEquipmentCollected"), WindowDialog.Instance.TxtText.text);
             CloseDialogs();
 
+            // Opening the character window and the backpack.
+            foreach (var (window, quest, text) in new[] { ("WindowCharacter", "TutorialCharacterWindow", "Tutorial.OpenedCharacterWindow"), ("WindowBackpack", "TutorialBackpackWindow", "Tutorial.OpenedBackpack") })
+            {
+                Assert.False(Done(quest));
+                GameObject.Find(window).GetComponent<UIWindow>().Show();
+                Assert.True(Done(quest));
+                Assert.Equal(UIManager.GetLngInterface(text), WindowDialog.Instance.TxtText.text);
+                CloseDialogs();
+            }
+
             EntityManager.TeleportEntityIntoDungeon(me, DungeonTests.SomeDungeon());
             Host.Player.RunFrames((int)(4.5f / PlayerLoopRunner.FrameTime));
             Assert.True(Done("TutorialFirstDungeonVisit"), "loading " + me.IsLoading);

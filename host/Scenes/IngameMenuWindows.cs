@@ -90,7 +90,9 @@ namespace Host
             MenuWindowDialog();
 
             // The backpack: one cell a slot (the slot id is the cell's place), up to the 80 slots the tailor sells.
-            Transform backpack = Make<UIWindow>("WindowBackpack").transform;
+            UIWindow backpackWindow = Make<UIWindow>("WindowBackpack");
+            backpackWindow.ID = UIWindowID.Backpack;
+            Transform backpack = backpackWindow.transform;
             for (int i = 0; i < 80; i++)
             {
                 UISlotInventory slot = Slot<UISlotInventory>("Slot", Make("Cell" + i, backpack).transform);
@@ -101,7 +103,9 @@ namespace Host
             }
 
             // The character window: a slot and a show/hide toggle a worn piece.
-            Transform character = Make<UIWindow>("WindowCharacter").transform;
+            UIWindow characterWindow = Make<UIWindow>("WindowCharacter");
+            characterWindow.ID = UIWindowID.Character;
+            Transform character = characterWindow.transform;
             foreach (EEquipmentSlot s in new[] { EEquipmentSlot.Head, EEquipmentSlot.Chest, EEquipmentSlot.Hand, EEquipmentSlot.Belt, EEquipmentSlot.Feet,
                 EEquipmentSlot.MainHand, EEquipmentSlot.OffHand, EEquipmentSlot.Amulet, EEquipmentSlot.Ring, EEquipmentSlot.Ring2, EEquipmentSlot.Back, EEquipmentSlot.Pet })
             {

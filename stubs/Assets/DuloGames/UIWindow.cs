@@ -1,4 +1,6 @@
 // Stand-in for the DuloGames UI kit asset (UIWindow; global namespace, as the game's files use it without importing UnityEngine.UI): a window that keeps its shown/hidden state; no fading.
+// Like the game's own copy of the kit (its UIWindowID holds the game's windows), a change of state is raised as an
+// InterfaceToggleEvent on the local player, which the window tutorials listen for.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -24,5 +26,8 @@ public class UIWindow : UIBehaviour
         if (m_CurrentVisualState == state) return;
         m_CurrentVisualState = state;
         if (onTransitionComplete != null) onTransitionComplete(this, state, true);
+        Player player = EntityManager.getCurrentPlayer();
+        if (player != null)
+            EventManager.Instance.raiseEvent(player, EventManager.EConditionType.Post, EventManager.EEventType.InterfaceToggleEvent, new InterfaceToggleEvent(ID, state == VisualState.Shown));
     }
 }

@@ -21,7 +21,8 @@ namespace UnityEngine
             }
         }
         internal static void ResetPath() { s_path = null; PlayerPrefs.Reload(); }
-        public static bool isPlaying => true;
+        // False while the host runs a scene in edit mode (PlayerLoopRunner.EditMode).
+        public static bool isPlaying { get; internal set; } = true;
         public static void Quit() => PlayerLoopRunner.QuitRequested = true;
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }

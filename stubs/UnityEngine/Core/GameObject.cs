@@ -102,7 +102,7 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
             go.AddComponent<MeshRenderer>();
             if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
             return go;

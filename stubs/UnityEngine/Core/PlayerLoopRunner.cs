@@ -10,6 +10,9 @@ namespace UnityEngine
         public static float FrameTime = 1f / 30f;
         public static bool QuitRequested { get; internal set; }
         internal static bool InFrame;
+        // Edit mode, as the editor runs an open scene: only [ExecuteInEditMode] behaviours get their frame calls.
+        public static bool EditMode { get => !Application.isPlaying; set => Application.isPlaying = !value; }
+        static bool Runs(MonoBehaviour mb) => Application.isPlaying || mb.GetType().IsDefined(typeof(ExecuteInEditMode), true);
 
         public static void RunFrame()
         {
@@ -41,12 +44,12 @@ namespace UnityEngine
         static void RunStarts()
         {
             foreach (MonoBehaviour mb in Lifecycle.s_behaviours.ToArray())
-                if (!mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled) { mb.m_started = true; Lifecycle.Call(mb, mb.Hooks.Start); }
+                if (!mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled && Runs(mb)) { mb.m_started = true; Lifecycle.Call(mb, mb.Hooks.Start); }
         }
         static void Each(System.Func<Lifecycle.Hooks, MethodInfo> hook)
         {
             foreach (MonoBehaviour mb in Lifecycle.s_behaviours.ToArray())
-                if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled) Lifecycle.Call(mb, hook(mb.Hooks));
+                if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled && Runs(mb)) Lifecycle.Call(mb, hook(mb.Hooks));
         }
         static void All(System.Func<Lifecycle.Hooks, MethodInfo> hook, bool arg)
         {
@@ -76,6 +79,7 @@ namespace UnityEngine
             Time.Reset();
             Application.ResetPath();
             QuitRequested = false;
+            EditMode = false;
         }
     }
 

@@ -21,13 +21,14 @@ namespace UnityEngine
         // Nothing plays, so every layer stays in its entry state; the game's controllers tag it "None".
         public string currentStateTag = "None";
         readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
-        readonly HashSet<int> m_triggers = new HashSet<int>();
+        readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>(); // bool and trigger parameters
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_tagHash = StringToHash(m_playing.TryGetValue(layerIndex, out Clip c) ? c.Tag : currentStateTag) };
         public void SetFloat(string name, float value) => m_floats[StringToHash(name)] = value;
         public float GetFloat(string name) => m_floats.TryGetValue(StringToHash(name), out var v) ? v : 0f;
-        public void SetTrigger(string name) { m_triggers.Add(StringToHash(name)); Play(name); }
-        public void SetBool(string name, bool value) { if (value) Play(name); }
+        public void SetTrigger(string name) { m_bools[StringToHash(name)] = true; Play(name); }
+        public void SetBool(string name, bool value) { m_bools[StringToHash(name)] = value; if (value) Play(name); }
+        public bool GetBool(string name) => m_bools.TryGetValue(StringToHash(name), out bool v) && v;
 
         // Host: the clip a parameter the code drives starts (null: none), its layer's tag and the animation event it raises.
         public class Clip { public int Layer; public string Tag, Event; public AnimationEvent Parameter = new AnimationEvent(); }
@@ -57,7 +58,7 @@ namespace UnityEngine
                         if (mb is MonoBehaviour b && !b.m_destroyed && Lifecycle.FindMethod(b.GetType(), c.Event, 1) is System.Reflection.MethodInfo m) Lifecycle.Call(b, m, c.Parameter);
             }
         }
-        public void Rebind() { m_floats.Clear(); m_triggers.Clear(); }
+        public void Rebind() { m_floats.Clear(); m_bools.Clear(); }
 
         // CRC-32 of the UTF-8 name.
         public static int StringToHash(string name)
