@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -217,6 +218,45 @@ namespace Tests
             UIBuffSlot slot = Find<Transform>("BuffList").GetComponentInChildren<UIBuffSlot>();
             Assert.Equal(buff.getTooltipHeader(), slot.Tooltip.Header);
             Assert.Equal(buff.IsPositive ? slot.PositiveColor : slot.NegativeColor, slot.Frame.color);
+        }
+
+        [Fact]
+        public void HealthBarsPromptsAndTooltipsShowWhatIsAroundThePlayer()
+        {
+            global::Player player = Harness.HostGame();
+            Mob orc = MobDatabase.Instance.SpawnMob("OrcK1", player.Position + new Vector3(6, 0, 0), 5, EMobStage.Normal, 1f, 0);
+            Host.Player.RunFrames(2);
+            FloatingBar bar = orc.GetComponent<FloatingBar>();
+            Assert.False(bar.barOn.gameObject.activeSelf || bar.barOff.gameObject.activeSelf);
+            orc.HealthStat.CurrentValue = orc.HealthStat.Value / 4;
+            Host.Player.RunFrames(1);
+            Assert.True(bar.barOn.gameObject.activeSelf && bar.barOff.gameObject.activeSelf);
+            Assert.Equal(0.25f, bar.barOn.localScale.x, 3);
+
+            // An NPC in reach brings up the interact prompt; talking to it blinks the window's click hint.
+            Assert.Null(Host.Player.FindActive("Prompt"));
+            NPC joker = MobDatabase.Instance.SpawnNPC("Joker", player.Position + new Vector3(1.5f, 0, 0), 1, EMobStage.Normal, 1f, ENPCBehaviour.Stationary, "Joker", player.RegionID);
+            joker.setTextLines("Hello");
+            Host.Player.RunFrames(2);
+            Assert.Equal(CUtils.Format(UIManager.GetLngInterface("InteractHint.Object"), "F"), Host.Player.FindActive("Prompt").GetComponentInChildren<TextMeshProUGUI>().text);
+            joker.Interact(player);
+            TextMeshProUGUI talk = Find<Transform>("ClickHint").GetComponentInChildren<TextMeshProUGUI>();
+            Assert.Equal(CUtils.Format(UIManager.GetLngInterface("TalkingHint"), "F"), talk.text);
+            bool shown = talk.enabled;
+            Host.Player.RunFrames(40);
+            Assert.NotEqual(shown, talk.enabled);
+
+            // Pointing at a backpack slot shows its item's tooltip after the delay.
+            ItemBase apple = ItemDatabase.Instance.CreateItem("Apple");
+            player.receiveItem(new CountedItem(apple, 1), ECauseReason.Collected);
+            UISlotInventory slot = Host.Player.FindActive("Cell" + player.Backpack.getItemSlot("Apple")).GetComponentInChildren<UISlotInventory>();
+            slot.OnPointerEnter(new PointerEventData(EventSystem.current));
+            Host.Player.RunFrames(10);
+            UITooltipCreaterBase tooltip = UnityEngine.Object.FindObjectsOfType<UITooltipCreaterBase>().Single(t => t.gameObject.activeSelf);
+            Assert.Contains(tooltip.GetComponentsInChildren<TextMeshProUGUI>(), t => t.text.Contains(apple.getName()));
+            slot.OnPointerExit(new PointerEventData(EventSystem.current));
+            Host.Player.RunFrames(1);
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UITooltipCreaterBase>(), t => t.gameObject.activeSelf);
         }
 
         [Fact]

@@ -62,6 +62,12 @@ namespace Host
             GameObject label = Scenes.Make("Name", go.transform);
             go.AddComponent<LivingCustomization>().TextName = label.AddComponent<TMPro.TextMeshPro>();
             go.AddComponent<AIAdapter>();
+            // The health bar over its head: a filled and an empty part, one unit wide together.
+            FloatingBar bar = go.AddComponent<FloatingBar>();
+            bar.BarParent = Scenes.Make("HealthBar", go.transform).transform;
+            bar.barOn = Scenes.Make<MeshRenderer>("BarOn", bar.BarParent).transform;
+            bar.barOff = Scenes.Make<MeshRenderer>("BarOff", bar.BarParent).transform;
+            (bar.Width, bar.colorOn, bar.colorOff) = (1f, Color.red, Color.black);
             go.AddComponent<MultiplayerMobEntity>();
             go.AddComponent<T>();
             if (typeof(T) == typeof(NPC)) Reach(go);

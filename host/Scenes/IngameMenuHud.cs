@@ -83,6 +83,11 @@ namespace Host
             // The buffs' slots (Prefab/UI/BuffSlot) and the crosshair the aiming classes show.
             Make("BuffList", t).AddComponent<UIConnectBuffList>();
             Make<Image>("Crosshair", t).gameObject.AddComponent<UIConnectCrosshair>();
+            // The interact prompt shown while a drop or an object is in reach.
+            InteractionHint hint = Make<InteractionHint>("InteractionHint", t);
+            hint.Container = Make("Prompt", hint.transform);
+            hint.Text = Make<TextMeshProUGUI>("Text", hint.Container.transform);
+            (hint.BlinkFromColor, hint.BlinkToColor) = (Color.white, Color.yellow);
         }
 
         /// <summary>The character window's portrait: a camera on a preview model, rendered while the window is shown.</summary>

@@ -50,7 +50,9 @@ namespace Host
             WindowTalking talking = Make<UIWindow>("WindowTalking").gameObject.AddComponent<WindowTalking>();
             talking.TxtHeader = MenuText("TxtHeader", talking.transform);
             talking.TxtText = MenuText("TxtText", talking.transform);
-            talking.ClickHint = Make("ClickHint", talking.transform);
+            TalkingHint talkingHint = Make<TalkingHint>("ClickHint", talking.transform);
+            (talking.ClickHint, talkingHint.Container) = (talkingHint.gameObject, talkingHint.gameObject);
+            talkingHint.Text = MenuText("Text", talkingHint.transform);
             talking.AnswerParent = Rect("Answers", talking.transform);
             MenuButton<Button>("BtnTalking", talking.transform, talking.PressButton);
 
