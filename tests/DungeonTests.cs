@@ -116,7 +116,7 @@ namespace Tests
     {
         static bool Done(string id) => PlayerPrefs.GetInt("Tutorial" + id, 0) == 1;
 
-        static void CloseDialogs()
+        internal static void CloseDialogs()
         {
             for (int i = 0; i < 4; i++) { Host.Player.Execute("click BtnOK"); Host.Player.Frame(); }
         }

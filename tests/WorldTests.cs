@@ -127,7 +127,7 @@ namespace Tests
             Assert.InRange(Vector2.Distance(new Vector2(tp.transform.position.x, tp.transform.position.z), passage), 0f, 1f);
 
             // The startup tutorial's two messages are closed first: while they show the player is held.
-            for (int i = 0; i < 2; i++) Host.Player.RunFrames(Host.Player.Execute("click BtnOK"));
+            TutorialTests.CloseDialogs();
             Host.Player.RunFrames(Host.Player.Execute("key F") + 20);
             Assert.Same(east, TalDoriaWorldGen.getBiomeFromPosition(p.Position));
             Assert.InRange(Vector2.Distance(new Vector2(p.Position.x, p.Position.z), east.getEntranceCoord(EDirection.West)), 3f, 4.5f);

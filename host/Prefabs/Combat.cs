@@ -74,9 +74,17 @@ namespace Host
             return go;
         }
 
+        // A teleporter (biome passage, dungeon entrance or exit): its data, the portal and the reach the interact key uses.
+        static void Teleporter(GameObject prefab)
+        {
+            prefab.AddComponent<WorldTeleporterData>();
+            prefab.AddComponent<WorldTeleporter>();
+            Reach(prefab);
+        }
+
         // The trigger around an object the player talks to or uses: walking into it registers the object for the interact key.
         // It sits on a child outside the Entities layer, attached to the object's rigidbody, so attacks and aggro don't see it.
-        internal static void Reach(GameObject go)
+        static void Reach(GameObject go)
         {
             go.AddComponent<Rigidbody>();
             GameObject child = Scenes.Make("Reach", go.transform);

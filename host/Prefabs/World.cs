@@ -8,11 +8,7 @@ namespace Host
         static partial void World()
         {
             foreach (EBiomes biome in new[] { EBiomes.Middleages, EBiomes.Jungle })
-                Add("Prefab/Biomes/Overworld/" + biome + "/BiomePassage0", prefab => {
-                    prefab.AddComponent<WorldTeleporterData>();
-                    prefab.AddComponent<WorldTeleporter>();
-                    Reach(prefab);
-                });
+                Add("Prefab/Biomes/Overworld/" + biome + "/BiomePassage0", Teleporter);
 
             // The farm's camp (farm_spawn_1): a mob, a chest and a resource spot under its "Spawner".
             Add("Prefab/Biomes/Overworld/Middleages/POI_CampLeather", prefab => {

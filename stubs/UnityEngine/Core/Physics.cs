@@ -139,12 +139,12 @@ namespace UnityEngine
         static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
 
         // The layer collision matrix of the project's physics settings (only trigger pairs read it here).
+        static (int, int) LayerPair(int layer1, int layer2) => (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
-            var key = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
-            if (ignore) s_ignoredLayers.Add(key); else s_ignoredLayers.Remove(key);
+            if (ignore) s_ignoredLayers.Add(LayerPair(layer1, layer2)); else s_ignoredLayers.Remove(LayerPair(layer1, layer2));
         }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignoredLayers.Contains(LayerPair(layer1, layer2));
 
         static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q)
         {
