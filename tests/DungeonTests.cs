@@ -171,11 +171,11 @@ namespace Tests
             Assert.Equal(UIManager.GetLngInterface("Tutorial.FirstEquipmentCollected"), WindowDialog.Instance.TxtText.text);
             CloseDialogs();
 
-            // Opening the character window and the backpack.
-            foreach (var (window, quest, text) in new[] { ("WindowCharacter", "TutorialCharacterWindow", "Tutorial.OpenedCharacterWindow"), ("WindowBackpack", "TutorialBackpackWindow", "Tutorial.OpenedBackpack") })
+            // Opening the character window and the backpack with their hotkeys.
+            foreach (var (key, quest, text) in new[] { ("C", "TutorialCharacterWindow", "Tutorial.OpenedCharacterWindow"), ("B", "TutorialBackpackWindow", "Tutorial.OpenedBackpack") })
             {
                 Assert.False(Done(quest));
-                GameObject.Find(window).GetComponent<UIWindow>().Show();
+                Host.Player.RunFrames(Host.Player.Execute("key " + key));
                 Assert.True(Done(quest));
                 Assert.Equal(UIManager.GetLngInterface(text), WindowDialog.Instance.TxtText.text);
                 CloseDialogs();
@@ -203,10 +203,7 @@ namespace Tests
             PlayerPrefs.SetInt("HelpQMBackpack", 1);
             Assert.True(Done("TutorialLevelUp"));
 
-            var reset = Host.Scenes.Make<UIButtonExtended>("TutorialResetButton");
-            reset.gameObject.AddComponent<TutorialResetButton>();
-            Host.Player.Frame();
-            Host.Player.Execute("click TutorialResetButton");
+            Host.Player.Execute("click BtnResetTutorial");
             Assert.Equal(UIManager.GetLngInterface("Confirmation.ResetTutorial"), WindowDialog.Instance.TxtText.text);
             Host.Player.Execute("click BtnYes");
             Host.Player.Frame();

@@ -260,19 +260,22 @@ namespace Tests
         }
 
         [Fact]
-        public void CharacterWindowRendersThePortraitWhenShownAndOnEquipmentChanges()
+        public void KeyCTogglesTheCharacterWindowWhichRendersThePortraitWhenShownAndOnEquipmentChanges()
         {
             global::Player player = Harness.HostGame();
             Material hair = Find<MeshRenderer>("Hair").material;
             hair.color = Color.black;
             Color c = GameVars.Session.MyCharacter.Customization.HairColor, shown = new Color(c.r * 0.5f, c.g * 0.5f, c.b * 0.5f, c.a);
             UIWindow window = Find<UIWindow>("WindowCharacter");
-            window.Show();
+            Host.Player.RunFrames(30); // the window hotkeys bind to the local player within a second
+            Host.Player.RunFrames(Host.Player.Execute("key C"));
+            Assert.True(window.IsOpen);
             Assert.Equal(shown, hair.color);
             hair.color = Color.black;
             player.Equipment.addEquipment(new ItemEquipment(string.Empty, 0, 0, 1, EItemRarity.Common, EEquipmentSlot.Chest));
             Assert.Equal(shown, hair.color);
-            window.Hide();
+            Host.Player.RunFrames(Host.Player.Execute("key C"));
+            Assert.False(window.IsOpen);
             hair.color = Color.black;
             player.Equipment.addEquipment(new ItemEquipment(string.Empty, 0, 0, 1, EItemRarity.Common, EEquipmentSlot.Feet));
             Assert.Equal(Color.black, hair.color);

@@ -27,7 +27,7 @@ namespace Host
 
         static readonly string[] Volumes = { "MasterVolume", CGlobals.PREF_MUSIC, CGlobals.PREF_SOUND };
 
-        /// <summary>The settings window's rows: selects, toggles and sliders with their UISettings* components.</summary>
+        /// <summary>The settings window's rows: selects, toggles and sliders with their UISettings* components, the tutorial reset.</summary>
         public static void SettingsWindow(Transform t)
         {
             // The mixer asset: its exposed volumes start at 0 dB.
@@ -40,6 +40,7 @@ namespace Host
             Make<UISettingsVSync>("VSync", t).TargetToggle = Make<Toggle>("VSyncToggle", t);
             Make<UISettingsAudioMuting>("AudioMuting", t).TargetToggle = Make<Toggle>("AudioMutingToggle", t);
             Make<UISettingsVitalBarNames>("VitalBarNames", t).TargetToggle = Make<Toggle>("VitalBarNamesToggle", t);
+            Make<UIButtonExtended>("BtnResetTutorial", t).gameObject.AddComponent<TutorialResetButton>();
             foreach (string volume in Volumes)
             {
                 UISettingsVolume v = Make<UISettingsVolume>(volume, t);

@@ -1,4 +1,4 @@
-// The IngameMenu windows of the item, shop, crafting, talking, upgrade and travel jobs, the backpack, character and action-bar slots.
+// The IngameMenu windows of the item, shop, crafting, talking, upgrade and travel jobs, the backpack and character windows with their hotkeys, the action-bar slots.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -119,6 +119,17 @@ namespace Host
                 changer.Slot = s;
                 changer.Toggle = changer.gameObject.AddComponent<Toggle>();
                 changer.Toggle.onValueChanged.AddListener(_ => changer.OnToggleChanged());
+            }
+
+            // The windows' hotkeys (C, B): a UIConnectWithHotkey on each window with its key as data, toggling it.
+            foreach (var (window, key) in new[] { (characterWindow, KeyCode.C), (backpackWindow, KeyCode.B) })
+            {
+                GameObject holder = Make("Hotkey", window.transform);
+                holder.SetActive(false);
+                UIConnectWithHotkey hotkey = holder.AddComponent<UIConnectWithHotkey>();
+                (hotkey.UseData, hotkey.KeyCode, hotkey.CallWhenCursorIsVisible) = (true, key, true);
+                hotkey.OnHotkeyEvent.AddListener(window.Toggle);
+                holder.SetActive(true);
             }
 
             // The action bar: 12 slots on the number row, the last two with Ctrl.

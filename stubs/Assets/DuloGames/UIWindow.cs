@@ -20,6 +20,7 @@ public class UIWindow : UIBehaviour
 
     public void Show() { SetState(VisualState.Shown); }
     public void Hide() { SetState(VisualState.Hidden); }
+    public void Toggle() { SetState(IsOpen ? VisualState.Hidden : VisualState.Shown); }
 
     void SetState(VisualState state)
     {
