@@ -63,6 +63,7 @@ namespace Host
                     return frames;
                 case "scene": TestScenes.Open(arg); return 1;
                 case "edit": PlayerLoopRunner.EditMode = true; TestScenes.Open(arg); return 1;
+                case "focus": PlayerLoopRunner.RaiseFocus(arg.Trim().ToLowerInvariant() != "off"); return 1;
                 case "quit": Application.Quit(); return 0;
                 default: Debug.LogWarning("Unknown input: " + line); return 0;
             }

@@ -1,12 +1,24 @@
 using UnityEngine;
 
 /// <summary>
-/// Background music and the mute-when-inactive setting (kept in PlayerPrefs).
+/// Background music and the mute-when-inactive setting (kept in PlayerPrefs), applied when focus changes.
 /// </summary>
 [Manager("Audio Manager")]
 public sealed class SGAudioManager : BaseManager<SGAudioManager>
 {
     public SGAudioManager() { }
+
+    public override void OnAwake()
+    {
+        ManagerUpdater.OnFocusChanged += OnFocusChanged;
+    }
+
+    // Losing focus pauses all audio when the setting is on; regaining it resumes.
+    void OnFocusChanged(bool hasFocus)
+    {
+        if (IsMutingWhenInactive || hasFocus)
+            AudioListener.pause = !hasFocus;
+    }
 
     public bool IsMutingWhenInactive
     {

@@ -36,6 +36,13 @@ namespace Tests
             Host.Player.Execute("click VSyncToggle");
             Assert.Equal(!vsync, QualityManager.Instance.isVSync);
             Assert.Equal(vsync ? 0 : 1, PlayerPrefs.GetInt("VSync"));
+
+            // The next run in the same data folder starts on the chosen quality.
+            BoltNetwork.Reset(); PlayerLoopRunner.Reset(); Host.Player.Boot(); Host.Player.RunFrames(2);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("IngameMenu", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            Host.Player.RunFrames(2);
+            Assert.Equal("Lowest", Find<UISelectField>("QualitySelect").value);
+            Assert.Equal(4, QualityManager.Instance.getChunkSpawnDistance());
         }
 
         [Fact]
@@ -62,6 +69,22 @@ namespace Tests
             Assert.True(VolumeInitializer.MainAudioMixer.GetFloat(CGlobals.PREF_MUSIC, out float saved));
             Assert.Equal(-25f, saved);
             Assert.Equal(-25f, Find<Slider>("MusicVolumeSlider").value);
+        }
+
+        [Fact]
+        public void AudioPausesWhileUnfocusedOnlyWithMutingOn()
+        {
+            Harness.HostGame();
+            Assert.True(SGAudioManager.Instance.IsMutingWhenInactive);
+            Host.Player.Execute("focus off");
+            Assert.True(AudioListener.pause);
+            Host.Player.Execute("focus on");
+            Assert.False(AudioListener.pause);
+            Host.Player.Execute("click AudioMutingToggle");
+            Host.Player.Execute("focus off");
+            Assert.False(AudioListener.pause);
+            Host.Player.Execute("focus on");
+            Assert.False(AudioListener.pause);
         }
 
         [Fact]

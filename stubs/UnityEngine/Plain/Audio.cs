@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine, UnityEngine.Audio): audio sources, clips and the mixer; they keep what the code sets and play nothing.
+// Stand-in for the Unity engine (UnityEngine, UnityEngine.Audio): the listener's pause, audio sources, clips and the mixer; they keep what the code sets and play nothing.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +9,12 @@ namespace UnityEngine
         // A placeholder clip holds no samples.
         internal float m_length;
         public float length => m_length;
+    }
+
+    public class AudioListener : Behaviour
+    {
+        // The paused state of all audio (no sound plays while set).
+        public static bool pause;
     }
 
     public class AudioSource : Behaviour

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): renderers, meshes, materials, textures, lights and render settings; they keep what the code sets and draw nothing.
+// Stand-in for the Unity engine (UnityEngine): renderers, meshes, materials, textures, lights, render and quality settings (the quality level kept in the PlayerPrefs); they keep what the code sets and draw nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -78,11 +78,12 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        // Six levels (0..5) as the game's tables expect; the stand-in starts on the middle one.
-        static int s_level = 3;
+        // Six levels (0..5) as the game's tables expect; the stand-in starts on the middle one. The player keeps the
+        // chosen level between runs in its PlayerPrefs, as Unity's player does.
+        const string Key = "UnityGraphicsQuality";
         public static int vSyncCount = 1;
         public static ShadowQuality shadows = ShadowQuality.All;
-        public static int GetQualityLevel() => s_level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_level = Mathf.Clamp(index, 0, 5);
+        public static int GetQualityLevel() => PlayerPrefs.GetInt(Key, 3);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => PlayerPrefs.SetInt(Key, Mathf.Clamp(index, 0, 5));
     }
 }
