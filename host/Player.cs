@@ -1,7 +1,9 @@
 // The engine player: the first scene, the scene tables and the typed input device.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -61,8 +63,9 @@ namespace Host
                     Input.SetKey(Key(hold[0]), true);
                     held.Add((Key(hold[0]), frames));
                     return frames;
-                case "scene": TestScenes.Open(arg); return 1;
+                case "scene": PlayerLoopRunner.EditMode = false; if (arg != "") TestScenes.Open(arg); return 1;
                 case "edit": PlayerLoopRunner.EditMode = true; TestScenes.Open(arg); return 1;
+                case "set": Set(arg); return 0;
                 case "quit": Application.Quit(); return 0;
                 default: Debug.LogWarning("Unknown input: " + line); return 0;
             }
@@ -108,6 +111,32 @@ namespace Host
             tmp.text = "";
             tmp.TypeText(text);
             tmp.Submit();
+        }
+
+        /// <summary>The inspector: "OBJ COMP FIELD VALUE" sets a field the inspector shows (public or [SerializeField], not hidden) of the
+        /// component COMP on the active object OBJ. VALUE: a number, true/false, text, an enum name, "x,y[,z]" for a vector,
+        /// "r,g,b[,a]" for a colour, a scene object's name or else a Resources path for an object reference (none for None).</summary>
+        public static void Set(string line)
+        {
+            string[] a = line.Split(' ', 4);
+            Component comp = a.Length < 3 ? null : FindActive(a[0])?.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == a[1]);
+            FieldInfo field = comp?.GetType().GetField(a[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (field == null || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsNotSerialized || field.IsDefined(typeof(HideInInspector))) { Debug.LogWarning("No inspector field: " + line); return; }
+            object Value(Type type, string text)
+            {
+                if (type.IsEnum) return Enum.Parse(type, text, true);
+                if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+                {
+                    UnityEngine.Object found = text == "" ? null : (UnityEngine.Object)FindActive(text) ?? Resources.Load(text, typeof(Component).IsAssignableFrom(type) ? typeof(GameObject) : type);
+                    return found is GameObject go && type != typeof(GameObject) ? go.GetComponent(type) : found;
+                }
+                if (type.IsValueType && type.Namespace == "UnityEngine")
+                    return Activator.CreateInstance(type, text.Split(',').Select(f => (object)float.Parse(f, CultureInfo.InvariantCulture)).ToArray());
+                return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+            }
+            try { field.SetValue(comp, Value(field.FieldType, a.Length > 3 ? a[3] : "")); }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException || e is MissingMethodException)
+            { Debug.LogWarning("Cannot set " + line + ": " + e.Message); }
         }
     }
 }

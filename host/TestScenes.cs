@@ -1,6 +1,8 @@
-// Test scenes: "Name [Other ...]" is a scene holding one object named Name with the game's component Name (and the others it needs), as Unity opens a test scene.
+// Test scenes: "Name [Other ...]" is a scene holding one object named Name with the game's component Name (and the others it needs, the game's or the engine's), as Unity opens a test scene.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -27,10 +29,16 @@ namespace Host
             foreach (string component in s_components)
             {
                 if (Scenes.BuildPart(component)) continue;
-                Type type = typeof(StartupScript).Assembly.GetTypes().FirstOrDefault(t => t.Name == component && typeof(Component).IsAssignableFrom(t));
+                Type type = typeof(StartupScript).Assembly.GetTypes().Concat(typeof(Component).Assembly.GetTypes()).FirstOrDefault(t => t.Name == component && typeof(Component).IsAssignableFrom(t));
                 if (type == null) Debug.LogWarning("No component named " + component);
                 else if (obj.GetComponent(type) == null) obj.AddComponent(type);
             }
+            // As Unity's serializer leaves them in a saved scene, no serialized array or list of the scripts is null (an empty one stands there).
+            foreach (MonoBehaviour script in obj.GetComponents<MonoBehaviour>())
+                foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && f.GetValue(script) == null
+                        && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                        f.SetValue(script, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
         }
     }
 

@@ -31,17 +31,18 @@ public class DebugTest_Biome : MonoBehaviour
         yield return new WaitForSeconds(2);
 
         Debug.Log("Start loading");
+        BaseManager<SGDataManager>.Instance.LoadSavegameDataAsync("test.biome", null, OnFinished, null);
     }
 
     /// <summary>
     /// Rebuilds the region from loaded bytes and reserializes; equal BEFORE and AFTER lengths point
     /// to a matching round trip.
     /// </summary>
-    void OnFinished(SGDataManager.LoadRequest obj)
+    void OnFinished(string relPath, MemoryStream resultData, object additionalData, bool first)
     {
-        Debug.Log("Load finished - " + obj.ResultData.Length);
+        Debug.Log("Load finished - " + resultData.Length);
 
-        WorldBiomeJungleMaya wborg = new WorldBiomeJungleMaya(obj.ResultData);
+        WorldBiomeJungleMaya wborg = new WorldBiomeJungleMaya(resultData);
 
         MemoryStream ms = new MemoryStream();
 

@@ -55,6 +55,7 @@ public class MultiplayerCameraChunkLoader : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.F1))
         {
+            currentPos = Engine.PositionToChunkIndex(m_myTransform.position);
             float height = TalDoriaWorldGen.getBiomeEntityHeight(m_myTransform.position);
             WorldBiomeBase biome = TalDoriaWorldGen.getBiomeFromPosition(m_myTransform.position);
             WorldBiomeBase biome2 = TalDoriaWorldGen.getBiomeFromChunkIndex(currentPos);

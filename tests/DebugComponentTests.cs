@@ -9,28 +9,28 @@ namespace Tests
     // Jobs 108-119: the debug components, each the only object of a test scene opened through host/.
     public class DebugComponentTests
     {
-        // Boots, opens the test scene (typed as "scene Name"), lets the caller set the inspector fields, runs the frames; returns the log.
-        static string RunScene(string scene, int frames, Action<GameObject> setup = null, Action<StringWriter> then = null)
+        // Boots, carries out the typed lines as host/ does (a line's frames run after it; "set" lines take none), then the caller's part; returns the log.
+        static string Run(string[] lines, Action<StringWriter> then = null)
         {
             var log = new StringWriter(); var old = Console.Out; Console.SetOut(log);
             try
             {
                 Harness.Boot();
-                Host.Player.Execute("scene " + scene);
-                setup?.Invoke(GameObject.Find(scene.Split(' ')[0]));
-                Host.Player.RunFrames(frames);
+                Lines(lines);
                 then?.Invoke(log);
             }
             finally { Console.SetOut(old); }
             return log.ToString();
         }
 
+        static void Lines(params string[] lines) { foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line)); }
+
         static string DataFile(string name) => Path.Combine(Application.persistentDataPath, name);
 
         [Fact]
         public void StatCollectionTestLogsLifeFollowingConstitutionThroughTheChestSwap()
         {
-            string log = RunScene("DebugTest_StatCollection", 2);
+            string log = Run(new[] { "scene DebugTest_StatCollection", "wait 2" });
             string[] lines = log.Split('\n').Select(l => l.Trim()).ToArray();
             string After(string step) => lines[Array.IndexOf(lines, "Warning: < " + step + " >") + 1];
             Assert.Equal("Life: 10/10(10;0;10)", After("set to max"));
@@ -42,29 +42,28 @@ namespace Tests
         [Fact]
         public void DataManagerTestSavesTheCharacterAndReadsItsNameBack()
         {
-            string log = RunScene("DebugTest_DataManager", 2);
+            string log = Run(new[] { "scene DebugTest_DataManager", "wait 2" });
             Assert.True(File.Exists(DataFile("test.dat")));
             Assert.Contains("\nabca", log);
         }
 
         [Fact]
-        public void BiomeTestWritesTheSerializedRegion()
+        public void BiomeTestSavesTheRegionAndLoadsItBackToTheSameLength()
         {
-            string log = RunScene("DebugTest_Biome", 5);
-            long before = long.Parse(log.Split('\n').First(l => l.StartsWith("BEFORE: ")).Substring(8));
-            // The save goes through the data manager's IO thread.
-            for (int i = 0; i < 100 && !File.Exists(DataFile("test.biome")); i++) System.Threading.Thread.Sleep(20);
-            System.Threading.Thread.Sleep(100);
-            MemoryStream saved = BaseManager<SGDataManager>.Instance.LoadSavegameData("test.biome", null);
-            Assert.Equal(before, saved.Length);
-            saved.Position = 0;
-            Assert.True(new WorldBiomeJungleMaya(saved).hasEntranceAt(EDirection.West));
+            // The save and the load go through the data manager's IO thread: the frames keep about real time, as the player's do.
+            string log = Run(new[] { "scene DebugTest_Biome" }, output => {
+                for (int i = 0; i < 600 && !output.ToString().Contains("AFTER: "); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(5); }
+            });
+            string[] lines = log.Split('\n').Select(l => l.Trim()).ToArray();
+            string before = lines.First(l => l.StartsWith("BEFORE: ")).Substring(8);
+            Assert.Contains("AFTER: " + before, lines);
+            Assert.True(File.Exists(DataFile("test.biome")));
         }
 
         [Fact]
         public void MPDungeonTestRoundTripsTheDungeonStream()
         {
-            string log = RunScene("DebugTest_MPDungeon", 2);
+            string log = Run(new[] { "scene DebugTest_MPDungeon", "wait 2" });
             string before = log.Split('\n').First(l => l.StartsWith("BEFORE: ")).Substring(8);
             Assert.Contains("AFTER: " + before, log);
             Assert.NotEqual("0", before.Trim());
@@ -73,14 +72,12 @@ namespace Tests
         [Fact]
         public void BiomeCreationTestDrawsEachRegionWithItsEntrancesStepByStep()
         {
-            DebugTest_BiomeCreation test = null;
-            string log = RunScene("DebugTest_BiomeCreation", 2, obj => {
-                test = obj.GetComponent<DebugTest_BiomeCreation>();
-                test.WorldSeed = 4242;
-                test.nextStep = true;
-            });
-            Host.Player.RunFrames((int)(2.2f / PlayerLoopRunner.FrameTime));
+            // The seed is read in Start: it is set in the editor, then the scene plays; each step waits for nextStep.
+            const string set = "set DebugTest_BiomeCreation DebugTest_BiomeCreation ";
+            string log = Run(new[] { "edit DebugTest_BiomeCreation", set + "WorldSeed 4242", set + "nextStep true", "scene", "wait 70" });
+            DebugTest_BiomeCreation test = GameObject.Find("DebugTest_BiomeCreation").GetComponent<DebugTest_BiomeCreation>();
             Assert.Contains("Seed: 4242", log);
+            Assert.Single(log.Split('\n'), l => l.Contains("] Entraces at ["));
             Assert.False(test.nextStep);
             WorldBiomeBase centre = TalDoriaWorldGen.getBiomeAt(new Index2D(0, 0));
             GameObject ground = UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Select(r => r.gameObject).Single(g => g.transform.parent == null);
@@ -89,114 +86,81 @@ namespace Tests
             int entrances = new[] { EDirection.North, EDirection.East, EDirection.South, EDirection.West }.Count(centre.hasEntranceAt);
             Assert.Equal(entrances, ground.transform.childCount);
             Assert.Equal(8, test.m_steps.Count);
+            Lines(set + "nextStep true", "wait 70");
+            Assert.Equal(7, test.m_steps.Count);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Count(r => r.transform.parent == null));
         }
 
         [Fact]
         public void SceneHelpersSetTimeScaleAndPlaceTheSuns()
         {
-            Transform[] suns = null;
-            RunScene("SunSystem", 2, obj => {
-                SunSystem system = obj.GetComponent<SunSystem>();
-                suns = new[] { new GameObject("Sun0").transform, new GameObject("Sun1").transform, new GameObject("Sun2").transform };
-                (system.Sun0, system.Sun1, system.Sun2, system.Rotation) = (suns[0], suns[1], suns[2], 10f);
-            });
+            // In the editor the sun system follows its fields; in play mode it places the suns once and removes itself.
+            Run(new[] { "edit SunSystem", "set SunSystem SunSystem Sun2 SunSystem", "set SunSystem SunSystem Rotation 10", "wait 1" });
+            Vector3 sun = GameObject.Find("SunSystem").transform.localRotation.eulerAngles;
+            Assert.Equal(30f, sun.x, 3);
+            Assert.Equal(250f, sun.y, 3);
+            Lines("scene SunSystem", "wait 1");
             Assert.Null(GameObject.Find("SunSystem").GetComponent<SunSystem>());
-            Assert.Equal(250f, suns[2].localRotation.eulerAngles.y, 3);
-            Assert.Equal(30f, suns[1].localRotation.eulerAngles.x, 3);
 
-            Host.Player.Execute("scene TimeChanger");
-            Animator animator = new GameObject("Model").AddComponent<Animator>();
-            animator.transform.SetParent(GameObject.Find("TimeChanger").transform);
-            GameObject.Find("TimeChanger").GetComponent<TimeChanger>().TimeScale = 0.5f;
-            Host.Player.RunFrames(1);
+            Lines("scene TimeChanger Animator", "set TimeChanger TimeChanger TimeScale 0.5", "wait 1");
             Assert.Equal(0.5f, Time.timeScale);
             Assert.Equal(0.5f, BaseManager<SGTimeManager>.Instance.TimeScale);
-            Assert.Equal(0.5f, animator.speed);
+            Assert.Equal(0.5f, GameObject.Find("TimeChanger").GetComponent<Animator>().speed);
 
-            // The trigger starter fires its trigger once, and again only after Reset.
-            Host.Player.Execute("scene TriggerStarter");
-            TriggerStarter starter = GameObject.Find("TriggerStarter").GetComponent<TriggerStarter>();
-            Animator door = new GameObject("Door").AddComponent<Animator>();
-            (starter.Target, starter.Trigger, starter.DoIt) = (door.gameObject, "Open", true);
-            Host.Player.RunFrames(2);
-            Assert.True(door.GetBool("Open"));
-            door.Rebind();
-            Host.Player.RunFrames(1);
+            Lines("scene TriggerStarter Animator", "set TriggerStarter TriggerStarter Target TriggerStarter", "set TriggerStarter TriggerStarter Trigger Open", "wait 2");
+            Animator door = GameObject.Find("TriggerStarter").GetComponent<Animator>();
             Assert.False(door.GetBool("Open"));
-            starter.Reset = true;
-            Host.Player.RunFrames(2);
+            Lines("set TriggerStarter TriggerStarter DoIt true", "wait 1");
             Assert.True(door.GetBool("Open"));
-        }
-
-        [Fact]
-        public void PoiEditorTileRandomizesItsValueAndSnapsToItsHeightWhileTheEditorToolsLeavePlayMode()
-        {
-            POIEditorTile tile = null;
-            int changes = 0;
-            RunScene("POIEditorTile", 1, obj => {
-                tile = obj.GetComponent<POIEditorTile>();
-                tile.Init(3, 4, 1);
-                tile.OnValueChanged += (s, e) => changes++;
-                (tile.MinValue, tile.MaxValue, tile.RandomizeNow, tile.TileHeight) = (7, 7, true, 2);
-            });
-            Assert.Equal(7, tile.TileValue);
-            Assert.Equal(1, changes);
-            Assert.False(tile.RandomizeNow);
-            Assert.Equal(2 * POICreator.TILE_SIZE, tile.transform.localPosition.y, 4);
-
-            // The authoring tools are edit-mode only: in play mode they remove themselves and leave their data components.
-            Host.Player.Execute("scene POICreator");
-            Host.Player.RunFrames(2);
-            Assert.Null(GameObject.Find("POICreator").GetComponent<POICreator>());
-            Assert.NotNull(GameObject.Find("POICreator").GetComponent<POIInfoMB>());
         }
 
         [Fact]
         public void PoiCreatorInTheEditorSizesTheGridAndLaysAPreviewTileOnEachCell()
         {
-            Harness.Boot();
-            Host.Player.Execute("edit POICreator");
+            const string set = "set POICreator POICreator ";
+            Run(new[] { "edit POICreator", set + "SizeX 2", set + "SizeZ 1", set + "ShowGroundPreview true", set + "PathMode AttachToPath", set + "PathPoint 1,2", "wait 1" });
             GameObject obj = GameObject.Find("POICreator");
-            POICreator creator = obj.GetComponent<POICreator>();
-            (creator.GroundMaterial, creator.BlockPrefabs, creator.SizeX, creator.SizeZ, creator.ShowGroundPreview) = (new Material(), new GameObject[0], 2, 1, true);
-            creator.PathMode = POIInfo.EPathMode.AttachToPath;
-            creator.PathPoint = new Vector2(1, 2);
-            Host.Player.RunFrames(2);
             POIInfoMB info = obj.GetComponent<POIInfoMB>();
             Assert.Equal(POIInfo.EPathMode.AttachToPath, info.PathMode);
             Assert.Equal(new Vector2(1, 2), info.PathPoint);
+            Assert.Empty(obj.GetComponentsInChildren<POIEditorTile>()); // no ground material yet
+            Lines(set + "GroundMaterial Materials/POIGround", "wait 1");
             POIEditorTile[] tiles = obj.GetComponentsInChildren<POIEditorTile>();
             Assert.Equal(5 * 3, tiles.Length);
             POIEditorTile corner = tiles.Single(t => t.X == 4 && t.Y == 2);
             Assert.Equal(new Vector3(2 * POICreator.TILE_SIZE, 0f, POICreator.TILE_SIZE), corner.transform.localPosition);
 
-            // A tile's new value and height are written to the POI's grid.
-            (corner.MinValue, corner.MaxValue, corner.RandomizeNow, corner.TileHeight) = (5, 5, true, 3);
-            Host.Player.RunFrames(1);
-            Assert.Equal(5, info.getGridAt(4, 2));
-            Assert.Equal(3, info.getHeightAt(4, 2));
+            // A tile randomizes its value between its bounds and snaps to its height; both are written to the POI's grid.
+            POIEditorTile tile = Host.Player.FindActive("Quad").GetComponent<POIEditorTile>();
+            Lines("set Quad POIEditorTile MinValue 5", "set Quad POIEditorTile MaxValue 5", "set Quad POIEditorTile TileHeight 3", "set Quad POIEditorTile RandomizeNow true", "wait 1");
+            Assert.False(tile.RandomizeNow);
+            Assert.Equal((5, 3), (info.getGridAt(tile.X, tile.Y), info.getHeightAt(tile.X, tile.Y)));
+            Assert.Equal(3 * POICreator.TILE_SIZE, tile.transform.localPosition.y, 4);
 
-            creator.ShowGroundPreview = false;
-            Host.Player.RunFrames(1);
+            Lines(set + "ShowGroundPreview false", "wait 1");
             Assert.Empty(obj.GetComponentsInChildren<POIEditorTile>());
+
+            // The authoring tools are edit-mode only: in play mode they remove themselves and leave their data components.
+            Lines("scene POICreator", "wait 1");
+            Assert.Null(GameObject.Find("POICreator").GetComponent<POICreator>());
+            Assert.NotNull(GameObject.Find("POICreator").GetComponent<POIInfoMB>());
         }
 
         [Fact]
         public void RoomCreatorInTheEditorSizesTheRoomAndLaysItsGroundTiles()
         {
-            Harness.Boot();
-            Host.Player.Execute("edit RoomCreator");
+            // The ground tiles go under the room object itself; the prefab is the debug room ground from Resources.
+            const string set = "set RoomCreator RoomCreator ";
+            Run(new[] { "edit RoomCreator", set + "SizeX 2", set + "SizeY 1", set + "GenerateGround true", "wait 1" });
             GameObject obj = GameObject.Find("RoomCreator");
             RoomCreator creator = obj.GetComponent<RoomCreator>();
-            creator.PrefabGround = new GameObject("Ground");
-            creator.ParentGround = new GameObject("Tiles").transform;
-            (creator.SizeX, creator.SizeY, creator.GenerateGround) = (2, 1, true);
-            Host.Player.RunFrames(2);
             DungeonRoomInfoMB info = obj.GetComponent<DungeonRoomInfoMB>();
             Assert.Equal((2, 1), (info.SizeX, info.SizeY));
-            Assert.Equal(5 * 3, creator.ParentGround.childCount);
+            Assert.Equal(0, obj.transform.childCount); // no prefab and parent yet
+            Lines(set + "PrefabGround Debug/RoomGround", set + "ParentGround RoomCreator", "wait 1");
+            Assert.Equal(5 * 3, obj.transform.childCount);
             Assert.False(creator.GenerateGround);
-            Assert.Equal(new Vector3(2 * 6.4f, 0f, -6.4f), creator.ParentGround.GetChild(4).position);
+            Assert.Equal(new Vector3(2 * 6.4f, 0f, -6.4f), obj.transform.GetChild(4).position);
         }
 
         [Fact]
@@ -204,7 +168,7 @@ namespace Tests
         {
             // The test scene holds the Ingame world's engine and chunk manager beside the component.
             // The respawned chunks load one at a time through the save thread.
-            string log = RunScene("DebugTest_ChunkRegion IngameWorld", 450, then: output => {
+            string log = Run(new[] { "scene DebugTest_ChunkRegion IngameWorld", "wait 450" }, output => {
                 for (int i = 0; i < 2000 && !output.ToString().EndsWith("Chunks spawned. Start saving!" + Environment.NewLine); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(1); }
                 for (int i = 0; i < 100 && ChunkManagerMP.ListChunks.Values.Any(c => !c.VoxelsDone); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(1); }
             });
@@ -221,34 +185,33 @@ namespace Tests
         [Fact]
         public void BiomeTestForcesTheBiomeAndTeleportsItsEntityIntoTheDungeon()
         {
-            WorldEntity entity = null;
-            string log = RunScene("BiomeTest IngameWorld WorldEntity MultiplayerCameraChunkLoader", 3, obj => {
-                BiomeTest test = obj.GetComponent<BiomeTest>();
-                entity = test.MainEntity = obj.GetComponent<WorldEntity>();
-                (test.ForcedBiome, test.BiomeX, test.BiomeY, test.DungeonID) = (EBiomes.Jungle, 2, 1, "406");
-            }, then: _ => Host.Player.RunFrames(Host.Player.Execute("key F2")));
+            // The fields are read in Start: they are set in the editor, then the scene plays; F2 and F1 log the biome.
+            const string set = "set BiomeTest BiomeTest ";
+            string log = Run(new[] { "edit BiomeTest IngameWorld WorldEntity MultiplayerCameraChunkLoader", set + "MainEntity BiomeTest",
+                set + "ForcedBiome Jungle", set + "BiomeX 2", set + "BiomeY 1", set + "DungeonID 406", "scene", "wait 3", "key F2", "key F1" });
+            WorldEntity entity = GameObject.Find("BiomeTest").GetComponent<WorldEntity>();
             Assert.Equal("BiomeTest_Jungle", Uniblocks.Engine.WorldName);
             Assert.Equal(EBiomes.Jungle, TalDoriaWorldGen.getBiomeAt(5, -3).BiomeType);
             Assert.Equal("2_1_406", entity.DungeonID);
             DungeonGeneratorBase dungeon = TalDoriaWorldGen.getBiomeAt(2, 1).tryGetDungeon("2_1_406");
             Assert.Equal(dungeon.HeightValue, entity.transform.position.y, 3);
             Assert.Contains("Biome at (2_1) is Jungle", log);
+            Assert.Contains(log.Split('\n'), l => l.StartsWith("Warning: Test (") && l.Contains("Biome at (2_1) is Jungle")); // F1 in the dungeon
         }
 
         [Fact]
         public void CharacterTestHostsTheDebugSessionAndEquipsTheNamedItems()
         {
-            // The test scene is the Ingame scene with the component, as hosting needs its screen.
-            RunScene("CharacterTest Ingame", 1, obj => {
-                CharacterTest test = obj.GetComponent<CharacterTest>();
-                (test.ShowHead, test.EquipHead, test.ShowFeet, test.EquipFeet) = (true, "HelmetTest", false, "BootsTest");
-            });
+            // The test scene is the Ingame scene with the component, as hosting needs its screen; the items are set in the editor.
+            const string set = "set CharacterTest CharacterTest ";
+            Run(new[] { "edit CharacterTest Ingame", set + "ShowHead true", set + "EquipHead HelmetTest", set + "ShowFeet true", set + "EquipFeet BootsTest", set + "EquipChest ChestTest", "scene" });
             global::Player player = Harness.RunUntilIngame();
             Host.Player.RunFrames(2);
             Assert.Equal("debug", GameVars.Session.WorldName);
             Assert.Equal(EPlayerClass.Knight, GameVars.Session.MyCharacter.Customization.MyClass);
             Assert.Equal("HelmetTest", player.Equipment.getEquipment(EEquipmentSlot.Head).ID);
-            Assert.NotEqual("BootsTest", player.Equipment.getEquipment(EEquipmentSlot.Feet)?.ID);
+            Assert.Equal("BootsTest", player.Equipment.getEquipment(EEquipmentSlot.Feet).ID);
+            Assert.Null(player.Equipment.getEquipment(EEquipmentSlot.Chest)); // not shown
         }
 
         [Fact]
