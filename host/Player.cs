@@ -1,8 +1,10 @@
 // The engine player: the first scene, the scene tables and the typed input device.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -50,7 +52,15 @@ namespace Host
             switch (parts[0].ToLowerInvariant())
             {
                 case "wait": return int.TryParse(arg, out int n) ? n : 1;
-                case "click": Click(arg); return 1;
+                case "click":
+                    string[] click = arg.Split(' ');
+                    Click(click[0], click.Length > 1 ? click[1] : ""); return 1;
+                case "drag":
+                    string[] drag = arg.Split(' ');
+                    Drag(drag[0], drag.Length == 2 ? drag[1] : null, drag.Length > 2 ? new Vector2(float.Parse(drag[1], CultureInfo.InvariantCulture), float.Parse(drag[2], CultureInfo.InvariantCulture)) : Vector2.zero);
+                    return 1;
+                case "down": Input.SetKey(Key(arg), true); return 0;
+                case "up": Input.SetKey(Key(arg), false); return 0;
                 case "type":
                     string[] field = arg.Split(' ', 2);
                     Type(field[0], field.Length > 1 ? field[1] : ""); return 1;
@@ -86,23 +96,66 @@ namespace Host
 
         static KeyCode Key(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
 
-        public static GameObject FindActive(string name) =>
-            UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-                .FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        /// <summary>The active object named NAME, or with NAME#I the I-th of them (from 1) in scene order.</summary>
+        public static GameObject FindActive(string name)
+        {
+            string[] parts = name.Split('#');
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+                .Where(g => g.name == parts[0] && g.activeInHierarchy).ElementAtOrDefault(parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0);
+        }
 
-        public static void Click(string name)
+        /// <summary>Sends a pointer event as the event system does: to each active handler on the object, or on its
+        /// nearest parent that has one.</summary>
+        static void Send<T>(GameObject target, Action<T> call) where T : IEventSystemHandler
+        {
+            for (Transform t = target.transform; t != null; t = t.parent)
+            {
+                T[] handlers = t.GetComponents<Component>().OfType<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
+                foreach (T handler in handlers) call(handler);
+                if (handlers.Length > 0) return;
+            }
+        }
+
+        /// <summary>A click (left, right or middle; a double click is a first click and a second one with the count 2): every click handler
+        /// of the object hears it; a disabled button or toggle ignores it.</summary>
+        public static void Click(string name, string how = "")
         {
             GameObject target = FindActive(name);
             if (target == null) { Debug.LogWarning("No button named " + name); return; }
-            // A left click, as the pointer gives it: a disabled button or toggle ignores it.
-            foreach (UnityEngine.EventSystems.IPointerClickHandler handler in target.GetComponents<Selectable>().OfType<UnityEngine.EventSystems.IPointerClickHandler>())
-                handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            var data = new PointerEventData(EventSystem.current) { pointerPress = target, button = how == "right" ? PointerEventData.InputButton.Right : how == "middle" ? PointerEventData.InputButton.Middle : PointerEventData.InputButton.Left };
+            for (int count = 1; count <= (how == "double" ? 2 : 1); count++)
+            {
+                data.clickCount = count;
+                Send<IPointerClickHandler>(target, h => h.OnPointerClick(data));
+            }
+        }
+
+        /// <summary>A left-button drag as the event system delivers it: pointer enter and press on FROM, begin-drag, drag (by the offset),
+        /// the pointer leaving FROM, the release, the drop on TO (if any) and end-drag.</summary>
+        public static void Drag(string from, string to, Vector2 offset)
+        {
+            GameObject source = FindActive(from), target = to == null ? null : FindActive(to);
+            if (source == null || (to != null && target == null)) { Debug.LogWarning("No object named " + (source == null ? from : to)); return; }
+            var data = new PointerEventData(EventSystem.current) { pointerPress = source, button = PointerEventData.InputButton.Left, delta = offset, dragging = true };
+            Send<IPointerEnterHandler>(source, h => h.OnPointerEnter(data));
+            Send<IPointerDownHandler>(source, h => h.OnPointerDown(data));
+            Send<IBeginDragHandler>(source, h => h.OnBeginDrag(data));
+            Send<IDragHandler>(source, h => h.OnDrag(data));
+            Send<IPointerExitHandler>(source, h => h.OnPointerExit(data));
+            Send<IPointerUpHandler>(source, h => h.OnPointerUp(data));
+            if (target != null) Send<IDropHandler>(target, h => h.OnDrop(data));
+            Send<IEndDragHandler>(source, h => h.OnEndDrag(data));
         }
 
         public static void Type(string name, string text)
         {
             GameObject target = FindActive(name);
             if (target == null) { Debug.LogWarning("No field named " + name); return; }
+            // A slider takes the value, a select field the option with that text.
+            Slider slider = target.GetComponent<Slider>();
+            if (slider != null) { if (slider.IsInteractable()) slider.value = float.Parse(text, CultureInfo.InvariantCulture); return; }
+            UISelectField select = target.GetComponent<UISelectField>();
+            if (select != null) { if (select.IsInteractable()) select.SelectOptionByIndex(select.options.IndexOf(text)); return; }
             TMPro.TMP_InputField tmp = target.GetComponent<TMPro.TMP_InputField>();
             if (tmp == null) { Debug.LogWarning("No input field on " + name); return; }
             tmp.text = "";

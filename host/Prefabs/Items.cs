@@ -10,6 +10,7 @@ namespace Host
         static partial void Items()
         {
             Add("Prefab/UI/Icon", p => {
+                p.AddComponent<RectTransform>();
                 UISlotObject icon = p.AddComponent<UISlotObject>();
                 icon.BGRarity = Child<Image>(p, "BGRarity");
                 icon.TargetImage = Child<Image>(p, "Icon");
