@@ -19,7 +19,7 @@ namespace Tests
             Harness.HostGame();
             UISelectField select = Find<UISelectField>("LanguageSelect");
             Assert.Equal("EN", select.value);
-            select.SelectOptionByIndex((int)SGLocalizationManager.ELanguages.DE);
+            Host.Player.Execute("type LanguageSelect DE");
             Assert.Equal(SGLocalizationManager.ELanguages.DE, SGLocalizationManager.Instance.CurrentLanguage);
             Assert.Equal((int)SGLocalizationManager.ELanguages.DE, PlayerPrefs.GetInt("Language"));
         }
@@ -28,7 +28,7 @@ namespace Tests
         public void QualityAndVSyncAreAppliedAndKept()
         {
             Harness.HostGame();
-            Find<UISelectField>("QualitySelect").SelectOptionByIndex(0);
+            Host.Player.Execute("type QualitySelect Lowest");
             Assert.Equal(0, QualitySettings.GetQualityLevel());
             Assert.Equal(4, QualityManager.Instance.getChunkSpawnDistance());
             Assert.Equal(0.4f * QualityManager.FOG_DISTANCE, QualityManager.Instance.getDistanceFactor(QualityManager.FOG_DISTANCE), 3);
@@ -42,12 +42,11 @@ namespace Tests
         public void VolumesAreSavedAppliedAtTheNextStartAndMutingIsKept()
         {
             Harness.HostGame();
-            Slider music = Find<Slider>("MusicVolumeSlider");
             Assert.Equal("100", Find<TextMeshProUGUI>("MusicVolumeValue").text);
-            music.value = -25;
+            Host.Player.Execute("type MusicVolumeSlider -25");
             Assert.Equal(-25f, PlayerPrefs.GetFloat(CGlobals.PREF_MUSIC));
             Assert.Equal("50", Find<TextMeshProUGUI>("MusicVolumeValue").text);
-            Find<Slider>("SoundVolumeSlider").value = -50;
+            Host.Player.Execute("type SoundVolumeSlider -50");
             Assert.True(VolumeInitializer.MainAudioMixer.GetFloat(CGlobals.PREF_SOUND, out float sound));
             Assert.Equal(-80f, sound);
             bool muting = SGAudioManager.Instance.IsMutingWhenInactive;
@@ -68,11 +67,11 @@ namespace Tests
         public void EngineLimitsAndVitalBarNamesAreAppliedAndKept()
         {
             Harness.HostGame();
-            Find<Slider>("EngineTargetFPSSlider").value = 60.6f;
+            Host.Player.Execute("type EngineTargetFPSSlider 60.6");
             Assert.Equal(60, ChunkManagerMP.TargetFPS);
             Assert.Equal(60, PlayerPrefs.GetInt("TargetFPS"));
             Assert.Equal("61", Find<TextMeshProUGUI>("EngineTargetFPSValue").text);
-            Find<Slider>("EngineChunkSavesSlider").value = 7;
+            Host.Player.Execute("type EngineChunkSavesSlider 7");
             Assert.Equal(7, Uniblocks.Engine.MaxChunkSaves);
             Assert.True(VitalBar.isVitalBarNameShowing());
             Host.Player.Execute("click VitalBarNamesToggle");
@@ -85,7 +84,7 @@ namespace Tests
         {
             Harness.HostGame();
             Assert.Equal("1.5", Find<TextMeshProUGUI>("CameraSensitivityXValue").text);
-            Find<Slider>("CameraSensitivityXSlider").value = 2.26f;
+            Host.Player.Execute("type CameraSensitivityXSlider 2.26");
             Assert.Equal(2.26f, CameraController.Instance.SensitivityX);
             Assert.Equal(2.26f, PlayerPrefs.GetFloat("CameraSensitivityX"));
             Assert.Equal("2.3", Find<TextMeshProUGUI>("CameraSensitivityXValue").text);
@@ -113,11 +112,8 @@ namespace Tests
             Harness.HostGame();
             Assert.Null(Host.Player.FindActive("DragMarker"));
             Host.Player.Execute("click BtnShowMarkers");
-            UIDragObject handle = Find<UIDragObject>("DragHandle");
             RectTransform panel = Find<RectTransform>("MinimapPanel");
-            var drag = new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(-500, 30) };
-            handle.OnDrag(drag);
-            handle.OnEndDrag(drag);
+            Host.Player.Execute("drag DragHandle -500 30");
             Assert.Equal(new Vector2(50, 230), panel.anchoredPosition);
             Assert.Equal(50f, PlayerPrefs.GetFloat("UIPosMinimapx"));
             Host.Player.Execute("click BtnHideMarkers");

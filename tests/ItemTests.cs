@@ -80,7 +80,7 @@ namespace Tests
         static UISlotInventory BackpackSlot(int id) => Host.Player.FindActive("Cell" + id).GetComponentInChildren<UISlotInventory>();
 
         static void ClickSlot(UISlotBase slot, PointerEventData.InputButton button) =>
-            slot.OnPointerClick(new PointerEventData(null) { button = button });
+            Host.Player.Execute("click " + PointerTests.Typed(slot.gameObject) + " " + button.ToString().ToLowerInvariant());
 
         [Fact]
         public void BackpackStacksOverflowSplitsHalfAndTakesGearOnlyInItsSlot()
@@ -116,9 +116,9 @@ namespace Tests
             global::Player p = Harness.HostGame();
             int slot = p.Backpack.getItemSlot("HealPotion0");
             Assert.Equal(5, p.Backpack.CountItem("HealPotion0"));
-            Input.SetKey(KeyCode.LeftControl, true);
+            Host.Player.Execute("down LeftControl");
             ClickSlot(BackpackSlot(slot), PointerEventData.InputButton.Middle);
-            Input.SetKey(KeyCode.LeftControl, false);
+            Host.Player.Execute("up LeftControl");
             Assert.True(WindowNumberRequest.Instance.IsShowing);
             Host.Player.Execute("click BtnLess");
             Host.Player.Execute("click BtnLess");
@@ -194,24 +194,24 @@ namespace Tests
         public void ActionBarKeepsWhatIsDroppedOnItAndItsHotkeysUseIt()
         {
             global::Player p = Harness.HostGame();
-            UISlotObject potion = UISlotObject.createSlotObject();
-            potion.setItem(new CountedItem(Item("HealPotion0"), 5));
-            Host.Player.FindActive("ActionSlot3").GetComponent<UISlotActionBar>().Assign(potion);
+            string potions = PointerTests.Cell(p.Backpack.getItemSlot("HealPotion0"));
+            Host.Player.Execute("drag " + potions + " ActionSlot3");
             Assert.Equal("iHealPotion0", p.getActionBarData(3));
             p.HealthStat.CurrentValue = 1f;
             Host.Player.RunFrames(Host.Player.Execute("key Alpha4"));
             Host.Player.RunFrames(1);
             Assert.Equal(4, p.Backpack.CountItem("HealPotion0"));
 
-            Host.Player.FindActive("ActionSlot0").GetComponent<UISlotActionBar>().Unassign(true);
+            Assert.NotNull(p.getActionBarData(0));
+            Host.Player.Execute("drag ActionSlot0 0 -300");
             Assert.Null(p.getActionBarData(0));
-            p.setActionBarData(10, "iHealPotion0");
+            Host.Player.Execute("drag " + potions + " ActionSlot10");
             Host.Player.RunFrames((int)(1.1f / PlayerLoopRunner.FrameTime));
             Host.Player.RunFrames(Host.Player.Execute("key Alpha1"));
             Assert.Equal(4, p.Backpack.CountItem("HealPotion0"));
-            Input.SetKey(KeyCode.LeftControl, true);
+            Host.Player.Execute("down LeftControl");
             Host.Player.RunFrames(Host.Player.Execute("key Alpha1"));
-            Input.SetKey(KeyCode.LeftControl, false);
+            Host.Player.Execute("up LeftControl");
             Host.Player.RunFrames(1);
             Assert.Equal(3, p.Backpack.CountItem("HealPotion0"));
         }

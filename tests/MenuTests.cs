@@ -138,10 +138,10 @@ namespace Tests
             Harness.Boot();
             CreateCharacter("First");
             CreateCharacter("Second");
-            Assert.True(Find<UICharacterSelect_Unit>("Character 1").isOn);
+            Assert.True(Find<UICharacterSelect_Unit>("Character#2").isOn);
             Assert.True(Find<Button>("BtnPlay").interactable);
 
-            string log = Input("click Character 0", "click BtnPlay");
+            string log = Input("click Character#1", "click BtnPlay");
             Assert.Contains("Clicked on play. Choosed character #0", log);
             Assert.Equal(0, PlayerPrefs.GetInt("CharacterListLastID"));
             Assert.True(LoadingScreen.WaitForLoading);
@@ -159,7 +159,7 @@ namespace Tests
                     Color.white, Color.white, Color.white, 0, EPlayerSpecies.Human, EPlayerClass.Knight, ESkilltree.Paladin), false));
             Input("wait 2");
             Assert.Equal(10, UnityEngine.Object.FindObjectsOfType<UICharacterSelect_Unit>().Length);
-            Assert.True(Find<UICharacterSelect_Unit>("Character 0").isOn);
+            Assert.True(Find<UICharacterSelect_Unit>("Character#1").isOn);
             Input("click BtnCreate", "wait 45");
             Assert.Equal("CharacterChoice", Active.name);
             Assert.Null(LoadingScreen.Instance.Target);

@@ -15,12 +15,11 @@ namespace Tests
             foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line));
         }
 
-        /// <summary>The typed name of a backpack cell's slot: all slots are named "Slot", so it is picked by its place among them.</summary>
-        public static string Cell(int id)
-        {
-            GameObject[] slots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Slot").Select(t => t.gameObject).ToArray();
-            return "Slot#" + (Array.IndexOf(slots, Host.Player.FindActive("Cell" + id).transform.Find("Slot").gameObject) + 1);
-        }
+        /// <summary>How a user names the object in a typed line: NAME#I, its place among the active objects of its name (the slots all share "Slot").</summary>
+        public static string Typed(GameObject g) =>
+            g.name + "#" + (Array.IndexOf(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == g.name).Select(t => t.gameObject).ToArray(), g) + 1);
+
+        public static string Cell(int id) => Typed(Host.Player.FindActive("Cell" + id).transform.Find("Slot").gameObject);
 
         [Fact]
         public void StartingPotionsAndWeaponAreMovedSplitSwappedUsedAndDestroyedWithThePointer()
@@ -84,9 +83,6 @@ namespace Tests
             Harness.HostGame();
             Run("type LanguageSelect DE", "type MusicVolumeSlider -25", "type CameraSensitivityXSlider 2.26", "click BtnShowMarkers", "drag DragHandle -500 30");
             Assert.Equal("Stufe 3", CUtils.Format(UIManager.GetLngInterface("LevelValue"), 3));
-            Assert.Equal("50", Host.Player.FindActive("MusicVolumeValue").GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal(2.26f, CameraController.Instance.SensitivityX);
-            Assert.Equal(new Vector2(50, 230), Host.Player.FindActive("MinimapPanel").GetComponent<RectTransform>().anchoredPosition);
 
             NextRun();
             Assert.Equal(SGLocalizationManager.ELanguages.DE, SGLocalizationManager.Instance.CurrentLanguage);
