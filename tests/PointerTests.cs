@@ -66,16 +66,6 @@ namespace Tests
             Assert.Equal("Borin", GameVars.Session.MyCharacter.Customization.Name);
         }
 
-        // The next run of the program in the same data folder, back in the game with the stored character.
-        static global::Player NextRun()
-        {
-            BoltNetwork.Reset();
-            PlayerLoopRunner.Reset();
-            Host.Player.Boot();
-            Host.Player.RunFrames(10);
-            Run("click BtnPlay");
-            return Harness.RunUntilIngame();
-        }
 
         [Fact]
         public void LanguageVolumeSensitivityAndADraggedPanelAreSetByPointerAndKeptForTheNextRun()
@@ -84,7 +74,14 @@ namespace Tests
             Run("type LanguageSelect DE", "type MusicVolumeSlider -25", "type CameraSensitivityXSlider 2.26", "click BtnShowMarkers", "drag DragHandle -500 30");
             Assert.Equal("Stufe 3", CUtils.Format(UIManager.GetLngInterface("LevelValue"), 3));
 
-            NextRun();
+            // The next run of the program in the same data folder: the list is in German; the stored character is played.
+            BoltNetwork.Reset();
+            PlayerLoopRunner.Reset();
+            Host.Player.Boot();
+            Host.Player.RunFrames(10);
+            Assert.Equal("Stufe 1", Host.Player.FindActive("Character").transform.Find("Level").GetComponent<TextMeshProUGUI>().text);
+            Run("click BtnPlay");
+            Harness.RunUntilIngame();
             Assert.Equal(SGLocalizationManager.ELanguages.DE, SGLocalizationManager.Instance.CurrentLanguage);
             Assert.Equal("DE", Host.Player.FindActive("LanguageSelect").GetComponent<UISelectField>().value);
             Assert.Equal(-25f, Host.Player.FindActive("MusicVolumeSlider").GetComponent<Slider>().value);

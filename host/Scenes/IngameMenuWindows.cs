@@ -93,7 +93,7 @@ namespace Host
 
             // The backpack: one cell a slot (the slot id is the cell's place), up to the 80 slots the tailor sells.
             UIWindow backpackWindow = Make<UIWindow>("WindowBackpack");
-            Canvas(backpackWindow.gameObject);
+            AsCanvas(backpackWindow.gameObject);
             backpackWindow.ID = UIWindowID.Backpack;
             Transform backpack = backpackWindow.transform;
             for (int i = 0; i < 80; i++)
@@ -107,7 +107,7 @@ namespace Host
 
             // The character window: a slot and a show/hide toggle a worn piece.
             UIWindow characterWindow = Make<UIWindow>("WindowCharacter");
-            Canvas(characterWindow.gameObject);
+            AsCanvas(characterWindow.gameObject);
             characterWindow.ID = UIWindowID.Character;
             Transform character = characterWindow.transform;
             foreach (EEquipmentSlot s in new[] { EEquipmentSlot.Head, EEquipmentSlot.Chest, EEquipmentSlot.Hand, EEquipmentSlot.Belt, EEquipmentSlot.Feet,
@@ -124,7 +124,7 @@ namespace Host
             }
 
             // The action bar: 12 slots on the number row, the last two with Ctrl.
-            Transform bar = Canvas(Make("ActionBar")).transform;
+            Transform bar = AsCanvas(Make("ActionBar")).transform;
             KeyCode[] keys = { KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha3, KeyCode.Alpha4, KeyCode.Alpha5, KeyCode.Alpha6,
                 KeyCode.Alpha7, KeyCode.Alpha8, KeyCode.Alpha9, KeyCode.Alpha0, KeyCode.Alpha1, KeyCode.Alpha2 };
             for (int i = 0; i < keys.Length; i++)
@@ -143,7 +143,7 @@ namespace Host
         static RectTransform Rect(string name, Transform parent) => Make(name, parent).AddComponent<RectTransform>();
 
         /// <summary>The canvas a slot's dragged icon is drawn on.</summary>
-        static Canvas Canvas(GameObject go)
+        static Canvas AsCanvas(GameObject go)
         {
             go.AddComponent<RectTransform>();
             return go.AddComponent<Canvas>();
