@@ -108,6 +108,7 @@ public class CharacterCreationScreen : MonoBehaviour
     public void OnGenderChanged()
     {
         m_customization.MyGender = GroupGender.GetActive().GetComponent<GenderHolder>().SpeciesGender;
+        updateHairstyle();
         updateButtons();
         updateCharacter();
     }

@@ -122,6 +122,9 @@ namespace Tests
             Assert.Equal("Hairstyle 10", hair.text);
             Input("click ButtonNextHair");
             Assert.Equal("Hairstyle 1", hair.text);
+            // A female style beyond the male ones (0-6) wraps when the gender turns male.
+            Input("click ButtonPreviousHair", "click ToggleMale");
+            Assert.Equal("Hairstyle 1", hair.text);
 
             Input("click ButtonBack", "type InputName ab");
             Assert.False(Find<Button>("ButtonNext").interactable);
