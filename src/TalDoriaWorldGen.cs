@@ -1066,15 +1066,14 @@ public static class TalDoriaWorldGen
   public static int calcRegionID(int x, int y)
   {
     // The region id packs the biome coordinates as y * 65535 + x. Example: (3, 2) gives 131073,
-    // and retrieveCoordFromRegionID turns that back into (3, 2). Negative coordinates do not come
-    // back unchanged, because % and / truncate toward zero.
+    // and retrieveCoordFromRegionID turns that back into (3, 2).
     return (y * 65535) + x;
   }
   public static void retrieveCoordFromRegionID(int regionID, out int x, out int y)
   {
-    // This only reverses calcRegionID for 0 <= x < 65535 and y >= 0.
-    x = regionID % 65535;
-    y = regionID / 65535;
+    // The nearest row, so that negative coordinates come back too: -65534 is (1, -1).
+    y = (int)System.Math.Round(regionID / 65535.0);
+    x = regionID - y * 65535;
   }
 
   #endregion
