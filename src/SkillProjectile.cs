@@ -16,19 +16,18 @@ public class SkillProjectile : ExplosionProjectile
     }
 
     /// <summary>
-    /// Called once per target the explosion harms, yet the targeting area is centered on the
-    /// projectile, not on the given entity.
+    /// Called once per target the explosion harms, so the targeting area is that entity alone.
     /// </summary>
     protected override void harmEntity(WorldEntity we)
     {
         myProjectileFunction.ApplyNestedFunctionsTo(
                     new TargetingHelper(
                         myLiving,
-                        Position,
+                        we.Position,
                         transform.forward,
-                        new Vector3(0, 0, 0),
+                        we.Position,
                         0,
-                        Radius,
+                        0,
                         0,
                         0));
     }

@@ -22,5 +22,28 @@ namespace Tests
             }
         }
 
+        // Combat: a skill projectile's explosion runs the nested functions once on each target it harms.
+        [Fact]
+        public void ASkillProjectileHitsEachTargetOfItsExplosionOnce()
+        {
+            Boot();
+            Mob orc = Spawn("OrcK1", new Vector3(10, 0, 10));
+            NPC[] guards = new[] { 1, 2, 3 }.Select(i => MobDatabase.Instance.SpawnNPC("Guard", new Vector3(10 + i, 0, 14), 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", 0)).ToArray();
+            Host.Player.RunFrames(2);
+            int hits = 0;
+            foreach (NPC g in guards)
+                EventManager.Instance.addListener(g, EventManager.EConditionType.Pre, EventManager.EEventType.DamageReceivedEvent, (w, e) => hits++);
+            var skill = new LivingSkill("Blast");
+            var launch = new LaunchProjectileFunction("Blast");
+            skill.AddEffect(launch.addSkillFunction(new DDFunction(TargetingHelper.ETarget.Selfbased, 2f, 0f, EDamageType.Magical, CUtils.EHitNumberType.Damage)));
+            skill.SetParent(orc);
+            SkillProjectile blast = new GameObject("Blast").AddComponent<SkillProjectile>();
+            blast.transform.position = new Vector3(12, 0, 14);
+            blast.Radius = 4f;
+            blast.Init(orc, 0f);
+            blast.InitFromSkill(skill, launch);
+            blast.OnHitWorld(null);
+            Assert.Equal(3, hits);
+        }
     }
 }
