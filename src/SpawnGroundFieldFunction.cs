@@ -59,8 +59,7 @@ public class SpawnGroundFieldFunction : BaseNestedSkillFunction {
         BoltEntity boltEntity = BoltNetwork.Instantiate(BoltPrefabs.GroundEffectField, hitInfo.point, Quaternion.identity);
         GameObject gameObject = boltEntity.gameObject;
         GroundEffectField component = gameObject.GetComponent<GroundEffectField>();
-        // Receives the raw hit point even when the spawn point was raised.
-        component.setPosition(vector, mySkill.Caster.RegionID, mySkill.Caster.DungeonID);
+        component.setPosition(hitInfo.point, mySkill.Caster.RegionID, mySkill.Caster.DungeonID);
         component.Init(mySkill.Caster, mySkill, this, m_fieldEffect, calcValue(), m_tickTime, m_radius);
         OnInit(component);
     }

@@ -45,5 +45,24 @@ namespace Tests
             blast.OnHitWorld(null);
             Assert.Equal(3, hits);
         }
+
+        // Combat: a ground field whose ground lies below the biome's entity height is raised to that height.
+        [Fact]
+        public void AGroundFieldStandsNoLowerThanTheBiomeHeight()
+        {
+            Boot();
+            Mob orc = Spawn("OrcK1", new Vector3(10, 0, 10));
+            GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
+            floor.transform.position = new Vector3(10, -2.5f, 10);
+            floor.AddComponent<BoxCollider>().size = new Vector3(40, 1, 40);
+            Host.Player.RunFrames(2);
+            var skill = new LivingSkill("Field");
+            skill.AddEffect(new SpawnGroundFieldFunction(TargetingHelper.ETarget.GroundTarget, "FieldFire", 2f, 0.5f, 3f));
+            skill.SetParent(orc);
+            Assert.True(skill.TryCast(new Vector3(10, 0, 14)));
+            Host.Player.RunFrames(2);
+            GroundEffectField f = Object.FindObjectOfType<GroundEffectField>();
+            Assert.Equal(TalDoriaWorldGen.getBiomeEntityHeight(new Vector2(10, 14)), f.Position.y, 3);
+        }
     }
 }
