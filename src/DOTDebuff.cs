@@ -129,7 +129,7 @@ public abstract class DOTDebuff : BaseBuff
 			return false;
 		}
 
-		SetTickTime(m_tickTime, true);
+		SetTickTime(m_tickTime, false);
 
 		// For example, 30 over a Duration of 6 is 5 per second, so a tick of 2 deals 10. Zero or
 		// negative damage fails init.

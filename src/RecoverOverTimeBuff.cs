@@ -66,7 +66,7 @@ public class RecoverOverTimeBuff : BaseBuff
 			return false;
 		}
 
-		SetTickTime(m_tickTime, true);
+		SetTickTime(m_tickTime, false);
 
 		// For example, 50 over a Duration of 10 is 5 per second, so a tick of 2 recovers 10. Zero
 		// or negative recovery fails init.

@@ -64,5 +64,30 @@ namespace Tests
             GroundEffectField f = Object.FindObjectOfType<GroundEffectField>();
             Assert.Equal(TalDoriaWorldGen.getBiomeEntityHeight(new Vector2(10, 14)), f.Position.y, 3);
         }
+
+        // Combat: a bleed and a heal over time give their whole amount once: a tick after each interval, the rest at the end.
+        [Fact]
+        public void OverTimeBuffsGiveTheirAmountOnce()
+        {
+            Boot();
+            Mob orc = Spawn("OrcK1", new Vector3(10, 0, 10)), slime = Spawn("SlimeMA1", new Vector3(11, 0, 10));
+            Host.Player.RunFrames(2);
+            ItemWeapon weapon = (ItemWeapon)orc.Equipment.getEquipment(EEquipmentSlot.MainHand);
+            foreach (string f in new[] { "MinDamage", "MaxDamage" }) typeof(ItemWeapon).GetProperty(f).SetValue(weapon, 0.1f);
+            float dealt = 0f, healed = 0f;
+            orc.OnRaiseDamage += (s, a) => dealt += a.DamageEvent.Buff != null ? a.DamageEvent.DamageAmount / orc.getWeaponDamage() : 0f;
+            EventManager.Instance.addListener(slime, EventManager.EConditionType.Pre, EventManager.EEventType.RecoverEvent, (w, e) => healed += ((RecoverEvent)e).RecoverAmount);
+            LivingSkill skill = SkillDatabase.Instance.CreateSkill("Pal1");
+            skill.SetParent(orc);
+            foreach (var (name, p) in new[] { ("Bleeding", new SerializableDataHolder(6f).addDFloat(30f).addDFloat(2f)),
+                ("RecoverOverTime", new SerializableDataHolder(10f).addDFloat((float)EVitalType.Health).addDFloat(50f).addDFloat(1f)) })
+            {
+                BaseBuff bb = BuffFactory.Instance.createObject(name);
+                bb.Init(skill, null, 1, p);
+                BuffFactory.applyBuffTo(bb, slime);
+            }
+            Host.Player.RunFrames((int)(11f / PlayerLoopRunner.FrameTime));
+            Assert.Equal((30f, 50f), (Mathf.Round(dealt), Mathf.Round(healed)));
+        }
     }
 }
