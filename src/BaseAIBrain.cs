@@ -515,9 +515,7 @@ public class BaseAIBrain
 
 	protected Vector3 calcMoveTarget(Vector3 target, float needDistance)
 	{
-		// Scales the unnormalised direction, so the point is not exactly needDistance short of the
-		// target; it lands there only when the target is 1 unit away.
-		return MyMob.Position + (Vector3.Distance(MyMob.Position, target) - needDistance) * calcMoveDir(target);
+		return MyMob.Position + (Vector3.Distance(MyMob.Position, target) - needDistance) * calcMoveDir(target).normalized;
 	}
 
 	public void stopMoving()

@@ -89,5 +89,17 @@ namespace Tests
             Host.Player.RunFrames((int)(11f / PlayerLoopRunner.FrameTime));
             Assert.Equal((30f, 50f), (Mathf.Round(dealt), Mathf.Round(healed)));
         }
+
+        // AI: a move towards a target 10 u away that needs 3 u aims 3 u short of it.
+        [Fact]
+        public void AMoveTowardsATargetAimsTheNeededDistanceShortOfIt()
+        {
+            Boot();
+            Mob orc = Spawn("OrcK1", new Vector3(10, 0, 10));
+            Host.Player.RunFrames(2);
+            var calc = typeof(BaseAIBrain).GetMethod("calcMoveTarget", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Vector3 to = (Vector3)calc.Invoke(orc.GetComponent<AIAdapter>().AIBrain, new object[] { orc.Position + new Vector3(10, 0, 0), 3f });
+            Assert.Equal(orc.Position.x + 7f, to.x, 3);
+        }
     }
 }
