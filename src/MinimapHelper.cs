@@ -75,9 +75,7 @@ public class MinimapHelper : MonoBehaviour {
             m_transform.position = m_myPlayer.Position + new Vector3(0, HeightDiff, 0);
 
             m_camera.Render();
-            // The render timer is reset from WaitBetweenMarkerUpdate, not from
-            // WaitBetweenRenderUpdate.
-            m_waitRenderTime = WaitBetweenMarkerUpdate;
+            m_waitRenderTime = WaitBetweenRenderUpdate;
         }
 
         m_waitMarkerTime -= BaseManager<SGTimeManager>.Instance.IngameDeltaTime;

@@ -101,5 +101,26 @@ namespace Tests
             Vector3 to = (Vector3)calc.Invoke(orc.GetComponent<AIAdapter>().AIBrain, new object[] { orc.Position + new Vector3(10, 0, 0), 3f });
             Assert.Equal(orc.Position.x + 7f, to.x, 3);
         }
+
+        // Minimap: a player who barely moves is redrawn when the render wait (0.5 s) is over, not the marker wait (0.1 s).
+        [Fact]
+        public void TheMinimapRedrawsAStillPlayerAfterTheRenderWait()
+        {
+            global::Player player = Harness.HostGame();
+            GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
+            floor.transform.position = player.Position - new Vector3(0, 0.5f, 0);
+            floor.AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
+            Host.Player.RunFrames(30);
+            Transform camera = Object.FindObjectOfType<MinimapHelper>().transform;
+            float Behind() => player.Position.x - camera.position.x;
+            player.transform.position += new Vector3(1f, 0, 0); // a move is drawn at once
+            Host.Player.RunFrames(1);
+            Assert.Equal(0f, Behind(), 3);
+            player.transform.position += new Vector3(0.05f, 0, 0); // a step below MinDistanceToRender waits
+            Host.Player.RunFrames((int)(0.3f / PlayerLoopRunner.FrameTime));
+            Assert.Equal(0.05f, Behind(), 3);
+            Host.Player.RunFrames((int)(0.3f / PlayerLoopRunner.FrameTime));
+            Assert.Equal(0f, Behind(), 3);
+        }
     }
 }
