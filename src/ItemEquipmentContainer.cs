@@ -519,7 +519,7 @@ public class ItemEquipmentContainer : ItemContainer
 		changeDurabilityAt(equip, equip.MaxDurability - equip.Durability);
 	}
 
-	private void changeDurabilityAt(EEquipmentSlot slot, int amount)
+	public void changeDurabilityAt(EEquipmentSlot slot, int amount)
 	{
 		ItemEquipment equip = getEquipment(slot);
 		changeDurabilityAt(equip, amount);
@@ -538,7 +538,7 @@ public class ItemEquipmentContainer : ItemContainer
 		}
 	}
 
-	private EEquipmentSlot[] getSlotsWithDurability()
+	public EEquipmentSlot[] getSlotsWithDurability()
 	{
 		return new EEquipmentSlot[]{ EEquipmentSlot.MainHand, EEquipmentSlot.OffHand,
 				EEquipmentSlot.Chest, EEquipmentSlot.Head, EEquipmentSlot.Hand,

@@ -186,13 +186,11 @@ public class PlayerCommand : BaseChatCommand
 
                     if (diff > 0)
                     {
-                        // The message shows the new total gold as {1}, not the amount that was
-                        // added or removed.
-                        SendResponse("You successfully added {1} gold to player {0}!", player.PlayerName, player.Gold);
+                        SendResponse("You successfully added {1} gold to player {0}!", player.PlayerName, diff);
                     }
                     else
                     {
-                        SendResponse("You successfully removed {1} gold from player {0}!", player.PlayerName, player.Gold);
+                        SendResponse("You successfully removed {1} gold from player {0}!", player.PlayerName, -diff);
                     }
                 }
                 break;
@@ -239,7 +237,8 @@ public class PlayerCommand : BaseChatCommand
                         return;
                     }
 
-                    player.Equipment.reduceDurability((float)(uint)value);
+                    foreach (EEquipmentSlot slot in player.Equipment.getSlotsWithDurability())
+                        player.Equipment.changeDurabilityAt(slot, -value);
 
                     SendResponse("You successfully removed {1} durability points from player {0}!", player.PlayerName, value);
                 }

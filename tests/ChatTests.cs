@@ -231,6 +231,7 @@ namespace Tests
             Assert.Contains("Level value need to be between 1 and 50!", Dev(dev, "/pl level Hero 51"));
             Dev(dev, "/player gold Hero 250");
             Assert.Equal(250, (int)me.Gold);
+            Assert.Contains("You successfully removed [<b>50</b>] gold from player [<b>Hero</b>]!", Dev(dev, "/pl gold Hero 200"));
             Assert.Contains("Gold parameter is incorrect!", Dev(dev, "/pl gold Hero lots"));
             Assert.Contains("Unknown subcommand [<b>fly</b>].", Dev(dev, "/pl fly"));
             Assert.Contains("just leveled up to level [<b>6</b>]!", Dev(dev, "/pl levelup Hero"));
@@ -243,12 +244,12 @@ namespace Tests
             Assert.Equal(0u, me.CurrentXP);
             Assert.Contains("Number parameter is incorrect!", Dev(dev, "/pl xp Hero much"));
 
-            // Durability: -dur takes that many times the full durability, +dur hands out points, repair restores all.
+            // Durability: -dur takes points from each piece, +dur hands out points, repair restores all.
             ItemEquipment weapon = me.Equipment.getEquipment(EEquipmentSlot.MainHand);
-            Assert.Contains("removed [<b>1</b>] durability points from player [<b>Hero</b>]", Dev(dev, "/pl -dur Hero 1"));
-            Assert.Equal(0, weapon.Durability);
+            Assert.Contains("removed [<b>4</b>] durability points from player [<b>Hero</b>]", Dev(dev, "/pl -dur Hero 4"));
+            Assert.Equal(weapon.MaxDurability - 4, weapon.Durability);
             Dev(dev, "/pl adddur Hero 3");
-            Assert.Equal(3, me.Equipment.getEquipment(EEquipmentSlot.MainHand).Durability);
+            Assert.Equal(weapon.MaxDurability - 1, me.Equipment.getEquipment(EEquipmentSlot.MainHand).Durability);
             Assert.Contains("Value need to be greater than 0!", Dev(dev, "/pl +dur Hero 0"));
             Assert.Contains("Value parameter is incorrect!", Dev(dev, "/pl remdur Hero five"));
             Assert.Contains("You successfully repair the equipment of the player [<b>Hero</b>]!", Dev(dev, "/pl repair Hero"));
