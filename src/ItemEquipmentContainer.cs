@@ -369,6 +369,7 @@ public class ItemEquipmentContainer : ItemContainer
 			return;
 
 		// Find the equipment
+		rand = UnityEngine.Random.value;
 		for (int i = 0; i < slots.Length; ++i)
 		{
 			if (hasEquipped[i] && rand <= chances[i] / chancePower)
@@ -377,7 +378,8 @@ public class ItemEquipmentContainer : ItemContainer
 				return;
 			}
 
-			rand -= chances[i] / chancePower;
+			if (hasEquipped[i])
+				rand -= chances[i] / chancePower;
 		}
 	}
 

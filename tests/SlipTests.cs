@@ -122,5 +122,21 @@ namespace Tests
             Host.Player.RunFrames((int)(0.3f / PlayerLoopRunner.FrameTime));
             Assert.Equal(0f, Behind(), 3);
         }
+
+        // Items: a hit that wears the armour picks the worn piece by its own roll and weight (chest 30, head 20, hands, belt and feet 10).
+        [Fact]
+        public void ArmourWearFallsOnTheWornPiecesByTheirWeights()
+        {
+            Boot();
+            var eq = new ItemEquipmentContainer();
+            var slots = new[] { EEquipmentSlot.Chest, EEquipmentSlot.Head, EEquipmentSlot.Hand, EEquipmentSlot.Belt, EEquipmentSlot.Feet };
+            foreach (EEquipmentSlot slot in slots)
+                eq.addEquipment((ItemEquipment)EquipmentGenerator.create(new EquipmentGenerator.ItemTemplate().setLevel(1).setRarity(EItemRarity.Common).setSlot(slot).setEquipmentClass(EEquipmentClass.Chain)));
+            int[] worn = new int[slots.Length];
+            eq.OnDurabilityChanged += (s, a) => worn[System.Array.IndexOf(slots, (EEquipmentSlot)a.Slot)]++;
+            for (int i = 0; i < 3000; i++) eq.checkDurabilityReduceEquipment(1f);
+            // About 300 wears, shared 3 : 2 : 1 : 1 : 1 among the worn pieces (no shield).
+            for (int i = 0; i < slots.Length; i++) Assert.InRange(worn[i], 20 * (i < 2 ? 3 - i : 1), 60 * (i < 2 ? 3 - i : 1));
+        }
     }
 }
