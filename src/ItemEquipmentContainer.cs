@@ -369,6 +369,7 @@ public class ItemEquipmentContainer : ItemContainer
 			return;
 
 		// Find the equipment
+		rand = UnityEngine.Random.value;
 		for (int i = 0; i < slots.Length; ++i)
 		{
 			if (hasEquipped[i] && rand <= chances[i] / chancePower)
@@ -377,7 +378,8 @@ public class ItemEquipmentContainer : ItemContainer
 				return;
 			}
 
-			rand -= chances[i] / chancePower;
+			if (hasEquipped[i])
+				rand -= chances[i] / chancePower;
 		}
 	}
 
@@ -519,7 +521,7 @@ public class ItemEquipmentContainer : ItemContainer
 		changeDurabilityAt(equip, equip.MaxDurability - equip.Durability);
 	}
 
-	private void changeDurabilityAt(EEquipmentSlot slot, int amount)
+	public void changeDurabilityAt(EEquipmentSlot slot, int amount)
 	{
 		ItemEquipment equip = getEquipment(slot);
 		changeDurabilityAt(equip, amount);
@@ -538,7 +540,7 @@ public class ItemEquipmentContainer : ItemContainer
 		}
 	}
 
-	private EEquipmentSlot[] getSlotsWithDurability()
+	public EEquipmentSlot[] getSlotsWithDurability()
 	{
 		return new EEquipmentSlot[]{ EEquipmentSlot.MainHand, EEquipmentSlot.OffHand,
 				EEquipmentSlot.Chest, EEquipmentSlot.Head, EEquipmentSlot.Hand,
