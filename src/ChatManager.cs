@@ -319,7 +319,7 @@ public class ChatManager : GlobalEventListener
 
     public static void appendPlayerNameWithRank(StringBuilder sb, Player p, bool nameHasBrackets)
     {
-        appendPlayerNameWithRank(sb, p.PlayerName, GameVars.Account.getRank(p), true);
+        appendPlayerNameWithRank(sb, p.PlayerName, GameVars.Account.getRank(p), nameHasBrackets);
     }
 
     public static void appendPlayerNameWithRank(StringBuilder sb, string name, EServerRank rank, bool nameHasBrackets)

@@ -50,16 +50,15 @@ public class DGMoneyDropGroup : DGDropGroup
 
     /// <summary>
     /// Gold grows exponentially with the lower of the two levels. For example, at level 10 the base
-    /// is -28 + 1.5 * 1.05^70, about 17.7, before the bonus and level modifier are applied. The
-    /// result is at least 1.
+    /// is -28 + 1.5 * 1.05^70, about 17.7, before the factor, a spread of 0.8 to 1.2, the bonus and
+    /// the level modifier are applied. The result is at least 1.
     /// </summary>
     private uint calcGoldAmount(ushort dropperlevel, ushort receiverlevel, float goldbonus)
     {
         float rand = Random.value;
-        // rand is computed but never used in the amount, and m_factor is not applied here either.
         rand = rand * rand * 0.4f + 0.8f;
 
-        int gold = CUtils.MathRound(goldbonus *
+        int gold = CUtils.MathRound(goldbonus * m_factor * rand *
                                     LivingHelper.getGoldModifierForPlayer(receiverlevel, dropperlevel) *
                                     (-28.0f + 1.5f * Mathf.Pow(1.05f, Mathf.Min(receiverlevel, dropperlevel) + 60f)));
 

@@ -926,9 +926,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 
 	protected Mob spawnMob(float x, float y, String uniqueID, String name, EMobStage stage, float difficulty)
 	{
-		// The difficulty given here is added on top of DungeonMobDifficulty, so the overload above
-		// passes it twice (1 + 1 = 2 with the defaults).
-		return spawnMob(new Vector3(MyPosition.x + x, HeightValue, MyPosition.y + y), uniqueID, name, stage, DungeonMobDifficulty + difficulty);
+		return spawnMob(new Vector3(MyPosition.x + x, HeightValue, MyPosition.y + y), uniqueID, name, stage, difficulty);
 	}
 
 	private Mob spawnMob(Vector3 position, String uniqueID, String name, EMobStage stage, float difficulty)

@@ -71,13 +71,12 @@ public class ItemChatCommand : BaseChatCommand
                         int start = perPage * (int)page;
                         int end = Mathf.Min(start + perPage, similar.Length);
                         
-                        // end is at most start when the page begins past the last match. The
-                        // maximum quoted is Length / perPage, so 10 matches report 2 even though
-                        // page 2 would be empty.
+                        // end is at most start when the page begins past the last match; the last
+                        // page is (Length - 1) / perPage, so 10 matches allow pages 0 and 1.
                         if (end <= start)
                         {
                             SendErrorResponse("The page you choosed is empty! Page cannot be greater than {0}!",
-                                similar.Length / perPage);
+                                (similar.Length - 1) / perPage);
                             break;
                         }
 

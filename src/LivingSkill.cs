@@ -293,6 +293,7 @@ public class LivingSkill : ILevelable, ISerializable, ICooldownable
 
         if (dmgevt.FinalDamage <= 0)
             return;
+        m_caster.stopSkillCasting();
     }
 
     public void DoInterrupt()

@@ -7,12 +7,9 @@
 public static class Middleages
 {
 
-    /// <summary>
-    /// CutTreeA is 0, so an unset Prefabs value reads as CutTreeA rather than as no prefab.
-    /// </summary>
     public enum Prefabs
     {
-        CutTreeA                                = 0,
+        CutTreeA                                = 14,   // not 0: 0 means no object
         CutTreeB                                = 1,
         CutTreeC                                = 2,
 
@@ -28,7 +25,7 @@ public static class Middleages
         Mushroom_2                              = 11,
         MushSteinA                              = 12,
         /// <summary>
-        /// Values 14 and 15 are unused between Root0 and Tree_Birch1.
+        /// Value 15 is unused between Root0 and Tree_Birch1.
         /// </summary>
         Root0                                   = 13,
         Tree_Birch1                             = 16,

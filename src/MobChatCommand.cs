@@ -110,7 +110,7 @@ public class MobChatCommand : BaseChatCommand
                     if (end <= start)
                     {
                         SendErrorResponse("The page you choosed is empty! Page cannot be greater than {0}!",
-                            similar.Length / perPage);
+                            (similar.Length - 1) / perPage);
                         break;
                     }
 

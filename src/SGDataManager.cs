@@ -169,7 +169,7 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 						for (int i = 0; i < m_loadRequests.Count; i++)
 							if (m_loadRequests[i].RelPath == request.RelPath)
 							{
-								m_loadRequests[i].ResultData = null; // no need to read it twice
+								m_loadRequests[i].ResultData = request.ResultData; // no need to read it twice
 								lock (m_finishedLoadRequests)
 									m_finishedLoadRequests.Add(m_loadRequests[i]);
 
@@ -210,7 +210,7 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 	public override void OnUpdate()
 	{
 		// Callbacks run here on the main thread while the finished list is locked; a callback that
-		// blocks delays the worker when it hands over its next result.
+		// blocks delays the worker when it hands over its next result. Each listener reads its own copy.
 		lock (m_finishedLoadRequests)
 		{
 			if (m_finishedLoadRequests.Count > 0)
@@ -220,7 +220,7 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 					for (int i = 0; i < request.OnFinished.Count; i++)
 					{
 						if (request.OnFinished[i] != null)
-							request.OnFinished[i].Invoke(request.RelPath, request.ResultData, request.AdditionalData[i], i == 0);
+							request.OnFinished[i].Invoke(request.RelPath, request.ResultData == null ? null : new MemoryStream(request.ResultData.ToArray()), request.AdditionalData[i], i == 0);
 					}
 				}
 				m_finishedLoadRequests.Clear();

@@ -667,7 +667,7 @@ public class UISlotObject : MonoBehaviour
         if (IsItem)
         {
             ItemWeapon weapon = myCountedItem.Item as ItemWeapon;
-            // Weapons and offhands have only one slot, so the alternative pass skips them.
+            // Weapons and offhands have only one slot, so the alternative pass skips them; of the rest only rings have a second slot.
             if (weapon != null && !alternative)
             {
                 // No replacement tooltip when the item is worn or its slot is free.
@@ -746,7 +746,7 @@ public class UISlotObject : MonoBehaviour
                 else
                 {
                     ItemEquipment equipment = myCountedItem.Item as ItemEquipment;
-                    if (equipment != null)
+                    if (equipment != null && (!alternative || equipment.Slot == EEquipmentSlot.Ring))
                     {
                         if (p.Equipment.hasEquipped(equipment) || p.Equipment.hasSpace(equipment.Slot))
                         {

@@ -1054,9 +1054,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 		if (mx <= 9.75f || mz <= 9.75f) {
 			return 0;
 		}
-		int x = (int)(mx / 0.75f);
-		int y = (int)(mz / 0.75f);
-		return (MyPathMap.isPathAt(x, y) || MyLiquidMap.isLiquidAt(x, y)) ? 0 : 1;
+		return (MyPathMap.isPathAt(cx, cz) || MyLiquidMap.isLiquidAt(cx, cz)) ? 0 : 1;
 	}
 	#endregion
 

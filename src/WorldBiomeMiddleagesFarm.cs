@@ -238,7 +238,7 @@ public class WorldBiomeMiddleagesFarm : WorldBiomeBase
         registerObject(4000, prefabGroup);
 
         //  edge
-        prefabGroup = new BiomePrefabGroup((Byte)0, (Byte)1, (Byte)2);
+        prefabGroup = new BiomePrefabGroup((Byte)14, (Byte)1, (Byte)2);
         registerObject(1000, prefabGroup);
 
         //  big one

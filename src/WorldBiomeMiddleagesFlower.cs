@@ -112,7 +112,7 @@ public class WorldBiomeMiddleagesFlower : WorldBiomeBase
 
     protected override void InitBiome(Random rnd)
     {
-        BiomePrefabGroup prefabGroup = new BiomePrefabGroup((Byte)0, 
+        BiomePrefabGroup prefabGroup = new BiomePrefabGroup((Byte)14, 
                                                             (Byte)1,
                                                             (Byte)2);
         registerObject(1000, prefabGroup);

@@ -85,7 +85,7 @@ public class WorldBiomeMiddleagesForest : WorldBiomeBase {
 		registerObject(8000, group);
 		group = new BiomePrefabGroup(new byte[]{20, 21, 22});
 		registerObject(4000, group);
-		group = new BiomePrefabGroup(new byte[]{0, 1, 2});
+		group = new BiomePrefabGroup(new byte[]{14, 1, 2});
 		registerObject(1000, group);
 		group = new BiomePrefabGroup(new byte[]{6, 8, 9, 10, 11, 12, 13});
 		registerObject(8000, group);

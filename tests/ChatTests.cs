@@ -7,7 +7,7 @@ namespace Tests
     public class ChatTests
     {
         /// <summary>Opens the chat window with Enter, types the line into ChatInput and sends it with Enter.</summary>
-        static string Say(string line)
+        internal static string Say(string line)
         {
             WindowChat.Instance.TextMessages.text = "";
             Host.Player.Execute("key Return");
@@ -41,7 +41,7 @@ namespace Tests
         static global::Player PlayerOf(BoltConnection c) => GameVars.Session.getCharacter(c).MyPlayer;
 
         /// <summary>The dev client sends a chat line; returns the command responses the server streamed back to it.</summary>
-        static string Dev(BoltConnection dev, string line)
+        internal static string Dev(BoltConnection dev, string line)
         {
             dev.Outbox.Clear();
             dev.ReceiveEvent(new EventChatMessage { Message = line });
