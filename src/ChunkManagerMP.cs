@@ -286,9 +286,9 @@ public class ChunkManagerMP : MonoBehaviour {
         if (m_requestedMPChunks.Count == 0) return;
         foreach (KeyValuePair<Chunk, DateTime> p in m_requestedMPChunks)
         {
-            if (p.Value.Subtract(DateTime.Now).TotalSeconds > 3)
+            if (DateTime.Now.Subtract(p.Value).TotalSeconds > CGlobals.VOXELENGINE_REQUEST_TIMEOUT)
             {
-                Debug.Log("FlagToRemove after " + p.Value.Subtract(DateTime.Now).TotalSeconds);
+                Debug.Log("FlagToRemove after " + DateTime.Now.Subtract(p.Value).TotalSeconds);
                 p.Key.FlagToRemove();
             }
         }

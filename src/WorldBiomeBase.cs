@@ -1354,7 +1354,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 			} else if (wall == EDirection.West) {
 				ex = maxPosition;
 			} else {
-				ex = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition);
+				ex = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition * 0.5f);
 			}
 
 			float ez = 0;
@@ -1363,7 +1363,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 			} else if (wall == EDirection.South) {
 				ez = maxPosition;
 			} else {
-				ez = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition);
+				ez = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition * 0.5f);
 			}
 			int rsx = CUtils.TransformChunkCoordToRasterCoord(ex);
 			int rsy = CUtils.TransformChunkCoordToRasterCoord(ez);
@@ -1697,10 +1697,8 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 				POIEntityDefinitions.Add(ar.UniqueID, ar);
 				markDirty = true;
 			}
-			if (spawnChance >= 1 || UnityEngine.Random.value <= spawnChance) {
-				if (spawnChance < 1 && UnityEngine.Random.value > spawnChance) {
-					ar.State = -1;
-				}
+			if (spawnChance < 1 && UnityEngine.Random.value > spawnChance) {
+				ar.State = -1;
 			}
 		}
 		if (!ar.IsAlive) {

@@ -4,11 +4,12 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Uniblocks;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>Slips of the first commit (issue 27, items 10-18) that give wrong results.</summary>
+    /// <summary>Slips of the first commit (issues 27, items 10-18, and 28) that give wrong results.</summary>
     public class SlipTests2
     {
         // A method of the game's class T that no typed line reaches on its own (by name and parameter count).
@@ -129,6 +130,53 @@ namespace Tests
             Assert.False(skill.IsCasting);
             Host.Player.RunFrames((int)(1.5f / PlayerLoopRunner.FrameTime));
             Assert.Equal(1, used);
+        }
+
+        [Fact]
+        public void APoiChestRollsItsSpawnChanceOnce()
+        {
+            Harness.HostGame();
+            WorldBiomeBase home = TalDoriaWorldGen.getBiomeAt(0, 0);
+            for (int i = 0; i < 100; i++)
+                Call(home, "spawnPOIChest", EChestType.DefaultSilver, new Vector3(10, 0, 10), 0f, "SlipChest" + i, 0.25f);
+            int failed = home.POIEntityDefinitions.Count(p => p.Key.Contains("SlipChest") && p.Value.State == -1);
+            Assert.InRange(failed, 60, 90);
+        }
+
+        [Fact]
+        public void WallDungeonsArePlacedAlongTheWallInsideTheBiome()
+        {
+            Harness.HostGame();
+            WorldBiomeBase biome = TalDoriaWorldGen.getBiomeAt(0, 0);
+            var rnd = new System.Random(9);
+            float min = 9.75f, max = TalDoriaWorldGen.BiomeSideSize - min;
+            for (int i = 0; i < 8; i++)
+            {
+                int count = biome.HugeObjectsDefinitions.Count;
+                Call(biome, "spawnWallDungeon", rnd, new DungeonGeneratorMiddleAgesCave("Area.Dungeon.Middleages.BanditCave", new[] { "Cave1A", "Cave2A", "Cave3A" }), (EDirection)(i % 4));
+                Assert.Equal(count + 1, biome.HugeObjectsDefinitions.Count);
+                Vector2 at = biome.HugeObjectsDefinitions.Last().Position;
+                Assert.InRange(at.x, min - 0.5f, max);
+                Assert.InRange(at.y, min - 0.5f, max);
+            }
+        }
+
+        [Fact]
+        public void AChunkRequestTheServerNeverAnswersTimesOut()
+        {
+            Harness.Boot();
+            Harness.AddCharacter("Hero");
+            SteamHubLobby lobby = SessionTests.FriendLobby();
+            SteamHub.SimulateJoinRequest(lobby.LobbyId, new Steamworks.CSteamID(SessionTests.FriendId));
+            Host.Player.RunFrames(3);
+            SessionTests.AnswerLevelsAndJoin(lobby, accept: true);
+            Host.Player.RunFrames(2);
+            Chunk asked = ChunkManagerMP.SpawnMeshlessChunk(new Index(40, 0, 0));
+            Host.Player.RunFrames(10);
+            Assert.True(asked != null);
+            System.Threading.Thread.Sleep((int)(CGlobals.VOXELENGINE_REQUEST_TIMEOUT * 1000) + 200);
+            Host.Player.RunFrames(3);
+            Assert.True(asked == null);
         }
     }
 }
