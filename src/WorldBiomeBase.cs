@@ -1054,9 +1054,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 		if (mx <= 9.75f || mz <= 9.75f) {
 			return 0;
 		}
-		int x = (int)(mx / 0.75f);
-		int y = (int)(mz / 0.75f);
-		return (MyPathMap.isPathAt(x, y) || MyLiquidMap.isLiquidAt(x, y)) ? 0 : 1;
+		return (MyPathMap.isPathAt(cx, cz) || MyLiquidMap.isLiquidAt(cx, cz)) ? 0 : 1;
 	}
 	#endregion
 
@@ -1356,7 +1354,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 			} else if (wall == EDirection.West) {
 				ex = maxPosition;
 			} else {
-				ex = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition);
+				ex = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition * 0.5f);
 			}
 
 			float ez = 0;
@@ -1365,7 +1363,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 			} else if (wall == EDirection.South) {
 				ez = maxPosition;
 			} else {
-				ez = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition);
+				ez = CUtils.getRandomPoint(rnd, halfDistancePosition, distancePosition * 0.5f);
 			}
 			int rsx = CUtils.TransformChunkCoordToRasterCoord(ex);
 			int rsy = CUtils.TransformChunkCoordToRasterCoord(ez);
@@ -1699,10 +1697,8 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 				POIEntityDefinitions.Add(ar.UniqueID, ar);
 				markDirty = true;
 			}
-			if (spawnChance >= 1 || UnityEngine.Random.value <= spawnChance) {
-				if (spawnChance < 1 && UnityEngine.Random.value > spawnChance) {
-					ar.State = -1;
-				}
+			if (spawnChance < 1 && UnityEngine.Random.value > spawnChance) {
+				ar.State = -1;
 			}
 		}
 		if (!ar.IsAlive) {
