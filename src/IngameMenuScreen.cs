@@ -30,11 +30,7 @@ public class IngameMenuScreen : MonoBehaviour {
         GameVars.Session.OnHostDisconnectedWhilePlaying += OnHostDisconnectedWhilePlaying;
     }
 
-    /// <summary>
-    /// Named Destroy rather than OnDestroy, so Unity does not call it on its own; it runs only when
-    /// something calls it directly.
-    /// </summary>
-    public void Destroy() {
+    public void OnDestroy() {
         GameVars.Session.OnHostDisconnectedWhilePlaying -= OnHostDisconnectedWhilePlaying;
     }
 

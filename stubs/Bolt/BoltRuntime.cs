@@ -353,11 +353,10 @@ public static class BoltNetwork
         EachGlobal(l => l.BoltShutdownBegin(cb => callbacks.Add(cb)));
     }
 
-    // Once a frame: BoltStartDone after the start frame, then what arrived or was raised, then a pending shutdown completes.
+    // Once a frame: what arrived or was raised, then a pending shutdown completes.
     internal static void Poll()
     {
         if (!isRunning) return;
-        if (!startDone) { startDone = true; EachGlobal(l => l.BoltStartDone()); }
         Action[] due = queue.ToArray();
         queue.Clear();
         foreach (Action a in due) Guard(a);
@@ -371,10 +370,12 @@ public static class BoltNetwork
         foreach (Action cb in shutdownCallbacks) Guard(cb);
     }
 
-    // Each simulation tick (FixedUpdate): SimulateOwner, SimulateController, then the queued commands reach ExecuteCommand.
+    // Each simulation tick (FixedUpdate, where Bolt polls its socket): the first one after the start frame raises BoltStartDone,
+    // so what it spawns gets Start before the frame's Update; later ones SimulateOwner, SimulateController, then the queued commands reach ExecuteCommand.
     internal static void Tick()
     {
-        if (!isRunning || !startDone || shuttingDown) return;
+        if (!isRunning || shuttingDown) return;
+        if (!startDone) { startDone = true; EachGlobal(l => l.BoltStartDone()); return; }
         frame++;
         foreach (BoltEntity en in entities.ToArray())
         {
