@@ -19,6 +19,7 @@ namespace Host
             foreach (string range in new[] { "CraftingTable", "Ignore Raycast" })
                 Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Default"), LayerMask.NameToLayer(range));
             Prefabs.Install();
+            Remote.Reset();
             SceneManager.LoadScene("Startup");
             GameObject startup = new GameObject("Startup");
             startup.SetActive(false);
@@ -63,6 +64,7 @@ namespace Host
                     return frames;
                 case "scene": TestScenes.Open(arg); return 1;
                 case "edit": PlayerLoopRunner.EditMode = true; TestScenes.Open(arg); return 1;
+                case "remote": return Remote.Execute(arg);
                 case "quit": Application.Quit(); return 0;
                 default: Debug.LogWarning("Unknown input: " + line); return 0;
             }
@@ -74,6 +76,7 @@ namespace Host
         public static void Frame()
         {
             PlayerLoopRunner.RunFrame();
+            Remote.Frame();
             for (int i = held.Count - 1; i >= 0; i--)
             {
                 var (key, frames) = held[i];

@@ -18,24 +18,11 @@ namespace Tests
             return WindowChat.Instance.TextMessages.text;
         }
 
-        /// <summary>A remote client named DevPlayer joins the hosted game and raises EventGetDevAccess.</summary>
+        /// <summary>A remote client named DevPlayer joins the hosted game; its game asks for developer access.</summary>
         internal static BoltConnection JoinDev()
         {
-            // The client's machine: its own Steam user and auth ticket.
-            ulong host = Steamworks.SteamSettings.UserId;
-            Steamworks.SteamSettings.UserId = host + 1;
-            var ticket = new IDTicket();
-            ticket.setSteamID(Steamworks.SteamUser.GetSteamID());
-            ticket.loadSteamAuthSessionTicket(null);
-            Steamworks.SteamSettings.UserId = host;
-            var token = new RequestLoginToken { rndAuthToken = 7, ServerPassword = CUtils.ConvertMD5ToString(CUtils.CreateMD5(GameVars.Session.Password + "7")),
-                MyCharacter = new DBCharacter(3, ticket, new CharacterCustomizationToken("DevPlayer", ESpeciesGender.Male, Color.white, Color.white,
-                    Color.white, Color.white, 0, EPlayerSpecies.Human, EPlayerClass.Knight, ESkilltree.Paladin), false) };
-            BoltConnection dev = BoltNetwork.ConnectRemoteClient(token);
-            Host.Player.RunFrames(2);
-            dev.ReceiveEvent(new EventGetDevAccess());
-            Host.Player.RunFrames(2);
-            return dev;
+            SessionTests.Typed("remote join DevPlayer", "wait 2");
+            return BoltNetwork.connections.Last();
         }
 
         static global::Player PlayerOf(BoltConnection c) => GameVars.Session.getCharacter(c).MyPlayer;
@@ -44,8 +31,7 @@ namespace Tests
         static string Dev(BoltConnection dev, string line)
         {
             dev.Outbox.Clear();
-            dev.ReceiveEvent(new EventChatMessage { Message = line });
-            Host.Player.RunFrames(2);
+            SessionTests.Typed("remote say DevPlayer " + line, "wait 1");
             var replies = new System.Collections.Generic.List<string>();
             var data = new System.IO.MemoryStream();
             foreach (var d in dev.Outbox.OfType<UdpKit.UdpStreamData>().Where(d => d.Channel.Equals(MultiplayerGameManager.WorldChatChannel)))
@@ -74,8 +60,7 @@ namespace Tests
             Assert.Contains("[Hero]: hello there", chat);
             Assert.True(WindowChat.Instance.MessageContainer.activeSelf);
             Assert.Contains(dev.Outbox.OfType<EventChatServerMessage>(), m => (m.Name, m.Rank, m.Text) == ("Hero", (int)EServerRank.Owner, "hello there"));
-            dev.ReceiveEvent(new EventChatMessage { Message = "hi back" });
-            Host.Player.RunFrames(3);
+            SessionTests.Typed("remote say DevPlayer hi back", "wait 2");
             Assert.Contains("[<color=#ff0080>", WindowChat.Instance.TextMessages.text);
             Assert.Contains("[DevPlayer]: hi back", WindowChat.Instance.TextMessages.text);
         }
@@ -308,8 +293,7 @@ namespace Tests
 
             // /refresh (User) resends the player's own inventory on the game data channel.
             dev.Outbox.Clear();
-            dev.ReceiveEvent(new EventChatMessage { Message = "/refresh" });
-            Host.Player.RunFrames(2);
+            SessionTests.Typed("remote say DevPlayer /refresh", "wait 1");
             Assert.Contains(dev.Outbox.OfType<UdpKit.UdpStreamData>(), d => d.Channel.Equals(MultiplayerGameManager.GameDataChannel));
             Assert.Contains("Unknown subcommand [<b>x</b>]!", Dev(dev, "/item x"));
 

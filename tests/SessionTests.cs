@@ -73,7 +73,9 @@ namespace Tests
                 Host.Player.Execute("click BtnOK");      // the error box: Error.LobbyCreationFailed
                 Host.Player.RunFrames(2);
                 Host.Player.Execute("click BtnYes");     // Confirmation.CreateALocalGame
-                global::Player player = Harness.RunUntilIngame();
+                global::Player player = null;
+                string log = Logged(() => { player = Harness.RunUntilIngame(); Host.Player.RunFrames(30); });
+                Assert.DoesNotContain("Exception", log);
                 Assert.NotNull(player);
                 Assert.True(BoltNetwork.isServer);
                 Assert.False(SteamPeer.hasInstance);    // plain UDP, no Steam peer
@@ -91,14 +93,22 @@ namespace Tests
             Assert.Equal(GameVars.Session.InviteCode, WindowDialog.Instance.TxtText.text);
             Assert.Equal(GameVars.Session.InviteCode, SteamHub.LobbyActive.GetData<string>("invitecode"));
 
-            string chat = null;
-            ChatManager.Instance.OnReceivedMessage += (s, e) => chat = e.Message;
-            SteamPeer.SimulateConnectionLost();
-            Host.Player.RunFrames(2);
-            Assert.Equal(UIManager.GetLngInterface("Error.HostConnectionInterrupted"), chat);
+            string lost = UIManager.GetLngInterface("Error.HostConnectionInterrupted");
+            int said = 0;
+            ChatManager.Instance.OnReceivedMessage += (s, e) => said += e.Message == lost ? 1 : 0;
+            Typed("remote lost", "wait 2");
+            Assert.Equal(1, said);
             Assert.Null(Host.Player.FindActive("BtnFriendInvite"));
             Assert.Null(Host.Player.FindActive("BtnInviteCode"));
             Assert.True(GameVars.Session.IsIngame);
+
+            // Hosting anew: the line comes once, the menu screen of the last game is gone with its handler.
+            Typed("click BtnExit", "wait 120", "click BtnPlay");
+            Harness.RunUntilIngame();
+            said = 0;
+            ChatManager.Instance.OnReceivedMessage += (s, e) => said += e.Message == lost ? 1 : 0;
+            Typed("remote lost", "wait 2");
+            Assert.Equal(1, said);
         }
 
         [Fact]
@@ -119,128 +129,99 @@ namespace Tests
             Assert.Single(Directory.GetFiles(world, "*.character"));
         }
 
-        // The login token a client's StartSession builds, for a friend with this Steam ID; ticketFor = whom Steam made the ticket for.
-        static RequestLoginToken ClientToken(string name, ulong steamId, string password, ulong ticketFor)
+        /// <summary>Carries out typed lines, each followed by its frames.</summary>
+        internal static void Typed(params string[] lines)
         {
-            ulong me = Steamworks.SteamSettings.UserId;
-            Steamworks.SteamSettings.UserId = ticketFor;
-            var ticket = new IDTicket();
-            ticket.setSteamID(new Steamworks.CSteamID(steamId));
-            ticket.loadSteamAuthSessionTicket(null);
-            Steamworks.SteamSettings.UserId = me;
-            var custom = new CharacterCustomizationToken(name, ESpeciesGender.Female, Color.white, Color.white, Color.white, Color.white, 0, EPlayerSpecies.Human, EPlayerClass.Knight, ESkilltree.Paladin);
-            int rnd = 4711;
-            return new RequestLoginToken { MyCharacter = new DBCharacter(7, ticket, custom, false), rndAuthToken = rnd,
-                ServerPassword = CUtils.ConvertMD5ToString(CUtils.CreateMD5(password + rnd)) };
+            foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line));
+        }
+
+        /// <summary>What the program logs while run runs.</summary>
+        internal static string Logged(Action run)
+        {
+            var log = new StringWriter(); TextWriter console = Console.Out; Console.SetOut(log);
+            try { run(); }
+            finally { Console.SetOut(console); }
+            return log.ToString();
         }
 
         [Fact]
-        public void ServerAdmitsClientWithLoginTokenAndRefusesWrongPasswordDuplicateAndBadTicket()
+        public void RemoteClientsAreAdmittedOrRefusedAndLeave()
         {
             global::Player host = Harness.HostGame();
-            BoltConnection friend = BoltNetwork.ConnectRemoteClient(ClientToken("Friend", 42, "", 42));
-            Host.Player.RunFrames(3);
-            Assert.True(friend.IsConnected);
+            string log = Logged(() => Typed("remote join Friend", "wait 3", "remote join Other guess", "remote join Friend", "remote forge Thief", "wait 3"));
+            Assert.Contains("[remote Friend] connected", log);
+            Assert.Contains("[remote Friend] gets stream GameData", log); // its character
+            Assert.Contains("[remote Other] refused ConnectionRefuseToken {Reason=PasswordIncorrect}", log);
+            Assert.Contains("[remote Friend] refused ConnectionRefuseToken {Reason=AlreadyLoggedIn}", log);
+            Assert.Contains("[remote Thief] disconnected ConnectionDisconnectToken {Reason=AuthTicketFailed}", log);
+            BoltConnection friend = Assert.Single(BoltNetwork.connections);
             DBCharacter online = GameVars.Session.getCharacter(friend);
             Assert.Equal("Friend", online.Customization.Name);
             Assert.Same(friend, online.MyBoltEntity.controller);
             Assert.NotEqual(host, online.MyPlayer);
-            Assert.Contains(friend.Outbox, o => o is UdpKit.UdpStreamData d && d.Channel.Equals(MultiplayerGameManager.GameDataChannel));
 
-            BoltConnection wrongPw = BoltNetwork.ConnectRemoteClient(ClientToken("Other", 43, "guess", 43));
-            Assert.Equal(ConnectionRefuseToken.ERefuseReason.PasswordIncorrect, ((ConnectionRefuseToken)wrongPw.RefuseToken).Reason);
-            BoltConnection twice = BoltNetwork.ConnectRemoteClient(ClientToken("Friend", 42, "", 42));
-            Assert.Equal(ConnectionRefuseToken.ERefuseReason.AlreadyLoggedIn, ((ConnectionRefuseToken)twice.RefuseToken).Reason);
-
-            BoltConnection forged = BoltNetwork.ConnectRemoteClient(ClientToken("Thief", 44, "", 42));
-            Host.Player.RunFrames(3);
-            Assert.False(forged.IsConnected);
-            Assert.Equal(ConnectionDisconnectToken.EDisconnectReason.AuthTicketFailed, ((ConnectionDisconnectToken)forged.DisconnectToken).Reason);
-            Assert.Null(GameVars.Session.getCharacter(forged));
-            Assert.True(friend.IsConnected);
+            Assert.Contains("Player disconnected [Friend]", Logged(() => Typed("remote leave Friend", "wait 3")));
+            Assert.Empty(BoltNetwork.connections);
+            Assert.Null(GameVars.Session.getCharacter(friend));
         }
 
-        internal const ulong FriendId = 76561190000000042UL;
-
-        // A friend hosting: the lobby their game made, with its server and invite code.
-        internal static SteamHubLobby FriendLobby()
-        {
-            SteamHubLobby lobby = SteamHub.SimulateLobby(new Steamworks.CSteamID(FriendId), 6);
-            lobby.ServerId = new Steamworks.CSteamID(FriendId);
-            lobby.SetData("invitecode", "QX7K2M");
-            return lobby;
-        }
-
-        // The friend's game answers the level request (lobby message 1) as its host code does; then Join is clicked.
-        internal static (UdpKit.UdpEndPoint, RequestLoginToken) AnswerLevelsAndJoin(SteamHubLobby lobby, bool accept = false)
-        {
-            var request = new MemoryStream(SteamHub.GetLobbyChatLog(lobby.LobbyId).Last().Value);
-            Assert.Equal(1, request.ReadByte());
-            var answer = new MemoryStream();
-            answer.WriteToStream((byte)2);
-            answer.WriteToStream(Steamworks.SteamSettings.UserId);
-            CharacterDatabase.Instance.getLevelFromIDList(request, answer);
-            SteamHub.SimulateChatMessage(lobby.LobbyId, new Steamworks.CSteamID(FriendId), answer.ToArray());
-            Host.Player.RunFrames(2);
-            (UdpKit.UdpEndPoint, RequestLoginToken) sent = default;
-            BoltNetwork.RemoteServer = (ep, token) => { sent = (ep, (RequestLoginToken)token); return accept ? (true, new ConnectionAcceptToken()) : null; };
-            Host.Player.Execute("click BtnJoin");
-            for (int i = 0; i < 300 && sent.Item2 == null; i++) Host.Player.Frame();
-            return sent;
-        }
-
-        static void AssertLoginToken(RequestLoginToken token)
-        {
-            Assert.NotNull(token);
-            Assert.Equal("Hero", token.MyCharacter.Customization.Name);
-            Assert.Equal(CUtils.ConvertMD5ToString(CUtils.CreateMD5("" + token.rndAuthToken)), token.ServerPassword);
-            Assert.Equal(Steamworks.SteamSettings.UserId, token.MyCharacter.MyIDTicket.SteamID.m_SteamID);
-            Assert.True(token.MyCharacter.MyIDTicket.hasSteamTicket);
-        }
-
-        [Fact]
-        public void SteamJoinRequestJoinsFriendLobbyAndConnectsWithLoginToken()
+        // A friend hosts (`remote lobby`); after the lines (which find and enter the lobby) Join is clicked: the log of it all.
+        internal static string JoinFriend(params string[] lines)
         {
             Harness.Boot();
             Harness.AddCharacter("Hero");
-            SteamHubLobby lobby = FriendLobby();
-            SteamHub.SimulateJoinRequest(lobby.LobbyId, new Steamworks.CSteamID(FriendId));
-            Host.Player.RunFrames(3);
-            Assert.Equal(lobby.LobbyId, SteamHub.LobbyActive.LobbyId);
-            Assert.Null(Host.Player.FindActive("BtnJoin")); // not before the host's level answer
-            var (endpoint, token) = AnswerLevelsAndJoin(lobby);
+            return Logged(() => Typed(lines.Prepend("remote lobby").Concat(new[] { "wait 4", "click BtnJoin", "wait 60" }).ToArray()));
+        }
+
+        [Fact]
+        public void SteamJoinRequestJoinsTheFriendsGameWithItsCharacterAndSessionState()
+        {
+            string log = JoinFriend("remote invite");
+            Assert.Contains("[remote Friend] answers the level request", log);
+            Assert.Contains("[remote Friend] lets Hero in", log);
             Assert.True(BoltNetwork.isClient);
-            Assert.Equal(new Steamworks.CSteamID(FriendId).ToEndPoint(), endpoint);
-            AssertLoginToken(token);
+            Assert.True(GameVars.Session.IsIngame);
+            Assert.True(GameVars.Session.MyCharacter.MyPlayer.GetComponent<BoltEntity>().hasControl);
+            Assert.Contains("StreamDataReceived-MyCharacter", log);
+            Assert.Equal(2, EntityManager.Instance.CountPlayers); // the friend's session state reached its copy
+            Assert.Contains("[remote Friend] gets EventReceiveChunk", log);
         }
 
         [Fact]
-        public void InviteCodeFindsLobbyAndConnectsWithLoginToken()
+        public void InviteCodeFindsTheFriendsLobbyAndJoins()
         {
             Harness.Boot();
             Harness.AddCharacter("Hero");
-            SteamHubLobby other = SteamHub.SimulateLobby(new Steamworks.CSteamID(FriendId + 1), 6);
-            SteamHubLobby lobby = FriendLobby();
-            Host.Player.Execute("type TxtInviteCode QX7K2");
+            Typed("remote lobby", "type TxtInviteCode QX7K2");
             Assert.False(Host.Player.FindActive("BtnJoinViaCode").GetComponent<UnityEngine.UI.Button>().interactable);
-            Host.Player.Execute("type TxtInviteCode QX7K2M");
-            Host.Player.Execute("click BtnJoinViaCode");
-            Host.Player.RunFrames(4);
-            Assert.Equal(lobby.LobbyId, SteamHub.LobbyActive.LobbyId);
-            var (_, token) = AnswerLevelsAndJoin(lobby);
-            AssertLoginToken(token);
+            string log = Logged(() => Typed("type TxtInviteCode QX7K2M", "click BtnJoinViaCode", "wait 4", "click BtnJoin", "wait 60"));
+            Assert.Contains("[remote Friend] lets Hero in", log);
+            Assert.True(GameVars.Session.IsIngame);
+        }
+
+        [Fact]
+        public void ConnectLobbyOnTheCommandLineJoinsTheFriendsGame()
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (string a in new[] { typeof(Host.Program).Assembly.Location, "+connect_lobby", "109775240917155841" }) start.ArgumentList.Add(a);
+            start.Environment["GAME_DATA_PATH"] = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            using Process host = Process.Start(start);
+            foreach (string line in new[] { "remote lobby", "wait 30", "click BtnCreate", "wait 45", "type InputName Hero", "click ToggleKnight",
+                         "click ButtonNext", "click ButtonCreate", "wait 45", "click BtnJoin", "wait 60" })
+                host.StandardInput.WriteLine(line);
+            host.StandardInput.Close();
+            using var guard = new System.Threading.Timer(_ => host.Kill(true), null, 60000, -1);
+            string log = host.StandardOutput.ReadToEnd();
+            Assert.Contains("[remote Friend] hosts lobby 109775240917155841", log);
+            Assert.Contains("joinLobby [109775240917155841]", log);
+            Assert.Contains("StreamDataReceived-MyCharacter", log);
+            Assert.DoesNotContain("Exception", log);
         }
 
         [Fact]
         public void GameDataStreamIsSplitJoinedAndCheckedOnTheClient()
         {
-            Harness.Boot();
-            Harness.AddCharacter("Hero");
-            SteamHubLobby lobby = FriendLobby();
-            SteamHub.SimulateJoinRequest(lobby.LobbyId, new Steamworks.CSteamID(FriendId));
-            Host.Player.RunFrames(3);
-            AnswerLevelsAndJoin(lobby, accept: true);
-            Host.Player.RunFrames(2);
+            JoinFriend("remote invite");
             BoltConnection server = BoltNetwork.server;
 
             // What the host's Connected streams: the character as the host keeps it.
@@ -255,43 +236,39 @@ namespace Tests
             {
                 server.Outbox.Clear();
                 MultiplayerGameManager.StreamBytes(server, MultiplayerGameManager.GameDataChannel, data.ToArray());
-                return server.Outbox.Cast<UdpKit.UdpStreamData>().Select(d => d.Data).ToArray();
+                return server.Outbox.OfType<UdpKit.UdpStreamData>().Select(d => d.Data).ToArray();
             }
-            var log = new StringWriter(); TextWriter console = Console.Out; Console.SetOut(log);
-            try
+            byte[][] damaged = Split();
+            Assert.True(damaged.Length > 1);
+            damaged[0][20] ^= 0xFF;
+            string log = Logged(() =>
             {
-                byte[][] damaged = Split();
-                Assert.True(damaged.Length > 1);
-                damaged[0][20] ^= 0xFF;
                 foreach (byte[] part in damaged.Reverse()) server.ReceiveStream(MultiplayerGameManager.GameDataChannel, part);
                 Host.Player.RunFrames(2);
-                Assert.Contains("Hash was incorrect", log.ToString());
-                Assert.Equal("Hero", GameVars.Session.MyCharacter.Customization.Name);
+            });
+            Assert.Contains("Hash was incorrect", log);
+            Assert.Equal("Hero", GameVars.Session.MyCharacter.Customization.Name);
 
-                foreach (byte[] part in Split().Reverse()) server.ReceiveStream(MultiplayerGameManager.GameDataChannel, part);
-                Host.Player.RunFrames(2);
-                Assert.Equal("Renamed", GameVars.Session.MyCharacter.Customization.Name);
-                Assert.Contains("StreamDataReceived-MyCharacter", log.ToString());
-            }
-            finally { Console.SetOut(console); }
+            foreach (byte[] part in Split().Reverse()) server.ReceiveStream(MultiplayerGameManager.GameDataChannel, part);
+            Host.Player.RunFrames(2);
+            Assert.Equal("Renamed", GameVars.Session.MyCharacter.Customization.Name);
         }
 
         [Fact]
         public void SessionObjectCarriesTimeAndPlayerCountAndPlayersAreScopedByDistance()
         {
             global::Player host = Harness.HostGame();
-            BoltConnection friend = BoltNetwork.ConnectRemoteClient(ClientToken("Friend", 42, "", 42));
-            Host.Player.RunFrames(40); // past the one-second scoping update
+            string log = Logged(() => Typed("remote join Friend", "wait 40")); // past the one-second scoping update
+            BoltConnection friend = BoltNetwork.connections.Single();
             SessionObjectEntity session = UnityEngine.Object.FindObjectOfType<SessionObjectEntity>();
             Assert.Equal(2, session.state.PlayerCount);
             Assert.Equal(DayNightCycle.Instance.getTime(), session.state.Time, 1);
-            Assert.Contains(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
-            Assert.Contains(session.entity, friend.ScopedEntities); // each client is given the session object
-            BoltConnection second = BoltNetwork.ConnectRemoteClient(ClientToken("Second", 43, "", 43));
-            Assert.Contains(session.entity, second.ScopedEntities);
+            Assert.Contains("[remote Friend] gets SessionObject", log); // each client is given the session object
+            Assert.Contains("[remote Friend] gets Human(Clone) " + host.GetComponent<BoltEntity>().networkId + " in scope", log);
+            Assert.Contains("[remote Second] gets SessionObject", Logged(() => Typed("remote join Second", "wait 2")));
 
             host.transform.position += new Vector3(60, 0, 0);
-            Host.Player.RunFrames(40);
+            Assert.Contains("[remote Friend] loses Human(Clone) from scope", Logged(() => Typed("wait 40")));
             Assert.DoesNotContain(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
         }
     }

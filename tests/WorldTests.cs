@@ -200,16 +200,11 @@ namespace Tests
             Assert.Null(ChunkManagerMP.GetChunk(far));
 
             // The client's side: a chunk spawned there asks the server for its data; the streamed parts rebuild it.
-            Harness.Boot();
-            Harness.AddCharacter("Hero");
-            SteamHubLobby lobby = SessionTests.FriendLobby();
-            SteamHub.SimulateJoinRequest(lobby.LobbyId, new Steamworks.CSteamID(SessionTests.FriendId));
-            Host.Player.RunFrames(3);
-            SessionTests.AnswerLevelsAndJoin(lobby, accept: true);
-            Host.Player.RunFrames(2);
+            SessionTests.JoinFriend("remote invite");
             Chunk asked = ChunkManagerMP.SpawnMeshlessChunk(far);
-            Host.Player.RunFrames(10);
-            Assert.Contains(BoltNetwork.server.Outbox.OfType<EventReceiveChunk>(), e => ((ChunkListToken)e.ChunkPositions).ChunkList.Contains(far));
+            bool Asked() => BoltNetwork.server.Outbox.OfType<EventReceiveChunk>().Any(e => ((ChunkListToken)e.ChunkPositions).ChunkList.Contains(far));
+            for (int i = 0; i < 600 && !Asked(); i++) Host.Player.Frame(); // after the requests for the chunks around the player
+            Assert.True(Asked());
             foreach (byte[] part in parts.Reverse()) BoltNetwork.server.ReceiveStream(MultiplayerGameManager.ChunkDataChannel, part);
             Host.Player.RunFrames(2);
             Assert.True(asked.VoxelsDone);

@@ -1,0 +1,171 @@
+// The other machine, played by typed `remote ...` lines through the stand-ins' hooks (one process stays one peer): a friend
+// hosting a game that this process joins, clients on other machines joining this process's server, a lost Steam connection.
+// What this process sends to the other machine (events, streams, entities put in its scope) is logged each frame.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Steamworks;
+using UdpKit;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Remote
+    {
+        const ulong FriendId = 76561190000000042UL; // the friend who hosts; joining clients are the next Steam users
+        static readonly Dictionary<string, BoltConnection> clients = new Dictionary<string, BoltConnection>();
+        static readonly List<string> users = new List<string>(); // a client's Steam user: FriendId + its place here
+        static readonly Dictionary<BoltConnection, (string name, int sent, HashSet<BoltEntity> scope, bool on)> watched = new Dictionary<BoltConnection, (string, int, HashSet<BoltEntity>, bool)>();
+        static SteamHubLobby lobby;
+        static int lobbyRead;
+        static RequestLoginToken login;
+        static BoltConnection given;
+        static SessionObjectEntity session;
+
+        public static void Reset()
+        {
+            clients.Clear(); watched.Clear(); users.Clear();
+            lobby = null; login = null; given = null; session = null; lobbyRead = 0;
+        }
+
+        public static int Execute(string line)
+        {
+            string[] a = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            string name = a.Length > 1 ? a[1] : "";
+            switch (a.Length > 0 ? a[0] : "")
+            {
+                case "lobby": Host(a.Length > 1 ? a[1] : "QX7K2M"); return 1;
+                case "invite": SteamHub.SimulateJoinRequest(lobby.LobbyId, new CSteamID(FriendId)); return 1;
+                case "join": Join(name, a.Length > 2 ? a[2] : "", false); return 1;
+                case "forge": Join(name, a.Length > 2 ? a[2] : "", true); return 1;
+                case "say": Client(name)?.ReceiveEvent(new EventChatMessage { Message = a.Length > 2 ? a[2] : "" }); return 1;
+                case "leave": Client(name)?.Disconnect(); return 1;
+                case "lost": SteamPeer.SimulateConnectionLost(); return 1;
+                default: Debug.LogWarning("Unknown remote line: " + line); return 0;
+            }
+        }
+
+        static BoltConnection Client(string name)
+        {
+            if (clients.TryGetValue(name, out BoltConnection c)) return c;
+            Debug.LogWarning("No remote client named " + name);
+            return null;
+        }
+
+        // A friend's game: its lobby (with invite code and server) and the server that lets this process's client in.
+        static void Host(string code)
+        {
+            lobby = SteamHub.SimulateLobby(new CSteamID(FriendId), 4);
+            lobby.ServerId = new CSteamID(FriendId);
+            lobby.SetData("name", "Friends Game");
+            lobby.SetData("invitecode", code);
+            lobbyRead = 0;
+            BoltNetwork.RemoteServer = (endpoint, token) =>
+            {
+                // Its game has no password: it checks the login token's hash of "" as the game's isCorrectPW does.
+                login = token as RequestLoginToken;
+                bool ok = login != null && login.ServerPassword == CUtils.ConvertMD5ToString(CUtils.CreateMD5("" + login.rndAuthToken));
+                Debug.Log("[remote Friend] " + (ok ? "lets " + login.MyCharacter.Customization.Name + " in" : "refuses the login"));
+                return (ok, ok ? new ConnectionAcceptToken() : new ConnectionRefuseToken(ConnectionRefuseToken.ERefuseReason.PasswordIncorrect));
+            };
+            Debug.Log("[remote Friend] hosts lobby " + lobby.LobbyId + " with invite code " + code);
+        }
+
+        // A client on another machine (the next Steam user) logs in with its character, the server password and its own
+        // Steam ticket, or a ticket Steam made for someone else.
+        static void Join(string name, string password, bool forged)
+        {
+            if (!users.Contains(name)) users.Add(name);
+            ulong me = SteamSettings.UserId, id = FriendId + 1 + (ulong)users.IndexOf(name);
+            var ticket = new IDTicket();
+            ticket.setSteamID(new CSteamID(id));
+            SteamSettings.UserId = forged ? id + 1000 : id;
+            ticket.loadSteamAuthSessionTicket(null);
+            SteamSettings.UserId = me;
+            var custom = new CharacterCustomizationToken(name, ESpeciesGender.Female, Color.white, Color.white, Color.white, Color.white, 0,
+                EPlayerSpecies.Human, EPlayerClass.Knight, ESkilltree.Paladin);
+            int rnd = UnityEngine.Random.Range(int.MinValue, int.MaxValue);
+            BoltConnection c = BoltNetwork.ConnectRemoteClient(new RequestLoginToken { MyCharacter = new DBCharacter((int)id, ticket, custom, false),
+                rndAuthToken = rnd, ServerPassword = CUtils.ConvertMD5ToString(CUtils.CreateMD5(password + rnd)) });
+            if (c.Refused) { Debug.Log("[remote " + name + "] refused " + Describe(c.RefuseToken)); return; }
+            Debug.Log("[remote " + name + "] connected");
+            clients[name] = c;
+            watched[c] = (name, 0, new HashSet<BoltEntity>(), true);
+            c.ReceiveEvent(new EventGetDevAccess()); // the client's game asks for developer access; the server's name check decides
+        }
+
+        /// <summary>Each frame: the friend's game answers and hands out what its server gives; what was sent is logged.</summary>
+        public static void Frame()
+        {
+            if (lobby != null) Befriend();
+            foreach (BoltConnection c in watched.Keys.ToArray())
+            {
+                var (name, sent, scope, on) = watched[c];
+                string who = "[remote " + name + "] ";
+                if (c.IsConnected != on) Debug.Log(who + (c.IsConnected ? "connected" : "disconnected " + (c.DisconnectToken == null ? "" : Describe(c.DisconnectToken))).TrimEnd());
+                if (sent > c.Outbox.Count) sent = 0;
+                foreach (object o in c.Outbox.Skip(sent).Where(o => !(o is Bolt.Command))) Debug.Log(who + "gets " + Describe(o));
+                foreach (BoltEntity e in c.ScopedEntities.Except(scope)) Debug.Log(who + "gets " + e.name + " " + e.networkId + " in scope");
+                foreach (BoltEntity e in scope.Except(c.ScopedEntities)) Debug.Log(who + "loses " + (e != null ? e.name : "an entity") + " from scope");
+                watched[c] = (name, c.Outbox.Count, new HashSet<BoltEntity>(c.ScopedEntities), c.IsConnected);
+            }
+        }
+
+        // The friend's game: it answers the level request (lobby message 1) with the levels its world keeps of the listed
+        // characters (none yet); once its server has let this client in, it gives the client its player (control, biome),
+        // streams the character it keeps, puts its session object in scope and writes that object's state.
+        static void Befriend()
+        {
+            var chat = SteamHub.GetLobbyChatLog(lobby.LobbyId);
+            for (; lobbyRead < chat.Count; lobbyRead++)
+            {
+                var (from, data) = (chat[lobbyRead].Key, chat[lobbyRead].Value);
+                if (from.m_SteamID == FriendId || data.Length == 0 || data[0] != 1) continue;
+                var answer = new MemoryStream();
+                answer.WriteToStream((byte)2);
+                answer.WriteToStream(from.m_SteamID);
+                answer.WriteToStream(0);
+                SteamHub.SimulateChatMessage(lobby.LobbyId, new CSteamID(FriendId), answer.ToArray());
+                Debug.Log("[remote Friend] answers the level request");
+            }
+            BoltConnection server = BoltNetwork.server;
+            if (server != null && server != given && login != null)
+            {
+                given = server;
+                watched[server] = ("Friend", server.Outbox.Count, new HashSet<BoltEntity>(), true);
+                DBCharacter character = login.MyCharacter;
+                BoltEntity player = server.ReceiveEntity(BoltPrefabs.Human, character.LastPosition, Quaternion.identity, true,
+                    new WorldBiomeToken { BiomeType = typeof(WorldBiomeMiddleagesFarm).ToString(), BiomeCoord = new Index2D(0, 0), Level = 1 }); // where a world starts
+                player.GetComponent<MultiplayerPlayerEntity>().state.Customization = character.Customization;
+                player.GetComponent<MultiplayerPlayerEntity>().state.Name = character.Customization.Name;
+                var data = new MemoryStream();
+                CUtils.WriteToStream(data, MultiplayerGameManager.GAMECHANNEL_ID_CHARACTER);
+                character.Serialize(data);
+                // Split as the friend's game splits it; the parts arrive, they are not sent from here.
+                int n = server.Outbox.Count;
+                MultiplayerGameManager.StreamBytes(server, MultiplayerGameManager.GameDataChannel, data.ToArray());
+                foreach (UdpStreamData part in server.Outbox.Skip(n).Cast<UdpStreamData>()) server.ReceiveStream(part.Channel, part.Data);
+                server.Outbox.RemoveRange(n, server.Outbox.Count - n);
+                session = server.ReceiveEntity(BoltPrefabs.SessionObject, Vector3.zero, Quaternion.identity).GetComponent<SessionObjectEntity>();
+            }
+            if (session != null && session.entity != null && session.entity.isAttached)
+            {
+                session.state.Time = 10f;
+                session.state.PlayerCount = 2;
+            }
+        }
+
+        // An event with its fields, a token with its values, a stream part with its channel and size.
+        static string Describe(object o)
+        {
+            if (o is UdpStreamData d) return "stream " + d.Channel.Name + " (" + d.Data.Length + " bytes)";
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+            var values = o.GetType().GetFields(flags).Select(f => (f.Name, f.GetValue(o)))
+                .Concat(o.GetType().GetProperties(flags).Where(p => p.GetIndexParameters().Length == 0).Select(p => (p.Name, p.GetValue(o))));
+            return o.GetType().Name + " {" + string.Join(", ", values.Select(v => v.Item1 + "=" + (v.Item2 switch {
+                Bolt.IProtocolToken t => Describe(t), Array a => "[" + a.Length + "]", System.Collections.ICollection c => "[" + c.Count + "]", var x => x }))) + "}";
+        }
+    }
+}
