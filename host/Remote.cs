@@ -36,8 +36,11 @@ namespace Host
             string name = a.Length > 1 ? a[1] : "";
             switch (a.Length > 0 ? a[0] : "")
             {
-                case "lobby": Host(a.Length > 1 ? a[1] : "QX7K2M"); return 1;
-                case "invite": SteamHub.SimulateJoinRequest(lobby.LobbyId, new CSteamID(FriendId)); return 1;
+                case "lobby": FriendHosts(a.Length > 1 ? a[1] : "QX7K2M"); return 1;
+                case "invite":
+                    if (lobby == null) Debug.LogWarning("No friend's lobby: remote lobby first");
+                    else SteamHub.SimulateJoinRequest(lobby.LobbyId, new CSteamID(FriendId));
+                    return 1;
                 case "join": Join(name, a.Length > 2 ? a[2] : "", false); return 1;
                 case "forge": Join(name, a.Length > 2 ? a[2] : "", true); return 1;
                 case "say": Client(name)?.ReceiveEvent(new EventChatMessage { Message = a.Length > 2 ? a[2] : "" }); return 1;
@@ -55,7 +58,7 @@ namespace Host
         }
 
         // A friend's game: its lobby (with invite code and server) and the server that lets this process's client in.
-        static void Host(string code)
+        static void FriendHosts(string code)
         {
             lobby = SteamHub.SimulateLobby(new CSteamID(FriendId), 4);
             lobby.ServerId = new CSteamID(FriendId);
@@ -77,6 +80,7 @@ namespace Host
         // Steam ticket, or a ticket Steam made for someone else.
         static void Join(string name, string password, bool forged)
         {
+            if (!BoltNetwork.isServer) { Debug.LogWarning("No server here to join"); return; }
             if (!users.Contains(name)) users.Add(name);
             ulong me = SteamSettings.UserId, id = FriendId + 1 + (ulong)users.IndexOf(name);
             var ticket = new IDTicket();
@@ -99,7 +103,7 @@ namespace Host
         /// <summary>Each frame: the friend's game answers and hands out what its server gives; what was sent is logged.</summary>
         public static void Frame()
         {
-            if (lobby != null) Befriend();
+            if (lobby != null) FriendAnswers();
             foreach (BoltConnection c in watched.Keys.ToArray())
             {
                 var (name, sent, scope, on) = watched[c];
@@ -116,7 +120,7 @@ namespace Host
         // The friend's game: it answers the level request (lobby message 1) with the levels its world keeps of the listed
         // characters (none yet); once its server has let this client in, it gives the client its player (control, biome),
         // streams the character it keeps, puts its session object in scope and writes that object's state.
-        static void Befriend()
+        static void FriendAnswers()
         {
             var chat = SteamHub.GetLobbyChatLog(lobby.LobbyId);
             for (; lobbyRead < chat.Count; lobbyRead++)
@@ -150,6 +154,7 @@ namespace Host
                 server.Outbox.RemoveRange(n, server.Outbox.Count - n);
                 session = server.ReceiveEntity(BoltPrefabs.SessionObject, Vector3.zero, Quaternion.identity).GetComponent<SessionObjectEntity>();
             }
+            // The session object's state as the friend's server writes it: its clock, its players (the friend and this client).
             if (session != null && session.entity != null && session.entity.isAttached)
             {
                 session.state.Time = 10f;

@@ -160,7 +160,9 @@ namespace Tests
             Assert.Same(friend, online.MyBoltEntity.controller);
             Assert.NotEqual(host, online.MyPlayer);
 
+            Assert.Contains("Friend joined the game.", WindowChat.Instance.TextMessages.text);
             Assert.Contains("Player disconnected [Friend]", Logged(() => Typed("remote leave Friend", "wait 3")));
+            Assert.Contains("Friend left the game.", WindowChat.Instance.TextMessages.text);
             Assert.Empty(BoltNetwork.connections);
             Assert.Null(GameVars.Session.getCharacter(friend));
         }
