@@ -23,11 +23,12 @@ namespace Host
         static RequestLoginToken login;
         static BoltConnection given;
         static SessionObjectEntity session;
+        static int requestsRead;
 
         public static void Reset()
         {
             clients.Clear(); watched.Clear(); users.Clear();
-            lobby = null; login = null; given = null; session = null; lobbyRead = 0;
+            lobby = null; login = null; given = null; session = null; lobbyRead = requestsRead = 0;
         }
 
         public static int Execute(string line)
@@ -138,6 +139,7 @@ namespace Host
             if (server != null && server != given && login != null)
             {
                 given = server;
+                requestsRead = server.Outbox.Count;
                 watched[server] = ("Friend", server.Outbox.Count, new HashSet<BoltEntity>(), true);
                 DBCharacter character = login.MyCharacter;
                 BoltEntity player = server.ReceiveEntity(BoltPrefabs.Human, character.LastPosition, Quaternion.identity, true,
@@ -147,12 +149,29 @@ namespace Host
                 var data = new MemoryStream();
                 CUtils.WriteToStream(data, MultiplayerGameManager.GAMECHANNEL_ID_CHARACTER);
                 character.Serialize(data);
-                // Split as the friend's game splits it; the parts arrive, they are not sent from here.
-                int n = server.Outbox.Count;
-                MultiplayerGameManager.StreamBytes(server, MultiplayerGameManager.GameDataChannel, data.ToArray());
-                foreach (UdpStreamData part in server.Outbox.Skip(n).Cast<UdpStreamData>()) server.ReceiveStream(part.Channel, part.Data);
-                server.Outbox.RemoveRange(n, server.Outbox.Count - n);
+                Arrive(server, MultiplayerGameManager.GameDataChannel, data.ToArray());
                 session = server.ReceiveEntity(BoltPrefabs.SessionObject, Vector3.zero, Quaternion.identity).GetComponent<SessionObjectEntity>();
+            }
+            // Chunk requests: the friend's world is not on this machine, so its server's answer is each chunk empty (the game's
+            // chunk format: version 0, biome, top chunk, empty, no objects of either kind), split as its game splits a stream.
+            if (server != null && server == given)
+            {
+                if (requestsRead > server.Outbox.Count) requestsRead = 0;
+                foreach (EventReceiveChunk e in server.Outbox.Skip(requestsRead).OfType<EventReceiveChunk>().ToList())
+                    foreach (Uniblocks.Index index in ((ChunkListToken)e.ChunkPositions).ChunkList)
+                    {
+                        var chunk = new MemoryStream();
+                        chunk.WriteToStream(index);
+                        chunk.WriteToStream(15);
+                        chunk.WriteToStream((byte)0);
+                        chunk.WriteToStream((int)EBiomes.Middleages);
+                        chunk.WriteToStream(false);
+                        chunk.WriteToStream(true);
+                        chunk.WriteToStream(0); // no objects
+                        chunk.WriteToStream(0);
+                        Arrive(server, MultiplayerGameManager.ChunkDataChannel, chunk.ToArray());
+                    }
+                requestsRead = server.Outbox.Count;
             }
             // The session object's state as the friend's server writes it: its clock, its players (the friend and this client).
             if (session != null && session.entity != null && session.entity.isAttached)
@@ -160,6 +179,15 @@ namespace Host
                 session.state.Time = 10f;
                 session.state.PlayerCount = 2;
             }
+        }
+
+        // A stream from the friend's server: split as its game splits it; the parts arrive, they are not sent from here.
+        static void Arrive(BoltConnection server, UdpChannelName channel, byte[] data)
+        {
+            int n = server.Outbox.Count;
+            MultiplayerGameManager.StreamBytes(server, channel, data);
+            foreach (UdpStreamData part in server.Outbox.Skip(n).Cast<UdpStreamData>()) server.ReceiveStream(part.Channel, part.Data);
+            server.Outbox.RemoveRange(n, server.Outbox.Count - n);
         }
 
         // An event with its fields, a token with its values, a stream part with its channel and size.

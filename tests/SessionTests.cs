@@ -167,18 +167,18 @@ namespace Tests
             Assert.Null(GameVars.Session.getCharacter(friend));
         }
 
-        // A friend hosts (`remote lobby`); after the lines (which find and enter the lobby) Join is clicked: the log of it all.
-        internal static string JoinFriend(params string[] lines)
+        // A friend hosts (`remote lobby`); after the lines (which find and enter the lobby) Join is clicked and frames pass: the log of it all.
+        internal static string JoinFriend(int frames, params string[] lines)
         {
             Harness.Boot();
             Harness.AddCharacter("Hero");
-            return Logged(() => Typed(lines.Prepend("remote lobby").Concat(new[] { "wait 4", "click BtnJoin", "wait 60" }).ToArray()));
+            return Logged(() => Typed(lines.Prepend("remote lobby").Concat(new[] { "wait 4", "click BtnJoin", "wait " + frames }).ToArray()));
         }
 
         [Fact]
         public void SteamJoinRequestJoinsTheFriendsGameWithItsCharacterAndSessionState()
         {
-            string log = JoinFriend("remote invite");
+            string log = JoinFriend(150, "remote invite");
             Assert.Contains("[remote Friend] answers the level request", log);
             Assert.Contains("[remote Friend] lets Hero in", log);
             Assert.True(BoltNetwork.isClient);
@@ -186,7 +186,9 @@ namespace Tests
             Assert.True(GameVars.Session.MyCharacter.MyPlayer.GetComponent<BoltEntity>().hasControl);
             Assert.Contains("StreamDataReceived-MyCharacter", log);
             Assert.Equal(2, EntityManager.Instance.CountPlayers); // the friend's session state reached its copy
-            Assert.Contains("[remote Friend] gets EventReceiveChunk", log);
+            Assert.Contains("[remote Friend] gets EventReceiveChunk", log); // answered with the friend's chunks (empty here)
+            Assert.Contains("[remote Friend] gets EventLoadingFinished", log);
+            Assert.False(LoadingScreen.WaitForLoading);
         }
 
         [Fact]
@@ -223,7 +225,7 @@ namespace Tests
         [Fact]
         public void GameDataStreamIsSplitJoinedAndCheckedOnTheClient()
         {
-            JoinFriend("remote invite");
+            JoinFriend(40, "remote invite");
             BoltConnection server = BoltNetwork.server;
 
             // What the host's Connected streams: the character as the host keeps it.

@@ -200,7 +200,7 @@ namespace Tests
             Assert.Null(ChunkManagerMP.GetChunk(far));
 
             // The client's side: a chunk spawned there asks the server for its data; the streamed parts rebuild it.
-            SessionTests.JoinFriend("remote invite");
+            SessionTests.JoinFriend(40, "remote invite"); // connected, still loading
             Chunk asked = ChunkManagerMP.SpawnMeshlessChunk(far);
             bool Asked() => BoltNetwork.server.Outbox.OfType<EventReceiveChunk>().Any(e => ((ChunkListToken)e.ChunkPositions).ChunkList.Contains(far));
             for (int i = 0; i < 600 && !Asked(); i++) Host.Player.Frame(); // after the requests for the chunks around the player
