@@ -178,7 +178,7 @@ namespace Tests
         [Fact]
         public void SteamJoinRequestJoinsTheFriendsGameWithItsCharacterAndSessionState()
         {
-            string log = JoinFriend(150, "remote invite");
+            string log = JoinFriend(40, "remote invite") + Logged(() => Harness.RunUntilIngame()); // until the loading is over
             Assert.Contains("[remote Friend] answers the level request", log);
             Assert.Contains("[remote Friend] lets Hero in", log);
             Assert.True(BoltNetwork.isClient);
