@@ -91,7 +91,7 @@ namespace Host
             SteamSettings.UserId = me;
             var custom = new CharacterCustomizationToken(name, ESpeciesGender.Female, Color.white, Color.white, Color.white, Color.white, 0,
                 EPlayerSpecies.Human, EPlayerClass.Knight, ESkilltree.Paladin);
-            int rnd = UnityEngine.Random.Range(int.MinValue, int.MaxValue);
+            int rnd = new System.Random().Next(); // its own machine's roll, not this game's seeded one
             BoltConnection c = BoltNetwork.ConnectRemoteClient(new RequestLoginToken { MyCharacter = new DBCharacter((int)id, ticket, custom, false),
                 rndAuthToken = rnd, ServerPassword = CUtils.ConvertMD5ToString(CUtils.CreateMD5(password + rnd)) });
             if (c.Refused) { Debug.Log("[remote " + name + "] refused " + Describe(c.RefuseToken)); return; }
