@@ -22,6 +22,7 @@ namespace Host
             foreach (string range in new[] { "CraftingTable", "Ignore Raycast" })
                 Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Default"), LayerMask.NameToLayer(range));
             Prefabs.Install();
+            Remote.Reset();
             SceneManager.LoadScene("Startup");
             GameObject startup = new GameObject("Startup");
             startup.SetActive(false);
@@ -76,6 +77,7 @@ namespace Host
                 case "edit": PlayerLoopRunner.EditMode = true; TestScenes.Open(arg); return 1;
                 case "focus": PlayerLoopRunner.RaiseFocus(arg.Trim().ToLowerInvariant() != "off"); return 1;
                 case "set": Set(arg); return 0;
+                case "remote": return Remote.Execute(arg);
                 case "quit": Application.Quit(); return 0;
                 default: Debug.LogWarning("Unknown input: " + line); return 0;
             }
@@ -87,6 +89,7 @@ namespace Host
         public static void Frame()
         {
             PlayerLoopRunner.RunFrame();
+            Remote.Frame();
             for (int i = held.Count - 1; i >= 0; i--)
             {
                 var (key, frames) = held[i];
