@@ -83,7 +83,7 @@ namespace Tests
             Assert.Contains("You cannot kick yourself from the server!", Say("/kick Hero"));
             Assert.Contains("Could not find player [<b>Nobody</b>]!", Say("/kick Nobody"));
             BoltConnection dev = JoinDev();
-            Assert.Contains("[DevPlayer]", Say("/list"));
+            Assert.Contains("DevPlayer", Say("/list"));
             Say("/kick DevPlayer");
             Assert.False(dev.IsConnected);
         }

@@ -341,7 +341,7 @@ namespace Tests
             Assert.True(shotFrom > 3f);
             Assert.Same(player, slime.BrainAggro.Target);
             Assert.True(player.HealthStat.CurrentValue < playerHp);
-            Assert.InRange(moved, 0.5f, 3.5f);
+            Assert.InRange(moved, 0.5f, 4f); // its roaming range (3) and the last stride
             Assert.True(Vector3.Distance(gnome.Position, player.Position) > 4f);
             Host.Player.RunFrames((int)(30f / PlayerLoopRunner.FrameTime));
             Assert.True(gnome == null);

@@ -166,16 +166,15 @@ namespace Tests
         {
             Harness.Boot();
             Harness.AddCharacter("Hero");
-            SteamHubLobby lobby = SessionTests.FriendLobby();
-            SteamHub.SimulateJoinRequest(lobby.LobbyId, new Steamworks.CSteamID(SessionTests.FriendId));
-            Host.Player.RunFrames(3);
-            SessionTests.AnswerLevelsAndJoin(lobby, accept: true);
-            Host.Player.RunFrames(2);
+            SessionTests.JoinFriend(40, "remote invite"); // connected to the friend's server, still loading
             Chunk asked = ChunkManagerMP.SpawnMeshlessChunk(new Index(40, 0, 0));
-            Host.Player.RunFrames(10);
+            // The friend's server never sees this request: it leaves the outbox before the other machine reads it.
+            bool Asked() => BoltNetwork.server.Outbox.OfType<EventReceiveChunk>().Any(e => ((ChunkListToken)e.ChunkPositions).ChunkList.Contains(new Index(40, 0, 0)));
+            for (int i = 0; i < 600 && !Asked(); i++) PlayerLoopRunner.RunFrame();
+            BoltNetwork.server.Outbox.RemoveAll(o => o is EventReceiveChunk e && ((ChunkListToken)e.ChunkPositions).ChunkList.Contains(new Index(40, 0, 0)));
             Assert.True(asked != null);
             System.Threading.Thread.Sleep((int)(CGlobals.VOXELENGINE_REQUEST_TIMEOUT * 1000) + 200);
-            Host.Player.RunFrames(3);
+            for (int i = 0; i < 1000 && asked != null; i++) Host.Player.Frame(); // the timed-out requests are let go a few a frame
             Assert.True(asked == null);
         }
     }
