@@ -315,6 +315,7 @@ public class MultiplayerGameManager : Bolt.GlobalEventListener
             GameVars.Session.IsIngame = true;
         }
         initPlayer();
+        EventGetDevAccess.Create(Bolt.GlobalTargets.OnlyServer, Bolt.ReliabilityModes.ReliableOrdered).Send();
         SceneManager.LoadScene("IngameMenu", LoadSceneMode.Additive);
         BaseManager<UIManager>.Instance.setCursorState(false);
         if (OnControlGained != null)

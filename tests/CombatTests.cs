@@ -588,7 +588,7 @@ namespace Tests
 
         // Flat ground under the player (the terrain's colliders are the world's part): the player and mobs stand on it;
         // the tutorial's first message is read and closed (it holds the player still until then).
-        static Player OnFloor(Player player)
+        internal static Player OnFloor(Player player)
         {
             GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
             floor.transform.position = player.Position - new Vector3(0, 0.5f, 0);
