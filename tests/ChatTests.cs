@@ -7,7 +7,7 @@ namespace Tests
     public class ChatTests
     {
         /// <summary>Opens the chat window with Enter, types the line into ChatInput and sends it with Enter.</summary>
-        static string Say(string line)
+        internal static string Say(string line)
         {
             WindowChat.Instance.TextMessages.text = "";
             Host.Player.Execute("key Return");
@@ -98,9 +98,12 @@ namespace Tests
             Assert.True(EntityManager.Instance.HideNames);
             Say("/shownames");
             Assert.False(EntityManager.Instance.HideNames);
-            MeshRenderer r = me.GetComponentInChildren<MeshRenderer>() ?? Scenes_Renderer(me);
+            MeshRenderer r = me.transform.Find("Render").GetComponent<MeshRenderer>();
             Say("/hide");
             Assert.False(r.enabled);
+            Say("/show");
+            Assert.True(r.enabled);
+            Say("/hide");
             Say("/showall");
             Assert.True(r.enabled);
 
@@ -113,8 +116,6 @@ namespace Tests
             Say("/respawn");
             Assert.True(me.IsDead);
         }
-
-        static MeshRenderer Scenes_Renderer(global::Player me) => Host.Scenes.Make<MeshRenderer>("Body", me.transform);
 
         [Fact]
         public void DevPlayerGetsDeveloperRankForGodBanPvpTimeAndCamera()

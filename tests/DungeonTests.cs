@@ -69,13 +69,23 @@ namespace Tests
             return null;
         }
 
+        /// <summary>DevPlayer goes to the first dungeon entrance of the nearest biome with one; the interact key takes it in.</summary>
+        static DungeonGeneratorBase Enter(out global::Player me)
+        {
+            me = Harness.HostGame("DevPlayer");
+            DungeonGeneratorBase dungeon = SomeDungeon();
+            PoiTests.Travel(me, "/tpb " + dungeon.MyBiome.BiomeCoord.X + " " + dungeon.MyBiome.BiomeCoord.Y);
+            PoiTests.Travel(me, "/biome tpdungeon 0");
+            PoiTests.Floor(me);
+            PoiTests.Use();
+            for (int i = 0; i < 900 && (me.IsFreezed || !me.IsInterior); i++) Host.Player.Frame();
+            return dungeon;
+        }
+
         [Fact]
         public void PlayerEntersADungeonThatLoadsWithMobsAndLeavesIt()
         {
-            global::Player me = Harness.HostGame();
-            DungeonGeneratorBase dungeon = SomeDungeon();
-            EntityManager.TeleportEntityIntoDungeon(me, dungeon);
-            Host.Player.RunFrames(5);
+            DungeonGeneratorBase dungeon = Enter(out global::Player me);
             Assert.Equal(dungeon.DungeonID, me.DungeonID);
             Assert.Equal(dungeon.HeightValue, me.Position.y, 0);
             Assert.True(dungeon.Active);
@@ -89,7 +99,8 @@ namespace Tests
             Assert.Equal(2 * rooms.Length, stuff.Length);
             Assert.All(stuff, o => Assert.Contains(rooms, r => Mathf.Abs(o.Position.x - r.x) < 1.01f && Mathf.Abs(o.Position.z - r.z) < 1.01f && o.Position.y == r.y));
 
-            EntityManager.TeleportEntityOutOfDungeon(me, dungeon);
+            PoiTests.Floor(me);
+            PoiTests.Use();
             Host.Player.RunFrames(5);
             Assert.False(me.IsInterior);
             Vector2 exit = dungeon.BiomeExitPosition + DirectionHelper.getDirVector(dungeon.BiomeExitDirection) * 3.75f;
@@ -99,10 +110,7 @@ namespace Tests
         [Fact]
         public void KillingTheBossSpawnsTheChestAndExitPortalAndIsSaved()
         {
-            global::Player me = Harness.HostGame();
-            DungeonGeneratorBase dungeon = SomeDungeon();
-            EntityManager.TeleportEntityIntoDungeon(me, dungeon);
-            Host.Player.RunFrames(5);
+            DungeonGeneratorBase dungeon = Enter(out global::Player me);
             RoomConditionMob boss = Host.Player.FindActive("DungeonParent").GetComponentsInChildren<RoomConditionMob>().Single();
             foreach (Mob mob in boss.SourceMobs.SpawnedMobs) mob.DestroyMe();
             Host.Player.RunFrames(3);

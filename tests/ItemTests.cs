@@ -301,11 +301,16 @@ namespace Tests
             return npc;
         }
 
-        // An interaction as the interact key makes it, then the frames its cooldown takes.
-        static void Talk(WorldEntity npc, global::Player p)
+        // The interact key, then the frames its cooldown takes.
+        static void Talk() => PoiTests.Use();
+
+        // DevPlayer at the centre of the nearest POI of that name (the n-th one), beside the NPC that stands there.
+        static NPC Meet(out global::Player p, string poi, int n = 0)
         {
-            npc.Interact(p);
-            Host.Player.RunFrames(6);
+            p = Harness.HostGame("DevPlayer");
+            PoiTests.Visit(p, poi, n);
+            Vector3 at = p.Position;
+            return UnityEngine.Object.FindObjectsOfType<NPC>().OrderBy(x => Vector3.Distance(x.Position, at)).First();
         }
 
         static string TalkingKey(global::Player p) => TalkingWindowManager.Instance.ListWindows[p].WindowText[0];
@@ -317,16 +322,17 @@ namespace Tests
         {
             global::Player p = Game();
             NPC joker = Npc(p, "Joker", "Hello|Joke");
-            Talk(joker, p);
+            void Talk() { joker.Interact(p); Host.Player.RunFrames(6); }
+            Talk();
             Assert.True(WindowTalking.Instance.IsShowing);
             Assert.Equal(UIManager.GetLngNPCNameOneLine("Joker"), WindowTalking.Instance.TxtHeader.text);
             Host.Player.Execute("click BtnTalking");
             Host.Player.RunFrames(1);
             Assert.Equal(UIManager.GetLngNPC("Joker.Hello"), WindowTalking.Instance.TxtText.text);
-            Talk(joker, p);
+            Talk();
             Host.Player.RunFrames(Host.Player.Execute("click BtnTalking"));
             Assert.Equal(UIManager.GetLngNPC("Joker.Joke"), WindowTalking.Instance.TxtText.text);
-            Talk(joker, p);
+            Talk();
             Host.Player.RunFrames(Host.Player.Execute("click BtnTalking"));
             Assert.Equal(UIManager.GetLngNPC("Joker.Joke"), WindowTalking.Instance.TxtText.text);
             p.transform.position += new Vector3(3f, 0f, 0f);
@@ -340,12 +346,11 @@ namespace Tests
         [Fact]
         public void BuyingTakesTheFactoredPriceAndRefusesWhatTheGoldCannotPay()
         {
-            global::Player p = Game();
-            NPC merchant = Npc(p, "Merchant", "Hello");
-            Talk(merchant, p);
-            Host.Player.RunFrames(Host.Player.Execute("click BtnTalking"));
-            Answer(0);
-            Host.Player.RunFrames(1);
+            // A village's people stand around its centre; the merchant beside it opens its shop to the interact key.
+            NPC merchant = Meet(out global::Player p, "POI_Village2");
+            Assert.Equal(new[] { "BarMerchant", "Guard", "Joker", "MasterAlchemist", "MasterTailor", "Merchant" },
+                UnityEngine.Object.FindObjectsOfType<NPC>().Where(n => Vector3.Distance(n.Position, p.Position) < 15f).Select(n => n.name.Split('-')[0]).OrderBy(n => n));
+            Talk();
             Assert.True(WindowShop.Instance.IsShowing);
             p.changeGold(120 - (int)p.Gold);
             int potions = p.Backpack.CountItem("HealPotion0");
@@ -366,10 +371,8 @@ namespace Tests
         [Fact]
         public void SellingWhileTheShopIsOpenPaysTheSellPriceForTheChosenAmount()
         {
-            global::Player p = Game();
-            NPC merchant = Npc(p, "Merchant", "");
-            Talk(merchant, p);
-            Host.Player.RunFrames(1);
+            NPC merchant = Meet(out global::Player p, "POI_Village2");
+            Talk();
             Assert.True(WindowShop.Instance.IsShowing);
             p.receiveItem(new CountedItem(Item("Wood0Log"), 10), ECauseReason.Collected);
             p.receiveItem(new CountedItem(Item("JunkBone"), 2), ECauseReason.Collected);
@@ -414,33 +417,35 @@ namespace Tests
         [Fact]
         public void MasterTeachesItsNextUpgradeRecipeOnlyFromItsLevel()
         {
-            global::Player p = Game();
-            NPC smith = Npc(p, "MasterSmith", "Hello");
-            Talk(smith, p);
+            // The lumberjack's camp: its master carpenter.
+            NPC carpenter = Meet(out global::Player p, "POI_Lumberjack");
+            // The key finishes and closes the line shown, then talks again.
+            void Again() { while (WindowTalking.Instance.IsShowing) Talk(); Talk(); }
+            Talk();
             Answer(0);
-            Assert.Equal("MasterSmith.NeedHigherLevel", TalkingKey(p));
-            while (p.Level < 5) p.ReceiveEvent(new ReceiveXPEvent(p.RemainingXP, ECauseReason.Bonus));
-            Talk(smith, p);
+            Assert.Equal("MasterCarpenter.NeedHigherLevel", TalkingKey(p));
+            ChatTests.Say("/pl level DevPlayer 5");
+            TutorialTests.CloseDialogs();
+            Again();
             Answer(0);
-            Assert.Equal("MasterSmith.NewRecipe", TalkingKey(p));
-            Assert.True(p.RecipeCollection.Contains("MeltingRefining"));
-            Talk(smith, p);
+            Assert.Equal("MasterCarpenter.NewRecipe", TalkingKey(p));
+            Assert.True(p.RecipeCollection.Contains("WoodRefining"));
+            Again();
             Answer(0);
-            Assert.Equal("MasterSmith.RecipeKnown", TalkingKey(p));
-            Assert.True(p.isCloseToCraftingTable(ECraftingTable.MasterSmith));
-            p.addUpgrade((ItemUpgrade)Item("MeltingRefining"));
-            Talk(smith, p);
+            Assert.Equal("MasterCarpenter.RecipeKnown", TalkingKey(p));
+            Assert.True(p.isCloseToCraftingTable(ECraftingTable.MasterCarpenter));
+            p.addUpgrade((ItemUpgrade)Item("WoodRefining"));
+            Again();
             Answer(0);
-            Assert.Equal("MasterSmith.NeedHigherLevel", TalkingKey(p));
-            Assert.False(p.RecipeCollection.Contains("MeltingScience1"));
+            Assert.Equal("MasterCarpenter.NeedHigherLevel", TalkingKey(p));
+            Assert.False(p.RecipeCollection.Contains("WoodScience1"));
         }
 
         [Fact]
         public void TailorSellsBackpackSlotsForGoldAndCloth()
         {
-            global::Player p = Game();
-            NPC tailor = Npc(p, "Tailor", "");
-            Talk(tailor, p);
+            NPC tailor = Meet(out global::Player p, "POI_TravTailor2");
+            Talk();
             Assert.True(WindowUpgrade.Instance.IsShowing);
             var cfg = UpgradeWindowManager.Instance.ListWindows[p];
             int slots = p.Backpack.UseableSlots;
@@ -458,11 +463,10 @@ namespace Tests
         [Fact]
         public void TravelingMerchantRisesAStageForItsPriceAndSharesItWithItsNamesakes()
         {
-            global::Player p = Game();
-            NPC merchant = Npc(p, "TravelingMerchant", "Hello");
+            NPC merchant = Meet(out global::Player p, "POI_TravMerchBirch2");
             NPCTravelingMerchantType Type(NPC n) => (NPCTravelingMerchantType)typeof(NPC).GetField("myNPCType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(n);
             float factor = Type(merchant).PriceFactor;
-            Talk(merchant, p);
+            Talk();
             Answer(1);
             Host.Player.RunFrames(1);
             Assert.True(WindowUpgrade.Instance.IsShowing);
@@ -479,24 +483,21 @@ namespace Tests
         [Fact]
         public void TeleporterStonesAreFoundThenTakeThePlayerToAnotherForGold()
         {
-            global::Player p = Game();
-            WorldTeleporterStone Stone(Vector3 at)
-            {
-                var stone = new GameObject("TeleporterStone").AddComponent<WorldTeleporterStone>();
-                stone.transform.position = at;
-                return stone;
-            }
-            Vector3 home = p.Position, far = p.Position + new Vector3(200f, 0f, 0f);
-            WorldTeleporterStone a = Stone(home), b = Stone(far);
-            Talk(b, p);
-            Talk(a, p);
+            // The stones at the centres of two villages: each is found with the interact key, the second then offers the first.
+            global::Player p = Harness.HostGame("DevPlayer");
+            Vector3 Stone() => UnityEngine.Object.FindObjectsOfType<WorldTeleporterStone>().OrderBy(s => Vector3.Distance(s.Position, p.Position)).First().Position;
+            PoiTests.Visit(p, "POI_Village");
+            Vector3 far = Stone();
+            Talk();
+            PoiTests.Visit(p, "POI_Village", 1);
+            Talk();
             Assert.Equal(2, p.TeleporterCollection.Cast<object>().Count());
             Assert.False(WindowTeleporterStone.Instance.IsShowing);
-            Talk(a, p);
+            Talk();
             Assert.True(WindowTeleporterStone.Instance.IsShowing);
             UITeleportTargetEntry entry = WindowTeleporterStone.Instance.ItemListParent.GetComponentInChildren<UITeleportTargetEntry>();
             uint price = TeleporterStoneWindowManager.Instance.ListWindows[p].TeleporterDefinitions.Single().Price;
-            Assert.Equal((uint)(0.1f * 200f), price);
+            Assert.Equal(0.1f * Vector2.Distance(new Vector2(far.x, far.z), new Vector2(p.Position.x, p.Position.z)), price, 0);
             p.changeGold((int)price);
             uint gold = p.Gold;
             entry.OnClick();

@@ -21,8 +21,8 @@ namespace Host
                     string id = biome[i], kind = biome[0];
                     Add("Prefab/Biomes/Dungeon/" + kind + "/Rooms/" + id, prefab => Room(prefab, kind, id));
                 }
-            Add("Prefab/Objects/TeleporterEntrance", Teleporter);
-            Add("Prefab/Objects/TeleporterExit", Teleporter);
+            Add("Prefab/Objects/TeleporterEntrance", Portal);
+            Add("Prefab/Objects/TeleporterExit", Portal);
         }
 
         // A room of half size h (2h+1 cells a side), a door in the middle of each side the kind has, mob spawns in "Scripts";

@@ -16,6 +16,7 @@ namespace Host
             human.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
             new GameObject("Render").transform.SetParent(human.transform, false);
             human.transform.Find("Render").gameObject.AddComponent<Animator>();
+            human.transform.Find("Render").gameObject.AddComponent<MeshRenderer>(); // the body /hide and /show switch
             GameObject label = Scenes.Make("Name", human.transform);
             human.AddComponent<PlayerCustomization>().TextName = label.AddComponent<TMPro.TextMeshPro>();
             human.AddComponent<InputAdapter>();
