@@ -286,20 +286,6 @@ namespace Tests
         }
 
         [Fact]
-        public void InteractKeyTalksToTheNpcInReach()
-        {
-            Player player = OnFloor(Harness.HostGame());
-            NPC joker = MobDatabase.Instance.SpawnNPC("Joker", player.Position + new Vector3(1.5f, 0, 0), 1, EMobStage.Normal, 1f, ENPCBehaviour.Stationary, "Joker", player.RegionID);
-            joker.setTextLines("Hello|Joke");
-            joker.GenerateData();
-            Host.Player.RunFrames(2);
-            Assert.False(WindowTalking.Instance.IsShowing);
-            Host.Player.RunFrames(Host.Player.Execute("key F") + 5);
-            Assert.True(WindowTalking.Instance.IsShowing);
-            Assert.Equal(UIManager.GetLngNPCNameOneLine("Joker"), WindowTalking.Instance.TxtHeader.text);
-        }
-
-        [Fact]
         public void MobAggroesChasesAndHitsAnotherFaction()
         {
             Player player = OnFloor(Harness.HostGame());

@@ -76,7 +76,6 @@ namespace Tests
             DungeonGeneratorBase dungeon = SomeDungeon();
             PoiTests.Travel(me, "/tpb " + dungeon.MyBiome.BiomeCoord.X + " " + dungeon.MyBiome.BiomeCoord.Y);
             PoiTests.Travel(me, "/biome tpdungeon 0");
-            PoiTests.Floor(me);
             PoiTests.Use();
             for (int i = 0; i < 900 && (me.IsFreezed || !me.IsInterior); i++) Host.Player.Frame();
             return dungeon;

@@ -421,7 +421,9 @@ namespace Tests
             NPC carpenter = Meet(out global::Player p, "POI_Lumberjack");
             // The key finishes and closes the line shown, then talks again.
             void Again() { while (WindowTalking.Instance.IsShowing) Talk(); Talk(); }
+            Assert.False(WindowTalking.Instance.IsShowing);
             Talk();
+            Assert.Equal(UIManager.GetLngNPCNameOneLine("MasterCarpenter"), WindowTalking.Instance.TxtHeader.text);
             Answer(0);
             Assert.Equal("MasterCarpenter.NeedHigherLevel", TalkingKey(p));
             ChatTests.Say("/pl level DevPlayer 5");

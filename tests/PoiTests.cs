@@ -16,7 +16,6 @@ namespace Tests
                 .OrderBy(b => Math.Abs(b.BiomeCoord.X) + Math.Abs(b.BiomeCoord.Y)).Where(b => Id(b, poi) > 0).Skip(n).First();
             Travel(p, "/tpb " + biome.BiomeCoord.X + " " + biome.BiomeCoord.Y);
             Travel(p, "/biome tppoi " + (Id(biome, poi) - 200));
-            Floor(p);
             return biome;
         }
 
@@ -28,12 +27,12 @@ namespace Tests
         internal static void Travel(global::Player p, string command)
         {
             ChatTests.Say(command);
-            Host.Player.RunFrames(5);
+            Floor(p);
             for (int i = 0; i < 900 && p.IsFreezed; i++) { Host.Player.Frame(); if (p.TutorialMode) TutorialTests.CloseDialogs(); }
             Host.Player.RunFrames(10);
         }
 
-        /// <summary>The terrain has no colliders here: a floor keeps the player where it arrived.</summary>
+        /// <summary>The terrain has no colliders here: a floor keeps the player where it stands.</summary>
         internal static void Floor(global::Player p)
         {
             GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
@@ -42,5 +41,30 @@ namespace Tests
         }
 
         internal static void Use() => Host.Player.RunFrames(Host.Player.Execute("key F") + 6);
+
+        [Fact]
+        public void TheStartChestStandsBesideTheNewPlayerAndOpensWithItsLoot()
+        {
+            global::Player p = Harness.HostGame("DevPlayer");
+            WorldChest chest = UnityEngine.Object.FindObjectsOfType<WorldChest>().OrderBy(c => Vector3.Distance(c.Position, p.Position)).First();
+            Assert.InRange(Vector3.Distance(chest.Position, p.Position), 0f, 3f);
+            // Back on the start spot, facing the chest, the weapon swings (the mouse button, as `hold Mouse0` will type it) until it opens.
+            Travel(p, "/biome tppoi 20");
+            bool opened = false;
+            Vector3 at = chest.Position;
+            chest.OnOpened += (s, e) => opened = true;
+            for (int i = 0; i < 12 && !opened; i++)
+            {
+                Input.SetMouseButton(0, true);
+                Host.Player.RunFrames(10);
+                Input.SetMouseButton(0, false);
+                Host.Player.RunFrames(30);
+            }
+            Assert.True(opened);
+            // Its loot: apples and potatoes dropped beside it, and the gold the player walks into.
+            foreach (string food in new[] { "Apple", "Potato" })
+                Assert.Contains(UnityEngine.Object.FindObjectsOfType<WorldDrop>(), d => d.name.Contains("/" + food) && Vector3.Distance(d.transform.position, at) < 3f);
+            Assert.True(p.Gold > 0);
+        }
     }
 }

@@ -76,14 +76,13 @@ namespace Tests
         [Fact]
         public void PoiSpawnersPopulateTheirChunk()
         {
-            global::Player p = Harness.HostGame();
-            WorldBiomeBase home = TalDoriaWorldGen.getBiomeAt(0, 0);
-            Vector2 camp = home.BiomePosition + home.HugeObjectsDefinitions.Single(h => h.ObjectID == (byte)Middleages.Prefabs.POI_CampLeather).Position;
-            EntityManager.TeleportEntityToWorld(p, camp + new Vector2(5f, 5f), 0f, home.RegionID);
-            Host.Player.RunFrames(100);
-            Assert.Contains(home.POIEntityDefinitions.Keys, k => k.EndsWith("_Mob0"));
-            Assert.Contains(home.POIEntityDefinitions.Keys, k => k.EndsWith("_Chest0"));
-            Assert.Single(Object.FindObjectsOfType<WorldChest>());
+            // DevPlayer at the farm's camp: its tanner, mob and chest are tracked by the biome.
+            global::Player p = Harness.HostGame("DevPlayer");
+            WorldBiomeBase home = PoiTests.Visit(p, "POI_CampLeather");
+            foreach (string spot in new[] { "_Mob0", "_Chest0", "_NPC0" })
+                Assert.Contains(home.POIEntityDefinitions.Keys, k => k.EndsWith(spot));
+            Assert.Single(Object.FindObjectsOfType<WorldChest>(), c => Vector3.Distance(c.Position, p.Position) < 5f);
+            Assert.Single(Object.FindObjectsOfType<NPC>(), n => n.name.StartsWith("MasterTanner"));
             Assert.True(home.IsDirty);
         }
 

@@ -85,7 +85,8 @@ namespace Host
                     }
                     if (poi.chest != 0)
                     {
-                        POIChestSpawn chest = Spot<POIChestSpawn>(spawner, new Vector3(-2f, 0f, 0f));
+                        // The start chest stands in front of the spot, the others to one side.
+                        POIChestSpawn chest = Spot<POIChestSpawn>(spawner, poi.chest == EChestType.StartChest ? new Vector3(0f, 0f, 2f) : new Vector3(-2f, 0f, 0f));
                         (chest.ChestType, chest.UniqueChestID) = (poi.chest, "Chest0");
                     }
                     if (poi.resource != 0)
