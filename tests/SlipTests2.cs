@@ -20,14 +20,13 @@ namespace Tests
         [Fact]
         public void SearchPagesEndAtTheLastFullPageAndListShowsNamesWithoutBrackets()
         {
-            Harness.HostGame();
-            BoltConnection dev = ChatTests.JoinDev();
+            Harness.HostGame("DevPlayer");
             // Five masters fill page 0 only; ten ores fill pages 0 and 1.
-            Assert.Contains("Page cannot be greater than [<b>0</b>]!", ChatTests.Dev(dev, "/mob search Master 1"));
-            Assert.Contains("Page cannot be greater than [<b>1</b>]!", ChatTests.Dev(dev, "/item search Ore 2"));
+            Assert.Contains("Page cannot be greater than [<b>0</b>]!", ChatTests.Say("/mob search Master 1"));
+            Assert.Contains("Page cannot be greater than [<b>1</b>]!", ChatTests.Say("/item search Ore 2"));
             string list = ChatTests.Say("/list");
-            Assert.Contains("Hero", list);
-            Assert.DoesNotContain("[Hero]", list);
+            Assert.Contains("DevPlayer", list);
+            Assert.DoesNotContain("[DevPlayer]", list);
         }
 
         [Fact]
