@@ -18,6 +18,11 @@ namespace Host
             // so projectiles (on the default layer) fly through them.
             foreach (string range in new[] { "CraftingTable", "Ignore Raycast" })
                 Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Default"), LayerMask.NameToLayer(range));
+            // The project's input settings (Unity's Input Manager): the axes the game reads.
+            Input.SetAxisKeys("MoveH", new[] { KeyCode.D, KeyCode.RightArrow }, new[] { KeyCode.A, KeyCode.LeftArrow });
+            Input.SetAxisKeys("MoveV", new[] { KeyCode.W, KeyCode.UpArrow }, new[] { KeyCode.S, KeyCode.DownArrow });
+            Input.SetMouseAxis("Mouse X", 0);
+            Input.SetMouseAxis("Mouse Y", 1);
             Prefabs.Install();
             SceneManager.LoadScene("Startup");
             GameObject startup = new GameObject("Startup");
@@ -61,6 +66,7 @@ namespace Host
                     Input.SetKey(Key(hold[0]), true);
                     held.Add((Key(hold[0]), frames));
                     return frames;
+                case "mouse": Mouse(arg); return 1;
                 case "scene": TestScenes.Open(arg); return 1;
                 case "edit": PlayerLoopRunner.EditMode = true; TestScenes.Open(arg); return 1;
                 case "quit": Application.Quit(); return 0;
@@ -82,6 +88,13 @@ namespace Host
                 Input.SetKey(key, false);
                 held.RemoveAt(i);
             }
+        }
+
+        // The mouse's motion for one frame: the axes "Mouse X" and "Mouse Y".
+        static void Mouse(string arg)
+        {
+            float[] d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Input.SetMouseMotion(new Vector2(d[0], d[1]));
         }
 
         static KeyCode Key(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);

@@ -12,7 +12,10 @@ namespace Tests
         static void Boot() { Harness.Boot(); GameVars.Session.IsIngame = false; }
 
         static Mob Spawn(string id, Vector3 at, EMobStage stage = EMobStage.Normal, ushort level = 5) =>
-            MobDatabase.Instance.SpawnMob(id, at, level, stage, 1f, 0);
+            MobDatabase.Instance.SpawnMob(id, Ground(at), level, stage, 1f, 0);
+
+        // In a world, a place is on its terrain, as the game's spawners put creatures (EntityManager.correctEntityPosition).
+        static Vector3 Ground(Vector3 at) => TalDoriaWorldGen.IsActive ? new Vector3(at.x, TalDoriaWorldGen.getBiomeEntityHeight(at), at.z) : at;
 
         static void SetBase(Living l, EStatType t, float v) => ((ModifiableStat)l.getStat(t)).BaseValue = v;
 
@@ -110,15 +113,19 @@ namespace Tests
         [Fact]
         public void MoveAndJumpFollowTheInputDevice()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
+            float Flat(Vector3 a, Vector3 b) => Vector3.Distance(new Vector3(a.x, 0, a.z), new Vector3(b.x, 0, b.z));
             Vector3 start = player.Position;
-            Input.SetAxis("MoveV", 1f);
-            Host.Player.RunFrames((int)(1f / PlayerLoopRunner.FrameTime));
-            Input.SetAxis("MoveV", 0f);
-            Host.Player.RunFrames(10);
-            float moved = Vector3.Distance(new Vector3(start.x, 0, start.z), new Vector3(player.Position.x, 0, player.Position.z));
-            Assert.InRange(moved, 2f, 6f);
+            Host.Player.RunFrames(Host.Player.Execute("hold W " + (int)(1f / PlayerLoopRunner.FrameTime)) + 3);
+            Vector3 walked = player.Position;
+            Assert.InRange(Flat(start, walked), 0.8f * player.MaxMoveSpeed * 1.25f, 1.1f * player.MaxMoveSpeed * 1.25f);
+            Assert.True(Vector3.Dot(walked - start, CameraController.Instance.transform.forward) > 0);
+            Host.Player.RunFrames(30);
+            Assert.True(Flat(walked, player.Position) < 0.1f);
             Assert.True(player.IsGrounded);
+            Assert.InRange(player.Position.y - TalDoriaWorldGen.getBiomeEntityHeight(player.Position), 0f, 0.8f); // on the terrain under it
+            Host.Player.RunFrames(Host.Player.Execute("hold D 15") + 3);
+            Assert.InRange(Flat(walked, player.Position), 0.3f * player.MaxMoveSpeed, 0.7f * player.MaxMoveSpeed);
 
             float ground = player.Position.y, top = ground;
             Host.Player.Execute("key Space");
@@ -126,13 +133,13 @@ namespace Tests
             Assert.True(top > ground + 0.3f);
             Host.Player.RunFrames(120);
             Assert.True(player.IsGrounded);
-            Assert.InRange(player.Position.y, ground - 0.3f, ground + 0.3f);
+            Assert.True(Math.Abs(ground - player.Position.y) < 0.01f, ground + " " + player.Position.ToString("F3") + " " + player.IsGrounded);
         }
 
         [Fact]
         public void EvadeCastsItsSkillOnShiftThenCoolsDown()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             float stamina = player.StaminaStat.CurrentValue;
             Host.Player.RunFrames(Host.Player.Execute("key LeftShift") + 30);
             float after = player.StaminaStat.CurrentValue;
@@ -271,7 +278,7 @@ namespace Tests
         [Fact]
         public void DropsAreCollectedByInteractOrByWalkingIntoGold()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             var table = new ItemDropContainer();
             table.addDropGroup(new DGDropGroup(new DGItemDrop("CoalOre", 1f, (ushort)2)));
             table.addDropGroup(new DGMoneyDropGroup(1f));
@@ -288,8 +295,8 @@ namespace Tests
         [Fact]
         public void InteractKeyTalksToTheNpcInReach()
         {
-            Player player = OnFloor(Harness.HostGame());
-            NPC joker = MobDatabase.Instance.SpawnNPC("Joker", player.Position + new Vector3(1.5f, 0, 0), 1, EMobStage.Normal, 1f, ENPCBehaviour.Stationary, "Joker", player.RegionID);
+            Player player = Ready(Harness.HostGame());
+            NPC joker = MobDatabase.Instance.SpawnNPC("Joker", Ground(player.Position + new Vector3(1.5f, 0, 0)), 1, EMobStage.Normal, 1f, ENPCBehaviour.Stationary, "Joker", player.RegionID);
             joker.setTextLines("Hello|Joke");
             joker.GenerateData();
             Host.Player.RunFrames(2);
@@ -302,12 +309,12 @@ namespace Tests
         [Fact]
         public void MobAggroesChasesAndHitsAnotherFaction()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             Vector3 at = player.Position + new Vector3(8, 0, 0);
-            NPC npc = MobDatabase.Instance.SpawnNPC("Guard", at, 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", player.RegionID);
+            NPC npc = MobDatabase.Instance.SpawnNPC("Guard", Ground(at), 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", player.RegionID);
             Mob orc = Spawn("OrcK1", at + new Vector3(6, 0, 0));
             float hp = npc.HealthStat.CurrentValue;
-            Host.Player.RunFrames((int)(3f / PlayerLoopRunner.FrameTime));
+            for (int i = 0; i < (int)(6f / PlayerLoopRunner.FrameTime) && npc.HealthStat.CurrentValue >= hp; i++) Host.Player.Frame();
             Assert.Same(npc, orc.BrainAggro.Target);
             Assert.True(Vector3.Distance(orc.Position, npc.Position) < 3f);
             Assert.True(npc.HealthStat.CurrentValue < hp);
@@ -318,11 +325,11 @@ namespace Tests
         public void EachBrainShootsFleesOrRoamsAsItsKindDoes()
         {
             // An archer: no shield blocks the slime's hits.
-            Player player = OnFloor(Harness.HostGame("Hero", EPlayerClass.Archer));
+            Player player = Ready(Harness.HostGame("Hero", EPlayerClass.Archer));
             Vector3 at = player.Position + new Vector3(0, 0, 20);
-            NPC guard = MobDatabase.Instance.SpawnNPC("Guard", at, 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", player.RegionID);
+            NPC guard = MobDatabase.Instance.SpawnNPC("Guard", Ground(at), 5, EMobStage.Normal, 0f, ENPCBehaviour.Stationary, "Guard", player.RegionID);
             Mob archer = Spawn("OrcA1", at + new Vector3(6, 0, 0));
-            NPC walker = MobDatabase.Instance.SpawnNPC("Joker", at + new Vector3(-12, 0, 0), 1, EMobStage.Normal, 0f, ENPCBehaviour.Roaming, "Joker", player.RegionID);
+            NPC walker = MobDatabase.Instance.SpawnNPC("Joker", Ground(at + new Vector3(-12, 0, 0)), 1, EMobStage.Normal, 0f, ENPCBehaviour.Roaming, "Joker", player.RegionID);
             Mob gnome = Spawn("TreasureGnome1", player.Position + new Vector3(2, 0, 0), EMobStage.Normal, 1);
             Mob slime = Spawn("SlimeMA1", player.Position + new Vector3(-4, 0, 0), EMobStage.Normal, 1);
             Vector3 home = walker.Position;
@@ -378,13 +385,11 @@ namespace Tests
         [Fact]
         public void PrimaryAttackHitsAMob()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 1.5f, EMobStage.Normal, 1);
             Host.Player.RunFrames(2);
             float hp = slime.HealthStat.CurrentValue;
-            Input.SetMouseButton(0, true);
-            Host.Player.RunFrames(10);
-            Input.SetMouseButton(0, false);
+            Host.Player.RunFrames(Host.Player.Execute("hold Mouse0 10"));
             Assert.True(slime.HealthStat.CurrentValue < hp);
             Assert.True(slime.BrainAggro.Target == player);
         }
@@ -420,7 +425,7 @@ namespace Tests
         [Fact]
         public void PlayerDiesAndHoldingInteractRespawnsAtTheSpawnPoint()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             // The Ingame scene's camera holds its post-processing volume (the dead profile goes there).
             if (CameraController.Instance.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>() == null)
                 typeof(CameraController).GetField("m_ppvolume", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
@@ -444,16 +449,13 @@ namespace Tests
         [Fact]
         public void MouseTurnsTheCameraAndItsAimRayHitsWhatIsAhead()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z).normalized;
             Vector3 aim = player.AimPoint;
             Assert.True(Vector3.Dot(Flat(aim - player.Position), Flat(CameraController.Instance.transform.forward)) > 0.95f, aim + " " + player.Position);
             Assert.True(aim.y < player.Position.y + 0.5f && Vector3.Distance(aim, player.Position) < 10f, aim + " " + player.Position);
 
-            Input.SetAxis("Mouse X", 2f);
-            Host.Player.RunFrames(15);
-            Input.SetAxis("Mouse X", 0f);
-            Host.Player.RunFrames(60);
+            Host.Player.RunFrames(Host.Player.Execute("mouse 30 0") + 60);
             Assert.Equal(45f, Vector3.Angle(Flat(aim - player.Position), Flat(player.AimPoint - player.Position)), 0);
 
             Vector3 ahead = player.Position + Flat(player.AimPoint - player.Position) * 4f;
@@ -466,13 +468,13 @@ namespace Tests
         [Fact]
         public void SecondaryAttackCastsTheClassSkillFromLevelTwo()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 1.5f, EMobStage.Normal, 1);
             Host.Player.RunFrames(2);
             SetBase(slime, EStatType.Evade, 0f);
             SetBase(slime, EStatType.Parry, 0f);
             float hp = slime.HealthStat.CurrentValue;
-            void Right() { player.AdrenalineStat.CurrentValue = 50f; Input.SetMouseButton(1, true); Host.Player.RunFrames(3); Input.SetMouseButton(1, false); Host.Player.RunFrames(2); }
+            void Right() { player.AdrenalineStat.CurrentValue = 50f; Host.Player.RunFrames(Host.Player.Execute("hold Mouse1 3") + 2); }
             Right();
             Assert.Equal(hp, slime.HealthStat.CurrentValue);
             Assert.InRange(player.AdrenalineStat.CurrentValue, 48f, 50f);
@@ -490,7 +492,7 @@ namespace Tests
         [Fact]
         public void ALearnedSkillGoesOnTheActionBarWhoseHotkeyCastsItOncePerCooldown()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             player.receiveXP(player.XPForLevelUp - player.CurrentXP);
             Host.Player.RunFrames(2);
             Host.Player.Execute("click BtnOK");
@@ -521,16 +523,14 @@ namespace Tests
         [Fact]
         public void ArrowsFlyAndHitAMob()
         {
-            Player player = OnFloor(Harness.HostGame("Archer", EPlayerClass.Archer));
+            Player player = Ready(Harness.HostGame("Archer", EPlayerClass.Archer));
             Assert.Equal(EWeaponType.Bow, player.WeaponType);
             Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 6f, EMobStage.Normal, 1);
             Host.Player.RunFrames(5);
             SetBase(slime, EStatType.Evade, 0f);
             SetBase(slime, EStatType.Parry, 0f);
             float hp = slime.HealthStat.CurrentValue;
-            Input.SetMouseButton(0, true);
-            Host.Player.RunFrames(2);
-            Input.SetMouseButton(0, false);
+            Host.Player.RunFrames(Host.Player.Execute("hold Mouse0 2"));
             BaseProjectile arrow = UnityEngine.Object.FindObjectOfType<BaseProjectile>();
             Assert.NotNull(arrow);
             Assert.Equal(hp, slime.HealthStat.CurrentValue);
@@ -542,7 +542,7 @@ namespace Tests
         [Fact]
         public void AGroundFieldDamagesWhatStandsInItEachTickUntilItEnds()
         {
-            Player player = OnFloor(Harness.HostGame());
+            Player player = Ready(Harness.HostGame());
             Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 4f, EMobStage.Normal, 1);
             Host.Player.RunFrames(5);
             SetBase(slime, EStatType.Evade, 0f);
@@ -586,13 +586,9 @@ namespace Tests
             Assert.Equal(2, hits);
         }
 
-        // Flat ground under the player (the terrain's colliders are the world's part): the player and mobs stand on it;
-        // the tutorial's first message is read and closed (it holds the player still until then).
-        static Player OnFloor(Player player)
+        // The player on the generated terrain once the tutorial's first messages are read and closed (they hold it still until then).
+        static Player Ready(Player player)
         {
-            GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
-            floor.transform.position = player.Position - new Vector3(0, 0.5f, 0);
-            floor.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
             for (int i = 0; i < 6; i++) { Host.Player.RunFrames(70); if (player.TutorialMode) Host.Player.Execute("click BtnOK"); }
             return player;
         }

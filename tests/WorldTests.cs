@@ -155,6 +155,10 @@ namespace Tests
         public void LeavingAndPlayingAgainRestoresWorldAndCharacter()
         {
             global::Player p = Harness.HostGame();
+            // The player walks on the terrain, saves and leaves: Play puts it back where it stood.
+            for (int i = 0; i < 6; i++) { Host.Player.RunFrames(70); if (p.TutorialMode) Host.Player.Execute("click BtnOK"); }
+            Host.Player.RunFrames(Host.Player.Execute("hold W 30") + 10);
+            Vector3 stood = p.Position;
             Index at = p.ChunkPosition;
             Chunk chunk = ChunkManagerMP.GetChunk(at.x, 0, at.z);
             chunk.SetVoxelSimple(0, 0, 0, 7);
@@ -163,6 +167,7 @@ namespace Tests
             p.changeGold(55);
             uint gold = p.Gold;
             string dungeons = string.Join(",", TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList());
+            foreach (string line in new[] { "key Return", "type ChatInput /save", "key Return", "wait 60" }) Host.Player.RunFrames(Host.Player.Execute(line));
 
             Host.Player.Execute("click BtnExit");
             Host.Player.RunFrames(100);
@@ -171,6 +176,7 @@ namespace Tests
             p = Harness.RunUntilIngame();
 
             Assert.Equal(gold, p.Gold);
+            Assert.True(Vector3.Distance(stood, p.Position) < 0.1f, stood + " " + p.Position);
             Assert.Equal((ushort)7, ChunkManagerMP.GetChunk(at.x, 0, at.z).GetVoxelSimple(0));
             Assert.True(TalDoriaWorldGen.getWorldVarInt("visited", out int visited) && visited == 3);
             Assert.InRange(TalDoriaWorldGen.WorldTime, 20f, 20.5f);

@@ -58,7 +58,8 @@ namespace Host
         static GameObject Creature<T>(string name, Transform holder) where T : Mob
         {
             GameObject go = Entity(name, holder);
-            go.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+            CharacterController controller = go.AddComponent<CharacterController>();
+            (controller.center, controller.stepOffset) = (new Vector3(0f, 1f, 0f), 0.8f); // it climbs one voxel (0.75)
             GameObject label = Scenes.Make("Name", go.transform);
             go.AddComponent<LivingCustomization>().TextName = label.AddComponent<TMPro.TextMeshPro>();
             go.AddComponent<AIAdapter>();

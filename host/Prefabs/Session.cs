@@ -13,7 +13,8 @@ namespace Host
 
             GameObject human = Scenes.Make("Human", holder.transform);
             human.layer = LayerMask.NameToLayer("Entities");
-            human.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+            CharacterController controller = human.AddComponent<CharacterController>();
+            (controller.center, controller.stepOffset) = (new Vector3(0f, 1f, 0f), 0.8f); // it climbs one voxel (0.75)
             new GameObject("Render").transform.SetParent(human.transform, false);
             human.transform.Find("Render").gameObject.AddComponent<Animator>();
             GameObject label = Scenes.Make("Name", human.transform);

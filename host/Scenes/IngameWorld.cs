@@ -19,6 +19,7 @@ namespace Host
             Chunk c = chunk.AddComponent<Chunk>();
             c.MeshContainer = Make("MeshContainer", chunk.transform);
             c.ChunkCollider = Make("ChunkCollider", chunk.transform);
+            c.ChunkCollider.layer = LayerMask.NameToLayer("World"); // the layer of the ground, aim and line-of-sight rays
             chunk.AddComponent<ChunkDataFiles>();
             chunk.AddComponent<TalDoriaChunkGenerator>();
             Make<ChunkManagerMP>("ChunkManager").PrefabChunk = chunk;

@@ -1,4 +1,4 @@
-// Stand-in for the Uniblocks voxel engine asset (Uniblocks.Chunk): index, voxel data, objects and flags; loads/generates, queues, saves and unloads itself; builds no mesh.
+// Stand-in for the Uniblocks voxel engine asset (Uniblocks.Chunk): index, voxel data, objects and flags; loads/generates, queues, saves and unloads itself; builds no render mesh, only its collision half (boxes over the solid voxels).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -152,9 +152,43 @@ namespace Uniblocks
             ChunkManagerMP.AddChunkToUpdateQueue(this);
         }
 
+        // The collision half of the mesh: boxes on ChunkCollider over the solid voxels, one per run along y, merged along x, then z.
         public void RebuildMesh()
         {
-            // No mesh: rendering only.
+            int n = Engine.ChunkSideLength;
+            var boxes = new List<(int x0, int x1, int y0, int y1, int z0, int z1)>();
+            for (int z = 0; z < n; z++)
+            {
+                int row = boxes.Count;
+                for (int x = 0; x < n; x++)
+                    for (int y = 0; y < n; y++)
+                    {
+                        if (VoxelData[FlatIndex(x, y, z)] == 0) continue;
+                        int y0 = y;
+                        while (y + 1 < n && VoxelData[FlatIndex(x, y + 1, z)] != 0) y++;
+                        int i = boxes.FindIndex(row, b => b.x1 == x - 1 && b.y0 == y0 && b.y1 == y);
+                        if (i >= 0) boxes[i] = (boxes[i].x0, x, y0, y, z, z); else boxes.Add((x, x, y0, y, z, z));
+                    }
+                for (int j = boxes.Count - 1; j >= row; j--)
+                {
+                    var b = boxes[j];
+                    int i = boxes.FindIndex(0, row, a => a.z1 == z - 1 && a.x0 == b.x0 && a.x1 == b.x1 && a.y0 == b.y0 && a.y1 == b.y1);
+                    if (i < 0) continue;
+                    boxes[i] = (b.x0, b.x1, b.y0, b.y1, boxes[i].z0, z);
+                    boxes.RemoveAt(j);
+                }
+            }
+            Transform t = ChunkCollider.transform;
+            List<BoxCollider> colliders = new List<BoxCollider>(ChunkCollider.GetComponents<BoxCollider>());
+            while (colliders.Count < boxes.Count) colliders.Add(ChunkCollider.AddComponent<BoxCollider>());
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                if (i >= boxes.Count) { Destroy(colliders[i]); continue; }
+                var b = boxes[i];
+                Vector3 lo = VoxelIndexToPosition(b.x0, b.y0, b.z0), hi = VoxelIndexToPosition(b.x1, b.y1, b.z1);
+                colliders[i].center = t.InverseTransformPoint((lo + hi) / 2);
+                colliders[i].size = Vector3.Scale(hi - lo + Vector3.one * TileFactor, new Vector3(1 / t.lossyScale.x, 1 / t.lossyScale.y, 1 / t.lossyScale.z));
+            }
         }
 
         public void RemoveDirtyFlag()

@@ -1,36 +1,46 @@
-// Stand-in for the Unity engine (UnityEngine): Input reporting only what the host feeds it; KeyCode.
+// Stand-in for the Unity engine (UnityEngine): Input reporting only what the host feeds it, with the project's input settings (axes); KeyCode.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public static class Input
     {
         static readonly HashSet<string> s_held = new HashSet<string>(), s_down = new HashSet<string>(), s_up = new HashSet<string>();
-        static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
-        static Vector2 s_scroll;
+        // The project's input settings (Unity's Input Manager): an axis is its positive keys minus its negative keys, or the mouse's motion.
+        static readonly Dictionary<string, (KeyCode[] positive, KeyCode[] negative, int mouse)> s_axes = new Dictionary<string, (KeyCode[], KeyCode[], int)>();
+        static Vector2 s_scroll, s_mouse;
 
         static void Set(string id, bool down)
         {
             if (down ? !s_held.Add(id) : !s_held.Remove(id)) return;
             (down ? s_down : s_up).Add(id);
         }
-        public static void SetKey(KeyCode key, bool down) => Set("k" + (int)key, down);
-        public static void SetMouseButton(int button, bool down) => Set("m" + button, down);
+        // The mouse-button KeyCodes are the mouse's buttons.
+        static string Id(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? "m" + (key - KeyCode.Mouse0) : "k" + (int)key;
+        public static void SetKey(KeyCode key, bool down) => Set(Id(key), down);
         public static void SetButton(string buttonName, bool down) => Set("b" + buttonName, down);
-        public static void SetAxis(string axisName, float value) => s_axes[axisName] = value;
+        public static void SetAxisKeys(string axisName, KeyCode[] positive, KeyCode[] negative) => s_axes[axisName] = (positive, negative, -1);
+        public static void SetMouseAxis(string axisName, int mouseAxis) => s_axes[axisName] = (null, null, mouseAxis);
+        public static void SetMouseMotion(Vector2 delta) => s_mouse = delta;
         public static void SetMouseScrollDelta(Vector2 delta) => s_scroll = delta;
-        public static void ResetAll() { s_held.Clear(); s_down.Clear(); s_up.Clear(); s_axes.Clear(); s_scroll = default; }
-        internal static void EndFrame() { s_down.Clear(); s_up.Clear(); s_scroll = default; }
+        public static void ResetAll() { s_held.Clear(); s_down.Clear(); s_up.Clear(); s_scroll = s_mouse = default; }
+        internal static void EndFrame() { s_down.Clear(); s_up.Clear(); s_scroll = s_mouse = default; }
 
-        public static bool GetKey(KeyCode key) => s_held.Contains("k" + (int)key);
-        public static bool GetKeyDown(KeyCode key) => s_down.Contains("k" + (int)key);
-        public static bool GetKeyUp(KeyCode key) => s_up.Contains("k" + (int)key);
+        public static bool GetKey(KeyCode key) => s_held.Contains(Id(key));
+        public static bool GetKeyDown(KeyCode key) => s_down.Contains(Id(key));
+        public static bool GetKeyUp(KeyCode key) => s_up.Contains(Id(key));
         public static bool GetMouseButton(int button) => s_held.Contains("m" + button);
         public static bool GetMouseButtonDown(int button) => s_down.Contains("m" + button);
         public static bool GetMouseButtonUp(int button) => s_up.Contains("m" + button);
         public static bool GetButton(string buttonName) => s_held.Contains("b" + buttonName);
         public static bool GetButtonDown(string buttonName) => s_down.Contains("b" + buttonName);
-        public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out float v) ? v : 0f;
+        public static float GetAxis(string axisName)
+        {
+            if (!s_axes.TryGetValue(axisName, out var axis)) return 0f;
+            if (axis.mouse >= 0) return s_mouse[axis.mouse];
+            return (axis.positive.Any(GetKey) ? 1f : 0f) - (axis.negative.Any(GetKey) ? 1f : 0f);
+        }
         public static Vector2 mouseScrollDelta => s_scroll;
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): colliders and Physics queries against them (no simulation), trigger enter/exit.
+// Stand-in for the Unity engine (UnityEngine): colliders and Physics queries against them (no simulation), trigger enter/exit, CharacterController moves that stop at colliders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +27,17 @@ namespace UnityEngine
         internal virtual Vector3 Closest(Vector3 p) => p;
         internal virtual bool Sweep(Vector3 o, Vector3 d, float r, out float t, out Vector3 n) { t = 0; n = default; return false; }
         public Bounds bounds => Box();
+        // The bounds as last worked out, kept while neither the shape's fields nor a transform up its chain changed (every query reads them).
+        Bounds m_box; long m_boxAt = -1; Transform m_boxOf; (Vector3, Vector3) m_boxShape;
+        internal virtual (Vector3, Vector3) Shape => default;
+        internal Bounds Cached()
+        {
+            Transform t = transform;
+            bool fresh = m_boxOf == t && m_boxShape == Shape;
+            for (Transform p = t; fresh && p != null; p = p.m_parent) fresh = p.m_changed <= m_boxAt;
+            if (!fresh) (m_box, m_boxAt, m_boxOf, m_boxShape) = (Box(), Transform.s_clock, t, Shape);
+            return m_box;
+        }
         public Vector3 ClosestPoint(Vector3 position) => Closest(position);
 
         // Sweep helpers: ray o + t*d (|d| = 1) against a sphere / vertical cylinder; t >= 0 only.
@@ -41,19 +52,9 @@ namespace UnityEngine
             t = -b - (float)Math.Sqrt(disc);
             return t >= 0;
         }
-    }
-
-    public class BoxCollider : Collider
-    {
-        public Vector3 center;
-        public Vector3 size = new Vector3(1, 1, 1);
-        Vector3 Half { get { Vector3 s = QMath.Scale(size, transform.lossyScale); return new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) * 0.5f; } }
-        internal override Bounds Box() => new Bounds(WorldCenter(center), Half * 2f);
-        internal override Vector3 Closest(Vector3 p) { Bounds b = Box(); return Vector3.Min(Vector3.Max(p, b.min), b.max); }
-        internal override bool Sweep(Vector3 o, Vector3 d, float r, out float t, out Vector3 n)
+        // Ray o + t*d against the box lo..hi: the entry t >= 0 and the face's normal.
+        internal static bool Slab(Vector3 o, Vector3 d, Vector3 lo, Vector3 hi, out float t, out Vector3 n)
         {
-            Bounds b = Box();
-            Vector3 lo = b.min - new Vector3(r, r, r), hi = b.max + new Vector3(r, r, r);
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
             n = default; t = 0;
             for (int i = 0; i < 3; i++)
@@ -72,10 +73,26 @@ namespace UnityEngine
         }
     }
 
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = new Vector3(1, 1, 1);
+        internal override (Vector3, Vector3) Shape => (center, size);
+        Vector3 Half { get { Vector3 s = QMath.Scale(size, transform.lossyScale); return new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) * 0.5f; } }
+        internal override Bounds Box() => new Bounds(WorldCenter(center), Half * 2f);
+        internal override Vector3 Closest(Vector3 p) { Bounds b = Box(); return Vector3.Min(Vector3.Max(p, b.min), b.max); }
+        internal override bool Sweep(Vector3 o, Vector3 d, float r, out float t, out Vector3 n)
+        {
+            Bounds b = Box();
+            return Slab(o, d, b.min - new Vector3(r, r, r), b.max + new Vector3(r, r, r), out t, out n);
+        }
+    }
+
     public class SphereCollider : Collider
     {
         public Vector3 center;
         public float radius = 0.5f;
+        internal override (Vector3, Vector3) Shape => (center, new Vector3(radius, 0, 0));
         float R => radius * MaxAbs(transform.lossyScale);
         internal override Bounds Box() => new Bounds(WorldCenter(center), new Vector3(2, 2, 2) * R);
         internal override Vector3 Closest(Vector3 p) { Vector3 c = WorldCenter(center), v = p - c; return v.magnitude <= R ? p : c + v.normalized * R; }
@@ -94,7 +111,39 @@ namespace UnityEngine
         public Vector3 center;
         public float radius = 0.5f;
         public float height = 2f;
-        public void Move(Vector3 motion) => transform.position = transform.position + motion;
+        public float stepOffset = 0.3f, skinWidth = 0.08f;
+        internal override (Vector3, Vector3) Shape => (center, new Vector3(radius, height, 0));
+        // As Unity's controller moves: up by the step offset, along the motion's level part (sliding along a wall it meets), then down
+        // by the step and the motion's fall, each part stopping skinWidth short of the colliders its layer collides with.
+        public void Move(Vector3 motion)
+        {
+            Vector3 side = new Vector3(motion.x, 0, motion.z);
+            float step = side.sqrMagnitude > 0 ? stepOffset : 0, rise = Math.Max(motion.y, 0);
+            float lifted = Push(new Vector3(0, step + rise, 0), out _);
+            float moved = Push(side, out Vector3 wall);
+            if (moved < side.magnitude && wall != default)
+                Push((side - side.normalized * moved) - Vector3.Dot(side - side.normalized * moved, wall) * wall, out _);
+            Push(new Vector3(0, -Math.Min(lifted, step) - Math.Max(-motion.y, 0), 0), out _);
+        }
+        // Moves the controller's box along the motion until it is skinWidth short of the first collider in the way; returns the distance.
+        float Push(Vector3 motion, out Vector3 normal)
+        {
+            float len = motion.magnitude, t = float.PositiveInfinity;
+            normal = default;
+            if (len < 1e-6f) return 0;
+            Bounds me = Box();
+            Vector3 d = motion / len;
+            Bounds path = me;
+            path.Encapsulate(me.min + d * (len + skinWidth)); path.Encapsulate(me.max + d * (len + skinWidth));
+            foreach (Collider c in Physics.Blockers(this, path))
+            {
+                Bounds b = c.Box();
+                if (Slab(me.center, d, b.min - me.extents, b.max + me.extents, out float tc, out Vector3 n) && tc < t) { t = tc; normal = n; }
+            }
+            float go = Math.Max(0, Math.Min(len, t - skinWidth));
+            transform.position = transform.position + d * go;
+            return go;
+        }
         void Segment(out Vector3 a, out Vector3 b, out float r)
         {
             Vector3 s = transform.lossyScale, c = WorldCenter(center);
@@ -146,10 +195,19 @@ namespace UnityEngine
         }
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignoredLayers.Contains(LayerPair(layer1, layer2));
 
-        static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q)
+        // The live colliders in the mask (and, given a region, those whose bounds meet it).
+        static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q, Bounds? region = null)
         {
             s_colliders.RemoveAll(c => c.m_destroyed);
-            return s_colliders.Where(c => c.Live && (mask & (1 << c.m_gameObject.layer)) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore)).ToArray();
+            return s_colliders.Where(c => (mask & (1 << c.m_gameObject.layer)) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore) && c.Live
+                && (region == null || Overlap(region.Value, c.Cached()))).ToArray();
+        }
+
+        // What a moving controller meets: the live solid colliders of other objects near its path whose layers collide with its own.
+        internal static IEnumerable<Collider> Blockers(Collider mover, Bounds path)
+        {
+            int layer = mover.m_gameObject.layer;
+            return Candidates(-1, QueryTriggerInteraction.Ignore, path).Where(c => c.m_gameObject != mover.m_gameObject && !GetIgnoreLayerCollision(layer, c.m_gameObject.layer));
         }
 
         static List<RaycastHit> Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int mask, QueryTriggerInteraction q)
@@ -158,7 +216,9 @@ namespace UnityEngine
             float len = direction.magnitude;
             if (len < 1e-8f) return hits;
             Vector3 d = direction / len;
-            foreach (Collider c in Candidates(mask, q))
+            var region = new Bounds(origin, Vector3.one * 2 * radius);
+            region.Encapsulate(region.min + d * Math.Min(maxDistance, 1e6f)); region.Encapsulate(region.max + d * Math.Min(maxDistance, 1e6f));
+            foreach (Collider c in Candidates(mask, q, region))
                 if (c.Sweep(origin, d, radius, out float t, out Vector3 n) && t <= maxDistance)
                     hits.Add(new RaycastHit { point = origin + d * t - n * radius, normal = n, distance = t, collider = c });
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
@@ -185,7 +245,7 @@ namespace UnityEngine
         static bool First(List<RaycastHit> hits, out RaycastHit hit) { hit = hits.Count > 0 ? hits[0] : default; return hits.Count > 0; }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Candidates(layerMask, queryTriggerInteraction).Where(c => (c.Closest(position) - position).magnitude <= radius).ToArray();
+            => Candidates(layerMask, queryTriggerInteraction, new Bounds(position, Vector3.one * 2 * radius)).Where(c => (c.Closest(position) - position).magnitude <= radius).ToArray();
 
         static bool Overlap(Bounds a, Bounds b) => a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
         static bool Moves(Collider c) => c is CharacterController || c.m_gameObject.GetComponent<Rigidbody>() != null || c.m_gameObject.GetComponent<CharacterController>() != null;
@@ -198,9 +258,9 @@ namespace UnityEngine
             foreach (Collider a in live)
             {
                 if (!Moves(a)) continue;
-                Bounds ba = a.Box();
+                Bounds ba = a.Cached();
                 foreach (Collider b in live)
-                    if (b.m_gameObject != a.m_gameObject && (a.isTrigger || b.isTrigger) && !GetIgnoreLayerCollision(a.m_gameObject.layer, b.m_gameObject.layer) && Overlap(ba, b.Box()))
+                    if (b.m_gameObject != a.m_gameObject && (a.isTrigger || b.isTrigger) && !GetIgnoreLayerCollision(a.m_gameObject.layer, b.m_gameObject.layer) && Overlap(ba, b.Cached()))
                         now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
             }
             foreach (var p in now) if (!s_touching.Contains(p)) Send(p, h => h.OnTriggerEnter);

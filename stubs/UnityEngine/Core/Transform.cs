@@ -11,23 +11,27 @@ namespace UnityEngine
         internal Vector3 m_localScale = new Vector3(1, 1, 1);
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();
+        // When it last changed, on one clock for all transforms: the physics stand-in keeps a collider's bounds while its chain is unchanged.
+        internal static long s_clock;
+        internal long m_changed;
+        void Changed() => m_changed = ++s_clock;
 
-        public Vector3 localPosition { get => m_localPosition; set => m_localPosition = value; }
-        public Quaternion localRotation { get => m_localRotation; set => m_localRotation = value; }
-        public Vector3 localScale { get => m_localScale; set => m_localScale = value; }
+        public Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; Changed(); } }
+        public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; Changed(); } }
+        public Vector3 localScale { get => m_localScale; set { m_localScale = value; Changed(); } }
         public Vector3 position
         {
             get => m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition);
-            set => m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value);
+            set { m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); Changed(); }
         }
         public Quaternion rotation
         {
             get => m_parent == null ? m_localRotation : QMath.Mul(m_parent.rotation, m_localRotation);
-            set => m_localRotation = m_parent == null ? value : QMath.Mul(QMath.Inverse(m_parent.rotation), value);
+            set { m_localRotation = m_parent == null ? value : QMath.Mul(QMath.Inverse(m_parent.rotation), value); Changed(); }
         }
         public Vector3 lossyScale => m_parent == null ? m_localScale : QMath.Scale(m_parent.lossyScale, m_localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => m_localRotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => QMath.Rotate(rotation, new Vector3(0, 0, 1));
         public Vector3 right => QMath.Rotate(rotation, new Vector3(1, 0, 0));
         public Vector3 up => QMath.Rotate(rotation, new Vector3(0, 1, 0));
@@ -46,7 +50,7 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
         public Vector3 TransformDirection(Vector3 d) => QMath.Rotate(rotation, d);
         public Vector3 InverseTransformDirection(Vector3 d) => QMath.Rotate(QMath.Inverse(rotation), d);
-        public void Rotate(Vector3 eulers) => m_localRotation = QMath.Mul(m_localRotation, Quaternion.Euler(eulers));
+        public void Rotate(Vector3 eulers) => localRotation = QMath.Mul(m_localRotation, Quaternion.Euler(eulers));
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         public Transform parent { get => m_parent; set => SetParent(value, true); }
@@ -70,6 +74,7 @@ namespace UnityEngine
             if (m_parent == null) { if (p != null) go.m_scene = null; }
             else { m_parent.m_children.Remove(this); if (p == null) go.m_scene = m_parent.root.m_gameObject.m_scene; }
             m_parent = p;
+            Changed();
             if (p != null) p.m_children.Add(this);
             if (worldPositionStays)
             {
@@ -99,7 +104,7 @@ namespace UnityEngine
         public enum Axis { Horizontal, Vertical }
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 anchoredPosition { get => new Vector2(m_localPosition.x, m_localPosition.y); set => m_localPosition = new Vector3(value.x, value.y, m_localPosition.z); }
+        public Vector2 anchoredPosition { get => new Vector2(m_localPosition.x, m_localPosition.y); set => localPosition = new Vector3(value.x, value.y, m_localPosition.z); }
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 
