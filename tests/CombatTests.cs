@@ -116,6 +116,9 @@ namespace Tests
             Player player = Ready(Harness.HostGame());
             float Flat(Vector3 a, Vector3 b) => Vector3.Distance(new Vector3(a.x, 0, a.z), new Vector3(b.x, 0, b.z));
             Vector3 start = player.Position;
+            Host.Player.RunFrames(Host.Player.Execute("wait 600"));
+            Assert.True(player.IsGrounded);
+            Assert.Equal(start.y, player.Position.y, 3); // it stands on the terrain, neither sinking nor corrected
             Host.Player.RunFrames(Host.Player.Execute("hold W " + (int)(1f / PlayerLoopRunner.FrameTime)) + 3);
             Vector3 walked = player.Position;
             Assert.InRange(Flat(start, walked), 0.8f * player.MaxMoveSpeed * 1.25f, 1.1f * player.MaxMoveSpeed * 1.25f);
