@@ -248,16 +248,17 @@ namespace UnityEngine
             => Candidates(layerMask, queryTriggerInteraction, new Bounds(position, Vector3.one * 2 * radius)).Where(c => (c.Closest(position) - position).magnitude <= radius).ToArray();
 
         static bool Overlap(Bounds a, Bounds b) => a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
-        static bool Moves(Collider c) => c is CharacterController || c.m_gameObject.GetComponent<Rigidbody>() != null || c.m_gameObject.GetComponent<CharacterController>() != null;
+        static bool Moves(GameObject go) => go.GetComponent<Rigidbody>() != null || go.GetComponent<CharacterController>() != null;
 
         // Trigger pairs: a trigger and another collider, one of them on a moving body, whose bounds overlap.
         internal static void UpdateTriggers()
         {
             Collider[] live = Candidates(-1, QueryTriggerInteraction.Collide).ToArray();
             var now = new HashSet<(Collider, Collider)>();
+            var moving = new HashSet<GameObject>(live.Select(c => c.m_gameObject).Distinct().Where(Moves)); // one look per object (a chunk holds many boxes)
             foreach (Collider a in live)
             {
-                if (!Moves(a)) continue;
+                if (!moving.Contains(a.m_gameObject)) continue;
                 Bounds ba = a.Cached();
                 foreach (Collider b in live)
                     if (b.m_gameObject != a.m_gameObject && (a.isTrigger || b.isTrigger) && !GetIgnoreLayerCollision(a.m_gameObject.layer, b.m_gameObject.layer) && Overlap(ba, b.Cached()))
