@@ -21,6 +21,11 @@ namespace Host
             // so projectiles (on the default layer) fly through them.
             foreach (string range in new[] { "CraftingTable", "Ignore Raycast" })
                 Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Default"), LayerMask.NameToLayer(range));
+            // The project's input settings (Unity's Input Manager): the axes the game reads.
+            Input.SetAxisKeys("MoveH", new[] { KeyCode.D, KeyCode.RightArrow }, new[] { KeyCode.A, KeyCode.LeftArrow });
+            Input.SetAxisKeys("MoveV", new[] { KeyCode.W, KeyCode.UpArrow }, new[] { KeyCode.S, KeyCode.DownArrow });
+            Input.SetMouseAxis("Mouse X", 0);
+            Input.SetMouseAxis("Mouse Y", 1);
             Prefabs.Install();
             Remote.Reset();
             SceneManager.LoadScene("Startup");
@@ -73,6 +78,7 @@ namespace Host
                     Input.SetKey(Key(hold[0]), true);
                     held.Add((Key(hold[0]), frames));
                     return frames;
+                case "mouse": Mouse(arg); return 1;
                 case "scene": PlayerLoopRunner.EditMode = false; if (arg != "") TestScenes.Open(arg); return 1;
                 case "edit": PlayerLoopRunner.EditMode = true; TestScenes.Open(arg); return 1;
                 case "focus": PlayerLoopRunner.RaiseFocus(arg.Trim().ToLowerInvariant() != "off"); return 1;
@@ -98,6 +104,13 @@ namespace Host
                 Input.SetKey(key, false);
                 held.RemoveAt(i);
             }
+        }
+
+        // The mouse's motion for one frame: the axes "Mouse X" and "Mouse Y".
+        static void Mouse(string arg)
+        {
+            float[] d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Input.SetMouseMotion(new Vector2(d[0], d[1]));
         }
 
         static KeyCode Key(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);

@@ -267,7 +267,7 @@ namespace Tests
         [Fact]
         public void DevPlayerSpawnsMobsAndItems()
         {
-            global::Player devP = CombatTests.OnFloor(HostDev(out BoltConnection hero));
+            global::Player devP = CombatTests.Ready(HostDev(out BoltConnection hero));
             // A zombie beside the player goes for it; potions and equipment go into the bag; a gold drop is picked up with F.
             Assert.Contains("Succesfully spawned a mob!", Say("/mob spawn ZombieK1 3"));
             Mob zombie = Object.FindObjectsOfType<Mob>().Single(m => m.name.StartsWith("ZombieK1"));

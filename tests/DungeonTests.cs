@@ -98,7 +98,6 @@ namespace Tests
             Assert.Equal(2 * rooms.Length, stuff.Length);
             Assert.All(stuff, o => Assert.Contains(rooms, r => Mathf.Abs(o.Position.x - r.x) < 1.01f && Mathf.Abs(o.Position.z - r.z) < 1.01f && o.Position.y == r.y));
 
-            PoiTests.Floor(me);
             PoiTests.Use();
             Host.Player.RunFrames(5);
             Assert.False(me.IsInterior);

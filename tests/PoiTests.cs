@@ -27,17 +27,8 @@ namespace Tests
         internal static void Travel(global::Player p, string command)
         {
             ChatTests.Say(command);
-            Floor(p);
             for (int i = 0; i < 900 && p.IsFreezed; i++) { Host.Player.Frame(); if (p.TutorialMode) TutorialTests.CloseDialogs(); }
             Host.Player.RunFrames(10);
-        }
-
-        /// <summary>The terrain has no colliders here: a floor keeps the player where it stands.</summary>
-        internal static void Floor(global::Player p)
-        {
-            GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
-            floor.transform.position = p.Position - new Vector3(0, 0.5f, 0);
-            floor.AddComponent<BoxCollider>().size = new Vector3(60, 1, 60);
         }
 
         internal static void Use() => Host.Player.RunFrames(Host.Player.Execute("key F") + 6);
@@ -48,23 +39,19 @@ namespace Tests
             global::Player p = Harness.HostGame("DevPlayer");
             WorldChest chest = UnityEngine.Object.FindObjectsOfType<WorldChest>().OrderBy(c => Vector3.Distance(c.Position, p.Position)).First();
             Assert.InRange(Vector3.Distance(chest.Position, p.Position), 0f, 3f);
-            // Back on the start spot, facing the chest, the weapon swings (the mouse button, as `hold Mouse0` will type it) until it opens.
+            // Back on the start spot, facing the chest, the weapon swings until it opens.
             Travel(p, "/biome tppoi 20");
             bool opened = false;
             Vector3 at = chest.Position;
             chest.OnOpened += (s, e) => opened = true;
             for (int i = 0; i < 12 && !opened; i++)
             {
-                Input.SetMouseButton(0, true);
-                Host.Player.RunFrames(10);
-                Input.SetMouseButton(0, false);
-                Host.Player.RunFrames(30);
+                Host.Player.RunFrames(Host.Player.Execute("hold Mouse0 10") + 30);
             }
             Assert.True(opened);
-            // Its loot: apples and potatoes dropped beside it, and the gold the player walks into.
-            foreach (string food in new[] { "Apple", "Potato" })
-                Assert.Contains(UnityEngine.Object.FindObjectsOfType<WorldDrop>(), d => d.name.Contains("/" + food) && Vector3.Distance(d.transform.position, at) < 3f);
-            Assert.True(p.Gold > 0);
+            // Its loot: apples, potatoes and gold dropped beside it.
+            foreach (string loot in new[] { "Apple", "Potato", "Gold" })
+                Assert.Contains(UnityEngine.Object.FindObjectsOfType<WorldDrop>(), d => d.name.Contains("/" + loot) && Vector3.Distance(d.transform.position, at) < 3f);
         }
     }
 }

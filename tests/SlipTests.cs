@@ -106,11 +106,7 @@ namespace Tests
         [Fact]
         public void TheMinimapRedrawsAStillPlayerAfterTheRenderWait()
         {
-            global::Player player = Harness.HostGame();
-            GameObject floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("World") };
-            floor.transform.position = player.Position - new Vector3(0, 0.5f, 0);
-            floor.AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
-            Host.Player.RunFrames(30);
+            global::Player player = CombatTests.Ready(Harness.HostGame());
             Transform camera = Object.FindObjectOfType<MinimapHelper>().transform;
             float Behind() => player.Position.x - camera.position.x;
             player.transform.position += new Vector3(1f, 0, 0); // a move is drawn at once

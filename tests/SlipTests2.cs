@@ -110,7 +110,7 @@ namespace Tests
         [Fact]
         public void DamageInterruptsACastWithACastTime()
         {
-            global::Player player = CombatTests.OnFloor(Harness.HostGame());
+            global::Player player = CombatTests.Ready(Harness.HostGame());
             var skill = new LivingSkill("Slow") { CastTime = 1f };
             skill.SetParent(player);
             int used = 0;
@@ -166,6 +166,7 @@ namespace Tests
             Harness.Boot();
             Harness.AddCharacter("Hero");
             SessionTests.JoinFriend(40, "remote invite"); // connected to the friend's server, still loading
+            ChunkManagerMP.StopSpawning = true; // only the request's timeout may take the chunk away
             Chunk asked = ChunkManagerMP.SpawnMeshlessChunk(new Index(40, 0, 0));
             // The friend's server never sees this request: it leaves the outbox before the other machine reads it.
             bool Asked() => BoltNetwork.server.Outbox.OfType<EventReceiveChunk>().Any(e => ((ChunkListToken)e.ChunkPositions).ChunkList.Contains(new Index(40, 0, 0)));
