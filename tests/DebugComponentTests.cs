@@ -168,15 +168,17 @@ namespace Tests
         {
             // The test scene holds the Ingame world's engine and chunk manager beside the component.
             // The respawned chunks load one at a time through the save thread.
+            string[] regions = { "0,0,0", "-1,0,0", "0,-1,0", "0,0,-1", "-1,-1,0", "0,-1,-1" };
             string log = Run(new[] { "scene DebugTest_ChunkRegion IngameWorld", "wait 450" }, output => {
                 for (int i = 0; i < 2000 && !output.ToString().EndsWith("Chunks spawned. Start saving!" + Environment.NewLine); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(1); }
-                for (int i = 0; i < 100 && ChunkManagerMP.ListChunks.Values.Any(c => !c.VoxelsDone); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(1); }
+                // The save thread writes the region files in its own time.
+                for (int i = 0; i < 1000 && (ChunkManagerMP.ListChunks.Values.Any(c => !c.VoxelsDone) || !regions.All(r => File.Exists(DataFile(r + ".chunks")))); i++) { Host.Player.Frame(); System.Threading.Thread.Sleep(1); }
             });
             Assert.Contains("Voxel-Engine: World saved successfully.", log);
             Assert.Contains("All chunks get destroyed now. Restart spawning", log);
             Assert.Equal(2, log.Split("Chunks spawned. Start saving!").Length - 1);
             // The regions the 15 chunks fall in were written, and the same 15 chunks are back.
-            foreach (string region in new[] { "0,0,0", "-1,0,0", "0,-1,0", "0,0,-1", "-1,-1,0", "0,-1,-1" })
+            foreach (string region in regions)
                 Assert.True(File.Exists(DataFile(region + ".chunks")), region);
             Assert.Equal(15, ChunkManagerMP.ListChunks.Count);
             Assert.All(ChunkManagerMP.ListChunks.Values, c => Assert.True(c.VoxelsDone));
