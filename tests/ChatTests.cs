@@ -21,7 +21,7 @@ namespace Tests
         /// <summary>A remote client joins the hosted game; its machine, once it controls its player, asks for developer access.</summary>
         internal static BoltConnection JoinDev(string name = "DevPlayer")
         {
-            SessionTests.Typed("remote join " + name, "wait 2");
+            Harness.Typed("remote join " + name, "wait 2");
             return BoltNetwork.connections.Last();
         }
 
@@ -46,7 +46,7 @@ namespace Tests
             Assert.Contains("[Hero]: hello there", chat);
             Assert.True(WindowChat.Instance.MessageContainer.activeSelf);
             Assert.Contains(dev.Outbox.OfType<EventChatServerMessage>(), m => (m.Name, m.Rank, m.Text) == ("Hero", (int)EServerRank.Owner, "hello there"));
-            SessionTests.Typed("remote say DevPlayer hi back", "wait 2");
+            Harness.Typed("remote say DevPlayer hi back", "wait 2");
             Assert.Contains("[<color=#ff0080>", WindowChat.Instance.TextMessages.text);
             Assert.Contains("[DevPlayer]: hi back", WindowChat.Instance.TextMessages.text);
         }
@@ -310,7 +310,7 @@ namespace Tests
 
             // /refresh (User) resends the player's own inventory on the game data channel.
             hero.Outbox.Clear();
-            SessionTests.Typed("remote say Hero /refresh", "wait 1");
+            Harness.Typed("remote say Hero /refresh", "wait 1");
             Assert.Contains(hero.Outbox.OfType<UdpKit.UdpStreamData>(), d => d.Channel.Equals(MultiplayerGameManager.GameDataChannel));
             Assert.Contains("Unknown subcommand [<b>x</b>]!", Say("/item x"));
         }

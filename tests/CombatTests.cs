@@ -19,6 +19,16 @@ namespace Tests
 
         static void SetBase(Living l, EStatType t, float v) => ((ModifiableStat)l.getStat(t)).BaseValue = v;
 
+        // A level-1 slime the distance ahead of the player that neither evades nor parries, once the frames after its spawn have run.
+        static Mob SlimeAhead(Player player, float distance, int frames)
+        {
+            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * distance, EMobStage.Normal, 1);
+            Host.Player.RunFrames(frames);
+            SetBase(slime, EStatType.Evade, 0f);
+            SetBase(slime, EStatType.Parry, 0f);
+            return slime;
+        }
+
         // A hit from the attacker's weapon; returns the event as the target resolved it and its health loss.
         static (DamageEvent de, float loss) Hit(Mob attacker, Living target)
         {
@@ -458,10 +468,7 @@ namespace Tests
         public void SecondaryAttackCastsTheClassSkillFromLevelTwo()
         {
             Player player = Ready(Harness.HostGame());
-            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 1.5f, EMobStage.Normal, 1);
-            Host.Player.RunFrames(2);
-            SetBase(slime, EStatType.Evade, 0f);
-            SetBase(slime, EStatType.Parry, 0f);
+            Mob slime = SlimeAhead(player, 1.5f, 2);
             float hp = slime.HealthStat.CurrentValue;
             void Right() { player.AdrenalineStat.CurrentValue = 50f; Host.Player.RunFrames(Host.Player.Execute("hold Mouse1 3") + 2); }
             Right();
@@ -514,10 +521,7 @@ namespace Tests
         {
             Player player = Ready(Harness.HostGame("Archer", EPlayerClass.Archer));
             Assert.Equal(EWeaponType.Bow, player.WeaponType);
-            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 6f, EMobStage.Normal, 1);
-            Host.Player.RunFrames(5);
-            SetBase(slime, EStatType.Evade, 0f);
-            SetBase(slime, EStatType.Parry, 0f);
+            Mob slime = SlimeAhead(player, 6f, 5);
             float hp = slime.HealthStat.CurrentValue;
             Host.Player.RunFrames(Host.Player.Execute("hold Mouse0 2"));
             BaseProjectile arrow = UnityEngine.Object.FindObjectOfType<BaseProjectile>();
@@ -532,10 +536,7 @@ namespace Tests
         public void AGroundFieldDamagesWhatStandsInItEachTickUntilItEnds()
         {
             Player player = Ready(Harness.HostGame());
-            Mob slime = Spawn("SlimeMA1", player.Position + player.DirectionForward * 4f, EMobStage.Normal, 1);
-            Host.Player.RunFrames(5);
-            SetBase(slime, EStatType.Evade, 0f);
-            SetBase(slime, EStatType.Parry, 0f);
+            Mob slime = SlimeAhead(player, 4f, 5);
             slime.IsFreezed = true; // it stays in the field instead of chasing the caster
             // A skill placing a field at the ground target that hits around it every 0.5 s for 2 s.
             var skill = new LivingSkill("Field");

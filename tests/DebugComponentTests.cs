@@ -16,14 +16,12 @@ namespace Tests
             try
             {
                 Harness.Boot();
-                Lines(lines);
+                Harness.Typed(lines);
                 then?.Invoke(log);
             }
             finally { Console.SetOut(old); }
             return log.ToString();
         }
-
-        static void Lines(params string[] lines) { foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line)); }
 
         static string DataFile(string name) => Path.Combine(Application.persistentDataPath, name);
 
@@ -86,7 +84,7 @@ namespace Tests
             int entrances = new[] { EDirection.North, EDirection.East, EDirection.South, EDirection.West }.Count(centre.hasEntranceAt);
             Assert.Equal(entrances, ground.transform.childCount);
             Assert.Equal(8, test.m_steps.Count);
-            Lines(set + "nextStep true", "wait 70");
+            Harness.Typed(set + "nextStep true", "wait 70");
             Assert.Equal(7, test.m_steps.Count);
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Count(r => r.transform.parent == null));
         }
@@ -99,18 +97,18 @@ namespace Tests
             Vector3 sun = GameObject.Find("SunSystem").transform.localRotation.eulerAngles;
             Assert.Equal(30f, sun.x, 3);
             Assert.Equal(250f, sun.y, 3);
-            Lines("scene SunSystem", "wait 1");
+            Harness.Typed("scene SunSystem", "wait 1");
             Assert.Null(GameObject.Find("SunSystem").GetComponent<SunSystem>());
 
-            Lines("scene TimeChanger Animator", "set TimeChanger TimeChanger TimeScale 0.5", "wait 1");
+            Harness.Typed("scene TimeChanger Animator", "set TimeChanger TimeChanger TimeScale 0.5", "wait 1");
             Assert.Equal(0.5f, Time.timeScale);
             Assert.Equal(0.5f, BaseManager<SGTimeManager>.Instance.TimeScale);
             Assert.Equal(0.5f, GameObject.Find("TimeChanger").GetComponent<Animator>().speed);
 
-            Lines("scene TriggerStarter Animator", "set TriggerStarter TriggerStarter Target TriggerStarter", "set TriggerStarter TriggerStarter Trigger Open", "wait 2");
+            Harness.Typed("scene TriggerStarter Animator", "set TriggerStarter TriggerStarter Target TriggerStarter", "set TriggerStarter TriggerStarter Trigger Open", "wait 2");
             Animator door = GameObject.Find("TriggerStarter").GetComponent<Animator>();
             Assert.False(door.GetBool("Open"));
-            Lines("set TriggerStarter TriggerStarter DoIt true", "wait 1");
+            Harness.Typed("set TriggerStarter TriggerStarter DoIt true", "wait 1");
             Assert.True(door.GetBool("Open"));
         }
 
@@ -124,7 +122,7 @@ namespace Tests
             Assert.Equal(POIInfo.EPathMode.AttachToPath, info.PathMode);
             Assert.Equal(new Vector2(1, 2), info.PathPoint);
             Assert.Empty(obj.GetComponentsInChildren<POIEditorTile>()); // no ground material yet
-            Lines(set + "GroundMaterial Materials/POIGround", "wait 1");
+            Harness.Typed(set + "GroundMaterial Materials/POIGround", "wait 1");
             POIEditorTile[] tiles = obj.GetComponentsInChildren<POIEditorTile>();
             Assert.Equal(5 * 3, tiles.Length);
             POIEditorTile corner = tiles.Single(t => t.X == 4 && t.Y == 2);
@@ -132,16 +130,16 @@ namespace Tests
 
             // A tile randomizes its value between its bounds and snaps to its height; both are written to the POI's grid.
             POIEditorTile tile = Host.Player.FindActive("Quad").GetComponent<POIEditorTile>();
-            Lines("set Quad POIEditorTile MinValue 5", "set Quad POIEditorTile MaxValue 5", "set Quad POIEditorTile TileHeight 3", "set Quad POIEditorTile RandomizeNow true", "wait 1");
+            Harness.Typed("set Quad POIEditorTile MinValue 5", "set Quad POIEditorTile MaxValue 5", "set Quad POIEditorTile TileHeight 3", "set Quad POIEditorTile RandomizeNow true", "wait 1");
             Assert.False(tile.RandomizeNow);
             Assert.Equal((5, 3), (info.getGridAt(tile.X, tile.Y), info.getHeightAt(tile.X, tile.Y)));
             Assert.Equal(3 * POICreator.TILE_SIZE, tile.transform.localPosition.y, 4);
 
-            Lines(set + "ShowGroundPreview false", "wait 1");
+            Harness.Typed(set + "ShowGroundPreview false", "wait 1");
             Assert.Empty(obj.GetComponentsInChildren<POIEditorTile>());
 
             // The authoring tools are edit-mode only: in play mode they remove themselves and leave their data components.
-            Lines("scene POICreator", "wait 1");
+            Harness.Typed("scene POICreator", "wait 1");
             Assert.Null(GameObject.Find("POICreator").GetComponent<POICreator>());
             Assert.NotNull(GameObject.Find("POICreator").GetComponent<POIInfoMB>());
         }
@@ -157,7 +155,7 @@ namespace Tests
             DungeonRoomInfoMB info = obj.GetComponent<DungeonRoomInfoMB>();
             Assert.Equal((2, 1), (info.SizeX, info.SizeY));
             Assert.Equal(0, obj.transform.childCount); // no prefab and parent yet
-            Lines(set + "PrefabGround Debug/RoomGround", set + "ParentGround RoomCreator", "wait 1");
+            Harness.Typed(set + "PrefabGround Debug/RoomGround", set + "ParentGround RoomCreator", "wait 1");
             Assert.Equal(5 * 3, obj.transform.childCount);
             Assert.False(creator.GenerateGround);
             Assert.Equal(new Vector3(2 * 6.4f, 0f, -6.4f), obj.transform.GetChild(4).position);

@@ -66,11 +66,25 @@ namespace Tests
             return RunUntilIngame();
         }
 
+        /// <summary>Carries out typed lines as host/ feeds them, each followed by the frames it asks for.</summary>
+        public static void Typed(params string[] lines)
+        {
+            foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line));
+        }
+
+        /// <summary>What the program logs while run runs.</summary>
+        public static string Logged(Action run)
+        {
+            var log = new StringWriter(); TextWriter console = Console.Out; Console.SetOut(log);
+            try { run(); }
+            finally { Console.SetOut(console); }
+            return log.ToString();
+        }
+
         /// <summary>A character made on the creation screen by typed input (name, class), back on the choice screen.</summary>
         public static DBCharacter AddCharacter(string name, EPlayerClass cls = EPlayerClass.Knight)
         {
-            foreach (string line in new[] { "click BtnCreate", "wait 45", "type InputName " + name, "click Toggle" + cls, "click ButtonNext", "click ButtonCreate", "wait 45" })
-                Host.Player.RunFrames(Host.Player.Execute(line));
+            Typed("click BtnCreate", "wait 45", "type InputName " + name, "click Toggle" + cls, "click ButtonNext", "click ButtonCreate", "wait 45");
             return CharacterDatabase.Instance.getCharacter(CharacterDatabase.Instance.CharacterCount - 1);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,12 +12,7 @@ namespace Tests
         // Typed lines as host/ feeds them, each followed by the frames it asks for; returns the log.
         static string Input(params string[] lines)
         {
-            TextWriter console = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try { foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line)); }
-            finally { Console.SetOut(console); }
-            return log.ToString();
+            return Harness.Logged(() => Harness.Typed(lines));
         }
 
         static T Find<T>(string name) where T : Component => Host.Player.FindActive(name)?.GetComponent<T>();

@@ -10,11 +10,6 @@ namespace Tests
 {
     public class PointerTests
     {
-        static void Run(params string[] lines)
-        {
-            foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line));
-        }
-
         /// <summary>How a user names the object in a typed line: NAME#I, its place among the active objects of its name (the slots all share "Slot").</summary>
         public static string Typed(GameObject g) =>
             g.name + "#" + (Array.IndexOf(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == g.name).Select(t => t.gameObject).ToArray(), g) + 1);
@@ -27,26 +22,26 @@ namespace Tests
             global::Player p = Harness.HostGame();
             string weapon = p.Equipment.getEquipment(EEquipmentSlot.MainHand).ID;
             Assert.Equal(5, p.Backpack.getItemFromSlot(0).Count);
-            Run("drag " + Cell(0) + " " + Cell(3), "down LeftAlt", "drag " + Cell(3) + " " + Cell(4), "up LeftAlt");
+            Harness.Typed("drag " + Cell(0) + " " + Cell(3), "down LeftAlt", "drag " + Cell(3) + " " + Cell(4), "up LeftAlt");
             Assert.Null(p.Backpack.getItemFromSlot(0));
             Assert.Equal(new[] { 2, 3 }, new int[] { p.Backpack.getItemFromSlot(3).Count, p.Backpack.getItemFromSlot(4).Count });
 
-            Run("click SlotMainHand right");
+            Harness.Typed("click SlotMainHand right");
             Assert.Null(p.Equipment.getEquipment(EEquipmentSlot.MainHand));
             int slot = p.Backpack.getItemSlot(weapon);
-            Run("click " + Cell(slot) + " right");
+            Harness.Typed("click " + Cell(slot) + " right");
             Assert.Equal(weapon, p.Equipment.getEquipment(EEquipmentSlot.MainHand).ID);
-            Run("drag SlotMainHand " + Cell(7));
+            Harness.Typed("drag SlotMainHand " + Cell(7));
             Assert.Equal(weapon, p.Backpack.getItemFromSlot(7).ID);
             Assert.Null(p.Equipment.getEquipment(EEquipmentSlot.MainHand));
-            Run("drag " + Cell(7) + " SlotMainHand");
+            Harness.Typed("drag " + Cell(7) + " SlotMainHand");
             Assert.Equal(weapon, p.Equipment.getEquipment(EEquipmentSlot.MainHand).ID);
 
             p.HealthStat.CurrentValue = 1f;
-            Run("click " + Cell(3) + " right", "wait 10");
+            Harness.Typed("click " + Cell(3) + " right", "wait 10");
             Assert.Equal(1, p.Backpack.getItemFromSlot(3).Count);
             Assert.True(p.HealthStat.CurrentValue > 1f);
-            Run("down LeftControl", "click " + Cell(3) + " middle", "up LeftControl", "click BtnYes");
+            Harness.Typed("down LeftControl", "click " + Cell(3) + " middle", "up LeftControl", "click BtnYes");
             Assert.Null(p.Backpack.getItemFromSlot(3));
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<WorldDrop>());
             Assert.Equal(3, p.Backpack.CountItem("HealPotion0"));
@@ -61,7 +56,7 @@ namespace Tests
             string Shown(int i, string text) => Host.Player.FindActive("Character#" + i).transform.Find(text).GetComponent<TextMeshProUGUI>().text;
             Assert.Equal(new[] { "Aria", "Mage", "Level 1", "Borin", "Knight", "Level 1" },
                 new[] { 1, 2 }.SelectMany(i => new[] { Shown(i, "Name"), Shown(i, "Class"), Shown(i, "Level") }));
-            Run("click Character#2 double");
+            Harness.Typed("click Character#2 double");
             Harness.RunUntilIngame();
             Assert.Equal("Borin", GameVars.Session.MyCharacter.Customization.Name);
         }
@@ -71,7 +66,7 @@ namespace Tests
         public void LanguageVolumeSensitivityAndADraggedPanelAreSetByPointerAndKeptForTheNextRun()
         {
             Harness.HostGame();
-            Run("type LanguageSelect DE", "type MusicVolumeSlider -25", "type CameraSensitivityXSlider 2.26", "click BtnShowMarkers", "drag DragHandle -500 30");
+            Harness.Typed("type LanguageSelect DE", "type MusicVolumeSlider -25", "type CameraSensitivityXSlider 2.26", "click BtnShowMarkers", "drag DragHandle -500 30");
             Assert.Equal("Stufe 3", CUtils.Format(UIManager.GetLngInterface("LevelValue"), 3));
 
             // The next run of the program in the same data folder: the list is in German; the stored character is played.
@@ -80,7 +75,7 @@ namespace Tests
             Host.Player.Boot();
             Host.Player.RunFrames(10);
             Assert.Equal("Stufe 1", Host.Player.FindActive("Character").transform.Find("Level").GetComponent<TextMeshProUGUI>().text);
-            Run("click BtnPlay");
+            Harness.Typed("click BtnPlay");
             Harness.RunUntilIngame();
             Assert.Equal(SGLocalizationManager.ELanguages.DE, SGLocalizationManager.Instance.CurrentLanguage);
             Assert.Equal("DE", Host.Player.FindActive("LanguageSelect").GetComponent<UISelectField>().value);

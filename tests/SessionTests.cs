@@ -74,7 +74,7 @@ namespace Tests
                 Host.Player.RunFrames(2);
                 Host.Player.Execute("click BtnYes");     // Confirmation.CreateALocalGame
                 global::Player player = null;
-                string log = Logged(() => { player = Harness.RunUntilIngame(); Host.Player.RunFrames(30); });
+                string log = Harness.Logged(() => { player = Harness.RunUntilIngame(); Host.Player.RunFrames(30); });
                 Assert.DoesNotContain("Exception", log);
                 Assert.NotNull(player);
                 Assert.True(BoltNetwork.isServer);
@@ -96,18 +96,18 @@ namespace Tests
             string lost = UIManager.GetLngInterface("Error.HostConnectionInterrupted");
             int said = 0;
             ChatManager.Instance.OnReceivedMessage += (s, e) => said += e.Message == lost ? 1 : 0;
-            Typed("remote lost", "wait 2");
+            Harness.Typed("remote lost", "wait 2");
             Assert.Equal(1, said);
             Assert.Null(Host.Player.FindActive("BtnFriendInvite"));
             Assert.Null(Host.Player.FindActive("BtnInviteCode"));
             Assert.True(GameVars.Session.IsIngame);
 
             // Hosting anew: the line comes once, the menu screen of the last game is gone with its handler.
-            Typed("click BtnExit", "wait 120", "click BtnPlay");
+            Harness.Typed("click BtnExit", "wait 120", "click BtnPlay");
             Harness.RunUntilIngame();
             said = 0;
             ChatManager.Instance.OnReceivedMessage += (s, e) => said += e.Message == lost ? 1 : 0;
-            Typed("remote lost", "wait 2");
+            Harness.Typed("remote lost", "wait 2");
             Assert.Equal(1, said);
         }
 
@@ -129,26 +129,11 @@ namespace Tests
             Assert.Single(Directory.GetFiles(world, "*.character"));
         }
 
-        /// <summary>Carries out typed lines, each followed by its frames.</summary>
-        internal static void Typed(params string[] lines)
-        {
-            foreach (string line in lines) Host.Player.RunFrames(Host.Player.Execute(line));
-        }
-
-        /// <summary>What the program logs while run runs.</summary>
-        internal static string Logged(Action run)
-        {
-            var log = new StringWriter(); TextWriter console = Console.Out; Console.SetOut(log);
-            try { run(); }
-            finally { Console.SetOut(console); }
-            return log.ToString();
-        }
-
         [Fact]
         public void RemoteClientsAreAdmittedOrRefusedAndLeave()
         {
             global::Player host = Harness.HostGame();
-            string log = Logged(() => Typed("remote join Friend", "wait 3", "remote join Other guess", "remote join Friend", "remote forge Thief", "wait 3"));
+            string log = Harness.Logged(() => Harness.Typed("remote join Friend", "wait 3", "remote join Other guess", "remote join Friend", "remote forge Thief", "wait 3"));
             Assert.Contains("[remote Friend] connected", log);
             Assert.Contains("[remote Friend] gets stream GameData", log); // its character
             Assert.Contains("[remote Other] refused ConnectionRefuseToken {Reason=PasswordIncorrect}", log);
@@ -161,7 +146,7 @@ namespace Tests
             Assert.NotEqual(host, online.MyPlayer);
 
             Assert.Contains("Friend joined the game.", WindowChat.Instance.TextMessages.text);
-            Assert.Contains("Player disconnected [Friend]", Logged(() => Typed("remote leave Friend", "wait 3")));
+            Assert.Contains("Player disconnected [Friend]", Harness.Logged(() => Harness.Typed("remote leave Friend", "wait 3")));
             Assert.Contains("Friend left the game.", WindowChat.Instance.TextMessages.text);
             Assert.Empty(BoltNetwork.connections);
             Assert.Null(GameVars.Session.getCharacter(friend));
@@ -172,13 +157,13 @@ namespace Tests
         {
             Harness.Boot();
             Harness.AddCharacter("Hero");
-            return Logged(() => Typed(lines.Prepend("remote lobby").Concat(new[] { "wait 4", "click BtnJoin", "wait " + frames }).ToArray()));
+            return Harness.Logged(() => Harness.Typed(lines.Prepend("remote lobby").Concat(new[] { "wait 4", "click BtnJoin", "wait " + frames }).ToArray()));
         }
 
         [Fact]
         public void SteamJoinRequestJoinsTheFriendsGameWithItsCharacterAndSessionState()
         {
-            string log = JoinFriend(40, "remote invite") + Logged(() => Harness.RunUntilIngame()); // until the loading is over
+            string log = JoinFriend(40, "remote invite") + Harness.Logged(() => Harness.RunUntilIngame()); // until the loading is over
             Assert.Contains("[remote Friend] answers the level request", log);
             Assert.Contains("[remote Friend] lets Hero in", log);
             Assert.True(BoltNetwork.isClient);
@@ -196,9 +181,9 @@ namespace Tests
         {
             Harness.Boot();
             Harness.AddCharacter("Hero");
-            Typed("remote lobby", "type TxtInviteCode QX7K2");
+            Harness.Typed("remote lobby", "type TxtInviteCode QX7K2");
             Assert.False(Host.Player.FindActive("BtnJoinViaCode").GetComponent<UnityEngine.UI.Button>().interactable);
-            string log = Logged(() => Typed("type TxtInviteCode QX7K2M", "click BtnJoinViaCode", "wait 4", "click BtnJoin", "wait 60"));
+            string log = Harness.Logged(() => Harness.Typed("type TxtInviteCode QX7K2M", "click BtnJoinViaCode", "wait 4", "click BtnJoin", "wait 60"));
             Assert.Contains("[remote Friend] lets Hero in", log);
             Assert.True(GameVars.Session.IsIngame);
         }
@@ -245,7 +230,7 @@ namespace Tests
             byte[][] damaged = Split();
             Assert.True(damaged.Length > 1);
             damaged[0][20] ^= 0xFF;
-            string log = Logged(() =>
+            string log = Harness.Logged(() =>
             {
                 foreach (byte[] part in damaged.Reverse()) server.ReceiveStream(MultiplayerGameManager.GameDataChannel, part);
                 Host.Player.RunFrames(2);
@@ -262,17 +247,17 @@ namespace Tests
         public void SessionObjectCarriesTimeAndPlayerCountAndPlayersAreScopedByDistance()
         {
             global::Player host = Harness.HostGame();
-            string log = Logged(() => Typed("remote join Friend", "wait 40")); // past the one-second scoping update
+            string log = Harness.Logged(() => Harness.Typed("remote join Friend", "wait 40")); // past the one-second scoping update
             BoltConnection friend = BoltNetwork.connections.Single();
             SessionObjectEntity session = UnityEngine.Object.FindObjectOfType<SessionObjectEntity>();
             Assert.Equal(2, session.state.PlayerCount);
             Assert.Equal(DayNightCycle.Instance.getTime(), session.state.Time, 1);
             Assert.Contains("[remote Friend] gets SessionObject", log); // each client is given the session object
             Assert.Contains("[remote Friend] gets Human(Clone) " + host.GetComponent<BoltEntity>().networkId + " in scope", log);
-            Assert.Contains("[remote Second] gets SessionObject", Logged(() => Typed("remote join Second", "wait 2")));
+            Assert.Contains("[remote Second] gets SessionObject", Harness.Logged(() => Harness.Typed("remote join Second", "wait 2")));
 
             host.transform.position += new Vector3(60, 0, 0);
-            Assert.Contains("[remote Friend] loses Human(Clone) from scope", Logged(() => Typed("wait 40")));
+            Assert.Contains("[remote Friend] loses Human(Clone) from scope", Harness.Logged(() => Harness.Typed("wait 40")));
             Assert.DoesNotContain(host.GetComponent<BoltEntity>(), friend.ScopedEntities);
         }
     }

@@ -166,7 +166,7 @@ namespace Tests
             p.changeGold(55);
             uint gold = p.Gold;
             string dungeons = string.Join(",", TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList());
-            foreach (string line in new[] { "key Return", "type ChatInput /save", "key Return", "wait 60" }) Host.Player.RunFrames(Host.Player.Execute(line));
+            Harness.Typed("key Return", "type ChatInput /save", "key Return", "wait 60");
 
             Host.Player.Execute("click BtnExit");
             Host.Player.RunFrames(100);
