@@ -109,7 +109,7 @@ namespace Host
         // The mouse's motion for one frame: the axes "Mouse X" and "Mouse Y".
         static void Mouse(string arg)
         {
-            float[] d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            float[] d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
             Input.SetMouseMotion(new Vector2(d[0], d[1]));
         }
 
@@ -190,7 +190,7 @@ namespace Host
             string[] a = line.Split(' ', 4);
             Component comp = a.Length < 3 ? null : FindActive(a[0])?.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == a[1]);
             FieldInfo field = comp?.GetType().GetField(a[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (field == null || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsNotSerialized || field.IsDefined(typeof(HideInInspector))) { Debug.LogWarning("No inspector field: " + line); return; }
+            if (field == null || !TestScenes.Serialized(field) || field.IsDefined(typeof(HideInInspector))) { Debug.LogWarning("No inspector field: " + line); return; }
             object Value(Type type, string text)
             {
                 if (type.IsEnum) return Enum.Parse(type, text, true);

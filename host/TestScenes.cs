@@ -36,10 +36,13 @@ namespace Host
             // As Unity's serializer leaves them in a saved scene, no serialized array or list of the scripts is null (an empty one stands there).
             foreach (MonoBehaviour script in obj.GetComponents<MonoBehaviour>())
                 foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && f.GetValue(script) == null
+                    if (Serialized(f) && f.GetValue(script) == null
                         && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
                         f.SetValue(script, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
         }
+
+        /// <summary>Whether Unity's serializer keeps the field (the inspector shows it unless hidden): public or [SerializeField], not [NonSerialized].</summary>
+        internal static bool Serialized(FieldInfo f) => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized;
     }
 
     public static partial class Scenes
