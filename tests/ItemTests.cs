@@ -483,6 +483,24 @@ namespace Tests
         }
 
         [Fact]
+        public void MasterAndTravelingMerchantSpeakTheirLinesAndTheWaresHaveNames()
+        {
+            global::Player p = Harness.HostGame("DevPlayer");
+            string log = Harness.Logged(() =>
+            {
+                // The leather camp's master tanner greets with its offers; a traveling merchant's shop holds an orb.
+                PoiTests.Travel(p, "/biome tppoi 29");
+                Talk();
+                Assert.Equal("MasterTanner.Hello", TalkingKey(p));
+                PoiTests.Visit(p, "POI_TravMerchPine1");
+                Talk();
+                Harness.Typed("click TalkingAnswer(Clone)#1", "wait 2");
+            });
+            Assert.Contains(ShopWindowManager.Instance.ListWindows[p].ItemList, i => i.ID.StartsWith("MojoMage"));
+            Assert.DoesNotContain("Missing language entry", log);
+        }
+
+        [Fact]
         public void TeleporterStonesAreFoundThenTakeThePlayerToAnotherForGold()
         {
             // The stones at the centres of two villages: each is found with the interact key, the second then offers the first.
