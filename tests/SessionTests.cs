@@ -177,6 +177,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientsClockFollowsTheSessionTimeFromItsSpawnUnderTheAreasSky()
+        {
+            JoinFriend(60, "remote invite");
+            Assert.Equal(10f, DayNightCycle.Instance.getTime(), 1); // the friend's session object says 10
+            Assert.Contains(Enumerable.Range(0, DayNightCycle.Instance.transform.childCount), i => DayNightCycle.Instance.transform.GetChild(i).gameObject.activeSelf);
+        }
+
+        [Fact]
         public void InviteCodeFindsTheFriendsLobbyAndJoins()
         {
             Harness.Boot();

@@ -86,8 +86,8 @@ public class BoltEntity : MonoBehaviour
     {
         control = true;
         controlGainedToken = token;
-        BoltNetwork.EachBehaviour(this, b => b.ControlGained());
         BoltNetwork.EachGlobal(l => l.ControlOfEntityGained(this));
+        BoltNetwork.EachBehaviour(this, b => b.ControlGained());
     }
     public void QueueInput(ICommandInput input)
     {
