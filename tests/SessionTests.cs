@@ -185,6 +185,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientWhoseConnectionDropsSeesTheMessageOnTheMenu()
+        {
+            JoinFriend(60, "remote invite");
+            Harness.Typed("remote lost", "wait 120");
+            Assert.False(BoltNetwork.isRunning);
+            Assert.Equal(UIManager.GetLngInterface("Error.PeerConnectFailed") + " " + CUtils.Format(UIManager.GetLngInterface("ErrorCode"), (int)EErrorType.PeerConnectFailed),
+                WindowDialog.Instance.TxtText.text);
+        }
+
+        [Fact]
         public void InviteCodeFindsTheFriendsLobbyAndJoins()
         {
             Harness.Boot();

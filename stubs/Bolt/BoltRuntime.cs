@@ -361,7 +361,8 @@ public static class BoltNetwork
         queue.Clear();
         foreach (Action a in due) Guard(a);
         if (!shuttingDown) return;
-        foreach (BoltConnection c in conns.ToArray()) Drop(c);
+        foreach (BoltConnection c in conns) c.IsConnected = false; // dropped without Disconnected: Bolt clears its listeners first
+        conns.Clear(); server = null;
         foreach (BoltEntity en in entities.ToArray()) Destroy(en.gameObject);
         isRunning = isServer = isClient = false;
         pending.Clear(); queue.Clear();
