@@ -18,6 +18,8 @@ namespace Host
         static readonly Dictionary<string, BoltConnection> clients = new Dictionary<string, BoltConnection>();
         static readonly List<string> users = new List<string>(); // a client's Steam user: FriendId + its place here
         static readonly Dictionary<BoltConnection, (string name, int sent, HashSet<BoltEntity> scope, bool on)> watched = new Dictionary<BoltConnection, (string, int, HashSet<BoltEntity>, bool)>();
+        static readonly Dictionary<BoltConnection, HashSet<Uniblocks.Index>> asked = new Dictionary<BoltConnection, HashSet<Uniblocks.Index>>(); // a client's chunks asked for
+        static float requestTime;
         static SteamHubLobby lobby;
         static int lobbyRead;
         static RequestLoginToken login;
@@ -27,8 +29,8 @@ namespace Host
 
         public static void Reset()
         {
-            clients.Clear(); watched.Clear(); users.Clear();
-            lobby = null; login = null; given = null; session = null; lobbyRead = requestsRead = 0;
+            clients.Clear(); watched.Clear(); users.Clear(); asked.Clear();
+            lobby = null; login = null; given = null; session = null; lobbyRead = requestsRead = 0; requestTime = 0f;
         }
 
         public static int Execute(string line)
@@ -101,10 +103,11 @@ namespace Host
             c.ReceiveEvent(new EventGetDevAccess()); // the client's game asks for developer access; the server's name check decides
         }
 
-        /// <summary>Each frame: the friend's game answers and hands out what its server gives; what was sent is logged.</summary>
+        /// <summary>Each frame: the friend's game answers and hands out what its server gives, the clients ask for chunks; what was sent is logged.</summary>
         public static void Frame()
         {
             if (lobby != null) FriendAnswers();
+            if ((requestTime -= Time.deltaTime) < 0f) { requestTime = 0.2f; ClientsAskForChunks(); }
             foreach (BoltConnection c in watched.Keys.ToArray())
             {
                 var (name, sent, scope, on) = watched[c];
@@ -115,6 +118,26 @@ namespace Host
                 foreach (BoltEntity e in c.ScopedEntities.Except(scope)) Debug.Log(who + "gets " + e.name + " " + e.networkId + " in scope");
                 foreach (BoltEntity e in scope.Except(c.ScopedEntities)) Debug.Log(who + "loses " + (e != null ? e.name : "an entity") + " from scope");
                 watched[c] = (name, c.Outbox.Count, new HashSet<BoltEntity>(c.ScopedEntities), c.IsConnected);
+            }
+        }
+
+        // Each joined client's game (its MultiplayerChunkManager's client half) asks for at most 25 chunks every 0.2 s: those
+        // around its player within its spawn distance and height range, nearest first, each once.
+        static void ClientsAskForChunks()
+        {
+            int d = Uniblocks.Engine.ChunkSpawnDistance, h = Uniblocks.Engine.HeightRange;
+            foreach (BoltConnection c in clients.Values.Where(c => c.IsConnected))
+            {
+                global::Player player = GameVars.Session.getCharacter(c)?.MyPlayer;
+                if (player == null) continue;
+                if (!asked.TryGetValue(c, out HashSet<Uniblocks.Index> done)) asked[c] = done = new HashSet<Uniblocks.Index>();
+                Uniblocks.Index at = player.ChunkPosition;
+                Uniblocks.Index[] next = (from x in Enumerable.Range(-d, 2 * d + 1) from z in Enumerable.Range(-d, 2 * d + 1) from y in Enumerable.Range(-h, 2 * h + 1)
+                                          where x * x + z * z <= d * d && at.y + y >= 0 orderby x * x + z * z, Math.Abs(y)
+                                          select new Uniblocks.Index(at.x + x, at.y + y, at.z + z)).Where(i => !done.Contains(i)).Take(25).ToArray();
+                if (next.Length == 0) continue;
+                done.UnionWith(next);
+                c.ReceiveEvent(new EventReceiveChunk { ChunkPositions = new ChunkListToken { ChunkList = next } });
             }
         }
 

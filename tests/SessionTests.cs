@@ -152,6 +152,13 @@ namespace Tests
             Assert.Null(GameVars.Session.getCharacter(friend));
         }
 
+        [Fact]
+        public void JoinedRemoteClientIsStreamedTheChunksItAsksFor()
+        {
+            Harness.HostGame();
+            Assert.Contains("[remote Friend] gets stream ChunkData", Harness.Logged(() => Harness.Typed("remote join Friend", "wait 30")));
+        }
+
         // A friend hosts (`remote lobby`); after the lines (which find and enter the lobby) Join is clicked and frames pass: the log of it all.
         internal static string JoinFriend(int frames, params string[] lines)
         {
