@@ -152,6 +152,13 @@ namespace Tests
             Assert.Null(GameVars.Session.getCharacter(friend));
         }
 
+        [Fact]
+        public void JoinedRemoteClientIsStreamedTheChunksItAsksFor()
+        {
+            Harness.HostGame();
+            Assert.Contains("[remote Friend] gets stream ChunkData", Harness.Logged(() => Harness.Typed("remote join Friend", "wait 30")));
+        }
+
         // A friend hosts (`remote lobby`); after the lines (which find and enter the lobby) Join is clicked and frames pass: the log of it all.
         internal static string JoinFriend(int frames, params string[] lines)
         {
@@ -174,6 +181,24 @@ namespace Tests
             Assert.Contains("[remote Friend] gets EventReceiveChunk", log); // answered with the friend's chunks (empty here)
             Assert.Contains("[remote Friend] gets EventLoadingFinished", log);
             Assert.False(LoadingScreen.WaitForLoading);
+        }
+
+        [Fact]
+        public void ClientsClockFollowsTheSessionTimeFromItsSpawnUnderTheAreasSky()
+        {
+            JoinFriend(60, "remote invite");
+            Assert.Equal(10f, DayNightCycle.Instance.getTime(), 1); // the friend's session object says 10
+            Assert.Contains(Enumerable.Range(0, DayNightCycle.Instance.transform.childCount), i => DayNightCycle.Instance.transform.GetChild(i).gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ClientWhoseConnectionDropsSeesTheMessageOnTheMenu()
+        {
+            JoinFriend(60, "remote invite");
+            Harness.Typed("remote lost", "wait 120");
+            Assert.False(BoltNetwork.isRunning);
+            Assert.Equal(UIManager.GetLngInterface("Error.PeerConnectFailed") + " " + CUtils.Format(UIManager.GetLngInterface("ErrorCode"), (int)EErrorType.PeerConnectFailed),
+                WindowDialog.Instance.TxtText.text);
         }
 
         [Fact]

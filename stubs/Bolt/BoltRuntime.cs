@@ -86,8 +86,8 @@ public class BoltEntity : MonoBehaviour
     {
         control = true;
         controlGainedToken = token;
-        BoltNetwork.EachBehaviour(this, b => b.ControlGained());
         BoltNetwork.EachGlobal(l => l.ControlOfEntityGained(this));
+        BoltNetwork.EachBehaviour(this, b => b.ControlGained());
     }
     public void QueueInput(ICommandInput input)
     {
@@ -361,7 +361,8 @@ public static class BoltNetwork
         queue.Clear();
         foreach (Action a in due) Guard(a);
         if (!shuttingDown) return;
-        foreach (BoltConnection c in conns.ToArray()) Drop(c);
+        foreach (BoltConnection c in conns) c.IsConnected = false; // dropped without Disconnected: Bolt clears its listeners first
+        conns.Clear(); server = null;
         foreach (BoltEntity en in entities.ToArray()) Destroy(en.gameObject);
         isRunning = isServer = isClient = false;
         pending.Clear(); queue.Clear();
