@@ -33,6 +33,45 @@ namespace Tests
 
         internal static void Use() => Host.Player.RunFrames(Host.Player.Execute("key F") + 6);
 
+        /// <summary>Walks with the movement keys (W/S/A/D go along the camera) until it stands within 1.5 m of the point.</summary>
+        static void WalkTo(global::Player p, Vector3 to)
+        {
+            for (int i = 0; i < 60 && Vector3.Distance(new Vector3(to.x, 0f, to.z), new Vector3(p.Position.x, 0f, p.Position.z)) > 1.5f; i++)
+            {
+                Transform cam = CameraController.Instance.transform;
+                float f = Vector3.Dot(to - p.Position, cam.forward), r = Vector3.Dot(to - p.Position, cam.right);
+                Harness.Typed("hold " + (Math.Abs(f) > Math.Abs(r) ? (f > 0 ? "W" : "S") : (r > 0 ? "D" : "A")) + " 3");
+            }
+            Host.Player.RunFrames(30);
+        }
+
+        [Fact]
+        public void TheLeatherCampsStationCraftsItsRecipesOnlyBesideIt()
+        {
+            global::Player p = CombatTests.Ready(Harness.HostGame("DevPlayer"));
+            ChatTests.Say("/pl level DevPlayer 5");
+            TutorialTests.CloseDialogs();
+            ChatTests.Say("/item create Leather0Scrap 3");
+            Visit(p, "POI_CampLeather");
+            WorldObject station = UnityEngine.Object.FindObjectsOfType<WorldObject>().Single(o => o.CraftingTable == ECraftingTable.LeatherworkingStation);
+            WalkTo(p, station.Position);
+            // The crafting window's tab of the generic recipes, the leatherwork's first one: two scraps make a section.
+            Harness.Typed("click BtnCrafting", "click SortingButton(Clone)");
+            UICraftingCategory leather = UnityEngine.Object.FindObjectsOfType<UICraftingCategory>().Single(c => c.CategoryName.text == UIManager.GetLngInterface("CraftingWindow.Category.Leatherwork"));
+            string entry = PointerTests.Typed(leather.ContentParent.GetChild(0).GetComponent<UIInterfaceEntry>().UpgradeSlot.gameObject);
+            Harness.Typed("click " + entry);
+            Assert.Equal("Leather0Section", WindowCrafting.Instance.ActiveRecipe.ID);
+            uint xp = p.CurrentXP;
+            Harness.Typed("click BtnCraft", "wait " + (int)(1.6f / PlayerLoopRunner.FrameTime));
+            Assert.Equal((1, 1), (p.Backpack.CountItem("Leather0Section"), p.Backpack.CountItem("Leather0Scrap")));
+            Assert.True(p.CurrentXP > xp);
+            // With the scraps for another, a few steps on past the station the recipe's button is off.
+            ChatTests.Say("/item create Leather0Scrap 1");
+            WalkTo(p, station.Position + (station.Position - p.Position).normalized * 7f);
+            Harness.Typed("click " + entry);
+            Assert.False(WindowCrafting.Instance.GOBtnCraft.interactable);
+        }
+
         [Fact]
         public void TheStartChestStandsBesideTheNewPlayerAndOpensWithItsLoot()
         {

@@ -1,4 +1,5 @@
-// World prefabs: the biome passages and dungeon entrances (teleporters), the teleporter stones, and the POIs with their spawners.
+// World prefabs: the biome passages and dungeon entrances (teleporters), the teleporter stones, and the POIs with their spawners and crafting stations.
+using System.Collections.Generic;
 using UnityEngine;
 using NPCClass = POINPCSpawn.ENPCClass;
 
@@ -47,6 +48,15 @@ namespace Host
             ("Middleages", "POI_Field_Wheat", new NPCClass[0], null, 0, EWorldResourceType.WheatPlant),
         };
 
+        // The stations the recipes name (ECraftingTable) stand beside the master of their profession, 3 m from it and from
+        // each other; the villages' oven and fireplace beside the centre.
+        static readonly Dictionary<NPCClass, ECraftingTable[]> s_stations = new Dictionary<NPCClass, ECraftingTable[]> {
+            [NPCClass.MasterSmith] = new[] { ECraftingTable.Furnace, ECraftingTable.Anvil },
+            [NPCClass.MasterCarpenter] = new[] { ECraftingTable.BenchSaw },
+            [NPCClass.MasterTailor] = new[] { ECraftingTable.Loom },
+            [NPCClass.MasterTanner] = new[] { ECraftingTable.LeatherworkingStation },
+        };
+
         static partial void World()
         {
             foreach (EBiomes biome in new[] { EBiomes.Middleages, EBiomes.Jungle })
@@ -77,6 +87,14 @@ namespace Host
                         npc.UniqueNPCID = "NPC" + i;
                         // Masters and the traveling merchant speak a line first: their offers are the answers to its last line.
                         npc.TextLines = npc.NPCType >= NPCClass.MasterSmith || npc.NPCType == NPCClass.TravelingMerchant ? "Hello" : "";
+                        if (s_stations.TryGetValue(npc.NPCType, out ECraftingTable[] tables))
+                            for (int t = 0; t < tables.Length; t++)
+                                Station(prefab, tables[t], npc.transform.localPosition + new Vector3(3f * t, 0f, 3f));
+                    }
+                    if (poi.poi.StartsWith("POI_Village"))
+                    {
+                        Station(prefab, ECraftingTable.Oven, new Vector3(-3f, 0f, 3f));
+                        Station(prefab, ECraftingTable.Fireplace, new Vector3(-3f, 0f, -3f));
                     }
                     if (poi.mob != null)
                     {
@@ -108,6 +126,14 @@ namespace Host
         {
             go.AddComponent<WorldTeleporterStone>();
             Reach(go);
+        }
+
+        // A crafting station: a world object that is that table; its CraftingTable-layer indicator it adds itself (WorldObject).
+        static void Station(GameObject prefab, ECraftingTable table, Vector3 position)
+        {
+            GameObject station = Scenes.Make(table.ToString(), prefab.transform);
+            station.transform.localPosition = position;
+            station.AddComponent<WorldObject>().CraftingTable = table;
         }
 
         static T Spot<T>(Transform parent, Vector3 position) where T : Component
