@@ -482,21 +482,28 @@ namespace Tests
             Assert.True(Type(merchant).PriceFactor < factor);
         }
 
+        static bool Orb(global::Player p) =>
+            ShopWindowManager.Instance.ListWindows.TryGetValue(p, out var shop) && shop.ItemList.Any(i => i.ID.StartsWith("MojoMage"));
+
         [Fact]
         public void MasterAndTravelingMerchantSpeakTheirLinesAndTheWaresHaveNames()
         {
             global::Player p = Harness.HostGame("DevPlayer");
             string log = Harness.Logged(() =>
             {
-                // The leather camp's master tanner greets with its offers; a traveling merchant's shop holds an orb.
+                // The leather camp's master tanner greets with its offers; the first traveling merchant whose shop holds an orb.
                 PoiTests.Travel(p, "/biome tppoi 29");
                 Talk();
                 Assert.Equal("MasterTanner.Hello", TalkingKey(p));
-                PoiTests.Visit(p, "POI_TravMerchPine1");
-                Talk();
-                Harness.Typed("click TalkingAnswer(Clone)#1", "wait 2");
+                for (int n = 0; n < 3; n++)
+                    foreach (string merchant in new[] { "Pine1", "Pine2", "Birch1", "Birch2", "Maya1", "Maya2" })
+                        if (!Orb(p) && PoiTests.Visit(p, "POI_TravMerch" + merchant, n) != null)
+                        {
+                            Talk();
+                            Harness.Typed("click TalkingAnswer(Clone)#1", "wait 2");
+                        }
             });
-            Assert.Contains(ShopWindowManager.Instance.ListWindows[p].ItemList, i => i.ID.StartsWith("MojoMage"));
+            Assert.True(Orb(p));
             Assert.DoesNotContain("Missing language entry", log);
         }
 

@@ -9,11 +9,12 @@ namespace Tests
     public class PoiTests
     {
         /// <summary>Goes to the POI of that name in the nearest biome that has one (the n-th such biome): /tpb to the biome,
-        /// /biome tppoi to the POI, frames until it has loaded; returns the biome.</summary>
+        /// /biome tppoi to the POI, frames until it has loaded; returns the biome (null, staying, when there is none).</summary>
         internal static WorldBiomeBase Visit(global::Player p, string poi, int n = 0)
         {
             WorldBiomeBase biome = Enumerable.Range(0, 49).Select(i => TalDoriaWorldGen.getBiomeAt((short)(i / 7 - 3), (short)(i % 7 - 3)))
-                .OrderBy(b => Math.Abs(b.BiomeCoord.X) + Math.Abs(b.BiomeCoord.Y)).Where(b => Id(b, poi) > 0).Skip(n).First();
+                .OrderBy(b => Math.Abs(b.BiomeCoord.X) + Math.Abs(b.BiomeCoord.Y)).Where(b => Id(b, poi) > 0).Skip(n).FirstOrDefault();
+            if (biome == null) return null;
             Travel(p, "/tpb " + biome.BiomeCoord.X + " " + biome.BiomeCoord.Y);
             Travel(p, "/biome tppoi " + (Id(biome, poi) - 200));
             return biome;
