@@ -1,5 +1,6 @@
 // Item prefabs: the UI rows, slots and icons the item, shop, crafting, talking and travel windows instantiate.
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -57,6 +58,7 @@ namespace Host
             Add("Prefab/UI/TeleportTargetEntry", p => {
                 UITeleportTargetEntry entry = p.AddComponent<UITeleportTargetEntry>();
                 entry.Button = p.AddComponent<UIButtonExtended>();
+                UnityEventTools.AddPersistentListener(entry.Button.onClick, entry.OnClick);
                 entry.Name = Child<TextMeshProUGUI>(p, "Name");
                 entry.Cost = Child<TextMeshProUGUI>(p, "Cost");
             });
