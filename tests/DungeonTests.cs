@@ -70,7 +70,7 @@ namespace Tests
         }
 
         /// <summary>DevPlayer goes to the first dungeon entrance of the nearest biome with one; the interact key takes it in.</summary>
-        static DungeonGeneratorBase Enter(out global::Player me)
+        internal static DungeonGeneratorBase Enter(out global::Player me)
         {
             me = Harness.HostGame("DevPlayer");
             DungeonGeneratorBase dungeon = SomeDungeon();

@@ -46,6 +46,26 @@ namespace Tests
         }
 
         [Fact]
+        public void QualitySetsTheCameraFarPlaneAndTheShaftsFollowNightAndDungeons()
+        {
+            DungeonTests.Enter(out _);
+            Camera camera = Camera.main;
+            CameraSetup setup = camera.GetComponent<CameraSetup>();
+            void Shafts(bool sun, bool moon) { Host.Player.RunFrames((int)(5.1f / PlayerLoopRunner.FrameTime)); Assert.Equal((sun, moon), (setup.SunShafts.enabled, setup.MoonShafts.enabled)); }
+            Host.Player.Execute("type QualitySelect Lowest");
+            Assert.Equal(0.4f * QualityManager.FOG_DISTANCE, camera.farClipPlane, 3);
+            Assert.All(camera.layerCullDistances, d => Assert.Equal(camera.farClipPlane, d));
+            Assert.Equal(DayNightCycle.Instance.GetMoonshaftGO(), setup.MoonShafts.sunTransform);
+            Shafts(false, false);
+            TutorialTests.CloseDialogs();
+            PoiTests.Use(); // out through the exit portal
+            ChatTests.Say("/time set 23:00");
+            Shafts(false, true);
+            ChatTests.Say("/time set 12:00");
+            Shafts(true, false);
+        }
+
+        [Fact]
         public void VolumesAreSavedAppliedAtTheNextStartAndMutingIsKept()
         {
             Harness.HostGame();

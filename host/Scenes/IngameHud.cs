@@ -1,5 +1,7 @@
 // The Ingame scene's HUD part: the main camera the HUD, the settings and the player follow.
+using System.Linq;
 using UnityEngine;
+using UnityStandardAssets.ImageEffects;
 
 namespace Host
 {
@@ -19,6 +21,10 @@ namespace Host
             controller.MinHeight = 1f; controller.MaxHeight = 3f; controller.TargetHeightOffset = 1.5f;
             controller.MinAngle = -30f; controller.MaxAngle = 60f;
             controller.DampingMovementFactor = 10f; controller.DampingRotationFactor = 10f;
+            // The far plane the quality sets (every layer drawn up to it) and the sun and moon shafts.
+            CameraSetup setup = camera.AddComponent<CameraSetup>();
+            (setup.SunShafts, setup.MoonShafts) = (camera.AddComponent<SunShafts>(), camera.AddComponent<SunShafts>());
+            setup.CullDistanceFactor = Enumerable.Repeat(1f, 32).ToArray();
         }
     }
 }
