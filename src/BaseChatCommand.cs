@@ -29,7 +29,7 @@ public abstract class BaseChatCommand
     public void DoExecute(Player p, string[] args)
     {
         this.m_curPlayer = p;
-        this.m_curCommand = args[0];
+        this.m_curCommand = args[0].ToLower();
 
         this.Execute(ArgsConverter.popFirstElement(args));
 

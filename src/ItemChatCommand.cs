@@ -12,7 +12,7 @@ public class ItemChatCommand : BaseChatCommand
     protected override void Execute(string[] args)
     {
         // With no arguments only usage is shown; {0} in each line is filled with the command name
-        // that was typed.
+        // as typed, in lower case.
         if (args.Length == 0)
         {
             var helpText = new StringBuilder();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Slips of the first commit (issues 27, items 10-18, and 28) that give wrong results.</summary>
+    /// <summary>Slips of the first commit (issues 27, items 10-18, 28 and 33) that give wrong results.</summary>
     public class SlipTests2
     {
         // A method of the game's class T that no typed line reaches on its own (by name and parameter count).
@@ -27,6 +27,14 @@ namespace Tests
             string list = ChatTests.Say("/list");
             Assert.Contains("DevPlayer", list);
             Assert.DoesNotContain("[DevPlayer]", list);
+        }
+
+        [Fact]
+        public void ACommandTypedInCapitalsDoesWhatItsNameSays()
+        {
+            global::Player dev = Harness.HostGame("DevPlayer");
+            Assert.Contains("You are now in god mode!", ChatTests.Say("/GOD"));
+            Assert.True(dev.IsInvulnerable);
         }
 
         [Fact]
