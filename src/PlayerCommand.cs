@@ -140,7 +140,7 @@ public class PlayerCommand : BaseChatCommand
                     levelUps = player.Level - levelUps;
 
                     var text = new StringBuilder();
-                    // Placeholders: {0} name, {1} gain, {2} new xp, {3} xp for the next level, {4}
+                    // Placeholders: {0} name, {1} gain, {2} xp after the level-ups, {3} xp for the next level, {4}
                     // percent, {5} level-ups, {6} level.
                     if (diffXP <= 0) text.Append("Set xp to {2}/{3} ({4}% on level {6}) for player {0}.");
                     else
@@ -151,7 +151,7 @@ public class PlayerCommand : BaseChatCommand
                     if (wasInvalid) text.Append(" This command will not lower the level of a player. Use the level subcommand for that!");
 
                     SendResponse(text.ToString(),
-                        player.PlayerName, diffXP, newXP, player.XPForLevelUp, Mathf.RoundToInt(100f * player.XPProgress), levelUps, player.Level);
+                        player.PlayerName, diffXP, player.CurrentXP, player.XPForLevelUp, Mathf.RoundToInt(100f * player.XPProgress), levelUps, player.Level);
 
                     MultiplayerGameManager.sendCharacterUpdate(player);
                 }

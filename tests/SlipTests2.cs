@@ -38,6 +38,13 @@ namespace Tests
         }
 
         [Fact]
+        public void PlXpAnswersTheXpLeftAfterItsLevelUps()
+        {
+            Harness.HostGame("DevPlayer");
+            Assert.Contains("The player has [<b>50</b>]/[<b>1100</b>] ([<b>5</b>]%). Player had [<b>2</b>] level up(s)", ChatTests.Say("/pl xp 650"));
+        }
+
+        [Fact]
         public void DungeonRoomMobsGetTheDifficultyTheyAreGiven()
         {
             Harness.HostGame();
