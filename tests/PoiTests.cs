@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -36,7 +37,13 @@ namespace Tests
         [Fact]
         public void TheStartChestStandsBesideTheNewPlayerAndOpensWithItsLoot()
         {
-            global::Player p = Harness.HostGame("DevPlayer");
+            // A saved world (its seed) where the ground at the chest's place lies a step above the start spot.
+            Harness.Boot();
+            string world = Path.Combine(Application.persistentDataPath, "Worlds", Harness.AddCharacter("DevPlayer").getID(false));
+            Directory.CreateDirectory(world);
+            File.WriteAllText(Path.Combine(world, "seed"), "101");
+            Host.Player.Execute("click BtnPlay");
+            global::Player p = Harness.RunUntilIngame();
             WorldChest chest = UnityEngine.Object.FindObjectsOfType<WorldChest>().OrderBy(c => Vector3.Distance(c.Position, p.Position)).First();
             Assert.InRange(Vector3.Distance(chest.Position, p.Position), 0f, 3f);
             // Back on the start spot, facing the chest, the weapon swings until it opens.
@@ -49,9 +56,9 @@ namespace Tests
                 Host.Player.RunFrames(Host.Player.Execute("hold Mouse0 10") + 30);
             }
             Assert.True(opened);
-            // Its loot: apples, potatoes and gold dropped beside it.
-            foreach (string loot in new[] { "Apple", "Potato", "Gold" })
-                Assert.Contains(UnityEngine.Object.FindObjectsOfType<WorldDrop>(), d => d.name.Contains("/" + loot) && Vector3.Distance(d.transform.position, at) < 3f);
+            // Its loot: apples, potatoes and gold dropped beside it (gold that falls within the player's reach is taken at once).
+            bool Dropped(string loot) => UnityEngine.Object.FindObjectsOfType<WorldDrop>().Any(d => d.name.Contains("/" + loot) && Vector3.Distance(d.transform.position, at) < 3f);
+            Assert.True(Dropped("Apple") && Dropped("Potato") && (Dropped("Gold") || p.Gold > 0));
         }
     }
 }

@@ -1,4 +1,5 @@
 // World prefabs: the biome passages and dungeon entrances (teleporters), the teleporter stones, and the POIs with their spawners.
+using System.Linq;
 using UnityEngine;
 using NPCClass = POINPCSpawn.ENPCClass;
 
@@ -85,9 +86,12 @@ namespace Host
                     }
                     if (poi.chest != 0)
                     {
-                        // The start chest stands in front of the spot, the others to one side.
+                        // The start chest stands in front of the spot, the others to one side, on the POI's footprint (3 cells
+                        // each side of its centre) that levels the ground at the POI's height and keeps the terrain's blocks.
                         POIChestSpawn chest = Spot<POIChestSpawn>(spawner, poi.chest == EChestType.StartChest ? new Vector3(0f, 0f, 2f) : new Vector3(-2f, 0f, 0f));
                         (chest.ChestType, chest.UniqueChestID) = (poi.chest, "Chest0");
+                        POIInfoMB ground = prefab.AddComponent<POIInfoMB>();
+                        (ground.SizeX, ground.SizeY, ground.Grid) = (3, 3, Enumerable.Repeat(new POIInfoMB.Field(), 49).ToArray());
                     }
                     if (poi.resource != 0)
                         for (int i = 0; i < 2; i++)
