@@ -68,7 +68,7 @@ public class AnimationController : MonoBehaviour {
         }
 
         // The skill trail is created once per cast and reused while the cast continues.
-        if (IsCasting && myLiving.IsUsingSkill && myLiving.CurCastingSkill.HasTrail) {
+        if (IsCasting && myLiving.IsUsingSkill && myLiving.CurCastingSkill.HasTrail && m_visualSlot != null) {
             if (m_curSkillTrail == null) {
                 // Parents to m_visualSlot, which stays null when Init found no main-hand sword
                 // marker.
@@ -167,7 +167,8 @@ public class AnimationController : MonoBehaviour {
         // The cast effect follows the living and plays at its attack speed.
         m_castEffect = BaseManager<SGEffectManager>.Instance.SpawnEffectAt(aevent.stringParameter, myLiving.Position, myLiving.transform, Quaternion.LookRotation(myLiving.DirectionForward), myLiving.AttackSpeed);
         if (myLiving.CurCastingSkill != null) {
-            // Subscribes on every cast effect spawn and never unsubscribes.
+            // Subscribes at most once per skill; a repeated spawn replaces the earlier subscription.
+            myLiving.CurCastingSkill.OnInterrupted -= OnSkillInterrupted;
             myLiving.CurCastingSkill.OnInterrupted += OnSkillInterrupted;
         }
     }
