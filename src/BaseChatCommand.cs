@@ -179,7 +179,7 @@ public abstract class BaseChatCommand
         {
             if (isPercentage)
             {
-                result = oldValueForRelative + val * maxValueForPercentage;
+                result = oldValueForRelative + val / 100.0f * maxValueForPercentage;
             }
             else
             {
@@ -188,7 +188,7 @@ public abstract class BaseChatCommand
         }
         else if (isPercentage)
         {
-            result = val * maxValueForPercentage;
+            result = val / 100.0f * maxValueForPercentage;
         }
         else
         {
