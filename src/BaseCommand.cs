@@ -55,12 +55,12 @@ public abstract class BaseCommand {
     }
 
     public void setCooldown(float time) {
-        // Negative times count as zero, which never starts a cooldown.
+        // Negative times count as zero. Only a running cooldown is reset to the new time.
         if(time < 0.0f) {
             time = 0.0f;
         }
         m_myCooldownTime = time;
-        raiseCooldown();
+        if(IsCoolingdown()) { raiseCooldown(); }
     }
 
     public bool IsCoolingdown() {
