@@ -64,9 +64,8 @@ public class BaseRecipe : ISerializable
 		NeededUpgrades = neededupgrades;
 		Level = level;
 		NeedToLearn = needToLearn;
-		// Duration starts at the base value; setDifficulty recomputes it from Difficulty.
-		CraftingDuration = BASE_CREATION_DURATION;
-		Difficulty = 1.0f;
+		// Duration is derived from the default difficulty through setDifficulty.
+		setDifficulty(1.0f);
 		Result = result;
 	}
 
