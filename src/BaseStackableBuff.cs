@@ -137,8 +137,8 @@ public abstract class BaseStackableBuff : BaseBuff
     private void remStacks(int stacks) {
         m_myStackRegister.Sort((x, y) => x.Duration.CompareTo(y.Duration));
 
-        // Assumes enough stacks are registered to cover the amount to remove.
-        while (stacks > 0) {
+        // Stops early when fewer stacks are registered than the amount to remove.
+        while (stacks > 0 && m_myStackRegister.Count > 0) {
             if (m_myStackRegister[0].StackAmount > stacks) {
                 m_myStackRegister[0].StackAmount -= stacks;
                 stacks = 0;
