@@ -11,8 +11,8 @@ public class BiomeDungeonController : ISerializable
 {
     private List<DungeonDefinition> m_myDungeonList;
     /// <summary>
-    /// Running sum of all chances; it is never serialized, so a controller read back from a stream
-    /// keeps it at 0.
+    /// Running sum of all chances; it is never serialized and is rebuilt from the entries when a
+    /// controller is read back from a stream.
     /// </summary>
     private int MaxChance;
 
@@ -30,7 +30,11 @@ public class BiomeDungeonController : ISerializable
             int count = CUtils.ReadFromStreamInt(ms);
             m_myDungeonList = new System.Collections.Generic.List<DungeonDefinition>(count);
             for (int i = 0; i < count; i++)
-                m_myDungeonList.Add(new DungeonDefinition(ms));
+            {
+                DungeonDefinition dungeon = new DungeonDefinition(ms);
+                MaxChance += dungeon.Chance;
+                m_myDungeonList.Add(dungeon);
+            }
         }
         else
             throw new Exception("Illegal version");
@@ -105,8 +109,8 @@ public class BiomeDungeonController : ISerializable
     }
 
     /// <summary>
-    /// Returns null when the list is empty, and also when MaxChance is 0, for example after loading
-    /// from a stream, because rnd.Next(0) returns 0 and no subtraction then goes below zero.
+    /// Returns null when the list is empty, and also when MaxChance is 0, because rnd.Next(0)
+    /// returns 0 and no subtraction then goes below zero.
     /// </summary>
     public DungeonGeneratorBase calcDungeonGenerator(System.Random rnd)
     {
