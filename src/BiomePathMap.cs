@@ -114,6 +114,8 @@ public class BiomePathMap : ISerializable
     /// </summary>
     public void GenerateWay(System.Random rnd, Vector2 a, Vector2 b)
     {
+        a = new Vector2(Mathf.Clamp(a.x, m_pathBorder, TalDoriaWorldGen.BiomeSideSize - m_pathBorder), Mathf.Clamp(a.y, m_pathBorder, TalDoriaWorldGen.BiomeSideSize - m_pathBorder));
+        b = new Vector2(Mathf.Clamp(b.x, m_pathBorder, TalDoriaWorldGen.BiomeSideSize - m_pathBorder), Mathf.Clamp(b.y, m_pathBorder, TalDoriaWorldGen.BiomeSideSize - m_pathBorder));
         float distance = Vector2.Distance(a, b);
         // The distance shrinks with each split, and this stop keeps the recursion depth and the
         // number of carved discs bounded.
