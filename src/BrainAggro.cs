@@ -48,6 +48,10 @@ public class BrainAggro
 
 	public void OnDie()
 	{
+		foreach (AggroHolder aggroHolder in m_aggroHolders)
+		{
+			BaseManager<EventManager>.Instance.remListener(aggroHolder.Living, EventManager.EConditionType.Final, EventManager.EEventType.RecoverEvent, OnEnemyGotHealed);
+		}
 		m_aggroHolders.Clear();
 		calcTarget();
 		remAllFriends();
