@@ -14,6 +14,9 @@ public class ChunkListToken : IProtocolToken
     public void Read(UdpPacket packet)
     {
         int count = packet.ReadInt();
+        // each index takes three 32-bit ints
+        if (count < 0 || count > int.MaxValue / 96 || !packet.CanRead(count * 96))
+            count = 0;
         ChunkList = new Index[count];
         for (int i = 0; i < count; i++)
         {
