@@ -85,6 +85,7 @@ public class DayNightCycle : MonoBehaviour
 			return;
 		}
 		m_Controller.gameObject.SetActive(false);
+		m_Controller = null;
 	}
 
 	Transform FindChild(Transform t, string s) {
