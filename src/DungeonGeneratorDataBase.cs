@@ -323,6 +323,11 @@ public abstract class DungeonGeneratorDataBase : ISerializable
     if (STEP_ROOMS)
     {
       generateRooms();
+      if (mySection.RoomList.Count == 0)
+      {
+        OnAfterGeneration();
+        return;
+      }
       calcEntrance();
       copyInRooms();
 
