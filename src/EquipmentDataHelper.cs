@@ -155,11 +155,11 @@ public static class EquipmentDataHelper {
    };
 
     /// <summary>
-    /// Looks up the MainHand table with weapon type None, so the weapon index becomes -1 and the
-    /// lookup throws IndexOutOfRangeException; the class argument is never used for MainHand.
+    /// Looks up the MainHand table with the weapon type at the same offset as the class, since the
+    /// sword, bow and scepter rows line up with the knight, archer and mage class order.
     /// </summary>
     public static string[] getEquipmentName(EEquipmentClass equipmentClass, EItemRarity rarity) {
-        return EquipmentDataHelper.getNames(EEquipmentSlot.MainHand, equipmentClass, EWeaponType.None, EOffhandType.None, rarity);
+        return EquipmentDataHelper.getNames(EEquipmentSlot.MainHand, equipmentClass, (EWeaponType)(int)equipmentClass, EOffhandType.None, rarity);
     }
 
     /// <summary>
