@@ -258,9 +258,9 @@ public class EquipmentGenerator {
         float rngFactor = 0.9f + 0.2f * rng;
         // The level curve dominates: level 1 gives -770 + 10·1.075^61 ≈ 0 after truncation, so
         // low-level items cost almost nothing; level 50 gives about 10·1.075^110 - 770 ≈ 27,000.
-        // The ushort cast wraps above 65535 instead of clamping, so higher levels or large factors
-        // can produce a small price.
-        return (ushort)(getItemValue(template, 1.0f) * slotFactor * rarityFactor * statFactor * rngFactor);
+        // The value is capped at 65535 before the ushort cast, so higher levels or large factors
+        // give the highest price.
+        return (ushort)Mathf.Min(ushort.MaxValue, getItemValue(template, 1.0f) * slotFactor * rarityFactor * statFactor * rngFactor);
     }
 
     public static ushort getSellPrice(ItemTemplate template, float rng) {
@@ -283,8 +283,8 @@ public class EquipmentGenerator {
         float statFactor = 0.8f + 0.1f * howManyStats;
         float rngFactor = 0.9f + 0.2f * rng;
         // Same curve scaled to 20%, with smaller slot and rarity multipliers, so a sell price is
-        // always well below the buy price for the same rng.
-        return (ushort)(getItemValue(template, 0.2f) * slotFactor * rarityFactor * statFactor * rngFactor);
+        // always well below the buy price for the same rng. It is capped at 65535 as well.
+        return (ushort)Mathf.Min(ushort.MaxValue, getItemValue(template, 0.2f) * slotFactor * rarityFactor * statFactor * rngFactor);
     }
 
     private static float getItemValue(ItemTemplate template, float factor) {
@@ -691,6 +691,7 @@ public class EquipmentGenerator {
         if(alreadyGeneratedStats != null)
             foreach(EStatType stat in alreadyGeneratedStats)
                 result[i++] = stat;
+        numberOfStats -= i;
         // Without preset stats, the first slot gets the main attribute from armour class, weapon,
         // or preferred class, in that order. Jewellery never gets it from the class alone.
         if(i == 0 && equipmentClass != EEquipmentClass.None) {
