@@ -86,6 +86,8 @@ public class IDTicket : IProtocolToken {
 	{
 		if (isLocal) // only on trustful local users
 			return;
+		if (param.m_SteamID != SteamID)
+			return;
 		AuthResponse = param.m_eAuthSessionResponse;
 		OwnerSteamID = param.m_OwnerSteamID;
 		

@@ -26,6 +26,7 @@ namespace Steamworks
 
     public struct ValidateAuthTicketResponse_t
     {
+        public CSteamID m_SteamID;
         public EAuthSessionResponse m_eAuthSessionResponse;
         public CSteamID m_OwnerSteamID;
     }

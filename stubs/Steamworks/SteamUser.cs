@@ -45,7 +45,7 @@ namespace Steamworks
             SteamAPI.Post(() =>
             {
                 if (SteamAPI.AuthSessions.ContainsKey(id.m_SteamID))
-                    Callback<ValidateAuthTicketResponse_t>.Raise(new ValidateAuthTicketResponse_t { m_eAuthSessionResponse = r, m_OwnerSteamID = id });
+                    Callback<ValidateAuthTicketResponse_t>.Raise(new ValidateAuthTicketResponse_t { m_SteamID = id, m_eAuthSessionResponse = r, m_OwnerSteamID = id });
             });
         }
     }
