@@ -288,6 +288,9 @@ public class ItemBackpackContainer : ItemContainer
 		if (item.Count <= 0)
 			return true;
 
+		if (!hasSpace(item))
+			return false;
+
 		ushort remCount = item.Count;
 		
 		if (item.Item.isStackable)
