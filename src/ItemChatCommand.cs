@@ -184,12 +184,18 @@ public class ItemChatCommand : BaseChatCommand
     }
      
     /// <summary>
-    /// Here args[0] is read without a length check, so "/item spawndrop" with nothing after it
-    /// reaches args[0] on an empty array.
+    /// Here "/item spawndrop" with nothing after it is answered with an error before args[0]
+    /// is read.
     /// </summary>
     private void doSpawndrop(params string[] args)
     {
         ItemDropContainer container = new ItemDropContainer();
+
+        if (args.Length == 0)
+        {
+            SendErrorResponse("Need to specify a valid generator!");
+            return;
+        }
 
         switch (args[0])
         {
@@ -235,6 +241,12 @@ public class ItemChatCommand : BaseChatCommand
     private void doHelp(params string[] args)
     {
         var text = new StringBuilder();
+
+        if (args.Length == 0)
+        {
+            SendErrorResponse("Need to specify a help category!");
+            return;
+        }
 
         switch (args[0])
         {
