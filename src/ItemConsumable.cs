@@ -61,8 +61,8 @@ public class ItemConsumable : ItemBase, IUseableItem, ILevelDependent, ICooldown
     }
 
     public bool Use(Living liv) {
-        // Has no null check on mySkill, unlike the properties above.
-        if (liv.IsDead || !mySkill.checkRequirements(liv)) {
+        // An item whose skill could not be restored cannot be used.
+        if (mySkill == null || liv.IsDead || !mySkill.checkRequirements(liv)) {
             return false;
         }
         return mySkill.ApplyEffectAsItem(liv, UnityEngine.Vector3.zero);
@@ -77,7 +77,7 @@ public class ItemConsumable : ItemBase, IUseableItem, ILevelDependent, ICooldown
         CUtils.WriteToStream(ms, (byte)0); //VERSION
         CUtils.WriteToStream(ms, myLevel);
         // Writes only the skill ID; the skill is rebuilt from SkillDatabase when read.
-        CUtils.WriteToStream(ms, mySkill.ID);
+        CUtils.WriteToStream(ms, mySkill != null ? mySkill.ID : string.Empty);
     }
 
     public override void Read(UdpPacket packet) {
@@ -93,6 +93,6 @@ public class ItemConsumable : ItemBase, IUseableItem, ILevelDependent, ICooldown
     public override void Write(UdpPacket packet) {
         base.Write(packet);
         packet.WriteUShort(myLevel);
-        packet.WriteString(mySkill.ID);
+        packet.WriteString(mySkill != null ? mySkill.ID : string.Empty);
     }
 }
