@@ -77,7 +77,7 @@ public class ItemEquipmentContainer : ItemContainer
 				newSlots.mySlotList[i] = new SlotItem(newEquip);
 		}
 		
-		refreshModifier();
+		newSlots.refreshModifier();
 		return newSlots;
 	}
 
