@@ -43,6 +43,7 @@ public sealed class ManagerUpdater : MonoBehaviour
     }
     public void OnDestroy ()
     {
+        if (Instance != this) { return; }
         MainManager.OnDestroy();
     }
 
