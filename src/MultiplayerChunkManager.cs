@@ -51,6 +51,7 @@ public class MultiplayerChunkManager : GlobalEventListener
         m_curRequestTime -= BaseManager<SGTimeManager>.Instance.IngameDeltaTime;
         if (m_curRequestTime < 0)
         {
+            m_curRequestTime = 0.2f;
             sendChunksToClient();
         }
     }
