@@ -52,7 +52,7 @@ public class MultiplayerLivingEntity : EntityEventListener<ILivingState> {
 	#region BOLT INIT
 	public override void Attached ()
 	{
-		state.SetTransforms (state.Transform, m_renderTransform, myTransform);
+		state.SetTransforms (state.Transform, myTransform, m_renderTransform);
 		if (myAnimator != null)
 			state.SetAnimator (myAnimator);
 		if (myAnimator != null)
