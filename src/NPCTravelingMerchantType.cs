@@ -39,6 +39,7 @@ public class NPCTravelingMerchantType : NPCMerchantType
 
     protected override void fillItemList()
     {
+        m_magicAmount = 0;
         addToShop(ItemDatabase.Instance.CreateItem("HealPotion0"));
         if (myNPC.Level >= 10)
             addToShop(ItemDatabase.Instance.CreateItem("HealPotion1"));
