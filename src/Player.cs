@@ -1179,10 +1179,9 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
         if (rge.IsUsed || rge.IsCancelled)
             return;
 
-        // A negative change is added to the unsigned gold through an int conversion. If a negative
-        // change is larger than the current gold, the cast wraps around instead of stopping at
-        // zero.
-        this.Gold = (uint)(this.Gold + rge.GoldChange);
+        // A negative change is added to the unsigned gold through a long conversion. If a negative
+        // change is larger than the current gold, the result stops at zero.
+        this.Gold = (uint)Math.Max(0L, (long)this.Gold + rge.GoldChange);
         rge.setUsed();
         if (this.OnGoldChanged != null)
             this.OnGoldChanged(this, new GoldChangeEventArgs(rge));
@@ -1296,7 +1295,8 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
                 ushort amount = (ushort)Mathf.Min(sitm.Count, cnt);
                 cnt -= amount;
                 // Passing replicated=false makes each partial removal send its own sync event.
-                this.removeItem(slotid, amount, ECauseReason.Use, false);
+                if (!this.removeItem(slotid, amount, ECauseReason.Use, false))
+                    return false;
             }
         }
         return true;
@@ -1369,9 +1369,9 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
         EventManager.Instance.raiseEvent(this, EventManager.EConditionType.Post, EventManager.EEventType.InventoryChangedEvent, ice);
         if (ice.IsCancelled)
             return false;
-        // Only the server spawns the world drop. A client removes the item locally and sends
-        // EventInventoryDrop so the server does the spawn.
-        if (GameVars.Session.IsServer)
+        // Only the server or a singleplayer session spawns the world drop. A client removes the
+        // item locally and sends EventInventoryDrop so the server does the spawn.
+        if (GameVars.Session.IsServerOrSingleplayer)
         {
             DropManager.Instance.spawnSharedDrop(new CountedItem(sitm.Item, amount),
                 this.Position, this.RegionID, this.DungeonID);
@@ -1587,7 +1587,7 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
 
         // canPutItem is called even when sfrom is null, and for an equipment target it reads
         // sfrom.Item.
-        if (!retval && this.canPutItem(to, slotto, sfrom))
+        if (!retval && this.canPutItem(to, slotto, sfrom) && (sto == null || this.canPutItem(from, slotfrom, sto)))
         {
             this.putItem(to, slotto, sfrom);
             this.putItem(from, slotfrom, sto);
