@@ -87,7 +87,7 @@ public class PlayerCommand : BaseChatCommand
                     // With three arguments the number is args[2]; otherwise it is args[1], which
                     // is also where the name would be. setValue's flags presumably allow relative
                     // values based on the current level.
-                    if (!setValue(out int newLevel, args.Length >= 3 ? args[2] : args[1], (int)player.Level, 0, true, false))
+                    if (args.Length < 2 || !setValue(out int newLevel, args.Length >= 3 ? args[2] : args[1], (int)player.Level, 0, true, false))
                     {
                         SendErrorResponse("Level parameter is incorrect!"); return;
                     }
@@ -122,7 +122,7 @@ public class PlayerCommand : BaseChatCommand
 
                     // The number is relative to CurrentXP, and XPForLevelUp is passed as an extra
                     // reference value; the result can come out negative.
-                    if (!setValue(out int newXP, args.Length >= 3 ? args[2] : args[1], (int)player.CurrentXP, (int)player.XPForLevelUp, true, true))
+                    if (args.Length < 2 || !setValue(out int newXP, args.Length >= 3 ? args[2] : args[1], (int)player.CurrentXP, (int)player.XPForLevelUp, true, true))
                     {
                         SendErrorResponse("Number parameter is incorrect!"); return;
                     }
@@ -161,7 +161,7 @@ public class PlayerCommand : BaseChatCommand
                 {
                     if (!TryGetPlayer(args, 1, 3, out Player player)) return;
 
-                    if (!setValue(out int gold, args.Length > 2 ? args[2] : args[1], (int)player.Gold, 0, true, false))
+                    if (args.Length < 2 || !setValue(out int gold, args.Length > 2 ? args[2] : args[1], (int)player.Gold, 0, true, false))
                     {
                         SendErrorResponse("Gold parameter is incorrect!"); return;
                     }
@@ -203,7 +203,7 @@ public class PlayerCommand : BaseChatCommand
 
                     // Durability amounts are absolute, and zero or negative values are rejected
                     // below.
-                    if (!setValue(out int value, args.Length > 2 ? args[2] : args[1], 0, 0, false, false))
+                    if (args.Length < 2 || !setValue(out int value, args.Length > 2 ? args[2] : args[1], 0, 0, false, false))
                     {
                         SendErrorResponse("Value parameter is incorrect!"); return;
                     }
@@ -226,7 +226,7 @@ public class PlayerCommand : BaseChatCommand
                 {
                     if (!TryGetPlayer(args, 1, 3, out Player player)) return;
 
-                    if (!setValue(out int value, args.Length > 2 ? args[2] : args[1], 0, 0, false, false))
+                    if (args.Length < 2 || !setValue(out int value, args.Length > 2 ? args[2] : args[1], 0, 0, false, false))
                     {
                         SendErrorResponse("Value parameter is incorrect!"); return;
                     }
