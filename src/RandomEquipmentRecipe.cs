@@ -66,7 +66,7 @@ public class RandomEquipmentRecipe : BaseRecipe
 
     public override CountedItem getResultPreview()
     {
-        return new CountedItem(getRandomEquipmentItem(), Level);
+        return new CountedItem(getRandomEquipmentItem(), 1);
     }
 
     public override void Serialize(MemoryStream ms)
