@@ -9,7 +9,8 @@ public class RoomEventSpawnChest : RoomEventBase {
 		// Forced replays and repeat events do nothing. The chest is restored by OnInit instead.
 		if (forced || MyState > 0)
 			return true;
-		MyState = (int)EMyState.Triggered;
+		// A failed chance roll clears the event straight away, so it is never rolled again.
+		MyState = (byte)(UnityEngine.Random.value <= Chance ? EMyState.Triggered : EMyState.Cleared);
 		spawnChest();
 		return true;
 	}
@@ -27,8 +28,8 @@ public class RoomEventSpawnChest : RoomEventBase {
 	}
 
 	void spawnChest() {
-		// A failed chance roll clears the event straight away, so it is never rolled again.
-		if (UnityEngine.Random.value <= Chance) {
+		// Only a triggered event spawns its chest; the chance was already rolled in OnEvent.
+		if (MyState == (int)EMyState.Triggered) {
 			var chest = EntityManager.Instance.SpawnChest(ChestType, transform.position, myDungeon.MyBiome.RegionID, myDungeon.DungeonID, transform.rotation.eulerAngles.y, myDungeon.MaxAreaDifficulty, ChestHelper.getDropContainerFor(ChestType, myDungeon));
 			if (chest != null) {
 				chest.OnOpened += OnChestOpened;
