@@ -89,7 +89,7 @@ public class SGLocalizationManager : BaseManager<SGLocalizationManager>
         string langKey = m_lang.ToString() + "|" + category + "|" + key;
 
         string s;
-        if (m_langStrings.TryGetValue(langKey, out s))
+        if (m_langStrings.TryGetValue(langKey, out s) && s != null)
         {
             // Files hold a literal backslash-n, which becomes a real line break here.
             return s.Replace("\\n", Environment.NewLine);
