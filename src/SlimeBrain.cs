@@ -95,6 +95,7 @@ public class SlimeBrain : BaseAIBrain {
     protected override void OnUpdate()
     {
 		if(myAggro.Target == null) {
+			m_moveModifier.Value = 1;
 			m_myState = ESlimeState.Think;
 		}
         switch (m_myState)
