@@ -23,6 +23,15 @@ public class UIConnectBuffList : UIAutoFill {
 
     public override void OnDeinit() {
         myPlayer.OnBuffListChanged -= OnBuffListChanged;
+
+        for (int i = 0; i < myPlayer.BuffCount; i++) {
+            BaseBuff buff = myPlayer.getBuffFromList(i);
+            buff.OnDurationChanged -= OnDurationChanged;
+            BaseStackableBuff stackableBuff = buff as BaseStackableBuff;
+            if (stackableBuff != null) {
+                stackableBuff.OnStacksChanged -= OnStacksChanged;
+            }
+        }
     }
 
     private void OnBuffListChanged(object sender, EventArgs e) {
@@ -65,8 +74,8 @@ public class UIConnectBuffList : UIAutoFill {
             }
 
             slot.Icon.sprite = s;
-            // This adds another handler on every list change, so one buff can fire its duration
-            // handler more than once; the handler only redraws, so the result is the same.
+            // The handler is removed before it is added, so each buff holds it at most once.
+            buff.OnDurationChanged -= OnDurationChanged;
             buff.OnDurationChanged += OnDurationChanged;
             slot.setDuration(buff.Duration, buff.RemainingTime);
 
@@ -74,6 +83,7 @@ public class UIConnectBuffList : UIAutoFill {
 
             if (stackableBuff != null) {
 
+                stackableBuff.OnStacksChanged -= OnStacksChanged;
                 stackableBuff.OnStacksChanged += OnStacksChanged;
                 slot.setStackAmounts(stackableBuff.CurrentStacks);
 
