@@ -32,7 +32,9 @@ public class UIConnectEquipmentChanger : UIAutoFill {
 
         m_equipmentContainer = p.Equipment;
 
+        m_isSetup = true;
         Toggle.isOn = m_equipmentContainer.getStyleID(Slot) != "NONE";
+        m_isSetup = false;
 
     }
 
