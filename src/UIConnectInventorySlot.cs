@@ -17,6 +17,9 @@ public class UIConnectInventorySlot : UIAutoFill {
 
     private int m_slotID;
 
+    private ItemEquipmentContainer m_equipment;
+    private ItemBackpackContainer m_backpack;
+
     public override void OnInit() {
 
         if (InventoryType == EInventoryType.Equipment) {
@@ -34,6 +37,7 @@ public class UIConnectInventorySlot : UIAutoFill {
 
             m_equipSlot.OnSwap += OnSwap;
             myPlayer.OnEquipmentContainerChanged += OnEquipmentContainerChanged;
+            m_equipment = myPlayer.Equipment;
             myPlayer.Equipment.OnInventoryChanged += OnEquipmentChanged;
             OnEquipmentChanged(myPlayer.Equipment, null);
 
@@ -49,6 +53,7 @@ public class UIConnectInventorySlot : UIAutoFill {
             m_inventorySlot.SlotID = m_slotID;
 
             myPlayer.OnBackpackContainerChanged += OnBackpackContainerChanged;
+            m_backpack = myPlayer.Backpack;
             myPlayer.Backpack.OnInventoryChanged += OnBackpackChanged;
             OnBackpackChanged(myPlayer.Backpack, null);
         }
@@ -110,6 +115,10 @@ public class UIConnectInventorySlot : UIAutoFill {
 
         // Removing before adding keeps exactly one handler when the same container is reported
         // again.
+        if (m_equipment != null) {
+            m_equipment.OnInventoryChanged -= OnEquipmentChanged;
+        }
+        m_equipment = p.Equipment;
         p.Equipment.OnInventoryChanged -= OnEquipmentChanged;
         p.Equipment.OnInventoryChanged += OnEquipmentChanged;
         OnEquipmentChanged(p.Equipment, null);
@@ -121,6 +130,10 @@ public class UIConnectInventorySlot : UIAutoFill {
             return;
         }
 
+        if (m_backpack != null) {
+            m_backpack.OnInventoryChanged -= OnBackpackChanged;
+        }
+        m_backpack = p.Backpack;
         p.Backpack.OnInventoryChanged -= OnBackpackChanged;
         p.Backpack.OnInventoryChanged += OnBackpackChanged;
         OnBackpackChanged(p.Backpack, null);
