@@ -8,6 +8,8 @@ public class UIGetHelperAttribute : UIAutoFillText
 {
     public EHelperAttribute HelperAttribute;
 
+    private ItemEquipmentContainer m_equipment;
+
     public override void OnInit()
     {
         myPlayer.OnBuffListChanged += refreshAttribute;
@@ -21,14 +23,23 @@ public class UIGetHelperAttribute : UIAutoFillText
     {
         myPlayer.OnBuffListChanged -= refreshAttribute;
         myPlayer.OnEquipmentContainerChanged -= OnEquipmentChanged;
-        myPlayer.Equipment.OnInventoryChanged -= refreshAttribute;
+        if (m_equipment != null)
+        {
+            m_equipment.OnInventoryChanged -= refreshAttribute;
+        }
+        m_equipment = null;
     }
 
     public void OnEquipmentChanged(object sender, EventArgs args)
     {
         // Subscribing here follows the container when it is replaced, so inventory changes in the
         // new one also refresh the value.
-        myPlayer.Equipment.OnInventoryChanged += refreshAttribute;
+        if (m_equipment != null)
+        {
+            m_equipment.OnInventoryChanged -= refreshAttribute;
+        }
+        m_equipment = myPlayer.Equipment;
+        m_equipment.OnInventoryChanged += refreshAttribute;
         refreshAttribute(myPlayer, null);
     }
 
