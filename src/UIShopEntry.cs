@@ -51,7 +51,7 @@ public class UIShopEntry : MonoBehaviour {
             // Example: 250 gold at 30 each gives 8.
             int maxAmount = Mathf.Min(
                 99,
-                (int)(p.Gold / m_buyPrice),
+                m_buyPrice == 0 ? 99 : (int)(p.Gold / m_buyPrice),
                 myItem.StackSize);
 
             // With only one unit possible the prompt is skipped.
