@@ -201,8 +201,8 @@ public abstract class UISlotBase : UIBehaviour, IPointerEnterHandler, IPointerEx
         {
             // Fallback for a release that ended no drag through the event system. PointerUp and
             // PointerExit reset the colours first. Because eventData is null, OnEndDrag keeps the
-            // object only on HoldObject slots. The m_DragHasBegan guard makes whichever OnEndDrag
-            // call comes second do nothing.
+            // object only on HoldObject slots or after a swap. The m_DragHasBegan guard makes
+            // whichever OnEndDrag call comes second do nothing.
             if (Input.GetMouseButtonUp(0))
             { // wenn man nicht über nem Slot-Feld losgelassen hat, muss er zurückspringen
                 this.OnPointerUp(null);
@@ -529,6 +529,8 @@ public abstract class UISlotBase : UIBehaviour, IPointerEnterHandler, IPointerEx
             return;
         }
 
+        // Swap args left undelivered by an earlier drag do not count for this one.
+        this.m_swapEventArgs = null;
         this.makeDraggableObject(eventData);
         // A drag counts as begun only if a dragged object was produced.
         this.m_DragHasBegan = this.m_currentDraggedObject != null;
@@ -624,9 +626,9 @@ public abstract class UISlotBase : UIBehaviour, IPointerEnterHandler, IPointerEx
         if (this.m_currentDraggedObject != null)
         {
             // The object is kept here when this slot holds objects, or, for a moved object, when
-            // it is released while this slot is highlighted. Otherwise it is destroyed. After a
-            // swap, the exchanged object goes through this same rule.
-            if (this.HoldObject || (!this.CopyWhenDragged && eventData != null && this.IsHighlighted(eventData)))
+            // it is released while this slot is highlighted or is the object a swap gave back.
+            // Otherwise it is destroyed.
+            if (this.HoldObject || (!this.CopyWhenDragged && (this.m_swapEventArgs != null || eventData != null && this.IsHighlighted(eventData))))
             {
                 this.Assign(m_currentDraggedObject); //neu zuweisen falls man nichtmehr zurück switchen kann
                 // This fires for every HoldObject drag that ends with an object, whether or not a
@@ -787,6 +789,7 @@ public abstract class UISlotBase : UIBehaviour, IPointerEnterHandler, IPointerEx
                 int minLength = Mathf.Min(m_myTooltip.Length, m_myHelperTooltips.Length);
                 for (int i = 0; i < minLength; ++i)
                 {
+                    if (this.m_myTooltip[i] == null) continue;
                     this.m_myHelperTooltips[i].anchorToRect((RectTransform)m_myTooltip[i].transform);
                     if (i == 0)
                     {
