@@ -407,6 +407,7 @@ namespace Uniblocks
             // across frames would throw.
             foreach (Chunk chunk in chunksToSave)
             {
+                if (chunk == null) continue;
                 chunk.gameObject.GetComponent<ChunkDataFiles>().SaveData();
                 if(m_WorkTimer.Elapsed.TotalSeconds > m_maxTimePerFrame)
                 {
@@ -449,7 +450,7 @@ namespace Uniblocks
 
             
             // 3. - Copy Region data into SGData
-            foreach (string regionIndex in LoadedRegions.Keys)
+            foreach (string regionIndex in new List<string>(LoadedRegions.Keys))
             {
                 AddRegionSaveRequest(regionIndex);
                 if(m_WorkTimer.Elapsed.TotalSeconds > m_maxTimePerFrame)
