@@ -159,6 +159,6 @@ public class WindowChat : MonoBehaviour {
 
 	private void OnReceivedMessage( object sender, ChatMessageEventArgs e ) {
 		TextMessages.text += e.Message + "\r\n";
-		ShowMessageContainerFor( ShowDuration );
+		ShowMessageContainerFor( IsShowing ? 0f : ShowDuration );
 	}
 }
