@@ -390,6 +390,17 @@ public class WindowCrafting : MonoBehaviour
 				m_sortingsButtons[i].gameObject.SetActive(doShow);
 				m_sortingSeparators[i].SetActive(doShow);
 			}
+			UISortingButton curButton = m_sortingsButtons.FirstOrDefault((UISortingButton b) => b.SortMode == m_curSortMode);
+			UISortingButton firstShown = m_sortingsButtons.FirstOrDefault((UISortingButton b) => b.gameObject.activeSelf);
+			if(curButton != null && !curButton.gameObject.activeSelf && firstShown != null)
+			{
+				m_curSortMode = firstShown.SortMode;
+				foreach(UISortingButton sortButton in m_sortingsButtons)
+				{
+					sortButton.Tab.isOn = m_curSortMode == sortButton.SortMode;
+					sortButton.setMarked(m_curSortMode == sortButton.SortMode);
+				}
+			}
 			fillSortingList(m_curSortMode);
 		}
 	}
