@@ -49,6 +49,10 @@ namespace Tests
             Harness.Typed("remote say DevPlayer hi back", "wait 2");
             Assert.Contains("[<color=#ff0080>", WindowChat.Instance.TextMessages.text);
             Assert.Contains("[DevPlayer]: hi back", WindowChat.Instance.TextMessages.text);
+            // A line that comes while the chat is open leaves the messages shown as long as it stays open.
+            Host.Player.Execute("key Return");
+            Harness.Typed("remote say DevPlayer still there", "wait " + (int)((WindowChat.Instance.ShowDuration + 1) / PlayerLoopRunner.FrameTime));
+            Assert.True(WindowChat.Instance.MessageContainer.activeSelf);
         }
 
         [Fact]
@@ -219,6 +223,11 @@ namespace Tests
             Assert.Equal(250, (int)me.Gold);
             Assert.Contains("You successfully removed [<b>50</b>] gold from player [<b>Hero</b>]!", Say("/pl gold Hero 200"));
             Assert.Contains("Gold parameter is incorrect!", Say("/pl gold Hero lots"));
+            // A subcommand typed without its number is answered, not thrown.
+            Assert.Contains("Level parameter is incorrect!", Say("/pl level"));
+            Assert.Contains("Number parameter is incorrect!", Say("/pl xp"));
+            Assert.Contains("Gold parameter is incorrect!", Say("/pl gold"));
+            Assert.Contains("Value parameter is incorrect!", Say("/pl -dur"));
             Assert.Contains("Unknown subcommand [<b>fly</b>].", Say("/pl fly"));
             Assert.Contains("just leveled up to level [<b>6</b>]!", Say("/pl levelup Hero"));
             Assert.Contains("The player [<b>Hero</b>] is level [<b>6</b>]", Say("/pl info Hero"));
@@ -296,6 +305,8 @@ namespace Tests
             Host.Player.RunFrames(Host.Player.Execute("key F") + 60);
             Assert.True(devP.Gold > gold);
             Assert.Contains("Generator [<b>x</b>] is invalid!", Say("/item spawndrop x"));
+            Assert.Contains("Need to specify a valid generator!", Say("/item spawndrop"));
+            Assert.Contains("Need to specify a help category!", Say("/item help"));
             Assert.Contains("Item count is invalid!", Say("/item create Potato many"));
             foreach (string kind in new[] { "equipment", "gem", "resource" })
                 Assert.Contains("Successfully added [<b>", Say("/item create " + kind));

@@ -202,7 +202,11 @@ namespace Tests
             Host.Player.RunFrames(1);
             Assert.Equal(4, p.Backpack.CountItem("HealPotion0"));
 
-            Assert.NotNull(p.getActionBarData(0));
+            // Dropped on a taken slot, the two swap places.
+            string first = p.getActionBarData(0);
+            Assert.NotNull(first);
+            Host.Player.Execute("drag ActionSlot0 ActionSlot3");
+            Assert.Equal(("iHealPotion0", first), (p.getActionBarData(0), p.getActionBarData(3)));
             Host.Player.Execute("drag ActionSlot0 0 -300");
             Assert.Null(p.getActionBarData(0));
             Host.Player.Execute("drag " + potions + " ActionSlot10");

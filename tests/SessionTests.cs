@@ -157,6 +157,9 @@ namespace Tests
         {
             Harness.HostGame();
             Assert.Contains("[remote Friend] gets stream ChunkData", Harness.Logged(() => Harness.Typed("remote join Friend", "wait 30")));
+            // The server sends a client its chunks once every 0.2 s, not on every frame: at most six times in a second.
+            int sending = Enumerable.Range(0, (int)(1f / PlayerLoopRunner.FrameTime)).Count(_ => Harness.Logged(() => Harness.Typed("wait 1")).Contains("[remote Friend] gets stream ChunkData"));
+            Assert.InRange(sending, 1, 6);
         }
 
         // A friend hosts (`remote lobby`); after the lines (which find and enter the lobby) Join is clicked and frames pass: the log of it all.
