@@ -20,6 +20,7 @@ public class UIInterfaceEntry : MonoBehaviour {
     private int m_neededAmount = 0;
 
     private CountedItem m_targetItem = null;
+    private ItemBackpackContainer m_lastBackpackContainer;
 	
     public void SetMarked(bool b) {
         GOMark.SetActive(b);
@@ -55,7 +56,8 @@ public class UIInterfaceEntry : MonoBehaviour {
             return;
         }
 
-        p.Backpack.OnInventoryChanged += OnInventoryChanged;
+        m_lastBackpackContainer = p.Backpack;
+        m_lastBackpackContainer.OnInventoryChanged += OnInventoryChanged;
         p.OnBackpackContainerChanged += OnBackpackContainerChanged;
 
         UpgradeSlot.OnClickEvent += OnClickEvent;
@@ -68,7 +70,7 @@ public class UIInterfaceEntry : MonoBehaviour {
             return;
         }
 
-        p.Backpack.OnInventoryChanged -= OnInventoryChanged;
+        m_lastBackpackContainer.OnInventoryChanged -= OnInventoryChanged;
         p.OnBackpackContainerChanged -= OnBackpackContainerChanged;
 
         UpgradeSlot.OnClickEvent -= OnClickEvent;
@@ -83,6 +85,9 @@ public class UIInterfaceEntry : MonoBehaviour {
     }
 
     private void OnBackpackContainerChanged(object sender, System.EventArgs e) {
+        m_lastBackpackContainer.OnInventoryChanged -= OnInventoryChanged;
+        m_lastBackpackContainer = EntityManager.getCurrentPlayer().Backpack;
+        m_lastBackpackContainer.OnInventoryChanged += OnInventoryChanged;
         updateAmount();
     }
 
