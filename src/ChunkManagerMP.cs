@@ -1,4 +1,3 @@
-using Ciela;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Bolt;
 using Uniblocks;
-using Ciela;
+using CielaSpike;
 
 [BoltGlobalBehaviourAttribute]
 public class MultiplayerChunkManager : GlobalEventListener

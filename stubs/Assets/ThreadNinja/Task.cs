@@ -104,9 +104,3 @@ namespace CielaSpike
         }
     }
 }
-
-namespace Ciela
-{
-    // `using Ciela;` appears in the game's files; nothing from it is used.
-    internal class CielaNamespace { }
-}
