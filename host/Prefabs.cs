@@ -1,4 +1,4 @@
-// The prefabs a job instantiates and looks a component up on: one short table an area (host/Prefabs/).
+// The prefabs the game instantiates and looks a component up on: one short table an area (host/Prefabs/).
 using System;
 using System.Collections.Generic;
 using UnityEngine;

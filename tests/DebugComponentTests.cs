@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Jobs 108-119: the debug components, each the only object of a test scene opened through host/.
+    // The debug components, each the only object of a test scene opened through host/.
     public class DebugComponentTests
     {
         // Boots, carries out the typed lines as host/ does (a line's frames run after it; "set" lines take none), then the caller's part; returns the log.

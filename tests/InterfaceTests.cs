@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Jobs 96-107: the settings window, the HUD and the overlays of a hosted game.
+    // The settings window, the HUD and the overlays of a hosted game.
     public class InterfaceTests
     {
         static T Find<T>(string name) where T : Component => Host.Player.FindActive(name).GetComponent<T>();

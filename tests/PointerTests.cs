@@ -1,4 +1,4 @@
-// Jobs 10, 53-56 and 96-101 through the pointer's typed lines: clicks (right, middle, double), drags, held modifiers, sliders and selects.
+// Items, the character list and the settings through the pointer's typed lines: clicks (right, middle, double), drags, held modifiers, sliders and selects.
 using System;
 using System.Linq;
 using TMPro;

@@ -1,4 +1,4 @@
-// Plain slips of the first commit (issue 27), each shown where no job test reaches it; grouped by area.
+// Single behaviours of the game's code that the other test classes do not reach, each shown by one test; grouped by area.
 using System.Linq;
 using UnityEngine;
 using Xunit;

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Slips of the first commit (issues 27, items 10-18, 28 and 33) that give wrong results.</summary>
+    /// <summary>Single behaviours of the game's code (chat commands, dungeon mobs, gold drops, biome objects, the comparing tooltip, file loads, casts, POI chests, wall dungeons, chunk requests), each shown by one test.</summary>
     public class SlipTests2
     {
         // A method of the game's class T that no typed line reaches on its own (by name and parameter count).

@@ -1,4 +1,4 @@
-// The IngameMenu windows of the item, shop, crafting, talking, upgrade and travel jobs, the backpack and character windows with their hotkeys, the action-bar slots.
+// The IngameMenu windows for items, the shop, crafting, talking, upgrades and travel, the backpack and character windows with their hotkeys, the action-bar slots.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
