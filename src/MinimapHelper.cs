@@ -117,7 +117,7 @@ public class MinimapHelper : MonoBehaviour {
             WorldEntity we = allEntitiesInChunk[i];
             // The i-- after RemoveAt keeps the loop from skipping the element that shifts into
             // slot i.
-            if(CUtils.calcXZDistanceSquared(m_transform.position, we.Position) > 40 * 40) {
+            if(CUtils.calcXZDistanceSquared(m_transform.position, we.Position) > CGlobals.PLAYER_MINIMAP_MAX_DISTANCE_SQUARED) {
                 allEntitiesInChunk.RemoveAt(i--);
             }
         }

@@ -33,9 +33,9 @@ public class MultiplayerChunkManager : GlobalEventListener
         {
             chunkIndicies = new List<Index>();
             m_chunkRequestsClient = new List<Index>();
-            m_maxChunksPerRequest = 25;
+            m_maxChunksPerRequest = CGlobals.NETWORK_MAX_CHUNKS_PER_REQUEST;
         }
-        m_curRequestTime = 0.2f;
+        m_curRequestTime = CGlobals.NETWORK_REQUEST_TIME;
     }
 
     void Update()
@@ -51,7 +51,7 @@ public class MultiplayerChunkManager : GlobalEventListener
         m_curRequestTime -= BaseManager<SGTimeManager>.Instance.IngameDeltaTime;
         if (m_curRequestTime < 0)
         {
-            m_curRequestTime = 0.2f;
+            m_curRequestTime = CGlobals.NETWORK_REQUEST_TIME;
             sendChunksToClient();
         }
     }
@@ -168,7 +168,7 @@ public class MultiplayerChunkManager : GlobalEventListener
 
     void sendChunkRequestToServer()
     {
-        m_curRequestTime = 0.2f;
+        m_curRequestTime = CGlobals.NETWORK_REQUEST_TIME;
         chunkIndicies.Clear();
         while (chunkIndicies.Count < m_maxChunksPerRequest && m_chunkRequestsClient.Count > 0)
         {

@@ -1030,7 +1030,7 @@ public class MultiplayerGameManager : Bolt.GlobalEventListener
         {
             return;
         }
-        const int c_maxlen = 600;
+        const int c_maxlen = CGlobals.NETWORK_STREAMCHUNKING;
         int maxChunks = (data.Length / c_maxlen) + (data.Length % c_maxlen > 0 ? 1 : 0);
         if (maxChunks > UInt16.MaxValue)
         {

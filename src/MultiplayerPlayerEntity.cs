@@ -65,7 +65,7 @@ public class MultiplayerPlayerEntity : MultiplayerLivingEntity {
 				// An interaction is accepted only within 60 frames of being issued; at 60 ticks
 				// per second that is one second, e.g. issued at frame 1000 and seen at 1070, it is
 				// dropped.
-				if(BoltNetwork.serverFrame - cmd.Input.InteractFrame < 60) // 1 Second before
+				if(BoltNetwork.serverFrame - cmd.Input.InteractFrame < CGlobals.NETWORK_INTERACT_FRAMES) // 1 Second before
 					myPlayer.Interact();
 				// Recorded even when dropped, so the same press is never handled twice.
 				m_lastInteractFrame = cmd.Input.InteractFrame;

@@ -175,7 +175,7 @@ public class NPCMerchantType : NPCBaseType {
                 this.itemList[i] = (ItemBase)Activator.CreateInstance(itemType, new object[]{ms});
             }
             // Stock older than 900 world seconds is regenerated after loading.
-            if(TalDoriaWorldGen.WorldSeconds - this.m_lastGenerateTime > 900) {
+            if(TalDoriaWorldGen.WorldSeconds - this.m_lastGenerateTime > CGlobals.TIME_UNTIL_SHOP_REFRESH) {
                 this.GenerateNew();
             }
         }

@@ -765,7 +765,7 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
 
     public ushort MaxLevel
     {
-        get { return 50; }
+        get { return CGlobals.PLAYER_MAX_LEVEL; }
     }
 
     private uint myXPAmount
@@ -976,7 +976,7 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
     {
         // The action bar has 12 slots, numbered 0 to 11. The method returns -1 when none of them
         // is empty.
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < CGlobals.UI_ACTION_BAR_SLOTS; i++)
         {
             if (string.IsNullOrEmpty(this.getActionBarData(i)))
                 return i;

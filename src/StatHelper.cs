@@ -47,7 +47,7 @@ public static class StatHelper
 
     public static float getLuckModifier(float luckValue)
     {
-        return 1f + (luckValue / 1000f);
+        return 1f + (luckValue / CGlobals.STAT_LUCK_FACTOR);
     }
 
     /// <summary>
@@ -56,12 +56,12 @@ public static class StatHelper
     /// </summary>
     public static float modifyChance(float basechance, float luckFactor)
     {
-        if (basechance >= 0.7f)
+        if (basechance >= CGlobals.STAT_LUCK_MAXCHANCE)
             return basechance;
 
         float actualChance = basechance * luckFactor;
-        if (actualChance >= 0.7f)
-            return 0.7f;
+        if (actualChance >= CGlobals.STAT_LUCK_MAXCHANCE)
+            return CGlobals.STAT_LUCK_MAXCHANCE;
         return actualChance;
     }
 }

@@ -24,7 +24,7 @@ public static class TalDoriaWorldGen
   /// Side length of one biome in world units: 0.75 * chunk side length * 32. The 0.75 matches the
   /// scale used for entity heights below.
   /// </summary>
-  public static float BiomeSideSize = 0.75f * Uniblocks.Engine.ChunkSideLength * 32;
+  public static float BiomeSideSize = CGlobals.BIOMES_CHUNK_BLOCK_SIZE * Uniblocks.Engine.ChunkSideLength * CGlobals.BIOMES_CHUNKS_PER_SIDE;
   public static float BiomeSideSizeHalf = BiomeSideSize * 0.5f;
   public static bool ForceBiomeMode = false;
   public static EBiomes ForcedBiome;
@@ -264,7 +264,7 @@ public static class TalDoriaWorldGen
       int val = Convert.ToInt32(System.Enum.Parse(enumType, colorName));
       // Only values 0..255 fit the per-biome id slot; getPrefabFromBiome and the other byte
       // overloads rely on this range.
-      if (enumType == null || val >= 256)
+      if (enumType == null || val >= CGlobals.BIOMES_MAX_PREFABS)
       {
         UnityEngine.Debug.LogError("Prefab-IDs should never be more than " + 255 + ". Skipping this entry [ID #'" + val + "'] ...");
         continue;
@@ -273,7 +273,7 @@ public static class TalDoriaWorldGen
       // Prefab ids pack the biome and the enum value into one int: biome * 256 + value. Example:
       // biome 3 with enum value 17 gives 785. Values of 256 or more would run into the next
       // biome's range, so they are skipped above.
-      int prefabId = 256 * (int)biome + val;
+      int prefabId = CGlobals.BIOMES_MAX_PREFABS * (int)biome + val;
       // The first registration of an id wins; a duplicate entry from a second enum is ignored.
       if (Prefabs.ContainsKey(prefabId)) { 
         continue; 
@@ -345,7 +345,7 @@ public static class TalDoriaWorldGen
     if (CameraSetup.Instance != null)
     {
       // Set FarPlane
-      CameraSetup.Instance.setFarPlane(BaseManager<QualityManager>.Instance.getDistanceFactor(80));
+      CameraSetup.Instance.setFarPlane(BaseManager<QualityManager>.Instance.getDistanceFactor(QualityManager.FOG_DISTANCE));
       // This reads DayNightCycle.Instance without the null check used above.
       CameraSetup.Instance.setShaftObjects(DayNightCycle.Instance.GetSunshaftGO(), DayNightCycle.Instance.GetMoonshaftGO());
     }
@@ -358,7 +358,7 @@ public static class TalDoriaWorldGen
 
   public static GameObject getPrefabFromBiome(EBiomes biome, byte id)
   {
-    return getPrefab((int)biome * 256 + id);
+    return getPrefab((int)biome * CGlobals.BIOMES_MAX_PREFABS + id);
   }
   public static GameObject getPrefab(int prefabid)
   {
@@ -372,7 +372,7 @@ public static class TalDoriaWorldGen
 
   public static GameObject spawnObjectForBiome(Vector3 position, float rotation, EBiomes biome, byte id)
   {
-    return spawnObject(position, rotation, (int)biome * 256 + id);
+    return spawnObject(position, rotation, (int)biome * CGlobals.BIOMES_MAX_PREFABS + id);
   }
 
   // Returns the gameobject it is created and then set up
@@ -398,7 +398,7 @@ public static class TalDoriaWorldGen
 
   public static ObjectSize getObjectSize(EBiomes biome, byte id)
   {
-    return getObjectSize(biome, (int)biome * 256 + id);
+    return getObjectSize(biome, (int)biome * CGlobals.BIOMES_MAX_PREFABS + id);
   }
   public static ObjectSize getObjectSize(EBiomes biome, int prefabid)
   {
@@ -414,7 +414,7 @@ public static class TalDoriaWorldGen
 
   public static POIInfo getPOIInfo(EBiomes biome, byte id)
   {
-      return getPOIInfo(biome, (int)biome * 256 + id);
+      return getPOIInfo(biome, (int)biome * CGlobals.BIOMES_MAX_PREFABS + id);
   }
   public static POIInfo getPOIInfo(EBiomes biome, int prefabid)
   {

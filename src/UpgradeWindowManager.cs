@@ -221,7 +221,7 @@ public class UpgradeWindowManager : BaseWindowManager<UpgradeWindowManager, Upgr
         switch (config.UpgradeType)
         {
             case WindowUpgrade.UpgradeType.Tailor:
-                return (p.Backpack.UseableSlots < 80);
+                return (p.Backpack.UseableSlots < CGlobals.PLAYER_MAX_BACKPACK_SLOTS);
             case WindowUpgrade.UpgradeType.TravelingMerchant:
                 NPCTravelingMerchantType tm = (config.NPCType as NPCTravelingMerchantType);
                 // This checks NPCType for null rather than tm. An NPCType of some other kind makes
@@ -239,7 +239,7 @@ public class UpgradeWindowManager : BaseWindowManager<UpgradeWindowManager, Upgr
             case WindowUpgrade.UpgradeType.Tailor:
                 // The tier index is the usable slots minus 40. For example, 45 slots gives tier 5,
                 // which costs 5500.
-                int targetid = (p.Backpack.UseableSlots - 40);
+                int targetid = (p.Backpack.UseableSlots - CGlobals.PLAYER_START_BACKPACK_SLOTS);
                 return getFabricPrice(targetid);
             case WindowUpgrade.UpgradeType.TravelingMerchant:
                 NPCTravelingMerchantType tm = (config.NPCType as NPCTravelingMerchantType);
@@ -254,7 +254,7 @@ public class UpgradeWindowManager : BaseWindowManager<UpgradeWindowManager, Upgr
         switch (config.UpgradeType)
         {
             case WindowUpgrade.UpgradeType.Tailor:
-                int targetid = (p.Backpack.UseableSlots - 40);
+                int targetid = (p.Backpack.UseableSlots - CGlobals.PLAYER_START_BACKPACK_SLOTS);
                 // Below 40 slots the tier is negative and there are no requirements.
                 // getFabricPrice also returns 0 in that case.
                 if (targetid < 0) { return new CountedItem[0]; }

@@ -1526,14 +1526,14 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 		// The edge rise is full within 2.25 of a border and fades out smoothly by 9.75. It adds up
 		// to about 26 × (0.8..1.2) of height. Below a strength of 0.3 it is further scaled by 0.2,
 		// which flattens the start of the slope.
-		nx = Mathf.SmoothStep(1f, 0f, Mathf.Clamp01((nx - 2.25f) / 7.5f));
-		nz = Mathf.SmoothStep(1f, 0f, Mathf.Clamp01((nz - 2.25f) / 7.5f));
+		nx = Mathf.SmoothStep(1f, 0f, Mathf.Clamp01((nx - CGlobals.BIOMES_WALL_THICKNESS) / CGlobals.BIOMES_OUTER_WALL_FADEOFF));
+		nz = Mathf.SmoothStep(1f, 0f, Mathf.Clamp01((nz - CGlobals.BIOMES_WALL_THICKNESS) / CGlobals.BIOMES_OUTER_WALL_FADEOFF));
 		if (nx != 0 || nz != 0) {
 			float clamp = Mathf.Clamp01(nx + nz);
 			if (clamp < 0.3f) {
-				perlinValue += clamp * 0.2f * 26 * (0.8f + 0.4f * CUtils.CalcPerlin(TalDoriaWorldGen.WorldSeed, x, z, 0.1443615f));
+				perlinValue += clamp * 0.2f * CGlobals.BIOMES_WALL_HEIGHT * (0.8f + 0.4f * CUtils.CalcPerlin(TalDoriaWorldGen.WorldSeed, x, z, 0.1443615f));
 			} else {
-				perlinValue += clamp * 26 * (0.8f + 0.4f * CUtils.CalcPerlin(TalDoriaWorldGen.WorldSeed, x, z, 0.1443615f));
+				perlinValue += clamp * CGlobals.BIOMES_WALL_HEIGHT * (0.8f + 0.4f * CUtils.CalcPerlin(TalDoriaWorldGen.WorldSeed, x, z, 0.1443615f));
 			}
 		}
 		MyVoxelMap.setHeight(rx, ry, perlinValue);
@@ -1846,7 +1846,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 			Position = position;
 			m_rotation = rotation;
 			HitsLeft = WorldResourceHelper.getMaxHitsFor(resType);
-			IsRich = (UnityEngine.Random.value <= 0.02f);
+			IsRich = (UnityEngine.Random.value <= CGlobals.WORLDRESOURCES_CHANCE_FOR_RICH);
 			LastHit = DateTime.Now;
 		}
 

@@ -224,7 +224,7 @@ public class WorldBiomeJungleMaya : WorldBiomeBase
 
     protected override void InitMobGroups()
     {
-        Single treasureGnomeProb = 0.004f;
+        Single treasureGnomeProb = CGlobals.SPAWNSYSTEM_CHANCE_TREASUREGNOME;
 
         // The outer group takes 1 minus the gnome chance, so it and the gnome group add up to 1.
         // The three inner weights (0.30, 0.50, 0.20) also add up to 1. Every startMobGroup needs a
@@ -262,7 +262,7 @@ public class WorldBiomeJungleMaya : WorldBiomeBase
     protected override void createPOIs(Random rnd)
     {
         // A float literal compared against a double, so the threshold is 0.2875 widened to double.
-        if (rnd.NextDouble() < 0.2875f)
+        if (rnd.NextDouble() < CGlobals.BIOMES_TELEPORTER_CHANCE)
             spawnPOI(rnd, 150); // random_loot1
 
         // must_see_1

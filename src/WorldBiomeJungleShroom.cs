@@ -224,7 +224,7 @@ public class WorldBiomeJungleShroom : WorldBiomeBase
 
     protected override void InitMobGroups()
     {
-        Single treasureGnomeProb = 0.004f;
+        Single treasureGnomeProb = CGlobals.SPAWNSYSTEM_CHANCE_TREASUREGNOME;
 
         // The outer 0.996 and the gnome 0.004 add up to 1, and the inner weights also add up to 1.
         // Only the slime set differs from Maya.
@@ -259,7 +259,7 @@ public class WorldBiomeJungleShroom : WorldBiomeBase
     /// </summary>
     protected override void createPOIs(Random rnd)
     {
-        if (rnd.NextDouble() < 0.2875f)
+        if (rnd.NextDouble() < CGlobals.BIOMES_TELEPORTER_CHANCE)
             spawnPOI(rnd, 150); // random_loot1
 
         // must_see_1

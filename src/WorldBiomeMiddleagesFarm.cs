@@ -263,7 +263,7 @@ public class WorldBiomeMiddleagesFarm : WorldBiomeBase
 
     protected override void InitMobGroups()
     {
-        Single treasureGnomeProb = 0.004f;
+        Single treasureGnomeProb = CGlobals.SPAWNSYSTEM_CHANCE_TREASUREGNOME;
 
         // Bandits go straight into the outer group with no inner weighted split. The outer group
         // and gnomes still add up to 1.
@@ -302,7 +302,7 @@ public class WorldBiomeMiddleagesFarm : WorldBiomeBase
         if (Level == 1)
             spawnPOI(rnd, 220);
 
-        if (Level == 1 || rnd.NextDouble() < 0.2875f)
+        if (Level == 1 || rnd.NextDouble() < CGlobals.BIOMES_TELEPORTER_CHANCE)
             spawnPOI(rnd, 150); // random_loot1
 
         // Level 1 never takes this branch, so it always gets the farm spawn and a treasure POI.

@@ -165,7 +165,7 @@ public class WorldBiomeMiddleagesFlower : WorldBiomeBase
     /// </summary>
     protected override void createPOIs(Random rnd)
     {
-        if (rnd.NextDouble() < 0.2875f)
+        if (rnd.NextDouble() < CGlobals.BIOMES_TELEPORTER_CHANCE)
             spawnPOI(rnd, 150); // random_loot1
     }
 

@@ -97,7 +97,7 @@ public class WorldBiomeMiddleagesForest : WorldBiomeBase {
 	protected override void InitMobGroups() {
 		// The outer group takes 1 - 0.004 = 0.996 and treasure gnomes take the remaining 0.004, so
 		// the two top-level chances sum to 1.
-		float groupChance = 0.004f;
+		float groupChance = CGlobals.SPAWNSYSTEM_CHANCE_TREASUREGNOME;
 		// Groups nest: every startMobGroup needs a matching endMobGroup, and the inner four
 		// weights (0.1, 0.3, 0.4, 0.2) sum to 1 inside this outer group.
 		startMobGroup(1 - groupChance);

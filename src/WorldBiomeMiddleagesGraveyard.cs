@@ -68,7 +68,7 @@ public class WorldBiomeMiddleagesGraveyard : WorldBiomeBase {
 	}
 
 	protected override void InitMobGroups() {
-		float groupChance = 0.004f;
+		float groupChance = CGlobals.SPAWNSYSTEM_CHANCE_TREASUREGNOME;
 		// The outer group takes 0.996 and treasure takes 0.004; inside it, zombies and slimes have
 		// equal weights of 0.3.
 		startMobGroup(1 - groupChance);
