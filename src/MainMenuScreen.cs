@@ -6,10 +6,10 @@ public class MainMenuScreen : MonoBehaviour {
 
     void Start() {
         // The loading screen is added only if missing, so it stays loaded across menu changes.
-        if (!SceneManager.GetSceneByName("LoadingScreen").IsValid()) SceneManager.LoadScene("LoadingScreen", LoadSceneMode.Additive);
+        if (!SceneManager.GetSceneByName(CGlobals.SCENE_LOADING).IsValid()) SceneManager.LoadScene(CGlobals.SCENE_LOADING, LoadSceneMode.Additive);
 
         // Start and prepare Screens
-        SceneManager.LoadScene("CharacterChoice", LoadSceneMode.Additive);
+        SceneManager.LoadScene(CGlobals.SCENE_CHARACTER_SCREEN, LoadSceneMode.Additive);
 
         // The character scene is made active later in Update, because a scene loaded this frame is
         // not yet loaded.
@@ -20,12 +20,12 @@ public class MainMenuScreen : MonoBehaviour {
         updateMainScreen();
         // On the way back to the main menu the loading screen stays up until Bolt has stopped
         // running.
-        if (LoadingScreen.WaitForLoading && LoadingScreen.Instance.Target == "MainMenu") LoadingScreen.WaitForLoading = BoltNetwork.isRunning;
+        if (LoadingScreen.WaitForLoading && LoadingScreen.Instance.Target == CGlobals.SCENE_MENU_MAIN) LoadingScreen.WaitForLoading = BoltNetwork.isRunning;
     }
 
     private void updateMainScreen() {
         if (!m_makeMainScreenActive) return;
-        Scene characterScene = SceneManager.GetSceneByName("CharacterChoice");
+        Scene characterScene = SceneManager.GetSceneByName(CGlobals.SCENE_CHARACTER_SCREEN);
         if (characterScene.isLoaded && characterScene.IsValid()) {
             m_makeMainScreenActive = false;
             SceneManager.SetActiveScene(characterScene);

@@ -83,7 +83,7 @@ public class Mob : Living, IHasXPReward, IDropDropper
 	{
 		base.EntityAwake();
 
-		this.addEntityTag("Mob");
+		this.addEntityTag(CGlobals.ENTITYTAG_MOB);
 
 		this.myDropList = new ItemDropContainer();
 

@@ -129,7 +129,7 @@ public class MobChatCommand : BaseChatCommand
                 break;
 
             case "removeall":
-                foreach (int i in EntityManager.Instance.getAllEntitiesWithTag("Mob"))
+                foreach (int i in EntityManager.Instance.getAllEntitiesWithTag(CGlobals.ENTITYTAG_MOB))
                 {
                     // Each tagged id is expected to resolve to a Mob.
                     EntityManager.Instance.getEntity<Mob>(i).DestroyMe();               

@@ -316,7 +316,7 @@ public class MultiplayerGameManager : Bolt.GlobalEventListener
         }
         initPlayer();
         EventGetDevAccess.Create(Bolt.GlobalTargets.OnlyServer, Bolt.ReliabilityModes.ReliableOrdered).Send();
-        SceneManager.LoadScene("IngameMenu", LoadSceneMode.Additive);
+        SceneManager.LoadScene(CGlobals.SCENE_INGAME_MENU, LoadSceneMode.Additive);
         BaseManager<UIManager>.Instance.setCursorState(false);
         if (OnControlGained != null)
         {

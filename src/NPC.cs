@@ -53,7 +53,7 @@ public class NPC : Mob, ICraftingTable
 	{
 		base.EntityAwake();
 
-		this.addEntityTag("Npc");
+		this.addEntityTag(CGlobals.ENTITYTAG_NPC);
 	}
 
 	public override void Init(BaseStatCollection stats, ItemEquipmentContainer equipment)

@@ -356,7 +356,7 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
     {
         // Set default values for player
         base.EntityAwake();
-        this.addEntityTag("Ply");
+        this.addEntityTag(CGlobals.ENTITYTAG_PLAYER);
         this.m_myChunkLoader = this.GetComponent<MultiplayerPlayerChunkLoader>();
 
         myWorldDropList = new List<WorldDrop>();

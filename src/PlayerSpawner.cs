@@ -22,28 +22,28 @@ public static class PlayerSpawner
         input.addAction(new InputAdapter.Axis2Action()
         {
             Axis = "MoveH",
-            Action = "AMV"
+            Action = AdapterNames.AXIS_MOVING_HORIZONTAL
         });
         input.addAction(new InputAdapter.Axis2Action()
         {
             Axis = "MoveV",
-            Action = "AMH"
+            Action = AdapterNames.AXIS_MOVING_VERTICAL
         });
 
         //Gamepad Mapping
-        if(PlayerPrefs.GetInt("GamePadEnabled", 0) == 1)
+        if(PlayerPrefs.GetInt(AdapterNames.CONTROL_GAMEPAD, 0) == 1)
         {
             // Gamepad bindings exist only when the GamePadEnabled preference is 1 at spawn time;
             // changing it later needs a respawn.
             input.addAction(new InputAdapter.Axis2Action()
             {
                 Axis = "GamePadHorizontal0",
-                Action = "AMV"
+                Action = AdapterNames.AXIS_MOVING_HORIZONTAL
             });
             input.addAction(new InputAdapter.Axis2Action()
             {
                 Axis = "GamePadVertical0",
-                Action = "AMH"
+                Action = AdapterNames.AXIS_MOVING_VERTICAL
             });
         }
         #endregion
@@ -54,12 +54,12 @@ public static class PlayerSpawner
         input.addAction(new InputAdapter.MouseButtons2Action()
         {
             MouseButtons = new int[] { 0 },
-            Action = "AA"
+            Action = AdapterNames.ACTION_ATTACK
         });
         input.addAction(new InputAdapter.MouseButtons2Action()
         {
             MouseButtons = new int[] { 1 },
-            Action = "ASA"
+            Action = AdapterNames.ACTION_SECONDARY_ATTACK
         });
 
         #endregion
@@ -69,44 +69,44 @@ public static class PlayerSpawner
         input.addAction(new InputAdapter.KeyCodes2Action()
         {
             KeyCodes = new KeyCode[] { KeyCode.F },
-            Action = "AI"
+            Action = AdapterNames.ACTION_INTERACT
         });
 
         input.addAction(new InputAdapter.KeyCodes2Action()
         {
             KeyCodes = new KeyCode[] { KeyCode.LeftShift },
-            Action = "AE"
+            Action = AdapterNames.ACTION_EVADE
         });
 
         input.addAction(new InputAdapter.KeyCodes2Action()
         {
             KeyCodes = new KeyCode[] { KeyCode.Space },
-            Action = "AJ"
+            Action = AdapterNames.ACTION_JUMP
         });
         //Gamepad mapping
-        if (PlayerPrefs.GetInt("GamePadEnabled", 0) == 1)
+        if (PlayerPrefs.GetInt(AdapterNames.CONTROL_GAMEPAD, 0) == 1)
         {
             // Gamepad face buttons are read as axes and reuse the same action names as the
             // keyboard keys.
             input.addAction(new InputAdapter.Axis2Action()
             {
                 Axis = "Button0",
-                Action = "AJ"
+                Action = AdapterNames.ACTION_JUMP
             });
             input.addAction(new InputAdapter.Axis2Action()
             {
                 Axis = "Button1",
-                Action = "AE"
+                Action = AdapterNames.ACTION_EVADE
             });
             input.addAction(new InputAdapter.Axis2Action()
             {
                 Axis = "Button2",
-                Action = "AA"
+                Action = AdapterNames.ACTION_ATTACK
             });
             input.addAction(new InputAdapter.Axis2Action()
             {
                 Axis = "Button3",
-                Action = "AI"
+                Action = AdapterNames.ACTION_INTERACT
             });
         }
         #endregion

@@ -76,7 +76,7 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 	//====================
 	public TextAsset LoadData(string key)
 	{
-		return Resources.Load<TextAsset>("Data/" + key);
+		return Resources.Load<TextAsset>(CGlobals.ASSET_DATA + key);
 	}
 	//====================
 
@@ -409,72 +409,72 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 
 	public GameObject LoadDebug(string key)
 	{
-		return internLoadPrefab("Debug/" + key);
+		return internLoadPrefab(CGlobals.ASSET_DEBUG + key);
 	}
 
 	public AudioClip LoadAudioBGM(string key)
 	{
-		return internLoadAudio("Audio/BGM_" + key);
+		return internLoadAudio(CGlobals.ASSET_AUDIO_BGM + key);
 	}
 
 	public AudioClip LoadAudioSE(string key)
 	{
-		return internLoadAudio("Audio/SE_" + key);
+		return internLoadAudio(CGlobals.ASSET_AUDIO_SE + key);
 	}
 
 	public GameObject LoadPrefabEffects(string key)
 	{
-		return internLoadPrefab("Prefab/Effects/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_EFFECTS + key);
 	}
 
 	public GameObject LoadPrefabEntities(string key)
 	{
-		return internLoadPrefab("Prefab/Entities/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_ENTITIES + key);
 	}
 
 	public GameObject LoadPrefabNPCs(string key)
 	{
-		return internLoadPrefab("Prefab/NPCs/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_NPCS + key);
 	}
 
 	public GameObject LoadPrefabObjects(string key)
 	{
-		return internLoadPrefab("Prefab/Objects/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_OBJECTS + key);
 	}
 
 	public GameObject LoadPrefabPlayers(string key)
 	{
-		return internLoadPrefab("Prefab/Players/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_PLAYERS + key);
 	}
 
 	public GameObject LoadPrefabBiomesOverworld(EBiomes biomType, string key)
 	{
-		return internLoadPrefab("Prefab/Biomes/Overworld/" + biomType.ToString() + "/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_BIOMES_OVERWORLD + biomType.ToString() + "/" + key);
 	}
 
 	public GameObject LoadPrefabBiomesDungeon(EBiomes biomType, EBiomeDungeonSubtype subtype, string key)
 	{
-		return internLoadPrefab("Prefab/Biomes/Dungeon/" + biomType.ToString() + "/" + subtype.ToString() + "/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_BIOMES_DUNGEON + biomType.ToString() + "/" + subtype.ToString() + "/" + key);
 	}
 
 	public GameObject LoadPrefabUI(string key)
 	{
-		return internLoadPrefab("Prefab/UI/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_UI + key);
 	}
 
 	public GameObject LoadPrefabUITooltip(string key)
 	{
-		return internLoadPrefab("Prefab/UI/Tooltip/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_UI_TOOLTIP + key);
 	}
 
 	public GameObject LoadPrefabUIMap(string key)
 	{
-		return internLoadPrefab("Prefab/UI/Map/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_UI_MAP + key);
 	}
 
 	public GameObject LoadPrefabItem(string key)
 	{
-		return internLoadPrefab("Prefab/Items/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_ITEMS + key);
 	}
 
 	public GameObject LoadPrefabItemGeneric(string key)
@@ -484,27 +484,27 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 
 	public GameObject LoadPrefabEquipment(string key, EEquipmentSlot slot)
 	{
-		return internLoadPrefab("Prefab/Items/" + getSlotText(slot) + "/" + key);
+		return internLoadPrefab(CGlobals.ASSET_PREFAB_ITEMS + getSlotText(slot) + "/" + key);
 	}
 
 	public Sprite LoadIcon(string key)
 	{
-		return internLoadIcon("Icons/Generic/" + key);
+		return internLoadIcon(CGlobals.ASSET_ICONS + key);
 	}
 
 	public Sprite LoadIconItem(string key)
 	{
-		return internLoadIcon("Icons/Items/" + key);
+		return internLoadIcon(CGlobals.ASSET_ICONS_ITEMS + key);
 	}
 
 	public Sprite LoadIconEquipment(string key, EEquipmentSlot slot)
 	{
-		return internLoadIcon("Icons/Equipment/" + getSlotText(slot) + "/" + key);
+		return internLoadIcon(CGlobals.ASSET_ICONS_EQUIPMENT + getSlotText(slot) + "/" + key);
 	}
 
 	public Sprite LoadIconSkill(string key)
 	{
-		return internLoadIcon("Icons/Skills/" + key);
+		return internLoadIcon(CGlobals.ASSET_PREFAB_ICONS_SKILLS + key);
 	}
 
 	static byte[] getCryptoKey(string pw, byte[] salt)

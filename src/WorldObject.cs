@@ -55,7 +55,7 @@ public class WorldObject :  WorldEntity, ICraftingTable
 	protected override void EntityAwake ()
 	{
 		//add the Obj tag (tag for object classes on the world)
-		addEntityTag ("Obj");
+		addEntityTag (CGlobals.ENTITYTAG_WORLD_OBJECT);
 		myObjectEntity = GetComponent<MultiplayerObjectEntity> ();
 	}
 	

@@ -12,7 +12,7 @@ public class WorldTeleporter : WorldObject
     {
         base.EntityAwake();
 
-        addEntityTag("WTp");
+        addEntityTag(CGlobals.ENTITYTAG_WORLD_OBJECT_TELEPORTER);
 
         // Set during Awake so that the interaction flag is already in place when the entity
         // starts.

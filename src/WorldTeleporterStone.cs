@@ -6,7 +6,7 @@ public class WorldTeleporterStone : WorldObject
     {
         base.EntityAwake();
 
-        addEntityTag("WTpS");
+        addEntityTag(CGlobals.ENTITYTAG_WORLD_OBJECT_TELEPORTER_STONE);
         IsInvulnerable = true;
         SetInteractableOnStart = true;
     }
