@@ -146,7 +146,7 @@ public class Mob : Living, IHasXPReward, IDropDropper
 			if (m_aggroTimer < 0f)
 			{
 				// Scans for targets every 0.2 s of in-game time rather than every frame.
-				m_aggroTimer = 0.2f;
+				m_aggroTimer = CGlobals.AI_AGGRO_TIME;
 
 				List<Living> possibleTargets = BaseManager<EntityManager>.Instance.getAllLivingsInArea(this.Position, m_aggroDistance);
 
@@ -207,7 +207,7 @@ public class Mob : Living, IHasXPReward, IDropDropper
 			if (m_deaggroTimer < 0f)
 			{
 				// Out of combat, all aggro decays by distance every 0.1 s of in-game time.
-				m_deaggroTimer = 0.1f;
+				m_deaggroTimer = CGlobals.AI_DEAGGRO_TIME;
 
 				this.myAggro.ReduceAllAggroByDistance(this.Position);
 			}
@@ -215,11 +215,11 @@ public class Mob : Living, IHasXPReward, IDropDropper
 
 		// After more than 5 s without fighting, a target further than 10 units away starts losing
 		// aggro.
-		if (this.myAggro.Target != null && this.myLastFightAgo > 5f)
+		if (this.myAggro.Target != null && this.myLastFightAgo > CGlobals.AI_FOLLOW_ATLEAST_TIME)
 		{
 			float dist = Vector3.Distance(Position, myAggro.Target.Position);
 
-			if (dist > 10f)
+			if (dist > CGlobals.AI_MAX_FOLLOW_DISTANCE)
 			{
 				this.myAggro.ReduceCurrentTargetByDistance(Position);
 			}

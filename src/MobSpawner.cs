@@ -107,7 +107,7 @@ public static class MobSpawner
         mob.setMobStage(stage);
         mob.setDifficulty(difficulty);
         // Mobs inside interiors get 2 extra units of aggro range.
-        mob.setAggro(mobdb.AggroRange + (mob.IsInterior ? 2.0f : 0.0f), mobdb.GetAggroChance());
+        mob.setAggro(mobdb.AggroRange + (mob.IsInterior ? CGlobals.DB_MOB_AGGRO_RANGE_INTERIOR_MOD : CGlobals.DB_MOB_AGGRO_RANGE_EXTERIOR_MOD), mobdb.GetAggroChance());
         mob.setDropList(mobdb.GetDropContainer());
         // Money is always added on top of the mob's own drop list.
         mob.DropList.addDropGroup(new DGMoneyDropGroup(

@@ -56,7 +56,7 @@ public class ShopWindowManager : BaseWindowManager<ShopWindowManager, ShopWindow
     #region Protected Stuff
     protected override byte getGameDataChannelID()
     {
-        return 3;
+        return MultiplayerGameManager.GAMECHANNEL_ID_SHOPWINDOW;
     }
 
     protected override void sendClosingEvent(Player p)

@@ -89,7 +89,7 @@ public class TalkingWindowManager : BaseWindowManager<TalkingWindowManager, Talk
 
     protected override byte getGameDataChannelID()
     {
-        return 5;
+        return MultiplayerGameManager.GAMECHANNEL_ID_TALKINGWINDOW;
     }
 
     protected override void sendClosingEvent(Player p)

@@ -113,7 +113,7 @@ public class TeleporterStoneWindowManager : BaseWindowManager<TeleporterStoneWin
 
     protected override byte getGameDataChannelID()
     {
-        return 7;
+        return MultiplayerGameManager.GAMECHANNEL_ID_TELEPORTERSTONEWINDOW;
     }
 
     protected override void sendClosingEvent(Player p)

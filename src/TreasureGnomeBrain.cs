@@ -41,7 +41,7 @@ public class TreasureGnomeBrain : BaseAIBrain {
 		if(m_myState == EGnomState.RunAway) {
 			m_fleeTime += BaseManager<SGTimeManager>.Instance.IngameDeltaTime;
 			// Waits until movement stops so the portal appears where the gnome stands.
-			if(m_fleeTime > 30.0f && !isMoving) {
+			if(m_fleeTime > CGlobals.AI_TREASUREGNOM_DURATION && !isMoving) {
 				// The timer is reused for the 3 s Flee phase, so it is reset on entering it.
 				m_fleeTime = 0.0f;
 				m_myState = EGnomState.Flee;

@@ -83,7 +83,7 @@ public class UpgradeWindowManager : BaseWindowManager<UpgradeWindowManager, Upgr
 
     protected override byte getGameDataChannelID()
     {
-        return 4;
+        return MultiplayerGameManager.GAMECHANNEL_ID_UPGRADEWINDOW;
     }
 
     protected override void sendClosingEvent(Player p)
