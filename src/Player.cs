@@ -536,7 +536,7 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
     {
         // A new window is not started while one is still running or while loading.
         if (this.m_interactionTimer <= 0 && !this.IsLoading)
-            this.m_interactionTimer = 0.1f;
+            this.m_interactionTimer = CGlobals.TIME_INTERACTION_DURATION;
     }
 
     private void updateInteraction()
@@ -1001,7 +1001,7 @@ public class Player : Living, IDropCollector, IInteractWithObjects, ILevelable, 
         this.updateDeadState();
 
         //*** Apply Durability Loss ***//
-        this.Equipment.reduceDurability(0.1f);
+        this.Equipment.reduceDurability(CGlobals.PLAYER_DURABILITY_LOSS_ON_DEATH);
 
         // After death, the saved position is reset to the spawn point before the game is saved, so
         // a reload puts the player at the spawn point and not where they died.

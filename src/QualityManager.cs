@@ -22,7 +22,7 @@ public class QualityManager : BaseManager<QualityManager>
 
     public int getChunkSpawnDistance()
     {
-        return 5 + CHUNK_DISTANCES_FACTOR[QualitySettings.GetQualityLevel()];
+        return CGlobals.VOXELENGINE_CHUNK_SPAWN_DISTANCE + CHUNK_DISTANCES_FACTOR[QualitySettings.GetQualityLevel()];
     }
 
     public float getBiomeUnloadDistance(bool sqr)

@@ -154,12 +154,12 @@ public class WorldDrop : WorldObject {
 		setPreviewObject(PrefabID, rarity);
 		m_myTarget = target;
 		// Speeds are chosen so the drop reaches the target after exactly 1 second, the same as the
-		// collect timer. The divisions by 1f are that flight time.
-		m_speedSideways = new Vector2((m_myTarget.x - myTransform.position.x)/1f,
-		                               (m_myTarget.z - myTransform.position.z)/1f);
+		// collect timer. The divisions are by that flight time, CGlobals.DROP_FALL_TIME.
+		m_speedSideways = new Vector2((m_myTarget.x - myTransform.position.x)/CGlobals.DROP_FALL_TIME,
+		                               (m_myTarget.z - myTransform.position.z)/CGlobals.DROP_FALL_TIME);
 		// Solves y = v*t + g*t*t/2 for v with t = 1; with gravity -9.81 and the target 2 below, v
 		// = (-2 + 4.905) = 2.905 upward.
-		m_speedUpwards = (m_myTarget.y - myTransform.position.y - 0.5f*Physics.gravity.y*1f*1f)/1f;
+		m_speedUpwards = (m_myTarget.y - myTransform.position.y - 0.5f*Physics.gravity.y*CGlobals.DROP_FALL_TIME*CGlobals.DROP_FALL_TIME)/CGlobals.DROP_FALL_TIME;
 	}
 	
 	private void setPreviewObject(string prefabID, EItemRarity rarity) {

@@ -26,19 +26,19 @@ public static class WorldResourceHelper
         {
             // Random.Range with ints excludes the max, so this gives 3 or 4. Veins add 1 for 4-5,
             // trees stay at 3-4, and roots get 1-2, clamped up to 2.
-            int ret = UnityEngine.Random.Range(3, 4 + 1);
+            int ret = UnityEngine.Random.Range(CGlobals.WORLDRESOURCES_MIN_DROPS, CGlobals.WORLDRESOURCES_MAX_DROPS + 1);
 
             if (type > EWorldResourceType._None && type <= EWorldResourceType.ObsidianVein)
             {
-                ret += 1;
+                ret += CGlobals.WORLDRESOURCES_AMOUNTMODIFIER_ORE;
             }
             else if (type > EWorldResourceType.ObsidianVein && type <= EWorldResourceType.Wood5Tree)
             {
-                ret += 0;
+                ret += CGlobals.WORLDRESOURCES_AMOUNTMODIFIER_LOG;
             }
             else if (type > EWorldResourceType.Wood5Tree && type <= EWorldResourceType.OnyxVein)
             {
-                ret -= 2;
+                ret += CGlobals.WORLDRESOURCES_AMOUNTMODIFIER_GEM;
             }
 
             if (ret < 2) ret = 2;
