@@ -20,10 +20,10 @@ public class ObjectPoolingManager : BaseManager<ObjectPoolingManager>
     {
         foreach(int key in m_timings.Keys)
         {
-            if (Time.realtimeSinceStartup - m_timings[key] >= 15)
+            if (Time.realtimeSinceStartup - m_timings[key] >= CGlobals.BIOMES_TIME_TO_UNLOAD_CACHE_GROUP)
             {
                 GameObject go;
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < CGlobals.BIOMES_CACHE_GROUP_UNLOAD_PER_FRAME; ++i)
                 {
                     if (!TryGetObject(key, out go))
                     {

@@ -201,7 +201,7 @@ public static class TalDoriaWorldGen
       DayNightCycle.Instance.ChangeCycle(EDayNightCycles.Dungeon);
     }
     // Update re-arms this same timed call every 10 seconds.
-    m_timeIdForUpdate = BaseManager<SGTimeManager>.Instance.addTimedCall(Update, 10f, true);
+    m_timeIdForUpdate = BaseManager<SGTimeManager>.Instance.addTimedCall(Update, CGlobals.BIOMES_GENERATOR_UPDATE_INTERVAL, true);
   }
 
   public static void DeInit()
@@ -228,7 +228,7 @@ public static class TalDoriaWorldGen
     }
     cleanUpBiomeList();
     
-    BaseManager<SGTimeManager>.Instance.setTimedCall(m_timeIdForUpdate, 10f);
+    BaseManager<SGTimeManager>.Instance.setTimedCall(m_timeIdForUpdate, CGlobals.BIOMES_GENERATOR_UPDATE_INTERVAL);
   }
 
   #endregion
@@ -829,7 +829,7 @@ public static class TalDoriaWorldGen
   {
     // The level grows with the Manhattan distance from the origin: level = 1 + 2 * (|x| + |y|).
     // Example: (2, -3) is at distance 5 and gets level 11. The origin gets level 1.
-    return (ushort)(1 + getDistance(x, y) * 2f);
+    return (ushort)(1 + getDistance(x, y) * CGlobals.BIOME_DISTANCE_LEVEL_FACTOR);
   }
 
   private static float getDistance(short x, short y)
@@ -1007,7 +1007,7 @@ public static class TalDoriaWorldGen
 
     // The height is the integer Perlin value plus half a block, scaled by 0.75. Example: 4.8 gives
     // 0.75 * 4.5 = 3.375.
-    return 0.75f * ((int)biome.getPerlinAt(position_xz.x, position_xz.y) + 0.5f);
+    return CGlobals.BIOMES_CHUNK_BLOCK_SIZE * ((int)biome.getPerlinAt(position_xz.x, position_xz.y) + 0.5f);
   }
   #endregion
 

@@ -1999,15 +1999,15 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 	#region common mob setups
 
 	protected void initBandits() {
-		if (Level < 5) {
+		if (Level < CGlobals.BIOMES_LEVEL_WEAKMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "BanditK1", "BanditK2", "BanditA1", "BanditA2");
 			addMobToGenericTable(EMobStage.Normal, "BanditWeakK1", "BanditWeakK2", "BanditWeakA1", "BanditWeakA2");
 			registerMobGroups("BanditWeakK1", "BanditWeakK2", "BanditWeakA1", "BanditWeakA2");
-		} else if (Level < 9) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_NORMALMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "BanditVetK1", "BanditVetK2", "BanditVetA1", "BanditVetA2");
 			addMobToGenericTable(EMobStage.Normal, "BanditK1", "BanditK2", "BanditA1", "BanditA2");
 			registerMobGroups("BanditK1", "BanditK2", "BanditA1", "BanditA2");
-		} else if (Level < 15) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_EASYGROUPMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "BanditVetK1", "BanditVetK2", "BanditVetA1", "BanditVetA2");
 			addMobToGenericTable(EMobStage.Normal, "BanditK1", "BanditK2", "BanditA1", "BanditA2");
 			startMobGroup(0.4f);
@@ -2067,15 +2067,15 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 	}
 
 	protected void initOrcs() {
-		if (Level < 5) {
+		if (Level < CGlobals.BIOMES_LEVEL_WEAKMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "OrcK1", "OrcA1", "OrcM1");
 			addMobToGenericTable(EMobStage.Normal, "OrcWeakK1");
 			registerMobGroups("OrcWeakK1");
-		} else if (Level < 9) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_NORMALMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "OrcVetK1", "OrcVetK2", "OrcVetA1", "OrcVetM1");
 			addMobToGenericTable(EMobStage.Normal, "OrcK1", "OrcA1", "OrcM1");
 			registerMobGroups("OrcK1", "OrcA1", "OrcM1");
-		} else if (Level < 15) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_EASYGROUPMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "OrcVetK1", "OrcVetK2", "OrcVetA1", "OrcVetM1");
 			addMobToGenericTable(EMobStage.Normal, "OrcK1", "OrcA1", "OrcM1");
 			startMobGroup(0.3f);
@@ -2127,15 +2127,15 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 
 	private void internInitGoblins(string type) {
 		string goblin = type + "Goblin";
-		if (Level < 5) {
+		if (Level < CGlobals.BIOMES_LEVEL_WEAKMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, goblin + "K1", goblin + "A1");
 			addMobToGenericTable(EMobStage.Normal, goblin + "WeakK1");
 			registerMobGroups(goblin + "WeakK1");
-		} else if (Level < 9) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_NORMALMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, goblin + "VetM1");
 			addMobToGenericTable(EMobStage.Normal, goblin + "K1", goblin + "A1");
 			registerMobGroups(goblin + "K1", goblin + "A1");
-		} else if (Level < 15) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_EASYGROUPMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, goblin + "VetM1");
 			addMobToGenericTable(EMobStage.Normal, goblin + "K1", goblin + "A1");
 			startMobGroup(0.3f);
@@ -2189,15 +2189,15 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 
 	private void internInitSlimes(string type) {
 		string slime = "Slime" + type;
-		if (Level < 5) {
+		if (Level < CGlobals.BIOMES_LEVEL_WEAKMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, slime + "1", 0.2f);
 			addMobToGenericTable(EMobStage.Normal, slime + "Weak1", 0.2f);
 			registerMobGroups(slime + "Weak1");
-		} else if (Level < 9) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_NORMALMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, slime + "Vet1", 0.2f);
 			addMobToGenericTable(EMobStage.Normal, slime + "1", 0.2f);
 			registerMobGroups(slime + "1");
-		} else if (Level < 15) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_EASYGROUPMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, slime + "Vet1", 0.2f);
 			addMobToGenericTable(EMobStage.Normal, slime + "1", 0.2f);
 			startMobGroup(0.5f);
@@ -2229,15 +2229,15 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 	}
 
 	protected void initBadTribesmen() {
-		if (Level < 5) {
+		if (Level < CGlobals.BIOMES_LEVEL_WEAKMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "BadTribesmanVetK1", "BadTribesmanVetK2", "BadTribesmanVetK3", "BadTribesmanVetK4", "BadTribesmanVetA1", "BadTribesmanVetA2", "BadTribesmanVetA3", "BadTribesmanVetA4", "BadTribesmanVetM1", "BadTribesmanVetM2");
 			addMobToGenericTable(EMobStage.Normal, "BadTribesmanWeakK1", "BadTribesmanWeakK2", "BadTribesmanWeakA1", "BadTribesmanWeakA2", "BadTribesmanWeakM1", "BadTribesmanWeakM2");
 			registerMobGroups("BadTribesmanWeakK1", "BadTribesmanWeakK2", "BadTribesmanWeakA1", "BadTribesmanWeakA2", "BadTribesmanWeakM1", "BadTribesmanWeakM2");
-		} else if (Level < 9) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_NORMALMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "BadTribesmanVetK1", "BadTribesmanVetK2", "BadTribesmanVetK3", "BadTribesmanVetK4", "BadTribesmanVetA1", "BadTribesmanVetA2", "BadTribesmanVetA3", "BadTribesmanVetA4", "BadTribesmanVetM1", "BadTribesmanVetM2");
 			addMobToGenericTable(EMobStage.Normal, "BadTribesmanK1", "BadTribesmanK2", "BadTribesmanA1", "BadTribesmanA2", "BadTribesmanM1", "BadTribesmanM2");
 			registerMobGroups("BadTribesmanK1", "BadTribesmanK2", "BadTribesmanA1", "BadTribesmanA2", "BadTribesmanM1", "BadTribesmanM2");
-		} else if (Level < 15) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_EASYGROUPMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "BadTribesmanVetK1", "BadTribesmanVetK2", "BadTribesmanVetK3", "BadTribesmanVetK4", "BadTribesmanVetA1", "BadTribesmanVetA2", "BadTribesmanVetA3", "BadTribesmanVetA4", "BadTribesmanVetM1", "BadTribesmanVetM2");
 			addMobToGenericTable(EMobStage.Normal, "BadTribesmanK1", "BadTribesmanK2", "BadTribesmanA1", "BadTribesmanA2", "BadTribesmanM1", "BadTribesmanM2");
 			startMobGroup(0.3f);
@@ -2307,7 +2307,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 
 	protected void initZombies() {
 		float weakChance = 0.4f;
-		if (Level < 9) {
+		if (Level < CGlobals.BIOMES_LEVEL_NORMALMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "ZombieVetK1", "ZombieVetK2", "ZombieVetA1", "ZombieVetA2");
 			startMobGroup(weakChance);
 			addMobToGenericTable(EMobStage.Normal, "ZombieWeakK1", "ZombieWeakK2", "ZombieWeakK3", "ZombieWeakA1", "ZombieWeakA2", "ZombieWeakA3");
@@ -2317,7 +2317,7 @@ public abstract class WorldBiomeBase : ILightingScene, ICalledArea, ISerializabl
 			addMobToGenericTable(EMobStage.Normal, "ZombieK1", "ZombieK2", "ZombieK3", "ZombieA1", "ZombieA2", "ZombieA3");
 			registerMobGroups("ZombieK1", "ZombieK2", "ZombieK3", "ZombieA1", "ZombieA2", "ZombieA3");
 			endMobGroup();
-		} else if (Level < 15) {
+		} else if (Level < CGlobals.BIOMES_LEVEL_EASYGROUPMONSTERS) {
 			addMobToGenericTable(EMobStage.Veteran, "ZombieVetK1", "ZombieVetK2", "ZombieVetA1", "ZombieVetA2");
 			startMobGroup(weakChance);
 			addMobToGenericTable(EMobStage.Normal, "ZombieWeakK1", "ZombieWeakK2", "ZombieWeakK3", "ZombieWeakA1", "ZombieWeakA2", "ZombieWeakA3");
