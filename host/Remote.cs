@@ -107,7 +107,7 @@ namespace Host
         public static void Frame()
         {
             if (lobby != null) FriendAnswers();
-            if ((requestTime -= Time.deltaTime) < 0f) { requestTime = 0.2f; ClientsAskForChunks(); }
+            if ((requestTime -= Time.deltaTime) < 0f) { requestTime = CGlobals.NETWORK_REQUEST_TIME; ClientsAskForChunks(); }
             foreach (BoltConnection c in watched.Keys.ToArray())
             {
                 var (name, sent, scope, on) = watched[c];
@@ -134,7 +134,7 @@ namespace Host
                 Uniblocks.Index at = player.ChunkPosition;
                 Uniblocks.Index[] next = (from x in Enumerable.Range(-d, 2 * d + 1) from z in Enumerable.Range(-d, 2 * d + 1) from y in Enumerable.Range(-h, 2 * h + 1)
                                           where x * x + z * z <= d * d && at.y + y >= 0 orderby x * x + z * z, Math.Abs(y)
-                                          select new Uniblocks.Index(at.x + x, at.y + y, at.z + z)).Where(i => !done.Contains(i)).Take(25).ToArray();
+                                          select new Uniblocks.Index(at.x + x, at.y + y, at.z + z)).Where(i => !done.Contains(i)).Take(CGlobals.NETWORK_MAX_CHUNKS_PER_REQUEST).ToArray();
                 if (next.Length == 0) continue;
                 done.UnionWith(next);
                 c.ReceiveEvent(new EventReceiveChunk { ChunkPositions = new ChunkListToken { ChunkList = next } });

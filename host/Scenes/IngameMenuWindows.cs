@@ -96,7 +96,7 @@ namespace Host
             AsCanvas(backpackWindow.gameObject);
             backpackWindow.ID = UIWindowID.Backpack;
             Transform backpack = backpackWindow.transform;
-            for (int i = 0; i < 80; i++)
+            for (int i = 0; i < CGlobals.PLAYER_MAX_BACKPACK_SLOTS; i++)
             {
                 UISlotInventory slot = Slot<UISlotInventory>("Slot", Make("Cell" + i, backpack).transform);
                 slot.AmountContainer = Make("Amount", slot.transform);

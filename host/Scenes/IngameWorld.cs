@@ -15,7 +15,7 @@ namespace Host
             GameObject holder = Make("ChunkPrefab");
             holder.SetActive(false);
             GameObject chunk = Make("Chunk", holder.transform);
-            chunk.transform.localScale = Vector3.one * 0.75f;
+            chunk.transform.localScale = Vector3.one * CGlobals.BIOMES_CHUNK_BLOCK_SIZE;
             Chunk c = chunk.AddComponent<Chunk>();
             c.MeshContainer = Make("MeshContainer", chunk.transform);
             c.ChunkCollider = Make("ChunkCollider", chunk.transform);
