@@ -207,15 +207,15 @@ public class BaseAIBrain
 		}
 		// Random jitter on the wait, at least two ticks wide. For example, 10 wait ticks gives a
 		// spread of 2 * max(1, 2) = 4, so the next wait is 8 to 12 ticks.
-		float num = 2f * Mathf.Max(1f, (float)myRoamingWaitTicks * 0.2f);
-		m_currentWaitTicks = (int)((float)myRoamingWaitTicks + num * (UnityEngine.Random.value - 0.5f));
+		float waitSpread = 2f * Mathf.Max(1f, (float)myRoamingWaitTicks * 0.2f);
+		m_currentWaitTicks = (int)((float)myRoamingWaitTicks + waitSpread * (UnityEngine.Random.value - 0.5f));
 		if (doRoaming)
 		{
 			Vector3 randomRoamingTarget = getRandomRoamingTarget();
-			float num2 = Vector3.Distance(m_spawnPoint, randomRoamingTarget);
+			float targetDistance = Vector3.Distance(m_spawnPoint, randomRoamingTarget);
 			// A target outside the roaming range is skipped only when it lies farther from spawn
 			// than the mob is now, so a mob that has strayed may still walk back inward.
-			if (num2 > m_roamingRange && Vector3.Distance(m_spawnPoint, MyMob.Position) < num2)
+			if (targetDistance > m_roamingRange && Vector3.Distance(m_spawnPoint, MyMob.Position) < targetDistance)
 			{
 				return;
 			}
@@ -229,16 +229,16 @@ public class BaseAIBrain
 		// When it is not roaming, the mob only turns in place and waits twice as long between
 		// turns.
 		m_currentWaitTicks *= 2;
-		int num3 = 5;
-		float num4 = 5f;
-		for (int i = 0; i < num3; i++)
+		int headingTries = 5;
+		float lookDistance = 5f;
+		for (int i = 0; i < headingTries; i++)
 		{
-			float num5 = UnityEngine.Random.value * 360f;
+			float heading = UnityEngine.Random.value * 360f;
 			// Up to five random headings are tried for a clear view 5 units ahead; the last one is
 			// taken anyway, so the mob always turns.
-			if (i == num3 - 1 || canSeeTo(MyMob.CenterPosition + Quaternion.AngleAxis(num5, Vector3.up) * Vector3.forward * num4))
+			if (i == headingTries - 1 || canSeeTo(MyMob.CenterPosition + Quaternion.AngleAxis(heading, Vector3.up) * Vector3.forward * lookDistance))
 			{
-				rotate(num5);
+				rotate(heading);
 				break;
 			}
 		}
@@ -284,15 +284,15 @@ public class BaseAIBrain
 			tries = 5;
 		}
 		Vector3 result = MyMob.Position;
-		float num = 0f;
+		float bestDistance = 0f;
 		for (int i = 0; i < tries; i++)
 		{
-			Vector3 vector = internGetRandomMoveTargetInDirection(distance, direction, radius);
-			float num2 = Vector3.Distance(MyMob.Position, vector);
-			if (num2 > num)
+			Vector3 candidate = internGetRandomMoveTargetInDirection(distance, direction, radius);
+			float candidateDistance = Vector3.Distance(MyMob.Position, candidate);
+			if (candidateDistance > bestDistance)
 			{
-				num = num2;
-				result = vector;
+				bestDistance = candidateDistance;
+				result = candidate;
 			}
 		}
 		return result;
@@ -304,16 +304,16 @@ public class BaseAIBrain
 		Vector3 result;
 		// The heading is spread randomly over plus or minus half of radius degrees around the
 		// flattened direction; 360 means any heading.
-		Vector3 vector = Quaternion.AngleAxis(UnityEngine.Random.Range(-0.5f * radius, 0.5f * radius), Vector3.up) * direction;
-		if (Physics.SphereCast(MyMob.CenterPosition, MyMob.ColliderRadius, vector, out var hitInfo, distance, (int)(MyMob.IsInterior ? LayerHelper.AllWorldColliders : LayerHelper.WorldObjectsAndStuff)))
+		Vector3 moveDirection = Quaternion.AngleAxis(UnityEngine.Random.Range(-0.5f * radius, 0.5f * radius), Vector3.up) * direction;
+		if (Physics.SphereCast(MyMob.CenterPosition, MyMob.ColliderRadius, moveDirection, out var hitInfo, distance, (int)(MyMob.IsInterior ? LayerHelper.AllWorldColliders : LayerHelper.WorldObjectsAndStuff)))
 		{
 			// Stops one collider radius short of the hit point, so the body does not end up inside
 			// the obstacle.
-			result = MyMob.Position + (hitInfo.distance - MyMob.ColliderRadius) * vector;
+			result = MyMob.Position + (hitInfo.distance - MyMob.ColliderRadius) * moveDirection;
 		}
 		else
 		{
-			result = MyMob.Position + distance * vector;
+			result = MyMob.Position + distance * moveDirection;
 		}
 		// Snaps the target height to the terrain.
 		result = new Vector3(result.x, TalDoriaWorldGen.getBiomeEntityHeight(result), result.z);
@@ -328,8 +328,8 @@ public class BaseAIBrain
 		}
 		if (Vector3.Distance(MyMob.Position, myMoveTarget) > m_moveNeedDistance)
 		{
-			Vector3 vector = calcMoveDir(myMoveTarget);
-			m_move = new Vector2(vector.x, vector.z).normalized;
+			Vector3 moveDir = calcMoveDir(myMoveTarget);
+			m_move = new Vector2(moveDir.x, moveDir.z).normalized;
 		}
 		// A mob that moves less than 0.01 units a frame for over a second counts as stuck; the
 		// check below then ends a move to a fixed point.
@@ -390,26 +390,26 @@ public class BaseAIBrain
 		{
 			return Vector3.zero;
 		}
-		Vector2 vector = Vector3.zero;
-		foreach (Living item in allLivingsInArea)
+		Vector2 push = Vector3.zero;
+		foreach (Living other in allLivingsInArea)
 		{
 			// Players are left out, so mobs push only off each other and not off players.
-			if (!(item is Player))
+			if (!(other is Player))
 			{
 				// When two creatures share the exact same spot, a random direction is used because
 				// normalising a zero vector gives zero and they would never separate.
-				if (MyMob.Position == item.Position)
+				if (MyMob.Position == other.Position)
 				{
-					float f = (float)Math.PI * 2f * UnityEngine.Random.value;
-					vector += new Vector2(Mathf.Cos(f), Mathf.Sin(f));
+					float angle = (float)Math.PI * 2f * UnityEngine.Random.value;
+					push += new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
 				}
 				else
 				{
-					vector += new Vector2(MyMob.Position.x - item.Position.x, MyMob.Position.z - item.Position.z).normalized;
+					push += new Vector2(MyMob.Position.x - other.Position.x, MyMob.Position.z - other.Position.z).normalized;
 				}
 			}
 		}
-		return vector.normalized;
+		return push.normalized;
 	}
 
 	protected virtual void OnThink()
@@ -682,13 +682,13 @@ public class BaseAIBrain
 			RaycastHit[] array = hits;
 			for (int i = 0; i < array.Length; i++)
 			{
-				WorldEntity component = array[i].collider.gameObject.GetComponent<WorldEntity>();
-				if (component == null)
+				WorldEntity hitEntity = array[i].collider.gameObject.GetComponent<WorldEntity>();
+				if (hitEntity == null)
 				{
 					Debug.DrawRay(centerPosition, target.CenterPosition - centerPosition, Color.red, 10f);
 					return false;
 				}
-				if (component is Living living && (living == target || living.FactionID == MyMob.FactionID))
+				if (hitEntity is Living living && (living == target || living.FactionID == MyMob.FactionID))
 				{
 					continue;
 				}
@@ -702,27 +702,27 @@ public class BaseAIBrain
 
 	private bool raycastToPos(Vector3 from, Vector3 to, float size, int layerMask, QueryTriggerInteraction queryTriggerInteraction, out RaycastHit hit)
 	{
-		Vector3 vector = to - from;
-		Debug.DrawRay(from, vector, Color.blue, 10f);
+		Vector3 direction = to - from;
+		Debug.DrawRay(from, direction, Color.blue, 10f);
 		if (size > 0f)
 		{
-			return Physics.SphereCast(from, size, vector, out hit, vector.magnitude, layerMask, queryTriggerInteraction);
+			return Physics.SphereCast(from, size, direction, out hit, direction.magnitude, layerMask, queryTriggerInteraction);
 		}
-		return Physics.Raycast(from, vector, out hit, vector.magnitude, layerMask, queryTriggerInteraction);
+		return Physics.Raycast(from, direction, out hit, direction.magnitude, layerMask, queryTriggerInteraction);
 	}
 
 	private bool raycastAllToPos(Vector3 from, Vector3 to, float size, int layerMask, QueryTriggerInteraction queryTriggerInteraction, out RaycastHit[] hits)
 	{
-		Vector3 vector = to - from;
+		Vector3 direction = to - from;
 		// A size of zero still takes the sphere cast here, unlike raycastToPos, which needs a size
 		// above zero.
 		if (size >= 0f)
 		{
-			hits = Physics.SphereCastAll(from, size, vector, vector.magnitude, layerMask, queryTriggerInteraction);
+			hits = Physics.SphereCastAll(from, size, direction, direction.magnitude, layerMask, queryTriggerInteraction);
 		}
 		else
 		{
-			hits = Physics.RaycastAll(from, vector, vector.magnitude, layerMask, queryTriggerInteraction);
+			hits = Physics.RaycastAll(from, direction, direction.magnitude, layerMask, queryTriggerInteraction);
 		}
 		return hits != null && hits.Length > 0;
 	}

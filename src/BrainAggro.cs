@@ -139,17 +139,17 @@ public class BrainAggro
 		if (m_aggroHolders.Count != 0)
 		{
 			// The loop works on a copy because remEnemy removes entries from the list.
-			AggroHolder[] array = new AggroHolder[m_aggroHolders.Count];
-			m_aggroHolders.CopyTo(array);
-			for (int i = 0; i < array.Length; i++)
+			AggroHolder[] holders = new AggroHolder[m_aggroHolders.Count];
+			m_aggroHolders.CopyTo(holders);
+			for (int i = 0; i < holders.Length; i++)
 			{
 				// The loss is distance / 100 per call; for example, an enemy 50 units away loses
 				// 0.5.
-				float num = Vector3.Distance(position, array[i].Living.Position) / 10f;
-				array[i].AggroValue -= num * 0.1f;
-				if (array[i].AggroValue < 0f)
+				float scaledDistance = Vector3.Distance(position, holders[i].Living.Position) / 10f;
+				holders[i].AggroValue -= scaledDistance * 0.1f;
+				if (holders[i].AggroValue < 0f)
 				{
-					remEnemy(array[i]);
+					remEnemy(holders[i]);
 				}
 			}
 			calcTarget();
@@ -161,8 +161,8 @@ public class BrainAggro
 	{
 		if (m_currentTarget != null)
 		{
-			float num = Vector3.Distance(position, m_currentTarget.Living.Position) / 10f;
-			m_currentTarget.AggroValue -= num * 0.1f;
+			float scaledDistance = Vector3.Distance(position, m_currentTarget.Living.Position) / 10f;
+			m_currentTarget.AggroValue -= scaledDistance * 0.1f;
 			if (m_currentTarget.AggroValue < 0f)
 			{
 				remEnemy(m_currentTarget);
@@ -202,10 +202,10 @@ public class BrainAggro
 	{
 		foreach (Mob friend in m_friendList)
 		{
-			float num = Vector3.Distance(newTarget, friend.Position);
+			float newDistance = Vector3.Distance(newTarget, friend.Position);
 			// Same rule as the spawn check: a friend only objects when the new target moves the
 			// mob beyond maxDistance from it and farther away than now.
-			if (num > maxDistance && Vector3.Distance(position, friend.Position) < num)
+			if (newDistance > maxDistance && Vector3.Distance(position, friend.Position) < newDistance)
 			{
 				return true;
 			}

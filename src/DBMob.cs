@@ -109,35 +109,35 @@ public class DBMob : ISerializable {
 	}
 
 	public uint GetXPAmount(EMobStage stage, ushort level, float difficulty) {
-		uint num = 1;
+		uint stageFactor = 1;
 		switch (stage) {
 			case EMobStage.Veteran:
-				num = 7;
+				stageFactor = 7;
 				break;
 			case EMobStage.Elite:
 			case EMobStage.Legendary:
-				num = 35;
+				stageFactor = 35;
 				break;
 		}
 		// Example: Veteran, level 10, difficulty 0, one player: (12*10*7+20) = 860 XP before
 		// XPModifier.
-		return (uint)(((12 * level) * num + 20) * XPModifier * getPlayerModifier(0.1f) * (1 + 0.5f * difficulty));
+		return (uint)(((12 * level) * stageFactor + 20) * XPModifier * getPlayerModifier(0.1f) * (1 + 0.5f * difficulty));
 	}
 
 	public float GetLife(EMobStage stage, ushort level, float difficulty) {
-		float num = 1f;
+		float stageFactor = 1f;
 		switch (stage) {
 			case EMobStage.Veteran:
-				num = 2.5f;
+				stageFactor = 2.5f;
 				break;
 			case EMobStage.Elite:
 			case EMobStage.Legendary:
-				num = 8;
+				stageFactor = 8;
 				break;
 		}
 		// Example: Common, level 10, one player, difficulty 0: 1*10*(25+8*11) = 1130 life times
 		// LifeModifier.
-		return Mathf.Round(num * level * LifeModifier * (25 + 8 * (level + 1) * getPlayerModifier(1) * (1 + 0.2f * difficulty)));
+		return Mathf.Round(stageFactor * level * LifeModifier * (25 + 8 * (level + 1) * getPlayerModifier(1) * (1 + 0.2f * difficulty)));
 	}
 
 	public float GetLifeReg(EMobStage stage, ushort level) {
@@ -146,17 +146,17 @@ public class DBMob : ISerializable {
 		if (LifeRegBonus <= -10.0f) {
 			return 0.0f;
 		}
-		float num = 1.0f;
+		float stageFactor = 1.0f;
 		switch (stage) {
 			case EMobStage.Veteran:
-				num = 3.0f;
+				stageFactor = 3.0f;
 				break;
 			case EMobStage.Elite:
 			case EMobStage.Legendary:
-				num = 5;
+				stageFactor = 5;
 				break;
 		}
-		return (num * level * (10 + LifeRegBonus));
+		return (stageFactor * level * (10 + LifeRegBonus));
 	}
 
 	public float GetDefensePhysical(EMobStage stage, ushort level) {
@@ -176,17 +176,17 @@ public class DBMob : ISerializable {
 		return AggroChance;
 	}
 	public float GetDamage(EMobStage stage, ushort level, float difficulty) {
-		float num = 1.0f;
+		float stageFactor = 1.0f;
 		switch (stage) {
 			case EMobStage.Veteran:
-				num = 1.25f;
+				stageFactor = 1.25f;
 				break;
 			case EMobStage.Elite:
 			case EMobStage.Legendary:
-				num = 1.5f;
+				stageFactor = 1.5f;
 				break;
 		}
-		return (3.0f * num) * level * DamageModifier * getPlayerModifier(0.5f) * (1 + 0.2f * difficulty);
+		return (3.0f * stageFactor) * level * DamageModifier * getPlayerModifier(0.5f) * (1 + 0.2f * difficulty);
 	}
 	/// <summary>
 	/// Weapon damage is recomputed on every call from the stored template; the stored stream itself
@@ -197,10 +197,10 @@ public class DBMob : ISerializable {
 		ItemEquipmentContainer container = new ItemEquipmentContainer(EquipmentContainer);
 		ItemWeapon myWeapon = container.getEquipment(EEquipmentSlot.MainHand) as ItemWeapon;
 		if (myWeapon != null) {
-			float num = (1.0f + level * 1.7F) * DamageWeaponDPSModifier * getPlayerModifier(0.5f) * (1 + 0.2f * difficulty);
+			float baseDamage = (1.0f + level * 1.7F) * DamageWeaponDPSModifier * getPlayerModifier(0.5f) * (1 + 0.2f * difficulty);
 			// Damage spans plus and minus 20 percent around the scaled value.
-			myWeapon.MinDamage = (0.8F * num);
-			myWeapon.MaxDamage = (1.2F * num);
+			myWeapon.MinDamage = (0.8F * baseDamage);
+			myWeapon.MaxDamage = (1.2F * baseDamage);
 		}
 		return container;
 	}
