@@ -72,7 +72,7 @@ public class AttackBehaviour {
     /// </summary>
     public void DoAttack(Mob mob, AIAdapter adapter) {
         if (!m_attackConfig.isAbility) {
-            adapter.changeInput("AA", true, true);
+            adapter.changeInput(AdapterNames.ACTION_ATTACK, true, true);
         } else {
             Debug.Log("DoAttack: NYI");
         }

@@ -368,11 +368,11 @@ public class BaseAIBrain
 		}
 		if (m_move.x != 0f)
 		{
-			myAdapter.changeAxis("AMV", m_move.x);
+			myAdapter.changeAxis(AdapterNames.AXIS_MOVING_HORIZONTAL, m_move.x);
 		}
 		if (m_move.y != 0f)
 		{
-			myAdapter.changeAxis("AMH", m_move.y);
+			myAdapter.changeAxis(AdapterNames.AXIS_MOVING_VERTICAL, m_move.y);
 		}
 		// The move is reset every frame, so movement must be requested again each update.
 		m_move = Vector2.zero;

@@ -146,7 +146,7 @@ public class CharacterChoiceScreen : MonoBehaviour
 
         ClickedSomething = true;
 
-        LoadingScreen.Instance.ChangeScene("CharacterCreation");
+        LoadingScreen.Instance.ChangeScene(CGlobals.SCENE_CHARACTER_CREATION);
     }
 
     void DoubleClickHandler()
@@ -174,11 +174,11 @@ public class CharacterChoiceScreen : MonoBehaviour
             // Remembers the list position so the selection can be restored next time.
             PlayerPrefs.SetInt("CharacterListLastID", CharacterList.GetID());
             LoadingScreen.WaitForLoading = true;
-            LoadingScreen.Instance.ChangeScene("Ingame", true, () =>
+            LoadingScreen.Instance.ChangeScene(CGlobals.SCENE_INGAME, true, () =>
             {
                 // The session starts only after the game scene has loaded and the menu scene is
                 // unloaded.
-                SceneManager.UnloadSceneAsync("MainMenu");
+                SceneManager.UnloadSceneAsync(CGlobals.SCENE_MENU_MAIN);
 
                 if(!m_localMode)
                     GameVars.Session.HostSessionSteam(CharacterDatabase.Instance.getCharacter(id), m_worldName, m_gamePW);
@@ -226,9 +226,9 @@ public class CharacterChoiceScreen : MonoBehaviour
             PlayerPrefs.SetInt("CharacterListLastID", CharacterList.GetID());
             m_MPMode = false;
             LoadingScreen.WaitForLoading = true;
-            LoadingScreen.Instance.ChangeScene("Ingame", true, () =>
+            LoadingScreen.Instance.ChangeScene(CGlobals.SCENE_INGAME, true, () =>
             {
-                SceneManager.UnloadSceneAsync("MainMenu");
+                SceneManager.UnloadSceneAsync(CGlobals.SCENE_MENU_MAIN);
 
                 GameVars.Session.JoinSteamGameServer(CharacterDatabase.Instance.getCharacter(id));
                 // Temporary levels from the joined host are cleared once the join has started.
@@ -295,12 +295,12 @@ public class CharacterChoiceScreen : MonoBehaviour
 
     public void OpenTwitter()
     {
-        Application.OpenURL("https://twitter.com/ExampleStudio");
+        Application.OpenURL(CGlobals.URL_TWITTER);
     }
 
     public void OpenSteam()
     {
-        Application.OpenURL("http://steamcommunity.com/groups/ExampleStudio");
+        Application.OpenURL(CGlobals.URL_STEAMGROUP);
     }
 
     public void OpenWWW()

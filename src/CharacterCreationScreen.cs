@@ -161,7 +161,7 @@ public class CharacterCreationScreen : MonoBehaviour
         // The preview player is removed before leaving, as it is not part of the saved character.
         m_currentCharacter.MyPlayer.DestroyMe();
 
-        LoadingScreen.Instance.ChangeScene("CharacterChoice");
+        LoadingScreen.Instance.ChangeScene(CGlobals.SCENE_CHARACTER_SCREEN);
     }
 
     public void Page1Next()
@@ -198,7 +198,7 @@ public class CharacterCreationScreen : MonoBehaviour
 
         m_currentCharacter.MyPlayer.DestroyMe();
 
-        LoadingScreen.Instance.ChangeScene("CharacterChoice");
+        LoadingScreen.Instance.ChangeScene(CGlobals.SCENE_CHARACTER_SCREEN);
     }
 
     void OnDragChanged(object sender, System.EventArgs args)

@@ -254,66 +254,66 @@ public static class ClassHelper {
 		{
 			if (level >= 2)
 			{
-				skillList.Add("Pal0");
+				skillList.Add(CGlobals.SKILL_NAMES_PALADIN_0);
 			}
 			
 			if (level >= 4)
 			{
-				skillList.Add("Pal1");
+				skillList.Add(CGlobals.SKILL_NAMES_PALADIN_1);
 			}
 			
 			if (level >= 6)
 			{
-				skillList.Add("Pal2");
+				skillList.Add(CGlobals.SKILL_NAMES_PALADIN_2);
 			}
 			
 			if (level >= 8)
 			{
-				skillList.Add("Pal3");
+				skillList.Add(CGlobals.SKILL_NAMES_PALADIN_3);
 			}
 		}
 		else if (skilltree == ESkilltree.Hunter)
 		{
 			if (level >= 2)
 			{
-				skillList.Add("Hnt0");
+				skillList.Add(CGlobals.SKILL_NAMES_HUNTER_0);
 			}
 			
 			if (level >= 4)
 			{
-				skillList.Add("Hnt1");
+				skillList.Add(CGlobals.SKILL_NAMES_HUNTER_1);
 			}
 			
 			if (level >= 6)
 			{
-				skillList.Add("Hnt2");
+				skillList.Add(CGlobals.SKILL_NAMES_HUNTER_2);
 			}
 			
 			if (level >= 8)
 			{
-				skillList.Add("Hnt3");
+				skillList.Add(CGlobals.SKILL_NAMES_HUNTER_3);
 			}
 		}
 		else if (skilltree == ESkilltree.Wizard)
 		{
 			if (level >= 2)
 			{
-				skillList.Add("Wiz0");
+				skillList.Add(CGlobals.SKILL_NAMES_WIZARD_0);
 			}
 			
 			if (level >= 4)
 			{
-				skillList.Add("Wiz1");
+				skillList.Add(CGlobals.SKILL_NAMES_WIZARD_1);
 			}
 			
 			if (level >= 6)
 			{
-				skillList.Add("Wiz2");
+				skillList.Add(CGlobals.SKILL_NAMES_WIZARD_2);
 			}
 			
 			if (level >= 8)
 			{
-				skillList.Add("Wiz3");
+				skillList.Add(CGlobals.SKILL_NAMES_WIZARD_3);
 			}
 		}
 		
@@ -327,17 +327,17 @@ public static class ClassHelper {
 	{
 		if (skilltree == ESkilltree.Paladin)
 		{
-			return "Pal0";
+			return CGlobals.SKILL_NAMES_PALADIN_0;
 		}
 			
 		if (skilltree == ESkilltree.Hunter)
 		{
-			return "Hnt0";
+			return CGlobals.SKILL_NAMES_HUNTER_0;
 		}
 			
 		if (skilltree == ESkilltree.Wizard)
 		{
-			return "Wiz0";
+			return CGlobals.SKILL_NAMES_WIZARD_0;
 		}
 
 		return null;

@@ -10,11 +10,11 @@ public class EvadeCommand : BaseCommand {
         if(myLiving.IsFreezed) { return false; }
 		if(myLiving.IsUsingSkill) { return false; }
 		// Only the frame the key goes down counts, and not while a skill is in use.
-		return myAdapter.checkInput("AE", false);
+		return myAdapter.checkInput(AdapterNames.ACTION_EVADE, false);
     }
 
     protected override bool Command()
     {
-        return myLiving.castSkill("Evade", Vector3.zero);
+        return myLiving.castSkill(CGlobals.SKILL_NAMES_EVADE, Vector3.zero);
     }
 }

@@ -499,13 +499,13 @@ public static class GameVars
             //unload world infos hud from this scene otherwise it will stay
             LoadingScreen.WaitForLoading = true;
 
-            Scene scene = SceneManager.GetSceneByName("IngameMenu");
+            Scene scene = SceneManager.GetSceneByName(CGlobals.SCENE_INGAME_MENU);
             if (scene.IsValid() && scene.isLoaded)//need to wait until scene is loaded
             {
                 SceneManager.UnloadSceneAsync(scene);
             }
 
-            LoadingScreen.Instance.ChangeScene("MainMenu", false, () =>
+            LoadingScreen.Instance.ChangeScene(CGlobals.SCENE_MENU_MAIN, false, () =>
             {
 
             });
@@ -761,9 +761,9 @@ public static class GameVars
 
             if (isServer)
             {
-                s.Product_Name = "Dungeons of Tal'Doria";
-                s.Product_Description = "todo description";
-                s.Product_Version = "1.1.1";
+                s.Product_Name = CGlobals.GAME_NAME;
+                s.Product_Description = CGlobals.GAME_DESCRIPTION;
+                s.Product_Version = CGlobals.GAME_VERSION;
                 s.Host_GamePort = 27272;
             }
 

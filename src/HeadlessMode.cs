@@ -20,7 +20,7 @@ public class HeadlessMode : MonoBehaviour {
 	void Update () {
 		// Hosting waits until the scene is loaded; Update polls each frame until then.
 		if (m_mySteps == InitSteps.WaitForScenes) {
-			Scene s = SceneManager.GetSceneByName ("Ingame");
+			Scene s = SceneManager.GetSceneByName (CGlobals.SCENE_INGAME);
 			if (s.IsValid () && s.isLoaded) { // Scene is loaded, so log on steam
 				GameVars.Session.HostSessionSteam(null, m_WorldName, m_Password);
 				m_mySteps = InitSteps.Finished;
@@ -43,7 +43,7 @@ public class HeadlessMode : MonoBehaviour {
 		// Server
 		ConsoleWriter.Open();
 		Console.WriteLine("\nStarted server");
-		SceneManager.LoadScene("Ingame", LoadSceneMode.Additive);
+		SceneManager.LoadScene(CGlobals.SCENE_INGAME, LoadSceneMode.Additive);
 		m_mySteps = InitSteps.WaitForScenes;
 	}
 }

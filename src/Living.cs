@@ -1030,7 +1030,7 @@ public class Living : WorldEntity
 
     protected override void EntityAwake()
     {
-        base.addEntityTag("Liv");
+        base.addEntityTag(CGlobals.ENTITYTAG_LIVING);
         base.markToReceiveUpdates();
 
         this.myCharacterController = GetComponent<CharacterController>();
