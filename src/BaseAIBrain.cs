@@ -207,7 +207,7 @@ public class BaseAIBrain
 		}
 		// Random jitter on the wait, at least two ticks wide. For example, 10 wait ticks gives a
 		// spread of 2 * max(1, 2) = 4, so the next wait is 8 to 12 ticks.
-		float waitSpread = 2f * Mathf.Max(1f, (float)myRoamingWaitTicks * 0.2f);
+		float waitSpread = 2f * Mathf.Max(1f, (float)myRoamingWaitTicks * CGlobals.AI_ROAMING_TICK_VARIANCE);
 		m_currentWaitTicks = (int)((float)myRoamingWaitTicks + waitSpread * (UnityEngine.Random.value - 0.5f));
 		if (doRoaming)
 		{
@@ -359,7 +359,7 @@ public class BaseAIBrain
 		Vector2 antiOverlappingMovement = getAntiOverlappingMovement();
 		// The separation push is weighted at 0.2 before renormalising, so steering still wins. A
 		// frame with no move request still gets the pure push.
-		m_move = (m_move + antiOverlappingMovement * 0.2f).normalized;
+		m_move = (m_move + antiOverlappingMovement * CGlobals.AI_ANTIOVERLAPPING_FACTOR).normalized;
 		if (myBrainState == BrainState.Roaming)
 		{
 			// Roaming moves use the clamped 0 to 1 speed factor; aggressive moves go at full axis

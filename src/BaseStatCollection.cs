@@ -67,10 +67,10 @@ public class BaseStatCollection : StatCollection {
         // Diminishing-return defense: rating / (rating + 150 x level). Rating 150 at level 1 gives
         // 0.5; at level 2 the same rating gives 0.33. Level is clamped to at least 1, so a zero
         // level cannot shrink the divisor. A rating and level giving a zero sum divides by zero.
-        DefensePhysical.setFormula(Level, (s, l) => { return s.PreValue / (s.PreValue + 150f * Mathf.Max(1f, l.Value)); });
+        DefensePhysical.setFormula(Level, (s, l) => { return s.PreValue / (s.PreValue + CGlobals.STAT_DEFENSE_PHYSICAL_FACTOR * Mathf.Max(1f, l.Value)); });
         DefenseMagical = this.createStat<FormulaStat>(EStatType.DefenseMagical);
         // Same curve as physical defense, so magical rating scales identically.
-        DefenseMagical.setFormula(Level, (s, l) => { return s.PreValue / (s.PreValue + 150f * Mathf.Max(1f, l.Value)); });
+        DefenseMagical.setFormula(Level, (s, l) => { return s.PreValue / (s.PreValue + CGlobals.STAT_DEFENSE_MAGICAL_FACTOR * Mathf.Max(1f, l.Value)); });
         CritChance = this.createStat<FormulaStat>(EStatType.CritChance);
         CritDamage = this.createStat<FormulaStat>(EStatType.CritDamage);
         // Crit damage is a 50% bonus plus 1% per point; 30 points gives 0.8.

@@ -83,7 +83,7 @@ public class BrainAggro
 		// against small later hits.
 		if (m_aggroHolders.Count == 0)
 		{
-			value *= 2f;
+			value *= CGlobals.AI_AGGRO_FIRST_CONTACT;
 		}
 		addEnemy(liv, value);
 		// Threat that came from a friend is not passed on again, which keeps two linked friends
@@ -230,7 +230,7 @@ public class BrainAggro
 
 	private void aggroFromFriendRaised(Living liv, float value)
 	{
-		RaiseAggro(liv, 0.25f * value, true);
+		RaiseAggro(liv, CGlobals.AI_AGGRO_TRANSFER_FROM_FRIENDS * value, true);
 	}
 
 	private void addEnemy(Living liv, float value)
@@ -257,7 +257,7 @@ public class BrainAggro
 		{
 			// Healing an enemy counts as threat, scaled by the damage factor; a factor of zero
 			// gives an infinite value.
-			RaiseAggro(liv, 1f * (recoverEvent.FinalRecover / m_curDmgFactor));
+			RaiseAggro(liv, CGlobals.AI_AGGRO_FACTOR_HEAL * (recoverEvent.FinalRecover / m_curDmgFactor));
 		}
 	}
 

@@ -121,7 +121,7 @@ public class DBMob : ISerializable {
 		}
 		// Example: Veteran, level 10, difficulty 0, one player: (12*10*7+20) = 860 XP before
 		// XPModifier.
-		return (uint)(((12 * level) * stageFactor + 20) * XPModifier * getPlayerModifier(0.1f) * (1 + 0.5f * difficulty));
+		return (uint)(((CGlobals.MOBDB_XP_REWARD_FACTOR * level) * stageFactor + CGlobals.MOBDB_XP_REWARD_ADD) * XPModifier * getPlayerModifier(0.1f) * (1 + 0.5f * difficulty));
 	}
 
 	public float GetLife(EMobStage stage, ushort level, float difficulty) {
@@ -137,7 +137,7 @@ public class DBMob : ISerializable {
 		}
 		// Example: Common, level 10, one player, difficulty 0: 1*10*(25+8*11) = 1130 life times
 		// LifeModifier.
-		return Mathf.Round(stageFactor * level * LifeModifier * (25 + 8 * (level + 1) * getPlayerModifier(1) * (1 + 0.2f * difficulty)));
+		return Mathf.Round(stageFactor * level * LifeModifier * (CGlobals.MOBDB_LIFE_BASE + CGlobals.MOBDB_LIFE_FACTOR * (level + 1) * getPlayerModifier(1) * (1 + 0.2f * difficulty)));
 	}
 
 	public float GetLifeReg(EMobStage stage, ushort level) {
@@ -161,11 +161,11 @@ public class DBMob : ISerializable {
 
 	public float GetDefensePhysical(EMobStage stage, ushort level) {
 		// Factor 0.5 at level 10 gives -750/-0.5 = 1500; a factor of exactly 1 divides by zero.
-		return Mathf.Round((-150f * level * DefensePhysicalFactor) / (DefensePhysicalFactor - 1));
+		return Mathf.Round((-CGlobals.STAT_DEFENSE_PHYSICAL_FACTOR * level * DefensePhysicalFactor) / (DefensePhysicalFactor - 1));
 	}
 
 	public float GetDefenseMagical(EMobStage stage, ushort level) {
-		return Mathf.Round((-150f * level * DefenseMagicalFactor) / (DefenseMagicalFactor - 1));
+		return Mathf.Round((-CGlobals.STAT_DEFENSE_MAGICAL_FACTOR * level * DefenseMagicalFactor) / (DefenseMagicalFactor - 1));
 	}
 
 	public float GetAttackSpeed() {

@@ -86,17 +86,17 @@ public class EntityManager : BaseManager<EntityManager>
         {
             // Despawn and spawn checks run every 3s. The first spawn check waits 5s from OnAwake,
             // while the first despawn check runs on the first server tick.
-            m_mobDespawnInterval = 3f;
+            m_mobDespawnInterval = CGlobals.SPAWNSYSTEM_DESPAWN_INTERVAL;
             checkMobDespawn();
         }
         if (m_mobSpawnInterval < 0f)
         {
-            m_mobSpawnInterval = 3f;
+            m_mobSpawnInterval = CGlobals.SPAWNSYSTEM_SPAWN_INTERVAL;
             trySpawnMobs();
         }
         if (m_scopingTime < 0f)
         {
-            m_scopingTime = 1f;
+            m_scopingTime = CGlobals.NETWORK_SCOPING_UPDATE_INTERVAL;
             updateScoping();
         }
 
@@ -146,7 +146,7 @@ public class EntityManager : BaseManager<EntityManager>
             // 2500 is 50 squared. A mob stays only while a player in the same region is within 50
             // units on the XZ plane. Interior mobs never find a nearby player here, so they are
             // always put on the despawn list.
-            if (!mob.IsInterior && player.RegionID == mob.RegionID && CUtils.calcXZDistanceSquared(player.Position, mob.Position) < 2500f)
+            if (!mob.IsInterior && player.RegionID == mob.RegionID && CUtils.calcXZDistanceSquared(player.Position, mob.Position) < CGlobals.SPAWNSYSTEM_DESPAWN_DISTANCE_SQUARED)
                 return false;
         }
         return true;
@@ -182,17 +182,17 @@ public class EntityManager : BaseManager<EntityManager>
             float spawnModifier = 1f;
             spawnModifier *= s.Biome.MobSpawnModifier;
             if (s.Biome.isNight)
-                spawnModifier *= 1.2f;
+                spawnModifier *= CGlobals.SPAWNSYSTEM_NIGHT_FACTOR;
             // With no modifiers, one solo player gives 3 + 3*1 = 6 target groups, and two players
             // standing together count as one, also 6. Night in a biome with modifier 1 gives
             // (int)(1.2 * 6) = 7. Groups already alive are subtracted below.
-            int spawnCount = (int)(spawnModifier * (3 + 3 * calcSoloPlayerInBiome(s.PlayerList)));
+            int spawnCount = (int)(spawnModifier * (CGlobals.SPAWNSYSTEM_MAX_MOBGROUPS_AT_LEAST + CGlobals.SPAWNSYSTEM_MAX_MOBGROUPS_PER_PLAYER_PER_AREA * calcSoloPlayerInBiome(s.PlayerList)));
             spawnCount -= s.countMobGroups();
             if (spawnCount <= 0)
                 continue;
             // At most two groups are spawned per region per tick, however large the shortfall. A
             // failed spawn still uses up a try.
-            for(int tries = 0; tries < 2; ++tries)
+            for(int tries = 0; tries < CGlobals.SPAWNSYSTEM_SPAWN_TRIES_PER_AREA; ++tries)
             {
                 int playerID = s.getNextPlayerID();
                 var mobs = s.Biome.spawnMobGroup(getRandomPointAroundPlayer(s.PlayerList[playerID]));
@@ -215,7 +215,7 @@ public class EntityManager : BaseManager<EntityManager>
     
     private Vector2 getRandomPointAroundPlayer(Player player)
     {
-        return CUtils.GetRandomizedCircleEdgePoint(new Vector2(player.Position.x, player.Position.z), UnityEngine.Random.Range(25f, 40f));
+        return CUtils.GetRandomizedCircleEdgePoint(new Vector2(player.Position.x, player.Position.z), UnityEngine.Random.Range(CGlobals.SPAWNSYSTEM_SPAWN_DISTANCE_MIN, CGlobals.SPAWNSYSTEM_SPAWN_DISTANCE_MAX));
     }
     
     private SpawnRegion getSpawnRegion(int RegionID, string DungeonID)
@@ -244,7 +244,7 @@ public class EntityManager : BaseManager<EntityManager>
         int count = players.Count;
         for(int i = 0; i < players.Count-1; ++i)
             for (int j = i+1; j < players.Count; ++j)
-                if(CUtils.calcXZDistanceSquared(players[i].Position, players[j].Position) < 100*100)
+                if(CUtils.calcXZDistanceSquared(players[i].Position, players[j].Position) < CGlobals.SPAWNSYSTEM_SOLOPLAYER_DISTANCE_SQUARED)
                 {
                     --count;
                     break;
@@ -325,9 +325,9 @@ public class EntityManager : BaseManager<EntityManager>
         var isLiving = entity is Living;
         // An entity is in scope only in the same region and dungeon. Livings are visible within 50
         // units on XZ, other entities within 70, so objects appear earlier than creatures.
-        entity.SetBoltScope(bc, p.RegionID == entity.RegionID && p.DungeonID == entity.DungeonID && CUtils.calcXZDistanceSquared(p.Position, entity.Position) < (isLiving ? 50 * 50 : 70 * 70));
+        entity.SetBoltScope(bc, p.RegionID == entity.RegionID && p.DungeonID == entity.DungeonID && CUtils.calcXZDistanceSquared(p.Position, entity.Position) < (isLiving ? CGlobals.NETWORK_SCOPING_DISTANCE_LIVINGS_SQUARED : CGlobals.NETWORK_SCOPING_DISTANCE_OBJECTS_SQUARED));
         if(Input.GetKey(KeyCode.F1) && entity.name == "GroundEffectField(Clone)")
-            Debug.LogError(entity.name + ": "+p.RegionID+" == " +entity.RegionID+";"+(string.IsNullOrEmpty(p.DungeonID) ? "null" : p.DungeonID) + " == "+(string.IsNullOrEmpty(entity.DungeonID)?"null":entity.DungeonID)+";"+Mathf.Sqrt(CUtils.calcXZDistanceSquared(p.Position, entity.Position))+" < "+Mathf.Sqrt(isLiving ? 50*50 : 70*70));
+            Debug.LogError(entity.name + ": "+p.RegionID+" == " +entity.RegionID+";"+(string.IsNullOrEmpty(p.DungeonID) ? "null" : p.DungeonID) + " == "+(string.IsNullOrEmpty(entity.DungeonID)?"null":entity.DungeonID)+";"+Mathf.Sqrt(CUtils.calcXZDistanceSquared(p.Position, entity.Position))+" < "+Mathf.Sqrt(isLiving ? CGlobals.NETWORK_SCOPING_DISTANCE_LIVINGS_SQUARED : CGlobals.NETWORK_SCOPING_DISTANCE_OBJECTS_SQUARED));
     }
     
     private void updateBrains()
@@ -345,7 +345,7 @@ public class EntityManager : BaseManager<EntityManager>
     {
         // Brains within 40 units of any player think and are unfrozen. With no players the
         // distance is float.MaxValue, so every brain stops.
-        if (getClosestDistanceToPlayer(ai) <= 40f)
+        if (getClosestDistanceToPlayer(ai) <= CGlobals.AI_THINK_DISTANCE)
         {
             ai.StartThinking();
             ai.MyMob.SetBoltFreeze(false);

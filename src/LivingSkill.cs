@@ -613,7 +613,7 @@ public class LivingSkill : ILevelable, ISerializable, ICooldownable
         get
         {
             // Example: level 0 needs 50, level 1 needs 60, level 3 needs 50 + 5*3*4 = 110.
-            return 50 + 5 * (uint)Level * (uint)(Level + 1);
+            return CGlobals.SKILL_NEEDED_XP_BASE + CGlobals.SKILL_NEEDED_XP_FACTOR * (uint)Level * (uint)(Level + 1);
         }
     }
 
