@@ -48,7 +48,7 @@ public class CraftingWindowManager : BaseWindowManager<CraftingWindowManager, Cr
     #region Server Downloading
     protected override byte getGameDataChannelID()
     {
-        return 6;
+        return MultiplayerGameManager.GAMECHANNEL_ID_CRAFTINGWINDOW;
     }
     protected override void sendClosingEvent(Player p)
     {

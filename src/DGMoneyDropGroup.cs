@@ -60,7 +60,7 @@ public class DGMoneyDropGroup : DGDropGroup
 
         int gold = CUtils.MathRound(goldbonus * m_factor * rand *
                                     LivingHelper.getGoldModifierForPlayer(receiverlevel, dropperlevel) *
-                                    (-28.0f + 1.5f * Mathf.Pow(1.05f, Mathf.Min(receiverlevel, dropperlevel) + 60f)));
+                                    (CGlobals.GOLD_DROP_BASE + CGlobals.GOLD_DROP_FACTOR * Mathf.Pow(CGlobals.GOLD_DROP_POWFACTOR, Mathf.Min(receiverlevel, dropperlevel) + CGlobals.GOLD_DROP_LEVEL_ADD)));
 
         return (uint)Mathf.Max(1, gold);
     }

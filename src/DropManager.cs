@@ -48,7 +48,7 @@ public class DropManager : BaseManager<DropManager>
             WorldDrop = worldDrop;
             // 300 seconds of in-game time is five minutes. It is counted down by IngameDeltaTime
             // in OnUpdate.
-            RemainingTime = 300f;
+            RemainingTime = CGlobals.TIME_UNTIL_DROP_UNLOAD;
         }
 
         public BoltConnection Connection
@@ -150,7 +150,7 @@ public class DropManager : BaseManager<DropManager>
                 continue;
 
             // Players farther than 100 units from the drop source get nothing.
-            if (Vector3.Distance(cur.Position, position) > 100f)
+            if (Vector3.Distance(cur.Position, position) > CGlobals.DROP_RADIUS_FOR_GENERATION)
                 continue;
 
             List<CountedItem> droppedItems = dropcontainer.generateDropsFor(dropper, cur);
@@ -173,7 +173,7 @@ public class DropManager : BaseManager<DropManager>
     }
     private void sendDropToPlayer(Vector3 position, int regionID, string dungeonID, BoltConnection conn, CountedItem drop)
     {
-        Vector3 target = getDropTarget(position, 2f);
+        Vector3 target = getDropTarget(position, CGlobals.DROP_RADIUS_FROM_SPAWN);
 
         // The pre-increment makes ids start at 1. The counter is shared with spawnSharedDrop, so
         // personal and shared drops never reuse an id within a session.
@@ -269,7 +269,7 @@ public class DropManager : BaseManager<DropManager>
             {
                 float dist = Vector3.Distance(position, allDrops[i].Position);
                 // Shared drops count for every connection, because isFor returns true for them.
-                if (dist <= 5f)
+                if (dist <= CGlobals.DROP_COLLECT_RADIUS)
                     return true;
             }
         }
@@ -284,7 +284,7 @@ public class DropManager : BaseManager<DropManager>
                 float dist = Vector3.Distance(position, allDrops[i].Position);
                 // The first entry with this id that belongs to the caller decides the result. If
                 // it is more than 5 units away, the result is 0 (not found).
-                if (dist > 5f)
+                if (dist > CGlobals.DROP_COLLECT_RADIUS)
                     return null;
                 return allDrops[i].Item;
             }
@@ -352,7 +352,7 @@ public class DropManager : BaseManager<DropManager>
     /// <param name="dungeonID">The dungeon identifier.</param>
     public void spawnSharedDrop(CountedItem drop, Vector3 position, int regionID, string dungeonID)
     {
-        Vector3 target = getDropTarget(position, 2f);
+        Vector3 target = getDropTarget(position, CGlobals.DROP_RADIUS_FROM_SPAWN);
         // The networked object is created at the source position and moves toward target. That
         // behaviour belongs to WorldDrop.
         GameObject go = BoltNetwork.Instantiate(BoltPrefabs.SharedWorldDrop, position, Quaternion.identity);

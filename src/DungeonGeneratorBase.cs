@@ -110,7 +110,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 			// About 2% of newly rolled resources are rich. This uses UnityEngine.Random, not
 			// MyRandom, so the result is not bound to the dungeon seed; it is kept through the
 			// save instead.
-			IsRich = UnityEngine.Random.value <= 0.02f;
+			IsRich = UnityEngine.Random.value <= CGlobals.WORLDRESOURCES_CHANCE_FOR_RICH;
 			Rotation = rotation;
 		}
 

@@ -260,7 +260,7 @@ public class EquipmentGenerator {
         // low-level items cost almost nothing; level 50 gives about 10·1.075^110 - 770 ≈ 27,000.
         // The value is capped at 65535 before the ushort cast, so higher levels or large factors
         // give the highest price.
-        return (ushort)Mathf.Min(ushort.MaxValue, getItemValue(template, 1.0f) * slotFactor * rarityFactor * statFactor * rngFactor);
+        return (ushort)Mathf.Min(ushort.MaxValue, getItemValue(template, CGlobals.GOLD_EQ_BUY_FACTOR) * slotFactor * rarityFactor * statFactor * rngFactor);
     }
 
     public static ushort getSellPrice(ItemTemplate template, float rng) {
@@ -284,13 +284,13 @@ public class EquipmentGenerator {
         float rngFactor = 0.9f + 0.2f * rng;
         // Same curve scaled to 20%, with smaller slot and rarity multipliers, so a sell price is
         // always well below the buy price for the same rng. It is capped at 65535 as well.
-        return (ushort)Mathf.Min(ushort.MaxValue, getItemValue(template, 0.2f) * slotFactor * rarityFactor * statFactor * rngFactor);
+        return (ushort)Mathf.Min(ushort.MaxValue, getItemValue(template, CGlobals.GOLD_EQ_SELL_FACTOR) * slotFactor * rarityFactor * statFactor * rngFactor);
     }
 
     private static float getItemValue(ItemTemplate template, float factor) {
         // Shared price base; the -770 offset roughly cancels 10·1.075^61 so that level 1 comes out
         // near zero.
-        return factor * (-770f + 10f * Mathf.Pow(1.075f, template.Level + 60f));
+        return factor * (CGlobals.GOLD_EQ_BASE + CGlobals.GOLD_EQ_FACTOR * Mathf.Pow(CGlobals.GOLD_EQ_POWFACTOR, template.Level + CGlobals.GOLD_EQ_LEVEL_ADD));
     }
 
     public static ushort getMaxStages(ItemTemplate template) {

@@ -24,10 +24,10 @@ public class ItemBackpackContainer : ItemContainer
 		if (versioning == 0)
 		{
 			mySlotAmount = CUtils.ReadFromStreamUShort(ms);
-			if (mySlotAmount < 40)
-				mySlotAmount = 40;
-			if (mySlotAmount > 80)
-				mySlotAmount = 80;
+			if (mySlotAmount < CGlobals.PLAYER_START_BACKPACK_SLOTS)
+				mySlotAmount = CGlobals.PLAYER_START_BACKPACK_SLOTS;
+			if (mySlotAmount > CGlobals.PLAYER_MAX_BACKPACK_SLOTS)
+				mySlotAmount = CGlobals.PLAYER_MAX_BACKPACK_SLOTS;
 
 			int list_amount = CUtils.ReadFromStreamInt(ms);
 			myItemList = new List<SlotItem>(list_amount);
@@ -409,10 +409,10 @@ public class ItemBackpackContainer : ItemContainer
 
 	public void setSlotAmount(ushort newAmount)
 	{
-		if (newAmount < 40)
-			newAmount = 40;
-		if (newAmount > 80)
-			newAmount = 80;
+		if (newAmount < CGlobals.PLAYER_START_BACKPACK_SLOTS)
+			newAmount = CGlobals.PLAYER_START_BACKPACK_SLOTS;
+		if (newAmount > CGlobals.PLAYER_MAX_BACKPACK_SLOTS)
+			newAmount = CGlobals.PLAYER_MAX_BACKPACK_SLOTS;
 		mySlotAmount = newAmount;
 		sendChangeEvent();
 	}
