@@ -25,7 +25,7 @@ public class BiomeLiquidMap : ISerializable
     {
         // Both axes hold one cell more than 32 chunk lengths, so a coordinate equal to the full
         // side length still indexes inside the map.
-        m_liquidMap = new bool[Uniblocks.Engine.ChunkSideLength * 32 + 1, Uniblocks.Engine.ChunkSideLength * 32 + 1];
+        m_liquidMap = new bool[Uniblocks.Engine.ChunkSideLength * CGlobals.BIOMES_CHUNKS_PER_SIDE + 1, Uniblocks.Engine.ChunkSideLength * CGlobals.BIOMES_CHUNKS_PER_SIDE + 1];
         m_perlinFactor = 0.001713f;
     }
 

@@ -24,7 +24,7 @@ public class BiomePathMap : ISerializable
     public BiomePathMap()
     {
         // 1/0.75f = 4/3 faktor
-        m_pathMap = new bool[Uniblocks.Engine.ChunkSideLength * 32 + 1, Uniblocks.Engine.ChunkSideLength * 32 + 1];
+        m_pathMap = new bool[Uniblocks.Engine.ChunkSideLength * CGlobals.BIOMES_CHUNKS_PER_SIDE + 1, Uniblocks.Engine.ChunkSideLength * CGlobals.BIOMES_CHUNKS_PER_SIDE + 1];
     }
 
     public BiomePathMap(MemoryStream ms) : this()

@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class BiomeVoxelMap : ISerializable
 {
-    private static int VOXELS = 32 * Uniblocks.Engine.ChunkSideLength;
+    private static int VOXELS = CGlobals.BIOMES_CHUNKS_PER_SIDE * Uniblocks.Engine.ChunkSideLength;
 
     private float[,] HeightMap;
     private Dictionary<int, UInt16> TopBlockList;

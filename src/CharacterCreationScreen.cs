@@ -213,15 +213,15 @@ public class CharacterCreationScreen : MonoBehaviour
     void updateHairstyle()
     {
         // Males have hair 0 to 6 and females 0 to 9, each wrapping at both ends.
-        if (m_customization.MyGender == ESpeciesGender.Male && m_customization.HairID >= 7)
+        if (m_customization.MyGender == ESpeciesGender.Male && m_customization.HairID >= CGlobals.PLAYER_CUSTOMIZATION_HAIRAMOUNT_HUMANM)
             m_customization.HairID = 0;
         if (m_customization.MyGender == ESpeciesGender.Male && m_customization.HairID < 0)
-            m_customization.HairID = 6;
+            m_customization.HairID = CGlobals.PLAYER_CUSTOMIZATION_HAIRAMOUNT_HUMANM - 1;
 
-        if (m_customization.MyGender == ESpeciesGender.Female && m_customization.HairID >= 10)
+        if (m_customization.MyGender == ESpeciesGender.Female && m_customization.HairID >= CGlobals.PLAYER_CUSTOMIZATION_HAIRAMOUNT_HUMANF)
             m_customization.HairID = 0;
         if (m_customization.MyGender == ESpeciesGender.Female && m_customization.HairID < 0)
-            m_customization.HairID = 9;
+            m_customization.HairID = CGlobals.PLAYER_CUSTOMIZATION_HAIRAMOUNT_HUMANF - 1;
 
         // Key form is Hair.Species.Gender.ID, so every hair index needs a localised entry.
         TextHairStyle.text = UIManager.GetLngInterface("Hair." + m_customization.MySpecies.ToString() + "." + m_customization.MyGender.ToString() + "." + m_customization.HairID);

@@ -60,7 +60,7 @@ public class ChunkManagerMP : MonoBehaviour {
         {
             if (m_TargetFPS == 0)
             {
-                m_TargetFPS = PlayerPrefs.GetInt("TargetFPS", 35);
+                m_TargetFPS = PlayerPrefs.GetInt("TargetFPS", CGlobals.VOXELENGINE_TARGET_FPS);
                 m_targetWorkTime = 1.0f / (float)m_TargetFPS;
             }
             return m_TargetFPS;
@@ -160,10 +160,10 @@ public class ChunkManagerMP : MonoBehaviour {
 
     void Start()
     {
-        m_TargetFPS = PlayerPrefs.GetInt("TargetFPS", 35);
+        m_TargetFPS = PlayerPrefs.GetInt("TargetFPS", CGlobals.VOXELENGINE_TARGET_FPS);
         if (GameVars.Session.IsBatchmode)
         {
-            m_TargetFPS = 20;
+            m_TargetFPS = CGlobals.VOXELENGINE_TARGET_FPS_SERVER;
             // When the game is in non-graphical mode, force full distances
             ForceFullDistance = true;
         }
@@ -217,7 +217,7 @@ public class ChunkManagerMP : MonoBehaviour {
         if (m_playerUpdateTime < 0.0f)
         {
             m_spawnOrigins = getPlayerCoords();
-            m_playerUpdateTime = 0.5f; //Recalculate chunk spawn every 0.5 sec
+            m_playerUpdateTime = CGlobals.TIME_CHUNKMANAGER_POSITIONREFRESH; //Recalculate chunk spawn every 0.5 sec
 
             bool needSchedule = false;
             if (m_lastSpawnOrigins == null || m_lastSpawnOrigins.Length != m_spawnOrigins.Length)

@@ -322,7 +322,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 		MyParent = go.transform;
 		// Each HeightID puts the dungeon 1000 units further down, so dungeons in one biome do not
 		// overlap. HeightID 2 puts it at y = -2000.
-		MyParent.position = new Vector3(MyBiome.BiomeCoord.X * TalDoriaWorldGen.BiomeSideSize, -1000f * HeightID, MyBiome.BiomeCoord.Y * TalDoriaWorldGen.BiomeSideSize);
+		MyParent.position = new Vector3(MyBiome.BiomeCoord.X * TalDoriaWorldGen.BiomeSideSize, CGlobals.DUNGEON_HEIGHTLAYER * HeightID, MyBiome.BiomeCoord.Y * TalDoriaWorldGen.BiomeSideSize);
 		MyCollider = go.AddComponent<BoxCollider>();
 		DoGeneration();
 		createDungeon();

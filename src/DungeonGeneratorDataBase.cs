@@ -81,7 +81,7 @@ public abstract class DungeonGeneratorDataBase : ISerializable
   {
     get
     {
-      return HeightID * -1000f;
+      return HeightID * CGlobals.DUNGEON_HEIGHTLAYER;
     }
   }
 

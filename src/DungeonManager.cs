@@ -107,7 +107,7 @@ public class DungeonManager : BaseManager<DungeonManager> {
 					dg.Timer = 0;
 				// Unloads after 60 seconds without players. The loop stops after one removal
 				// because changing the dictionary while enumerating it would throw.
-				if (dg.Timer > 60) {
+				if (dg.Timer > CGlobals.TIME_UNTIL_DUNGEON_UNLOAD) {
 					dg.Dungeon.unloadDungeon();
 					m_loadedDungeons.Remove(kvp.Key);
 					break;

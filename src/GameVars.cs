@@ -578,13 +578,13 @@ public static class GameVars
         static void startLobby(Action<bool> answer)
         {
             cb_StartLobby = answer;
-            SteamHub.Lobby_Create(false, 4);
+            SteamHub.Lobby_Create(false, CGlobals.NETWORK_MAX_PLAYERS);
         }
 
         static Action<bool> cb_StartLobby = null;
         static void OnLobbyCreated(SteamHubLobby lobby)
         {
-            m_inviteCode = CUtils.CreateRandomInviteCode(6);
+            m_inviteCode = CUtils.CreateRandomInviteCode(CGlobals.NETWORK_INVITE_CODE_LENGTH);
             lobby.SetData<string>("name", SteamFriends.GetPersonaName() + "s Game");
             lobby.SetData<bool>("secure", SecureServer);
             lobby.SetData<string>("invitecode", m_inviteCode);
