@@ -207,8 +207,8 @@ public class BaseAIBrain
 		}
 		// Random jitter on the wait, at least two ticks wide. For example, 10 wait ticks gives a
 		// spread of 2 * max(1, 2) = 4, so the next wait is 8 to 12 ticks.
-		float waitSpread = 2f * Mathf.Max(1f, (float)myRoamingWaitTicks * CGlobals.AI_ROAMING_TICK_VARIANCE);
-		m_currentWaitTicks = (int)((float)myRoamingWaitTicks + waitSpread * (UnityEngine.Random.value - 0.5f));
+		float waitSpread = 2f * Mathf.Max(1f, myRoamingWaitTicks * CGlobals.AI_ROAMING_TICK_VARIANCE);
+		m_currentWaitTicks = (int)(myRoamingWaitTicks + waitSpread * (UnityEngine.Random.value - 0.5f));
 		if (doRoaming)
 		{
 			Vector3 randomRoamingTarget = getRandomRoamingTarget();
@@ -305,7 +305,7 @@ public class BaseAIBrain
 		// The heading is spread randomly over plus or minus half of radius degrees around the
 		// flattened direction; 360 means any heading.
 		Vector3 moveDirection = Quaternion.AngleAxis(UnityEngine.Random.Range(-0.5f * radius, 0.5f * radius), Vector3.up) * direction;
-		if (Physics.SphereCast(MyMob.CenterPosition, MyMob.ColliderRadius, moveDirection, out var hitInfo, distance, (int)(MyMob.IsInterior ? LayerHelper.AllWorldColliders : LayerHelper.WorldObjectsAndStuff)))
+		if (Physics.SphereCast(MyMob.CenterPosition, MyMob.ColliderRadius, moveDirection, out var hitInfo, distance, MyMob.IsInterior ? LayerHelper.AllWorldColliders : LayerHelper.WorldObjectsAndStuff))
 		{
 			// Stops one collider radius short of the hit point, so the body does not end up inside
 			// the obstacle.
@@ -661,7 +661,7 @@ public class BaseAIBrain
 	{
 		// A sphere the size of the mob's collider is swept, so thin gaps it could not fit through
 		// count as blocked.
-		return !raycastToPos(from, pos, MyMob.ColliderRadius, (int)LayerHelper.WorldObjectsAndStuff, QueryTriggerInteraction.Ignore, out var _);
+		return !raycastToPos(from, pos, MyMob.ColliderRadius, LayerHelper.WorldObjectsAndStuff, QueryTriggerInteraction.Ignore, out var _);
 	}
 
 	public bool checkLOS(Living target)
@@ -677,7 +677,7 @@ public class BaseAIBrain
 	public bool checkLOSFrom(Vector3 position, Living target)
 	{
 		Vector3 centerPosition = position + WeaponHelper.getProjectilePosition(MyMob);
-		if (raycastAllToPos(centerPosition, target.CenterPosition, WeaponHelper.getProjectileSize(MyMob), (int)LayerHelper.AllLOSBlocker, QueryTriggerInteraction.Ignore, out var hits))
+		if (raycastAllToPos(centerPosition, target.CenterPosition, WeaponHelper.getProjectileSize(MyMob), LayerHelper.AllLOSBlocker, QueryTriggerInteraction.Ignore, out var hits))
 		{
 			RaycastHit[] array = hits;
 			for (int i = 0; i < array.Length; i++)

@@ -194,7 +194,7 @@ public class BaseRecipe : ISerializable
 	{
 		// Player level is capped at the recipe level, then randomised by 1.0 to 1.5. Example:
 		// recipe level 5, player 10, random 0 gives 12*5+20 = 80, times Difficulty.
-		float avgxp = (1.0f + 0.5f * UnityEngine.Random.value) * (12.0f * (uint)Mathf.Min(p.Level, Level) + 20.0f);
+		float avgxp = (1.0f + 0.5f * UnityEngine.Random.value) * (12.0f * Mathf.Min(p.Level, Level) + 20.0f);
 		return (uint)(avgxp * Difficulty);
 	}
 

@@ -77,7 +77,7 @@ public class SerializableDataHolder : ISerializable {
 
         public void calc(int level) {
             // Example: value 10 with level factor 2 at level 5 gives 10 + 5 * 2 = 20.
-            FinalValue = m_Value + ((float)level * m_LevelFactor);
+            FinalValue = m_Value + (level * m_LevelFactor);
         }
 
         public void Serialize(MemoryStream ms) {

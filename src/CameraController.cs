@@ -218,7 +218,7 @@ public class CameraController : MonoBehaviour {
 
         // Calc aim point
         Vector3 newAimPoint = newCameraPositionTemp + ((distance + 20) - AimDistanceOffset) * m_myDirection;
-        hits = Physics.RaycastAll(newCameraPositionTemp + (m_myDirection * (distance + AimDistanceOffset)), m_myDirection, 20, (int)LayerHelper.CameraTarget, QueryTriggerInteraction.Ignore);
+        hits = Physics.RaycastAll(newCameraPositionTemp + (m_myDirection * (distance + AimDistanceOffset)), m_myDirection, 20, LayerHelper.CameraTarget, QueryTriggerInteraction.Ignore);
 
         float minDistance = 20;
         foreach (RaycastHit hit in hits) {

@@ -61,14 +61,14 @@ public class ChunkManagerMP : MonoBehaviour {
             if (m_TargetFPS == 0)
             {
                 m_TargetFPS = PlayerPrefs.GetInt("TargetFPS", CGlobals.VOXELENGINE_TARGET_FPS);
-                m_targetWorkTime = 1.0f / (float)m_TargetFPS;
+                m_targetWorkTime = 1.0f / m_TargetFPS;
             }
             return m_TargetFPS;
         }
         set
         {
             m_TargetFPS = value;
-            m_targetWorkTime = 1.0f / (float)value;
+            m_targetWorkTime = 1.0f / value;
             PlayerPrefs.SetInt("TargetFPS", value);
         }
     }
@@ -168,7 +168,7 @@ public class ChunkManagerMP : MonoBehaviour {
             ForceFullDistance = true;
         }
 
-        m_targetWorkTime = 1.0f / (float)m_TargetFPS;
+        m_targetWorkTime = 1.0f / m_TargetFPS;
     }
 
     void OnDestroy()

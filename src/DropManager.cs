@@ -218,7 +218,7 @@ public class DropManager : BaseManager<DropManager>
         // drop. On a hit, the drop lands halfway between the origin and the hit point. Example:
         // origin (0,0,0) and a wall hit at (2,0,0) give deltaVec (2,0,0), so the target is x = 2 -
         // 0.5*2 = 1.
-        if (Physics.Raycast(position + 0.5f*Vector3.up, deltaVec, out hitInfo, deltaVec.magnitude, (int)LayerHelper.AllWorldColliders, QueryTriggerInteraction.Ignore))
+        if (Physics.Raycast(position + 0.5f*Vector3.up, deltaVec, out hitInfo, deltaVec.magnitude, LayerHelper.AllWorldColliders, QueryTriggerInteraction.Ignore))
         {
             deltaVec = hitInfo.point - position;
             return new Vector3(

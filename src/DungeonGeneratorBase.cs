@@ -76,7 +76,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 				Position = CUtils.ReadFromStreamVector3(ms);
 				// Rotation was stored as a ushort, so fractions of a degree are lost; 123.7
 				// degrees comes back as 123.
-				Rotation = (float)CUtils.ReadFromStreamUShort(ms);
+				Rotation = CUtils.ReadFromStreamUShort(ms);
 			}
 		}
 
@@ -124,7 +124,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 				Life = CUtils.ReadFromStreamByte(ms);
 				IsRich = CUtils.ReadFromStreamBool(ms);
 				Position = CUtils.ReadFromStreamVector3(ms);
-				Rotation = (float)CUtils.ReadFromStreamUShort(ms);
+				Rotation = CUtils.ReadFromStreamUShort(ms);
 			}
 		}
 
@@ -443,8 +443,8 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 			// Room centre in tiles: section offset plus inner minimum plus half the inner size,
 			// less half a tile. With PosX 10, min.x 2 and size.x 6 this gives 10 + 2 + 3 - 0.5 =
 			// 14.5.
-			float cx = (float)reg.SectionDefinition.PosX + reg.RoomDefinition.Inner.min.x + reg.RoomDefinition.Inner.size.x * 0.5f - 0.5f;
-			float cy = (float)reg.SectionDefinition.PosY + reg.RoomDefinition.Inner.min.y + reg.RoomDefinition.Inner.size.y * 0.5f - 0.5f;
+			float cx = reg.SectionDefinition.PosX + reg.RoomDefinition.Inner.min.x + reg.RoomDefinition.Inner.size.x * 0.5f - 0.5f;
+			float cy = reg.SectionDefinition.PosY + reg.RoomDefinition.Inner.min.y + reg.RoomDefinition.Inner.size.y * 0.5f - 0.5f;
 
 			spawnMobCategory(mobSpawns, cx * TileSize, cy * TileSize, reg.RoomDefinition.RotationID, MaxMobsInRoom, false);
 
@@ -472,8 +472,8 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 			if (roomSpawn.SpawnChance >= 1f || MyRandom.NextDouble() < roomSpawn.SpawnChance)
 			{
 				Vector2 pos = CUtils.TransformPointWithRotation(new Vector2(roomSpawn.gameObject.transform.localPosition.x, roomSpawn.gameObject.transform.localPosition.z), rot);
-				float x = (float)cx + pos.x;
-				float y = (float)cy + pos.y;
+				float x = cx + pos.x;
+				float y = cy + pos.y;
 				Mob m = null;
 				if (roomSpawn.SpecificMob)
 				{
@@ -612,8 +612,8 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 			if (spawnObj == null)
 				continue;
 
-			float cx = TileSize * ((float)reg.SectionDefinition.PosX + reg.RoomDefinition.Inner.min.x + reg.RoomDefinition.Inner.size.x * 0.5f - 0.5f);
-			float cy = TileSize * ((float)reg.SectionDefinition.PosY + reg.RoomDefinition.Inner.min.y + reg.RoomDefinition.Inner.size.y * 0.5f - 0.5f);
+			float cx = TileSize * (reg.SectionDefinition.PosX + reg.RoomDefinition.Inner.min.x + reg.RoomDefinition.Inner.size.x * 0.5f - 0.5f);
+			float cy = TileSize * (reg.SectionDefinition.PosY + reg.RoomDefinition.Inner.min.y + reg.RoomDefinition.Inner.size.y * 0.5f - 0.5f);
 
 			RoomBreakableSpawn[] roomBreakable = spawnObj.GetComponentsInChildren<RoomBreakableSpawn>();
 
@@ -643,8 +643,8 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 				continue;
 
 			RoomRegister reg = m_roomlist[i];
-			float cx = TileSize * ((float)reg.SectionDefinition.PosX + reg.RoomDefinition.Inner.min.x + reg.RoomDefinition.Inner.size.x * 0.5f - 0.5f);
-			float cy = TileSize * ((float)reg.SectionDefinition.PosY + reg.RoomDefinition.Inner.min.y + reg.RoomDefinition.Inner.size.y * 0.5f - 0.5f);
+			float cx = TileSize * (reg.SectionDefinition.PosX + reg.RoomDefinition.Inner.min.x + reg.RoomDefinition.Inner.size.x * 0.5f - 0.5f);
+			float cy = TileSize * (reg.SectionDefinition.PosY + reg.RoomDefinition.Inner.min.y + reg.RoomDefinition.Inner.size.y * 0.5f - 0.5f);
 			RoomWorldResourceSpawn[] roomResources = spawnObj.GetComponentsInChildren<RoomWorldResourceSpawn>();
 			for (int j = 0; j < roomResources.Length; j++)
 			{

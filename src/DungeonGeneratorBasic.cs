@@ -76,8 +76,8 @@ public abstract class DungeonGeneratorBasic : DungeonGeneratorBase {
 				// A zero byte means no tile; ground with rotation 0 also encodes as 0, so it is
 				// never built as a standalone tile.
 				if(myDungeonData[j, k] == 0) continue;
-				int id = (int)(myDungeonData[j, k] & 0b00111111);			// bits 0-5: ID
-				int rot = (int)((myDungeonData[j, k] & 0b11000000) >> 6);	// bits 6-7: Rotation
+				int id = myDungeonData[j, k] & 0b00111111;			// bits 0-5: ID
+				int rot = (myDungeonData[j, k] & 0b11000000) >> 6;	// bits 6-7: Rotation
 
 				if(id >= prefabTileSet.Length || prefabTileSet[id] == null) continue;
 

@@ -159,7 +159,7 @@ public static class EquipmentDataHelper {
     /// sword, bow and scepter rows line up with the knight, archer and mage class order.
     /// </summary>
     public static string[] getEquipmentName(EEquipmentClass equipmentClass, EItemRarity rarity) {
-        return EquipmentDataHelper.getNames(EEquipmentSlot.MainHand, equipmentClass, (EWeaponType)(int)equipmentClass, EOffhandType.None, rarity);
+        return EquipmentDataHelper.getNames(EEquipmentSlot.MainHand, equipmentClass, (EWeaponType)equipmentClass, EOffhandType.None, rarity);
     }
 
     /// <summary>

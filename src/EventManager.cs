@@ -229,7 +229,7 @@ public class EventManager : BaseManager<EventManager>
                 arr_raisedEvent[i].XPMod = mod;
                 // Per-player cap, e.g. a value of 10 from getVioletMobLevel gives 3 * (12 * 10 +
                 // 20) = 420.
-                arr_raisedEvent[i].XPMaxPossible = (uint)(CGlobals.PLAYER_XP_MAXFACTOR * (uint)(CGlobals.MOBDB_XP_REWARD_FACTOR * LivingHelper.getVioletMobLevel(arr_pl[i]) + CGlobals.MOBDB_XP_REWARD_ADD));
+                arr_raisedEvent[i].XPMaxPossible = (uint)(CGlobals.PLAYER_XP_MAXFACTOR * (CGlobals.MOBDB_XP_REWARD_FACTOR * LivingHelper.getVioletMobLevel(arr_pl[i]) + CGlobals.MOBDB_XP_REWARD_ADD));
 
                 raiseEvent(arr_pl[i], EConditionType.Pre, EEventType.KillEvent, arr_raisedEvent[i]);
                 raiseEvent(who, EConditionType.Pre, EEventType.KillEvent, arr_raisedEvent[i]);

@@ -57,11 +57,11 @@ public class GemGenerator : MonoBehaviour
 		float StoneChance = 0f;
 		// Stone starts at 0.5% at level 35 and climbs linearly to 2% at level 50, e.g. level 42
 		// gives 0.005 + 0.015 * 7/15 = 1.2%.
-		if (level >= 35) StoneChance = 0.005f + ((level > 35) ? 0.015f * Mathf.Clamp01((float)(level-35)/15f) : 0);
+		if (level >= 35) StoneChance = 0.005f + ((level > 35) ? 0.015f * Mathf.Clamp01((level-35)/15f) : 0);
 
 		float ShardChance = 0f;
 		// Shard starts at 0.5% at level 15 and reaches 10% at level 50.
-		if (level >= 15) ShardChance = 0.005f + ((level > 15) ? 0.095f * Mathf.Clamp01((float)(level-15)/35f) : 0);
+		if (level >= 15) ShardChance = 0.005f + ((level > 15) ? 0.095f * Mathf.Clamp01((level-15)/35f) : 0);
 
 		if ((stages & EGemStage.Crystal) == (EGemStage.Crystal))
 		{

@@ -88,8 +88,8 @@ public class GetConnectionInfo : MonoBehaviour
                 // are reset so int.MaxValue is not shown.
                 if(numConnections > 0)
                 {
-                    avgPingNet /= (float)numConnections;
-                    avgPing /= (float)numConnections;
+                    avgPingNet /= numConnections;
+                    avgPing /= numConnections;
                 }
                 else
                 {

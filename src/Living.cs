@@ -126,7 +126,7 @@ public class Living : WorldEntity
     public override void setLevel(ushort level)
     {
         if (this.m_levelStat != null)
-            this.m_levelStat.BaseValue = (float)level;
+            this.m_levelStat.BaseValue = level;
 
         if (this.OnLevelChanged != null)
             this.OnLevelChanged(this, new LevelChangeEventArgs(0));
@@ -1430,7 +1430,7 @@ public class Living : WorldEntity
         // Each ray starts 0.5 above the position and is 0.6 long, so ground up to 0.1 below the
         // feet still counts. The one-element buffer is reused to avoid an allocation on every
         // cast.
-        return Physics.RaycastNonAlloc(new Vector3(this.Position.x + dx, this.Position.y + 0.5f, this.Position.z + dz), -Vector3.up, this.m_tempGroundHits, 0.6f, (int)LayerHelper.AllWorldColliders, QueryTriggerInteraction.Ignore) > 0;
+        return Physics.RaycastNonAlloc(new Vector3(this.Position.x + dx, this.Position.y + 0.5f, this.Position.z + dz), -Vector3.up, this.m_tempGroundHits, 0.6f, LayerHelper.AllWorldColliders, QueryTriggerInteraction.Ignore) > 0;
     }
 
     public void SetCameraToMe()
@@ -1567,7 +1567,7 @@ public class Living : WorldEntity
         List<WorldEntity> targets = new List<WorldEntity>();
         // The search radius is one unit larger than the attack distance. Colliders whose centres
         // are slightly out of range are still found, and canAttack then applies the exact range.
-        Collider[] colls = Physics.OverlapSphere(position, 1 + distance, (int)LayerHelper.OnlyEntities);
+        Collider[] colls = Physics.OverlapSphere(position, 1 + distance, LayerHelper.OnlyEntities);
         foreach (Collider co in colls)
         {
             WorldEntity we = co.GetComponent<WorldEntity>();
@@ -1640,7 +1640,7 @@ public class Living : WorldEntity
         if (testRaycast)
         {
             Vector3 dir = we.CenterPosition - position;
-            RaycastHit[] hits = Physics.RaycastAll(position, dir, dir.magnitude, (int)LayerHelper.AttackColliders, QueryTriggerInteraction.Ignore);
+            RaycastHit[] hits = Physics.RaycastAll(position, dir, dir.magnitude, LayerHelper.AttackColliders, QueryTriggerInteraction.Ignore);
             if (hits != null && hits.Length > 0)
             {
                 Collider col = we.GetComponent<Collider>();
