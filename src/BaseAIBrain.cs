@@ -679,10 +679,9 @@ public class BaseAIBrain
 		Vector3 centerPosition = position + WeaponHelper.getProjectilePosition(MyMob);
 		if (raycastAllToPos(centerPosition, target.CenterPosition, WeaponHelper.getProjectileSize(MyMob), LayerHelper.AllLOSBlocker, QueryTriggerInteraction.Ignore, out var hits))
 		{
-			RaycastHit[] array = hits;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < hits.Length; i++)
 			{
-				WorldEntity hitEntity = array[i].collider.gameObject.GetComponent<WorldEntity>();
+				WorldEntity hitEntity = hits[i].collider.gameObject.GetComponent<WorldEntity>();
 				if (hitEntity == null)
 				{
 					Debug.DrawRay(centerPosition, target.CenterPosition - centerPosition, Color.red, 10f);
