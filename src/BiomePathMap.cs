@@ -137,12 +137,12 @@ public class BiomePathMap : ISerializable
 
         // Optimized method - instead of looping through all chunks of the incomplete map, only the necessary chunks are drawn
         int max = Mathf.Max(m_pathDistance, m_pathSize);
-        int mmaxmax = max * max;
+        int maxSqr = max * max;
         for (int cy = -max; cy <= max; cy++)
             for (int cx = -max; cx <= max; cx++)
             {
                 int distSqr = cx * cx + cy * cy;
-                if (distSqr >= mmaxmax)
+                if (distSqr >= maxSqr)
                     continue;
 
                 // Path free space

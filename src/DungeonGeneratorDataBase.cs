@@ -630,9 +630,9 @@ public abstract class DungeonGeneratorDataBase : ISerializable
     {
       int bigposiX = (int)room.Inner.min.x;
       int bigposiY = (int)room.Inner.min.y;
-      foreach (var uuu in room.DoorList)
+      foreach (var door in room.DoorList)
       {
-        mySection.ConnectorList.Add(new ConnectorDefinition(bigposiX + uuu.X, bigposiY + uuu.Y));
+        mySection.ConnectorList.Add(new ConnectorDefinition(bigposiX + door.X, bigposiY + door.Y));
 
       }
 
@@ -861,16 +861,16 @@ public abstract class DungeonGeneratorDataBase : ISerializable
   /// </summary>
   protected bool sectionValueIs(byte[,] section, int x, int y, byte val, bool emptyAsNONE)
   {
-    var test2 = getValueFromSection(section, x, y);
-    if (test2 == 255)
+    var cellValue = getValueFromSection(section, x, y);
+    if (cellValue == 255)
       return emptyAsNONE ? val == ID_NONE : false;
     return getValueFromSection(section, x, y) == val;
   }
 
   protected bool sectionValueIs(byte[,] section, int x, int y, byte from, byte to, bool emptyAsNONE)
   {
-    var test2 = getValueFromSection(section, x, y);
-    if (test2 == 255)
+    var cellValue = getValueFromSection(section, x, y);
+    if (cellValue == 255)
       return emptyAsNONE ? from == ID_NONE : false;
     byte val2 = getValueFromSection(section, x, y);
     return val2 >= from && val2 <= to;
