@@ -39,7 +39,7 @@ public abstract class BaseWindowManager<T, U> : BaseManager<T>
         m_checkRangeTime -= SGTimeManager.Instance.DeltaTime;
         if (m_checkRangeTime < 0)
         {
-            m_checkRangeTime = 1;
+            m_checkRangeTime = CGlobals.TIME_UNTIL_WINDOWMANAGER_RANGE_CHECK;
             checkRange();
         }
     }
@@ -48,7 +48,7 @@ public abstract class BaseWindowManager<T, U> : BaseManager<T>
     {
         foreach (KeyValuePair<Player, U> kvp in ListWindows)
         {
-            if (Vector3.Distance(kvp.Key.Position, kvp.Value.Position) > 2)
+            if (Vector3.Distance(kvp.Key.Position, kvp.Value.Position) > CGlobals.WINDOWMANAGER_RESET_DISTANCE)
             {
                 CloseWindowFor(kvp.Key);
                 m_checkRangeTime = 0;

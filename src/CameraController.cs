@@ -217,10 +217,10 @@ public class CameraController : MonoBehaviour {
         m_myTransform.position = newCameraPositionTemp;
 
         // Calc aim point
-        Vector3 newAimPoint = newCameraPositionTemp + ((distance + 20) - AimDistanceOffset) * m_myDirection;
-        hits = Physics.RaycastAll(newCameraPositionTemp + (m_myDirection * (distance + AimDistanceOffset)), m_myDirection, 20, LayerHelper.CameraTarget, QueryTriggerInteraction.Ignore);
+        Vector3 newAimPoint = newCameraPositionTemp + ((distance + CGlobals.PLAYER_AIM_DISTANCE) - AimDistanceOffset) * m_myDirection;
+        hits = Physics.RaycastAll(newCameraPositionTemp + (m_myDirection * (distance + AimDistanceOffset)), m_myDirection, CGlobals.PLAYER_AIM_DISTANCE, LayerHelper.CameraTarget, QueryTriggerInteraction.Ignore);
 
-        float minDistance = 20;
+        float minDistance = CGlobals.PLAYER_AIM_DISTANCE;
         foreach (RaycastHit hit in hits) {
             Living aimTarget = hit.collider.GetComponent<Living>();
             if(aimTarget != null) {

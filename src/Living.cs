@@ -776,7 +776,7 @@ public class Living : WorldEntity
         {
             // A creature counts as being in a fight for 10 s after its last setInFight.
             // EntityAwake starts the counter at 10, so a new creature starts out of combat.
-            return myLastFightAgo < 10f;
+            return myLastFightAgo < CGlobals.TIME_UNTIL_AFTERFIGHT;
         }
     }
     #endregion
@@ -1064,7 +1064,7 @@ public class Living : WorldEntity
         
         LivingHelper.AddNameColorRefreshListener(this.updateNameColor);
 
-        this.myLastFightAgo = 10f;
+        this.myLastFightAgo = CGlobals.TIME_UNTIL_AFTERFIGHT;
     }
 
     protected AnimationController getAnimationController(GameObject go)
@@ -1608,7 +1608,7 @@ public class Living : WorldEntity
                 // Hitting at least one Living in a swing gives 3 adrenaline once per swing. Each
                 // processed hit adds 1 more in OnProcessedDamageEvent.
                 if (attackedHostile)
-                    AdrenalineStat.CurrentValue += 3f;
+                    AdrenalineStat.CurrentValue += CGlobals.STAT_ADRENALINE_PER_ATTACK;
             }
         }
     }
@@ -1775,7 +1775,7 @@ public class Living : WorldEntity
         if (hasAdrenaline)
         {
             if (we is Living)
-                AdrenalineStat.CurrentValue += 1f;
+                AdrenalineStat.CurrentValue += CGlobals.STAT_ADRENALINE_PER_HIT;
         }
     }
     #endregion
@@ -2786,7 +2786,7 @@ public class Living : WorldEntity
         if (this.IsInFight)
             this.AdrenalineStat.CurrentValue += this.myAdrenalineRegStat.Value * BaseManager<SGTimeManager>.Instance.IngameDeltaTime;
         else
-            this.AdrenalineStat.CurrentValue -= 5f * BaseManager<SGTimeManager>.Instance.IngameDeltaTime;
+            this.AdrenalineStat.CurrentValue -= CGlobals.STAT_ADRENALINE_FADEOFF * BaseManager<SGTimeManager>.Instance.IngameDeltaTime;
     }
 
     protected virtual void updateFocusRegen()
