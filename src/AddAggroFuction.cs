@@ -20,7 +20,7 @@ public class AddAggroFuction : BaseSkillFunction {
         }
         // Example: weapon damage 50 on a mob with 500 base health and 0.3 defense gives 5 * 0.1 *
         // 0.7 = 0.35.
-        float playerDMGMult = 5f * (mySkill.Caster.getWeaponDamage() / m.HealthStat.BaseValue) * (1f - playerDMGMob);
+        float playerDMGMult = CGlobals.AI_AGGRO_FACTOR_DAMAGE * (mySkill.Caster.getWeaponDamage() / m.HealthStat.BaseValue) * (1f - playerDMGMob);
         m.BrainAggro.RaiseAggro(mySkill.Caster, calcValue() * playerDMGMult);
     }
 

@@ -397,7 +397,7 @@ public abstract class DungeonGeneratorBase : DungeonGeneratorDataBase, ILighting
 					continue;
 				}
 
-				if (MyRandom.NextDouble() < 0.1f * MobSpawnModifier)
+				if (MyRandom.NextDouble() < CGlobals.DUNGEON_MOB_SPAWN_CHANCE * MobSpawnModifier)
 				{
 					spawnMobGroupRel(mySection.PosX + x, mySection.PosY + y);
 				}
