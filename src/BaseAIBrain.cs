@@ -652,9 +652,9 @@ public class BaseAIBrain
 		return target.CanReceiveDamage && canSeeTo(target.CenterPosition);
 	}
 
-	public bool canSeeTo(Vector3 from)
+	public bool canSeeTo(Vector3 pos)
 	{
-		return canSeeToFrom(MyMob.CenterPosition, from);
+		return canSeeToFrom(MyMob.CenterPosition, pos);
 	}
 
 	public bool canSeeToFrom(Vector3 from, Vector3 pos)
