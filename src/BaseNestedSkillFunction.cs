@@ -52,19 +52,19 @@ public abstract class BaseNestedSkillFunction : BaseSkillFunction
     /// </summary>
     public sealed override string getTooltipLine() {
         StringBuilder sb = new StringBuilder();
-        string temp = getMyTooltipLine();
-        if (!string.IsNullOrEmpty(temp)) {
+        string line = getMyTooltipLine();
+        if (!string.IsNullOrEmpty(line)) {
             sb.AppendLine(getMyTooltipLine());
         }
         foreach (BaseSkillFunction bsf in myNestedFunctions) {
             if (!bsf.IsTooltipVisible) {
                 continue;
             }
-            temp = bsf.getTooltipLine();
+            line = bsf.getTooltipLine();
 
-            if (!string.IsNullOrEmpty(temp)) {
+            if (!string.IsNullOrEmpty(line)) {
                 sb.Append("- ");
-                sb.AppendLine(temp);
+                sb.AppendLine(line);
             }
         }
         return sb.Length > 0 ? sb.ToString() : null;

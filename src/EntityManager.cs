@@ -590,9 +590,9 @@ public class EntityManager : BaseManager<EntityManager>
         float dist = float.MaxValue;
         foreach (Player p in m_playerList)
         {
-            float tmp = Vector3.Distance(p.Position, brain.MyMob.Position);
-            if (tmp < dist)
-                dist = tmp;
+            float distance = Vector3.Distance(p.Position, brain.MyMob.Position);
+            if (distance < dist)
+                dist = distance;
         }
         return dist;
     }

@@ -93,11 +93,11 @@ public class GemGenerator : MonoBehaviour
 	/// </summary>
 	public static int getStageValue(EGemStage stage)
 	{
-		int tmp = (int)stage;
+		int bits = (int)stage;
 		int val = 0;
-		while (tmp > 1)
+		while (bits > 1)
 		{
-			tmp = tmp / 2;
+			bits = bits / 2;
 			val++;
 		}
 		return val;

@@ -119,11 +119,11 @@ public class ItemEquipmentContainer : ItemContainer
 	/// <param name="equip">Equip.</param>
 	public bool hasEquipped(ItemEquipment equip)
 	{
-		int temp = (int)equip.Slot;
+		int slotIndex = (int)equip.Slot;
 		if (equip.Slot == EEquipmentSlot.Ring || equip.Slot == EEquipmentSlot.Ring2)
-			return (mySlotList[temp] != null && mySlotList[temp].Item == equip) || (mySlotList[temp+1] != null && mySlotList[temp+1].Item == equip);
-		else // temp should never over exceed the enum
-			return (mySlotList[temp] != null && mySlotList[temp].Item == equip);
+			return (mySlotList[slotIndex] != null && mySlotList[slotIndex].Item == equip) || (mySlotList[slotIndex+1] != null && mySlotList[slotIndex+1].Item == equip);
+		else // slotIndex should never over exceed the enum
+			return (mySlotList[slotIndex] != null && mySlotList[slotIndex].Item == equip);
 	}
 
 	public bool canEquip(ItemEquipment equip)
