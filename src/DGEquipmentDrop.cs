@@ -17,10 +17,10 @@ public class DGEquipmentDrop : DGItemDrop
 
     public DGEquipmentDrop(float dropChance, float addLuck) : this(dropChance, addLuck, null) { }
 
-    public DGEquipmentDrop(float dropChance, float addLuck, EquipmentGenerator.ItemTemplate temp) : base(string.Empty, dropChance, addLuck, 1)
+    public DGEquipmentDrop(float dropChance, float addLuck, EquipmentGenerator.ItemTemplate itemTemplate) : base(string.Empty, dropChance, addLuck, 1)
     {
-        m_templateSet = (temp != null);
-        template = m_templateSet ? temp : new EquipmentGenerator.ItemTemplate();
+        m_templateSet = (itemTemplate != null);
+        template = m_templateSet ? itemTemplate : new EquipmentGenerator.ItemTemplate();
     }
 
     public DGEquipmentDrop(MemoryStream ms) : base(ms)

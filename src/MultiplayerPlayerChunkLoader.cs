@@ -72,9 +72,9 @@ public class MultiplayerPlayerChunkLoader : MonoBehaviour // for Players
 		if (!currentPos.IsEqual(LastPos)) { // pos changed
 			LastPos = currentPos;
 			if (!m_myPlayer.IsInterior) {
-				Vector2 tmp = TalDoriaWorldGen.getBiomePositionFromWorldPosition(m_myTransform.position);
-				if (tmp != LastBiomePos) {
-					LastBiomePos = tmp;
+				Vector2 biomePos = TalDoriaWorldGen.getBiomePositionFromWorldPosition(m_myTransform.position);
+				if (biomePos != LastBiomePos) {
+					LastBiomePos = biomePos;
 					m_myPlayer.updatePosition ();
 				}
 			}
