@@ -16,11 +16,7 @@ public class UIConnectEquipmentChanger : UIAutoFill {
 
     public override void OnInit() {
         myPlayer.OnEquipmentContainerChanged += OnEquipmentChanged;
-        // Setting Toggle.isOn below can raise OnToggleChanged; the flag stops that echo from
-        // writing the style back.
-        m_isSetup = true;
         OnEquipmentChanged(myPlayer, null);
-        m_isSetup = false;
     }
 
     private void OnEquipmentChanged(object sender, EventArgs e) {
@@ -32,6 +28,8 @@ public class UIConnectEquipmentChanger : UIAutoFill {
 
         m_equipmentContainer = p.Equipment;
 
+        // Setting Toggle.isOn can raise OnToggleChanged; the flag stops that echo from writing
+        // the style back.
         m_isSetup = true;
         Toggle.isOn = m_equipmentContainer.getStyleID(Slot) != "NONE";
         m_isSetup = false;

@@ -113,13 +113,12 @@ public class UIConnectInventorySlot : UIAutoFill {
             return;
         }
 
-        // Removing before adding keeps exactly one handler when the same container is reported
-        // again.
+        // The handler moves from the container it was on to the current one, so it is held once
+        // even when the same container is reported again.
         if (m_equipment != null) {
             m_equipment.OnInventoryChanged -= OnEquipmentChanged;
         }
         m_equipment = p.Equipment;
-        p.Equipment.OnInventoryChanged -= OnEquipmentChanged;
         p.Equipment.OnInventoryChanged += OnEquipmentChanged;
         OnEquipmentChanged(p.Equipment, null);
     }
@@ -134,7 +133,6 @@ public class UIConnectInventorySlot : UIAutoFill {
             m_backpack.OnInventoryChanged -= OnBackpackChanged;
         }
         m_backpack = p.Backpack;
-        p.Backpack.OnInventoryChanged -= OnBackpackChanged;
         p.Backpack.OnInventoryChanged += OnBackpackChanged;
         OnBackpackChanged(p.Backpack, null);
     }

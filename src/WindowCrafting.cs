@@ -364,12 +364,17 @@ public class WindowCrafting : MonoBehaviour
 	{
 		resetWindow();
 		fillSortingList(m_curSortMode);
+		markCurrentSortMode();
+		updateSorting();
+	}
+
+	private void markCurrentSortMode()
+	{
 		foreach(UISortingButton sortButton in m_sortingsButtons)
 		{
 			sortButton.Tab.isOn = m_curSortMode == sortButton.SortMode;
 			sortButton.setMarked(m_curSortMode == sortButton.SortMode);
 		}
-		updateSorting();
 	}
 
 	/// <summary>
@@ -395,11 +400,7 @@ public class WindowCrafting : MonoBehaviour
 			if(curButton != null && !curButton.gameObject.activeSelf && firstShown != null)
 			{
 				m_curSortMode = firstShown.SortMode;
-				foreach(UISortingButton sortButton in m_sortingsButtons)
-				{
-					sortButton.Tab.isOn = m_curSortMode == sortButton.SortMode;
-					sortButton.setMarked(m_curSortMode == sortButton.SortMode);
-				}
+				markCurrentSortMode();
 			}
 			fillSortingList(m_curSortMode);
 		}
