@@ -100,7 +100,7 @@ namespace Host
             Debug.Log("[remote " + name + "] connected");
             clients[name] = c;
             watched[c] = (name, 0, new HashSet<BoltEntity>(), true);
-            c.ReceiveEvent(new EventGetDevAccess()); // the client's game asks for developer access; the server's name check decides
+            c.ReceiveEvent(new EventGetDevAccess()); // the client's game asks for developer access; the server keeps it for its own player
         }
 
         /// <summary>Each frame: the friend's game answers and hands out what its server gives, the clients ask for chunks; what was sent is logged.</summary>

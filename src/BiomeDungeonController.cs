@@ -32,6 +32,9 @@ public class BiomeDungeonController : ISerializable
             for (int i = 0; i < count; i++)
             {
                 DungeonDefinition dungeon = new DungeonDefinition(ms);
+                // An entry whose generator type no longer resolves is read past and dropped.
+                if (dungeon.GeneratorType == null)
+                    continue;
                 MaxChance += dungeon.Chance;
                 m_myDungeonList.Add(dungeon);
             }
@@ -63,8 +66,8 @@ public class BiomeDungeonController : ISerializable
             // A byte is never negative, so any entry version is accepted here.
             if (version >= 0)
             {
-                // Type.GetType returns null for an unknown name; null is let through, while
-                // abstract or non-generator types are rejected.
+                // Type.GetType returns null for an unknown name; null is let through (the list
+                // drops that entry), while abstract or non-generator types are rejected.
                 GeneratorType = Type.GetType(CUtils.ReadFromStreamString(ms));
                 if (GeneratorType != null && (GeneratorType.IsAbstract || !typeof(DungeonGeneratorBase).IsAssignableFrom(GeneratorType)))
                     throw new Exception("Illegal generator type");

@@ -227,6 +227,12 @@ public class CharacterValuesToken : ISerializable
                 s.DeserializeLevel(ms);
                 p.addSkill(s, true);
             }
+            else
+            {
+                // Skip the level data of a skill that no longer exists: version, level, XP,
+                // subskill category and used power crystals.
+                ms.Position += sizeof(byte) + sizeof(ushort) + sizeof(uint) + sizeof(byte) + sizeof(byte);
+            }
         }
     }
 

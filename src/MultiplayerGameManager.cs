@@ -806,8 +806,9 @@ public class MultiplayerGameManager : Bolt.GlobalEventListener
     // DevRoom
     public override void OnEvent(EventGetDevAccess evnt)
     {
+        // Only the server's own player can take the developer rank; a client's character name is its own choice.
         DBCharacter character = GameVars.Session.getCharacter(evnt.RaisedBy);
-        if (character == null || character.MyPlayer == null || character.MyPlayer.PlayerName != "DevPlayer")
+        if (evnt.RaisedBy != null || character == null || character.MyPlayer == null || character.MyPlayer.PlayerName != "DevPlayer")
         {
             return;
         }

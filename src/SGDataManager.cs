@@ -141,7 +141,14 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 				if (request != null)
 				{
 					saveStateDone = true;
-					SaveSavegameData(request.RelPath, request.Compress, request.CryptoKey, request.Data);
+					try
+					{
+						SaveSavegameData(request.RelPath, request.Compress, request.CryptoKey, request.Data);
+					}
+					catch (Exception e)
+					{
+						Debug.LogError("Could not save " + request.RelPath + ": " + e.Message);
+					}
 				}
 			}
 
@@ -158,7 +165,15 @@ public sealed class SGDataManager : BaseManager<SGDataManager>
 				if (request != null)
 				{
 					saveStateDone = true;
-					request.ResultData = LoadSavegameData(request.RelPath, request.CryptoKey);
+					try
+					{
+						request.ResultData = LoadSavegameData(request.RelPath, request.CryptoKey);
+					}
+					catch (Exception e)
+					{
+						// The listeners still get called, with no data.
+						Debug.LogError("Could not load " + request.RelPath + ": " + e.Message);
+					}
 
 					lock (m_finishedLoadRequests)
 						m_finishedLoadRequests.Add(request);

@@ -599,8 +599,8 @@ public static class TalDoriaWorldGen
 
     // Get Class
     System.Type biomeType = System.Type.GetType(CUtils.ReadFromStreamString(data));
-    // A saved type name that no longer resolves gives a null type here. Unlike BiomeAsyncHandler,
-    // this path does not check for that.
+    // A saved biome whose type can no longer be resolved is generated afresh by the caller.
+    if (biomeType == null) { return null; }
     WorldBiomeBase wb = (WorldBiomeBase)Activator.CreateInstance(biomeType, data);
     return wb;
   }

@@ -205,11 +205,15 @@ public class UISlotObject : MonoBehaviour
     }
 
     /// <summary>
-    /// Clearing the skill unhooks player and skill events, so nothing calls into a destroyed
-    /// object.
+    /// Clearing the skill unhooks player and skill events, a consumable's cooldown events and the
+    /// mirrored reference are unhooked too, so nothing calls into a destroyed object.
     /// </summary>
     void OnDestroy() {
         mySkill = null;
+        if (IsConsumable) {
+            unregisterCooldown();
+        }
+        setReference(null);
         myCooldown = null;
     }
 

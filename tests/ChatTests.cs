@@ -46,9 +46,11 @@ namespace Tests
             Assert.Contains("[Hero]: hello there", chat);
             Assert.True(WindowChat.Instance.MessageContainer.activeSelf);
             Assert.Contains(dev.Outbox.OfType<EventChatServerMessage>(), m => (m.Name, m.Rank, m.Text) == ("Hero", (int)EServerRank.Owner, "hello there"));
+            // A client's character named DevPlayer asks for developer access too, and stays a user.
             Harness.Typed("remote say DevPlayer hi back", "wait 2");
-            Assert.Contains("[<color=#ff0080>", WindowChat.Instance.TextMessages.text);
+            Assert.DoesNotContain("[<color=#ff0080>", WindowChat.Instance.TextMessages.text);
             Assert.Contains("[DevPlayer]: hi back", WindowChat.Instance.TextMessages.text);
+            Assert.Equal(EServerRank.User, GameVars.Account.getRank(dev));
             // A line that comes while the chat is open leaves the messages shown as long as it stays open.
             Host.Player.Execute("key Return");
             Harness.Typed("remote say DevPlayer still there", "wait " + (int)((WindowChat.Instance.ShowDuration + 1) / PlayerLoopRunner.FrameTime));

@@ -209,6 +209,10 @@ namespace Tests
             Assert.Equal(("iHealPotion0", first), (p.getActionBarData(0), p.getActionBarData(3)));
             Host.Player.Execute("drag ActionSlot0 0 -300");
             Assert.Null(p.getActionBarData(0));
+            // The removed potion's object is destroyed and no longer hears the player's cooldowns or the backpack's count.
+            Host.Player.Frame();
+            Assert.DoesNotContain(p.OnCooldownStarted.GetInvocationList().Concat(UnityEngine.Object.FindObjectsOfType<UISlotObject>()
+                .SelectMany(o => o.OnChangedAmount?.GetInvocationList() ?? new Delegate[0])), d => d.Target is UISlotObject o && o == null);
             Host.Player.Execute("drag " + potions + " ActionSlot10");
             Host.Player.RunFrames((int)(1.1f / PlayerLoopRunner.FrameTime));
             Host.Player.RunFrames(Host.Player.Execute("key Alpha1"));

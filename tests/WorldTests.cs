@@ -138,6 +138,10 @@ namespace Tests
         {
             global::Player p = Harness.HostGame();
             p.changeGold(123);
+            // A biome file that can't be written (a folder stands at its path) leaves the other files to be saved.
+            string blocked = Path.Combine(WorldDir, "0_0.biome");
+            if (File.Exists(blocked)) File.Delete(blocked);
+            Directory.CreateDirectory(blocked);
             Host.Player.Execute("key Return");
             Host.Player.Frame();
             Host.Player.Execute("type ChatInput /save forced");
@@ -180,6 +184,67 @@ namespace Tests
             Assert.True(TalDoriaWorldGen.getWorldVarInt("visited", out int visited) && visited == 3);
             Assert.InRange(TalDoriaWorldGen.WorldTime, 20f, 20.5f);
             Assert.Equal(dungeons, string.Join(",", TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList()));
+        }
+
+        // A world file as an older build of the game left it, where a class that it names has since been renamed.
+        static void Rename(string file, string from, string to)
+        {
+            MemoryStream ms = SGDataManager.Instance.LoadSavegameData(Engine.WorldPath + file, Engine.WorldSeed);
+            string data = System.Text.Encoding.Latin1.GetString(ms.ToArray());
+            Assert.Contains(from, data);
+            SGDataManager.Instance.SaveSavegameData(Engine.WorldPath + file, true, Engine.WorldSeed, new MemoryStream(System.Text.Encoding.Latin1.GetBytes(data.Replace(from, to))));
+        }
+
+        static global::Player SaveLeaveAndPlayAgain(System.Action meanwhile)
+        {
+            Harness.Typed("key Return", "type ChatInput /save forced", "key Return", "wait 60");
+            WaitForWorldData();
+            Host.Player.Execute("click BtnExit");
+            Host.Player.RunFrames(100);
+            meanwhile();
+            Host.Player.Execute("click BtnPlay");
+            return Harness.RunUntilIngame();
+        }
+
+        [Fact]
+        public void ASavedBiomeWhoseClassOrDungeonGeneratorWasRenamedStillLoadsAndSaves()
+        {
+            global::Player p = Harness.HostGame("DevPlayer");
+            // The home biome's dungeon list names a generator that is gone: the entry is dropped, and the biome saves again
+            // once a visit to its POIs has changed it.
+            p = CombatTests.Ready(SaveLeaveAndPlayAgain(() => Rename("0_0.biome", "DungeonGeneratorMiddleAgesBasic", "DungeonGeneratorMiddleAgesBasik")));
+            WorldBiomeBase home = TalDoriaWorldGen.getBiomeAt(0, 0);
+            foreach (var poi in home.HugeObjectsDefinitions.ToList().TakeWhile(h => !home.IsDirty))
+                PoiTests.Travel(p, "/biome tppoi " + (poi.ObjectID - 200));
+            Assert.True(home.IsDirty);
+            Assert.Contains("Saved world!", ChatTests.Say("/save forced"));
+            Assert.False(home.IsDirty);
+
+            // The home biome's class is gone: the biome is made afresh from the seed.
+            string type = home.GetType().ToString();
+            p = SaveLeaveAndPlayAgain(() => Rename("0_0.biome", type, type.Substring(0, type.Length - 1) + "_"));
+            Assert.NotNull(p);
+            Assert.Equal(type, TalDoriaWorldGen.getBiomeAt(0, 0).GetType().ToString());
+        }
+
+        [Fact]
+        public void ACharacterSavedWithASkillThatIsGoneKeepsItsOtherSkills()
+        {
+            global::Player p = CombatTests.Ready(Harness.HostGame("DevPlayer"));
+            ChatTests.Say("/pl levelup");
+            Host.Player.Execute("click BtnOK");
+            // The skill learned at level 2, saved after the default one, is cast once from the action bar and gains its XP.
+            int slot = Enumerable.Range(0, 10).First(i => p.getActionBarData(i) == "sPal0");
+            p.AdrenalineStat.CurrentValue = 50f;
+            Host.Player.RunFrames(Host.Player.Execute("key Alpha" + (slot + 1)) + 5);
+            uint xp = p.getSkill("Pal0").XPAmount;
+            Assert.Equal(new[] { CGlobals.SKILL_NAMES_EVADE, "Pal0" }, Enumerable.Range(0, p.SkillCount).Select(i => p.getSkill(i).ID));
+            Assert.True(xp > 0);
+            // The character was saved by a build that had the default skill; this one has it no more.
+            p = SaveLeaveAndPlayAgain(() => ((System.Collections.IDictionary)typeof(SkillDatabase).GetField("m_skills", System.Reflection.BindingFlags.Instance
+                | System.Reflection.BindingFlags.NonPublic).GetValue(SkillDatabase.Instance)).Remove(CGlobals.SKILL_NAMES_EVADE));
+            Assert.Equal(new[] { "Pal0" }, Enumerable.Range(0, p.SkillCount).Select(i => p.getSkill(i).ID));
+            Assert.Equal(xp, p.getSkill("Pal0").XPAmount);
         }
 
         [Fact]
