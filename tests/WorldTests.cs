@@ -195,12 +195,15 @@ namespace Tests
             SGDataManager.Instance.SaveSavegameData(Engine.WorldPath + file, true, Engine.WorldSeed, new MemoryStream(System.Text.Encoding.Latin1.GetBytes(data.Replace(from, to))));
         }
 
+        // Leaving saves the world; its files are written (world.data last) before meanwhile changes them.
         static global::Player SaveLeaveAndPlayAgain(System.Action meanwhile)
         {
             Harness.Typed("key Return", "type ChatInput /save forced", "key Return", "wait 60");
             WaitForWorldData();
+            File.Delete(Path.Combine(WorldDir, "world.data"));
             Host.Player.Execute("click BtnExit");
             Host.Player.RunFrames(100);
+            Assert.True(WaitForWorldData());
             meanwhile();
             Host.Player.Execute("click BtnPlay");
             return Harness.RunUntilIngame();
