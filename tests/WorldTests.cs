@@ -170,13 +170,7 @@ namespace Tests
             p.changeGold(55);
             uint gold = p.Gold;
             string dungeons = string.Join(",", TalDoriaWorldGen.getBiomeAt(1, 0).getDungeonIDList());
-            Harness.Typed("key Return", "type ChatInput /save", "key Return", "wait 60");
-
-            Host.Player.Execute("click BtnExit");
-            Host.Player.RunFrames(100);
-            WaitForWorldData();
-            Host.Player.Execute("click BtnPlay");
-            p = Harness.RunUntilIngame();
+            p = SaveLeaveAndPlayAgain(() => { });
 
             Assert.Equal(gold, p.Gold);
             Assert.True(Vector3.Distance(stood, p.Position) < 0.1f, stood + " " + p.Position);
@@ -198,7 +192,7 @@ namespace Tests
         // Leaving saves the world; its files are written (world.data last) before meanwhile changes them.
         static global::Player SaveLeaveAndPlayAgain(System.Action meanwhile)
         {
-            Harness.Typed("key Return", "type ChatInput /save forced", "key Return", "wait 60");
+            Harness.Typed("key Return", "type ChatInput /save", "key Return", "wait 60");
             WaitForWorldData();
             File.Delete(Path.Combine(WorldDir, "world.data"));
             Host.Player.Execute("click BtnExit");
